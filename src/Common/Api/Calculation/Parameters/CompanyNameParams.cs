@@ -1,0 +1,19 @@
+using IxreLio.Common.Licensing.License;
+
+namespace IxreLio.Common.Api.Calculation.Parameters
+{
+    class CompanyNameParams : CalculationParameters
+    {
+        internal CompanyNameParams(object[] parameters, LicenseData l) : base(l)
+        {
+            Endpoint = "comp_nm";
+            if (parameters == null || parameters.Length != 1) 
+            {
+                IsValid = false;
+                ValidationErrorMessage = "Please provide 1 parameter (search by) for this function";
+                return; 
+            }
+            AddParam("searchby", parameters[0], typeof(string), 3);
+        }
+    }
+}

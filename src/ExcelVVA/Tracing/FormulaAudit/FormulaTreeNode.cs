@@ -1,0 +1,561 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using Microsoft.Office.Interop.Excel;
+using IxreLio.Common.Errors;
+using IxreLio.Common.Util;
+using IxreLio.Excel.Selection;
+using IxreLio.Common.UI;
+
+using Range = Microsoft.Office.Interop.Excel.Range;
+
+namespace IxreLio.Excel.Tracing.FormulaAudit {
+   internal class FormulaTreeNode : List<FormulaTreeNode> {
+      private string _text;
+
+      public FormulaTreeNode Parent { get; private set; } = null;
+
+      // Location of the node in the spreadsheet.
+      public ExcelItem Location { get; private set; } = null;
+      public Bitmap Image { get; private set; } = null;
+      private FormulaData Data { get; } = null;
+
+
+      // Basic information about the node.
+      public bool IsRoot { get; private set; } = false;
+
+      public string DrillDownFormula { get; private set; } = null;
+      public string DrillDownText => CanDrillDown ? IsDrilledDown ? "Drill up" : "Drill down" : null;
+      public bool CanDrillDown { get; private set; } = false;
+      public bool IsDrilledDown { get; private set; } = false;
+
+      // Text shown for the node.
+      public string DisplayText { get; set; } = null;
+
+      public string Information { get; private set; } = null;
+      public string Value { get; private set; } = null;
+      public string Address { get; set; } = null;
+
+      public bool HasChildren => Count > 0;
+
+      public string Text {
+         get => Prefix + _text;
+         set => _text = value;
+      }
+
+      public bool HasPrefix => !String.IsNullOrEmpty(Prefix);
+      public string Prefix { get; set; } = null;
+
+      public bool HasText => !String.IsNullOrEmpty(Text);
+
+      // Where to find each node inside of the root Text variable.
+      internal int TextStart { get; private set; }
+      internal int TextLength => HasText ? Text.Length : -1;
+
+      // Location based properties
+      public FormulaTreeNodeType Type { get; private set; } = FormulaTreeNodeType.Other;
+
+      public bool HasLocation => Location != null;
+
+      public bool IsBinary => (Type == FormulaTreeNodeType.Operation ||
+                               Type == FormulaTreeNodeType.Logical)
+                              && Count == 2;
+
+      public bool HasCustomColor { get; private set; } = false;
+      public Color RowColor { get; private set; } = Color.FromArgb(240, 240, 240);
+      public Color FontColor { get; private set; } = Color.Black;
+
+      // Constructors (Used for building different types of nodes).
+      internal FormulaTreeNode(FormulaTreeNode parent,
+         string displayText, string value, string text,
+         FormulaTreeNodeType type = FormulaTreeNodeType.Other) {
+
+         Parent = parent;
+
+         DisplayText = displayText;
+         Text = text;
+         Value = value;
+         Type = type;
+
+         if (type == FormulaTreeNodeType.Function) {
+            Data = FormulaDataController.Get(text);
+
+            Image = VVImages.FormulaIcon;
+
+            DisplayText += "(...)";
+         } else {
+            Image = VVImages.FormulaArgumentIcon;
+         }
+      }
+
+      internal FormulaTreeNode(FormulaTreeNode parent, string displayText, string value, FormulaTreeNodeType type) {
+
+         Parent = parent;
+
+         DisplayText = displayText;
+         Value = value;
+         Text = value;
+         Type = type;
+
+         Image = VVImages.FormulaArgumentIcon;
+      }
+
+      internal FormulaTreeNode(FormulaTreeNode parent, string operand) {
+
+         Parent = parent;
+
+         DisplayText = "x" + operand.Trim() + "y";
+         Text = operand;
+         Type = FormulaTreeNodeType.Operation;
+
+         switch (operand) {
+            case "+":
+               Image = VVImages.OperatorAddIcon;
+               break;
+            case "-":
+               Image = VVImages.OperatorSubtractIcon;
+               break;
+            case "/":
+               Image = VVImages.OperatorDivideIcon;
+               break;
+            case "*":
+               Image = VVImages.OperatorMultiplyIcon;
+               break;
+            case "^":
+               Image = VVImages.OperatorPowerIcon;
+               break;
+            case "&":
+               Image = VVImages.OperatorAndIcon;
+               break;
+            default:
+               // It's some other type of operator. Logical likely.
+               Type = FormulaTreeNodeType.Logical;
+               Image = VVImages.FormulaIcon;
+               break;
+         }
+      }
+
+      internal FormulaTreeNode(Range cell, Worksheet ws,
+         string formula, string value,
+         bool root = false) {
+
+         IsRoot = root;
+         DisplayText = cell.get_Address(ReferenceStyle: XlReferenceStyle.xlA1);
+         Value = value;
+         Text = formula;
+
+         Location = new ExcelItem(cell, ws, null);
+
+         Type = FormulaTreeNodeType.Reference;
+         Image = VVImages.CellIcon;
+      }
+
+      internal FormulaTreeNode(FormulaTreeNode copy, bool deepCopy = false) {
+         Parent = copy.Parent;
+
+         DisplayText = copy.DisplayText;
+         Information = copy.Information;
+         Value = copy.Value;
+         Address = copy.Address;
+
+         Text = copy._text;
+         Type = copy.Type;
+         Location = copy.Location;
+
+         TextStart = copy.TextStart;
+         Image = copy.Image;
+
+         CanDrillDown = copy.CanDrillDown;
+         DrillDownFormula = copy.DrillDownFormula;
+         IsRoot = copy.IsRoot;
+         Prefix = copy.Prefix;
+
+         if (deepCopy) {
+            foreach (var child in copy) {
+               Add(new FormulaTreeNode(child, true));
+            }
+         }
+      }
+
+      public void AddAndUpdateInfo(FormulaTreeNode n) {
+         if (n == null) {
+            return;
+         }
+
+         Add(n);
+         n.Information = Data?.GetNextArgument();
+      }
+
+      internal void MakeRoot(ExcelItem r) {
+         Location = new ExcelItem(r);
+         Address = Location.RangeAddress;
+         DisplayText = r.CellAddress;
+
+         IsRoot = true;
+         Type = FormulaTreeNodeType.Reference;
+      }
+
+      // Fix the highlighting so that the merge down only highlights the actual reference that was drilled into.
+      internal void MergeDrillDown(FormulaTreeNode root) {
+         IsDrilledDown = true;
+
+         FixMergeDownHighlighting(root, this);
+         SetMergeDownColor(root, this);
+
+         Image = root[0].Image;
+
+         foreach (var child in root[0]) {
+            Add(child);
+         }
+      }
+
+      private void FixMergeDownHighlighting(FormulaTreeNode n, FormulaTreeNode root) {
+         n.TextStart = root.TextStart;
+         n.Text = root.Text;
+
+         foreach (var child in n) {
+            FixMergeDownHighlighting(child, root);
+         }
+      }
+
+      /// <summary>
+      /// Changes the way the node looks so that you can tell it is a child of the root it was drill dropped from.
+      /// </summary>
+      /// <param name="n"></param>
+      /// <param name="root"></param>
+      private void SetMergeDownColor(FormulaTreeNode n, FormulaTreeNode root) {
+         n.HasCustomColor = true;
+
+         var red = root.RowColor.R;
+         var num = red;
+
+         var textColor = num <= 150 ? Color.White : Color.Black;
+
+         if (red > 0) {
+            num -= 10;
+         }
+
+         n.RowColor = Color.FromArgb(num, num, num);
+         n.FontColor = textColor;
+
+         foreach (var child in n) {
+            SetMergeDownColor(child, root);
+         }
+      }
+
+      internal void DrillUp() {
+         IsDrilledDown = false;
+         Clear();
+         Image = VVImages.CellIcon;
+      }
+
+      /// <summary>
+      /// Creates text showing the formula for everything under this node.
+      /// </summary>
+      internal void FillFormulaText() {
+         switch (Type) {
+            case FormulaTreeNodeType.Formula: {
+                  string s = this.Text + "(";
+                  int i = 0;
+                  foreach (var child in this) {
+                     child.FillFormulaText();
+
+                     s += child.Text + ",";
+                     i++;
+                  }
+
+                  if (s.Length > 0) {
+                     if (i > 0) {
+                        this.Text = s.Remove(s.Length - 1) + ")";
+                     } else {
+                        this.Text = s + ")";
+                     }
+                  }
+                  break;
+               }
+            case FormulaTreeNodeType.Operation:
+            case FormulaTreeNodeType.Logical:
+               if (IsBinary) {
+                  foreach (var child in this) {
+                     child.FillFormulaText();
+                  }
+
+                  var x = this[0];
+                  var y = this[1];
+
+                  DisplayText = "(" + x.DisplayText + Text.Trim() + y.DisplayText + ")";
+                  Text = x.Text + Text.Trim() + y.Text;
+
+                  // We will want parenthesis here if we are actually showing the children.
+                  // There is a root node that the children shouldn't be in parenthesis for.
+                  if (Parent != null && Parent.Parent != null) {
+                     Text = "(" + Text + ")";
+                  }
+               }
+
+               break;
+         }
+      }
+
+      internal void FillValue() {
+         if (Type == FormulaTreeNodeType.Empty) {
+            return;
+         }
+
+         foreach (var child in this) {
+            child.FillValue();
+         }
+
+         // Get the results of running each value
+         bool opened = false;
+         var excel = ExcelUtil.GetExcelApp(out opened);
+
+         try {
+            var locationPointer = excel?.Evaluate(_text);
+            var formulaPointer = excel?.Evaluate(Text);
+
+            if (COMUtil.IsRange(locationPointer)) {
+               FillRange((Range)locationPointer);
+            } else {
+               Value = FormulaErrorController.GetValue(locationPointer);
+            }
+
+            if (HasPrefix) {
+               Value = FormulaErrorController.GetValue(formulaPointer);
+            }
+         } catch (Exception ex) {
+            ErrorLogger.LogError(ex, MethodSource.Excel, false, "FillValue");
+         } finally {
+            if (excel != null && opened) {
+               Marshal.ReleaseComObject(excel);
+            }
+         }
+
+         // Update the icons, now that we know more about them.
+         if (HasLocation && Type != FormulaTreeNodeType.Function) {
+            try {
+               if (Location.CellCount == 1) {
+                  Image = VVImages.CellIcon;
+               } else {
+                  Image = VVImages.RangeIcon;
+               }
+            } catch (Exception ex) {
+               ErrorLogger.LogError(ex, MethodSource.Excel, false, "FillValue");
+            }
+         }
+      }
+
+      private void FillRange(Range r) {
+         Worksheet ws = null;
+         Worksheet wsa = ExcelUtil.GetWorksheet();
+         try {
+            ws = r?.Worksheet;
+            if (ws == null) {
+               return;
+            }
+
+            ExcelItem loc = new ExcelItem(r, ws, null);
+
+            Value = loc.CellCount == 1 ? Convert.ToString(r.Text) : "[Range]";
+            Address = loc.CellAddress;
+            try {
+               if (!ws.Name.Equals(wsa?.Name)) {
+                  Address = "'" + ws.Name + "'!" + Address;
+               }
+            } catch (Exception ex) {
+               ErrorLogger.LogError(ex, MethodSource.Excel, false, "FillRange");
+            }
+            Location = loc;
+
+
+            // Make sure this node and not its parent gets the drill down text instead.
+            if (loc.CellCount == 1) {
+               if (COMUtil.GetBoolFromDynamic(r.HasFormula) && !ExcelUtil.FormulaHidden(r)) {
+                  CanDrillDown = true;
+                  try {
+                     DrillDownFormula = Convert.ToString(r.Formula);
+                  } catch (Exception ex) {
+                     ErrorLogger.LogError(ex, MethodSource.Excel, false, "FillRange");
+                  }
+               }
+            }
+         } catch (Exception ex) {
+            ErrorLogger.LogError(ex, MethodSource.Excel, false, "FillRange");
+         } finally {
+            if (r != null) {
+               Marshal.ReleaseComObject(r);
+            }
+            if (ws != null) {
+               Marshal.ReleaseComObject(ws);
+            }
+            if (wsa != null) {
+               Marshal.ReleaseComObject(wsa);
+            }
+         }
+      }
+
+
+      /// <summary>
+      /// Setup document navigation by highlighted the relavant parts of the formula.
+      /// </summary>
+      internal void FillHighlightIndex(int start = 0) {
+         if (Count <= 0) {
+            return;
+         }
+
+         // Function argument separators are variable and therefore unpredictable to match correctly.
+         // They will need recursive matching.
+         // This is why we re-initialize for each root function argument.
+         if (Type == FormulaTreeNodeType.Function || Type == FormulaTreeNodeType.Logical) {
+            start = 0;
+         }
+
+         var parent = GetNonOperationParent(this);
+
+         foreach (var child in this) {
+            if (parent.HasText && child.HasText) {
+               // Record this node's position within its parent's text.
+               start = parent.Text.IndexOf(child.Text, start);
+               child.TextStart = start + parent.TextStart;
+            }
+
+            // Ignore operations, they get replaced by their operands.
+            // This is much easier and more conistent to do than to make specialized expressions for each operator
+            if (child.Type != FormulaTreeNodeType.Operation) {
+               start = start + child.Text.Length;
+            }
+
+            // Recursive call on each child node.
+            child.FillHighlightIndex(start);
+         }
+      }
+
+      internal FormulaTreeNode GetFirstOperand(FormulaTreeNode n = null) {
+         if (n == null) {
+            n = this;
+         }
+
+         if (n.Type == FormulaTreeNodeType.Operation) {
+            if (Count > 0) {
+               return GetFirstOperand(n[0]);
+            }
+
+            return null;
+         }
+
+         return n;
+      }
+
+      internal FormulaTreeNode GetLastOperand(FormulaTreeNode n = null) {
+         if (n == null) {
+            n = this;
+         }
+
+         if (n.Type == FormulaTreeNodeType.Operation) {
+            if (Count > 1) {
+               return GetLastOperand(n[1]);
+            }
+
+            return null;
+         }
+
+         return n;
+      }
+
+      private FormulaTreeNode GetNonOperationParent(FormulaTreeNode n) {
+         if (n == null) {
+            return null;
+         }
+
+         if (n.Type == FormulaTreeNodeType.Operation) {
+            return GetNonOperationParent(n.Parent);
+         }
+
+         return n;
+      }
+
+      public override string ToString() {
+         return $"{DisplayText} - {Text} - {Value} - {Count} - {Enum.GetName(typeof(FormulaTreeNodeType), Type)}";
+      }
+
+      internal void FillRootText() {
+         if (!IsRoot || Count <= 0) {
+            return;
+         }
+
+         Text = "=" + this[0].Text;
+      }
+
+      internal List<ExcelItem> GetFlatMap() {
+         var map = new List<ExcelItem>();
+
+         if (HasLocation) {
+            map.Add(Location);
+         }
+
+         foreach (FormulaTreeNode child in this) {
+            map.AddRange(child.GetFlatMap());
+         }
+
+         return map;
+      }
+
+      /// <summary>
+      /// Scrolls the active window to the right when the first child lies in the right half of the visible columns.
+      /// Returns the number of columns scrolled, or -1 when nothing was scrolled.
+      /// </summary>
+      internal int ActivateRoot() {
+         bool opened;
+         var excel = ExcelUtil.GetExcelApp(out opened);
+         Window window = null;
+         Range visible = null;
+         Range columns = null;
+
+         try {
+            if (Count <= 0) {
+               return -1;
+            }
+
+            window = excel.ActiveWindow;
+            visible = window?.VisibleRange;
+            columns = visible?.Columns;
+            var columnCount = columns?.Count ?? 0;
+
+            if (this[0].Location.Column <= columnCount / 2) {
+               return -1;
+            }
+
+            var scroll = columnCount / 4;
+            window.SmallScroll(ToRight: scroll);
+            return scroll;
+         } finally {
+            if (excel != null && opened) {
+               Marshal.ReleaseComObject(excel);
+            }
+            if (window != null) {
+               Marshal.ReleaseComObject(window);
+            }
+            if (visible != null) {
+               Marshal.ReleaseComObject(visible);
+            }
+            if (columns != null) {
+               Marshal.ReleaseComObject(columns);
+            }
+         }
+      }
+
+      internal string GetRootFormula() {
+         if (IsRoot) {
+            return Text;
+         }
+
+         // Only the first child is followed.
+         foreach (var child in this) {
+            return child.GetRootFormula();
+         }
+
+         return null;
+      }
+   }
+}

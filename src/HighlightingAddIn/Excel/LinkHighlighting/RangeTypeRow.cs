@@ -1,0 +1,164 @@
+using BrightIdeasSoftware;
+using Microsoft.Office.Interop.Excel;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using IxreLio.Common.Links;
+using IxreLio.Common.Util;
+using IxreLio.Excel.Selection;
+
+namespace IxreLio.Excel.LinkHighlighting
+{
+
+
+    public class ExcelExport
+    {
+
+        public string ID { get { return this.Address + this.TypeString; } }
+
+        public System.Drawing.Bitmap TypeImage
+        {
+            get
+            {
+                switch (this.Type)
+                {
+                    case ExcelExportType.Cell: return Common.UI.VVImages.CellIcon;
+                    case ExcelExportType.Chart: return Common.UI.VVImages.ChartIcon;
+                    default: return Common.UI.VVImages.RangeIcon;
+                }
+            }
+        }
+
+        public string TypeString { get { return Enum.GetName(typeof(ExcelExportType), this.Type); } }
+
+        public string Value { get { return string.IsNullOrEmpty(this.InternalValue) ? "-" : this.InternalValue; } }
+
+        private string InternalValue { get; set; }
+        public string WorksheetName { get; private set; }
+        public string WorkbookName { get; private set; }
+        internal ExportableChart Chart { get; private set; }
+        public string Name { get; set; }
+        public string Address { get; set; }
+        public ExcelExportType Type { get; private set; }
+        public bool IsValid { get; private set; }
+        public double Left { get; private set; }
+        public double Top { get; private set; }
+        public double Width { get; private set; }
+        public double Height { get; private set; }
+        public string HighlightTopLeftCellAddress { get; set; }
+        internal ExcelItem Location { get; private set; }
+
+        public ExcelExport(Microsoft.Office.Interop.Excel.Range r, Worksheet ws)
+        {
+            this.IsValid = false;
+            try
+            {
+                this.Name = r.get_Address(System.Type.Missing, System.Type.Missing, Microsoft.Office.Interop.Excel.XlReferenceStyle.xlA1, System.Type.Missing, System.Type.Missing);
+                this.Type = ExcelExportType.Range;
+                this.WorksheetName = ws.Name;
+                this.SetRange(r);
+                this.Location = new ExcelItem(r, ws, null);
+                this.IsValid = !string.IsNullOrEmpty(this.Name) && !string.IsNullOrEmpty(this.WorksheetName) && !string.IsNullOrEmpty(this.Address);
+
+            }
+            catch { }
+            Microsoft.Office.Interop.Excel.Range cells = null;
+            try
+            {
+                cells = r.Cells;
+                if (cells.Count <= 1) this.Type = ExcelExportType.Cell;
+            }
+            catch
+            {
+
+            }
+            finally
+            {
+                if (cells != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(cells);
+            }
+            object[,] val = ExcelUtil.GetRangeContent(r, 1, 1, 0, 0, ContentType.Values);
+            if (val == null) return;
+            this.InternalValue = Convert.ToString(val[1, 1]).Trim();
+        }
+
+        public ExcelExport(Shape sh, Worksheet ws, Workbook wb)
+        {
+            this.IsValid = false;
+            if (sh == null) return;
+            if (!sh.HasChart.Equals(Microsoft.Office.Core.MsoTriState.msoTrue)) return;
+
+            this.Chart = new ExportableChart(sh, ws, wb, true);
+            if (!this.Chart.IsValid) return;
+            this.Name = this.Chart.Name;
+            this.Type = ExcelExportType.Chart;
+            this.SetRange(sh.TopLeftCell);
+            this.IsValid = ws != null;
+            this.InternalValue = "-";
+        }
+
+        public Microsoft.Office.Interop.Excel.Range GetRange()
+        {
+            return ExcelUtil.GetRange(this.WorksheetName, this.Address, this.WorkbookName);
+        }
+
+        private void SetRange(Microsoft.Office.Interop.Excel.Range r)
+        {
+            try
+            {
+                this.Address = r.get_Address(true, true, Microsoft.Office.Interop.Excel.XlReferenceStyle.xlA1, System.Type.Missing, System.Type.Missing);
+            }
+            catch { }
+            try
+            {
+                this.Height = Convert.ToDouble(r.Height);
+                this.Width = Convert.ToDouble(r.Width);
+                this.Left = Convert.ToDouble(r.Left);
+                this.Top = Convert.ToDouble(r.Top);
+            }
+            catch { }
+            this.HighlightTopLeftCellAddress = ExcelUtil.GetHighlightRangeAddress(r, XlReferenceStyle.xlA1);
+        }
+    }
+
+    public class ExcelExportList
+    {
+
+        public bool HasDuplicates { get; private set; }
+        public int Count { get { return this.Content.Count; } }
+        private readonly Dictionary<string, ExcelExport> Content = new Dictionary<string, ExcelExport>();
+        public string WorkbookName { get; private set; }
+
+        public ExcelExportList(Microsoft.Office.Interop.Excel.Workbook wb)
+        {
+            try
+            {
+                this.WorkbookName = wb.FullName;
+            }
+            catch { }
+        }
+
+        public void AddExports(List<ExcelExport> exports)
+        {
+            if (exports == null || exports.Count <= 0) return;
+            foreach (ExcelExport export in exports)
+                this.AddExport(export);
+        }
+
+        public void AddExport(ExcelExport e)
+        {
+            if (e == null) return;
+            if (!e.IsValid) return;
+            if (this.Content.ContainsKey(e.ID))
+            {
+                this.HasDuplicates = true;
+                return;
+            }
+            this.Content.Add(e.ID, e);
+        }
+
+        public List<ExcelExport> GetContent()
+        {
+            return this.Content.Values.ToList();
+        }
+    }
+}

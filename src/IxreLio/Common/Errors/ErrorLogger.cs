@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using IxreLio.Common.LocalStorage;
+using IxreLio.Common.Usage;
+
+namespace IxreLio.Common.Errors
+{
+    public static class ErrorLogger
+    {
+
+        public static void LogError(
+            Exception e,
+            bool hardError = false,
+            [System.Runtime.CompilerServices.CallerMemberName] string function = "")
+        {
+            LogError(e, Util.AdxUtil.MapHostToMethodSource(), hardError, function);
+        }
+
+        internal static void ClearOlderLogEntries()
+        {
+            try
+            {
+                int howLongShouldErrorsBeKept = 90;
+
+                string filePath = LocalStorageController.GetFilePath(StorageLocation.Log);
+                if (!File.Exists(filePath)) return;
+                if (string.IsNullOrEmpty(filePath)) return;
+                string[] criticalErrors = File.ReadAllLines(filePath);
+                if (criticalErrors.Length == 0) return;
+
+                DateTime cuttoffDate = DateTime.Now.AddDays(-howLongShouldErrorsBeKept);
+                IEnumerable<string> newLogEntries = criticalErrors.Where(x =>
+                {
+                    if (string.IsNullOrEmpty(x))
+                        return false;
+                    if (!x.Contains("\t"))
+                        return false;
+                    var splits = x.Split('\t');
+                    if (splits.Length < 1) return false;
+                    if (!DateTime.TryParse(splits[0], out var result))
+                        return false;
+                    if (result <= cuttoffDate)
+                        return false;
+                    return true;
+                });
+
+                File.WriteAllLines(filePath, newLogEntries);
+            }
+            catch
+            {
+                // there's a catch-22 of not logging an error while cleaning up logs...I think it's better to just let this silently fail
+            }
+        }
+        public static void LogError(Exception e, MethodSource s, bool hardError = false, [System.Runtime.CompilerServices.CallerMemberName] string function = "")
+        {
+            try
+            {
+                string filePath = LocalStorageController.GetFilePath(StorageLocation.Log);
+                bool fileSuccess = false;
+                if (!string.IsNullOrEmpty(filePath))
+                {
+                    string text = $"{DateTime.Now:G}\t{Enum.GetName(typeof(MethodSource), s)}\t{function}\t{e}";
+                    
+                    try
+                    {
+                        File.AppendAllLines(filePath, new string[] { text });
+                        fileSuccess = File.Exists(filePath);
+                    }
+                    catch (Exception exc)
+                    {
+                        UsageController.Add(exc, hardError, function);
+                        fileSuccess = false;
+                    }
+                }
+                UsageController.Add(e, hardError, function, s);
+                if (!hardError)
+                    return;
+                if (MessageBox.Show("Oops, there was an error. " + (fileSuccess ? "It has been saved in the logs." : "It could not be saved to the logs.") +
+                    " Please try again.\n\nTo view the detailed error, click yes.", "JalmeRia Error", MessageBoxButtons.YesNo, MessageBoxIcon.Error) == DialogResult.Yes)
+                    MessageBox.Show(e.ToString(), "JalmeRia Error Description", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            catch
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,427 @@
+using IxreLio.Common.ExcelLinks;
+using IxreLio.Common.Links.Updating;
+using IxreLio.Common.Util;
+using IxreLio.Word.Shapes;
+
+using Microsoft.Office.Interop.Word;
+
+using System;
+using System.Linq;
+using System.Runtime.InteropServices;
+
+using IxreLio.Common.Util;
+using IxreLio.Common.Errors;
+using Field = Microsoft.Office.Interop.Word.Field;
+
+namespace IxreLio.Common.Util
+{
+    internal static partial class WordUtil
+    {
+        internal static int GetPageNumber(Range r)
+        {
+            try
+            {
+                string num = Convert.ToString(r.get_Information(WdInformation.wdActiveEndPageNumber));
+                if (string.IsNullOrEmpty(num)) return -1;
+                int numInt;
+                if (!int.TryParse(num, out numInt)) return -1;
+                return numInt;
+            }
+            catch
+            {
+                // ignore
+                return -1;
+            }
+        }
+
+        internal static Range GetActivePage()
+        {
+            Document d = GetDocument();
+            if (d == null) { return null; }
+
+            try
+            {
+                return GetPage(d);
+            }
+            finally
+            {
+                if (d != null) { Marshal.ReleaseComObject(d); }
+            }
+
+
+        }
+
+        internal static InlineShape GetPastedInlineShape(Range r)
+        {
+            try
+            {
+                Range fpR = r.Paragraphs.First.Range;
+                if (fpR.InlineShapes == null) { return null; }
+                if (fpR.InlineShapes.Count == 0) { return null; }
+                foreach (InlineShape isoShape in fpR.InlineShapes)
+                {
+                    if (string.IsNullOrEmpty(isoShape.AlternativeText))
+                    {
+                        return isoShape;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.LogError(ex, MethodSource.Library);
+            }
+
+            return null;
+        }
+
+        internal static Shape GetShape(Updateable u)
+        {
+            if (u == null) { return null; }
+
+            return GetShape(u.WDShapeIndex, u.WDRangeStart, u.WDRangeEnd, u.WDShapeAlternativeText, u.DocumentName);
+        }
+
+        internal static Shape GetShape(int index, int rangeStart, int rangeEnd, string alternativeText, string documentName = null)
+        {
+            Shapes shapes = null;
+            Range r = null;
+            Microsoft.Office.Interop.Word.Document d = null;
+            dynamic shps = null;
+
+            try
+            {
+
+                if (index > 0 && rangeStart > 0)
+                {
+                    r = GetRange(rangeStart, rangeEnd, documentName);
+                    if (r == null) { return null; }
+                    shps = r.ShapeRange; // this may be null if there are no shapes within the range
+                }
+                else
+                {
+                    d = GetDocument(documentName);
+                    if (d == null) { return null; }
+
+                    shps = d.Shapes;
+                }
+
+                return GetShapeFromShapeCollection(shps, index, alternativeText);
+            }
+            finally
+            {
+                if (r != null) { Marshal.ReleaseComObject(r); }
+
+                if (d != null) { Marshal.ReleaseComObject(d); }
+
+                if (shps != null) { Marshal.ReleaseComObject(shps); }
+
+                if (shapes != null) { Marshal.ReleaseComObject(shapes); }
+            }
+
+        }
+
+        internal static InlineShape GetInlineShape(Updateable u)
+        {
+            if (u == null) { return null; }
+
+            return GetInlineShape(u.WDInlineShapeIndex, u.WDShapeCollectionRangeStart, u.WDShapeCollectionRangeEnd, u.WDShapeAlternativeText, u.DocumentName);
+        }
+
+
+        internal static InlineShape GetInlineShape(int index, int rangeStart, int rangeEnd, string alternativeText, string documentName = null)
+        {
+            InlineShapes shapes = null;
+            dynamic shapesContainer;
+
+            if (index > 0 && rangeStart > 0)
+            {
+                shapesContainer = GetRange(rangeStart, rangeEnd, documentName);
+            }
+            else
+            {
+                shapesContainer = GetDocument(documentName);
+            }
+
+            try
+            {
+                if (shapesContainer == null) { return null; }
+
+                shapes = shapesContainer.InlineShapes;
+
+                InlineShape shape = GetShapeFromShapeCollection(shapes, index, alternativeText);
+
+                return shape;
+            }
+            finally
+            {
+                if (shapesContainer != null)
+                {
+                    Marshal.ReleaseComObject(shapesContainer);
+                }
+
+                if (shapes != null)
+                {
+                    Marshal.ReleaseComObject(shapes);
+                }
+            }
+        }
+
+
+        internal static dynamic GetShapeFromShapeCollection(dynamic shapes, int index, string alternativeText)
+        {
+            if (shapes == null || shapes.Count <= 0) { return null; }
+
+            if (index > 0 && index <= shapes.Count)
+            {
+                return shapes[index];
+            }
+
+            if (string.IsNullOrEmpty(alternativeText)) { return null; }
+
+            ExcelLink link = new ExcelLink(alternativeText);
+            if (!link.IsValid) { return null; }
+
+            // check for shape with ExcelLink
+            for (int i = 1; i <= shapes.Count; i++)
+            {
+                dynamic shape = shapes[i];
+                bool release = true;
+                try
+                {
+                    if (shape == null) { continue; }
+
+                    string id = shape.AlternativeText;
+                    if (string.IsNullOrEmpty(id)) { continue; }
+
+                    if (!id.Contains(link.Name)) { continue; }
+
+                    release = false;
+                    return shape;
+                }
+                finally
+                {
+                    if (release && shape != null)
+                    {
+                        Marshal.ReleaseComObject(shape);
+                    }
+                }
+            }
+
+            return null;
+        }
+
+
+        internal static Range GetDocumentRange(string documentName = null)
+        {
+            Microsoft.Office.Interop.Word.Document d = GetDocument(documentName);
+
+            try
+            {
+                return d?.Range();
+            }
+            finally
+            {
+                if (d != null)
+                {
+                    Marshal.ReleaseComObject(d);
+                }
+            }
+        }
+
+        internal static Range GetRange(int start, int end, string documentName = null)
+        {
+            Microsoft.Office.Interop.Word.Document d = GetDocument(documentName);
+            if (d == null) { return null; }
+
+            try
+            {
+                return d.Range(start, end);
+            }
+            finally
+            {
+                if (d != null)
+                {
+                    Marshal.ReleaseComObject(d);
+                }
+            }
+        }
+
+
+        internal static Range GetSelectedRange()
+        {
+            bool release;
+            _Application wordApp = GetWordApp(out release);
+            if (wordApp == null) { return null; }
+
+            Selection sel = null;
+
+            try
+            {
+                sel = wordApp.Selection;
+                if (sel == null) { return null; }
+
+                return sel.Range;
+            }
+            finally
+            {
+                if (wordApp != null && release)
+                {
+                    Marshal.ReleaseComObject(wordApp);
+                }
+                if (sel != null) { Marshal.ReleaseComObject(sel); }
+            }
+        }
+
+        internal static Field GetFieldVariableAtIndex(FieldWithMetadata f)
+        {
+            return GetFieldAtIndex(f.VarFieldIndex, f.DocumentName);
+        }
+
+        internal static Field GetRefFieldAtIndex(FieldWithMetadata f)
+        {
+            return GetFieldAtIndex(f.RefFieldIndex, f.DocumentName);
+        }
+        internal static Field GetFieldAtIndex(int index, string documentName = null)
+        {
+            Microsoft.Office.Interop.Word.Document d = GetDocument(documentName);
+            if (d == null) { return null; }
+
+            Fields fields = null;
+            try
+            {
+                fields = d.Fields;
+                if (fields == null || fields.Count <= 0) { return null; }
+
+                return fields[index];
+
+            }
+            finally
+            {
+                if (fields != null) { Marshal.ReleaseComObject(fields); }
+                if (d != null) { Marshal.ReleaseComObject(d); }
+            }
+
+        }
+
+        internal static Variable GetVariableByName(string varName, string documentName = null)
+        {
+            Microsoft.Office.Interop.Word.Document d = GetDocument(documentName);
+            Variables vars = null;
+            try
+            {
+                if (d == null) { return null; }
+
+                vars = d.Variables;
+
+                Variable var = GetVariableByName(vars, varName);
+
+                return var;
+            }
+            finally
+            {
+                if (vars != null) { Marshal.ReleaseComObject(vars); }
+                if (d != null) { Marshal.ReleaseComObject(d); }
+            }
+        }
+
+        private static String GetLinkRelevantCodeTextFromField(Field f)
+        {
+            Range r = null;
+            try
+            {
+                r = f.Code;
+                if (r == null) { return null; }
+
+                if (string.IsNullOrEmpty(r.Text))
+                {
+                    return null;
+                }
+
+                // header links do not contain any text
+                // the codetext would then be: DOCVARIABLE  
+                if (!r.Text.Contains("___VVRNG_"))
+                {
+                    return null;
+                }
+
+                return r.Text;
+            }
+            catch
+            {
+                //ignore
+            }
+            finally
+            {
+                if (r != null)
+                {
+                    Marshal.ReleaseComObject(r);
+                }
+            }
+            return null;
+        }
+
+        internal static string GetLinkIdFromField(Field f)
+        {
+            return GetLinkRelevantCodeTextFromField(f);
+        }
+
+        internal static string GetCleanVariableNameFromFieldCode(Field f)
+        {
+            String fmt = GetLinkRelevantCodeTextFromField(f);
+            if (string.IsNullOrEmpty(fmt)) { return null; }
+            String docVariableString = "DOCVARIABLE";
+            String mergeFormatString = "\\* MERGEFORMAT";
+            return fmt.Replace(docVariableString, "").Replace(mergeFormatString, "").Trim();
+
+        }
+
+        internal static _Application GetWordApp(out bool release)
+        {
+            release = !(ThisAddIn.Instance.HostApplication is _Application);
+
+            return ThisAddIn.Instance.HostApplication as _Application ?? COMUtil.GetCOMObject<_Application>(COMNames.Word);
+
+        }
+
+
+        internal static Selection GetSelection(out WdSelectionType type)
+        {
+            bool release;
+            _Application wordApp = GetWordApp(out release);
+
+            Window curWin = null;
+
+            try
+            {
+                type = WdSelectionType.wdNoSelection;
+                if (wordApp == null) { return null; }
+
+                curWin = wordApp.ActiveWindow;
+                if (curWin == null) { return null; }
+
+                Selection sel = curWin.Selection;
+
+                if (sel == null) { return null; }
+
+                type = sel.Type;
+
+                return sel;
+            }
+            finally
+            {
+                if (wordApp != null && release)
+                {
+                    Marshal.ReleaseComObject(wordApp);
+                }
+                if (curWin != null) { Marshal.ReleaseComObject(curWin); }
+            }
+
+        }
+
+
+        internal static Variable GetDocVariable(FieldWithMetadata l)
+        {
+            return GetVariableByName(l.DocVariableName);
+        }
+    }
+}

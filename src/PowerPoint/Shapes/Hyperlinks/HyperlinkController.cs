@@ -1,0 +1,369 @@
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.PowerPoint;
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using IxreLio.Common.ExcelLinks;
+using IxreLio.Common.Links.Updating;
+using IxreLio.Common.UI;
+using IxreLio.Common.Errors;
+using IxreLio.Common.Util;
+using IxreLio.Const;
+using IxreLio.En;
+using IxreLio.PowerPoint.Selection;
+using PPU = IxreLio.Common.Util.PPUtil;
+
+namespace IxreLio.PowerPoint.Shapes.Hyperlinks
+{
+    static class HyperlinkController
+    {
+        internal static void FinalizeHyperlinks(Presentation pres)
+        {
+            Slides slides = null;
+
+            using (ProgressForm pf = new ProgressForm(true, false, true))
+            {
+                try
+                {
+                    slides = pres.Slides;
+
+                    if (slides == null || slides.Count <= 0)
+                    {
+                        return;
+                    }
+                    pf.Show();
+                    for (int slideIndex = 1; slideIndex <= slides.Count; slideIndex++)
+                    {
+                        pf.SetProgressTextPrefix($"Finalizing slide {slideIndex} of {slides.Count}, ");
+                        pf.SetProgress("...", slideIndex, slides.Count);
+                        Slide slide = null;
+                        Microsoft.Office.Interop.PowerPoint.Hyperlinks hyperlinks = null;
+
+                        try
+                        {
+                            slide = slides[slideIndex];
+                            if (slide == null)
+                            {
+                                continue;
+                            }
+                            FastHyperlinks fastHl = new FastHyperlinks(slide, pres, -1, -1, null, false, pf);
+
+                            if (fastHl.Hyperlinks == null || fastHl.Hyperlinks.Count <= 0)
+                            {
+                                continue;
+                            }
+                            hyperlinks = slide.Hyperlinks;
+                            int length = hyperlinks.Count;
+                            int outerCounter = 0;
+                            int innerCounter = 0;
+                            int total = length;
+                            while (++outerCounter <= length)
+                            {
+                                innerCounter++;
+                                pf.SetText($"Finalizing link {innerCounter} of {total}...");
+                                Hyperlink h = null;
+                                Shape s = null;
+                                IxreLio.PowerPoint.Selection.PPItem item = null;
+                                Tags tags = null;
+
+                                try
+                                {
+                                    h = hyperlinks[outerCounter];
+                                    item = fastHl.GetHyperlinkById(innerCounter);
+                                    if (h == null || item == null)
+                                    {
+                                        continue;
+                                    }
+                                    if (!item.HasValidHyperlink())
+                                    {
+                                        continue;
+                                    }
+                                    bool tagAdded = false;
+                                    LinkTag tag = new LinkTag(item);
+                                    s = PPUtil.GetShape(item);
+                                    if (s == null)
+                                    {
+                                        continue;
+                                    }
+                                    try
+                                    {
+                                        tags = s.Tags;
+
+                                        if (item.IsInTable)
+                                        {
+                                            TableHyperlinkTag tagged = new TableHyperlinkTag(item, tag);
+                                            tagged.CombineWithExistingValue(tags);
+                                        }
+                                        else
+                                        {
+                                            tags.Add(tag.TagName, tag.Tag);
+                                        }
+                                        tagAdded = true;
+                                    }
+                                    catch (Exception)
+                                    {
+
+                                    }
+                                    if (!tagAdded)
+                                    {
+                                        continue;
+                                    }
+
+                                    int initialCount = hyperlinks.Count;
+                                    h.Delete();
+
+                                    if (hyperlinks.Count < initialCount)
+                                    {
+                                        outerCounter--;
+                                        length--;
+                                    }
+
+                                }
+                                finally
+                                {
+                                    if (h != null) Marshal.ReleaseComObject(h);
+                                    if (s != null) Marshal.ReleaseComObject(s);
+                                    if (tags != null) Marshal.ReleaseComObject(tags);
+                                }
+                            }
+                        }
+                        finally
+                        {
+                            if (slide != null) Marshal.ReleaseComObject(slide);
+                        }
+                    }
+                    return;
+                }
+                catch (Exception e)
+                {
+                    ErrorLogger.LogError(e, false, "FinalizeHyperlinks");
+                    return;
+                }
+                finally
+                {
+                    pf.Close();
+                    if (slides != null)
+                        Marshal.ReleaseComObject(slides);
+                }
+            }
+        }
+
+        internal static void ReleaseHyperlinks(Presentation p)
+        {
+            Slides slides = null;
+
+            using (ProgressForm pf = new ProgressForm(true, false, true))
+            {
+                try
+                {
+                    slides = p.Slides;
+
+                    if (slides == null || slides.Count <= 0)
+                    {
+                        return;
+                    }
+                    pf.Show();
+                    for (int slideIndex = 1; slideIndex <= slides.Count; slideIndex++)
+                    {
+                        pf.SetProgressTextPrefix($"Releasing slide {slideIndex} of {slides.Count}, ");
+                        pf.SetProgress("...", slideIndex, slides.Count);
+                        Slide slide = null;
+                        Microsoft.Office.Interop.PowerPoint.Shapes shs = null;
+
+                        try
+                        {
+                            slide = slides[slideIndex];
+                            if (slide == null)
+                            {
+                                continue;
+                            }
+                            shs = slide.Shapes;
+
+                            if (shs == null || shs.Count <= 0)
+                            {
+                                continue;
+                            }
+
+                            for (int shapeIndex = 1; shapeIndex <= shs.Count; shapeIndex++)
+                            {
+                                string progressText = $"processing shape {shapeIndex} of {shs.Count}";
+                                pf.SetProgress(progressText + "...", shapeIndex, shs.Count, false);
+                                Shape s = null;
+                                Tags tags = null;
+                                TextRange r = null;
+
+                                try
+                                {
+                                    s = shs[shapeIndex];
+                                    if (s == null)
+                                    {
+                                        continue;
+                                    }
+
+                                    if(s.HasTable == Microsoft.Office.Core.MsoTriState.msoTrue)
+                                    {
+                                        TableHyperlinkTagList.CheckReApplyTableTags(s, slide, p, shapeIndex, pf);
+                                        continue;
+                                    }
+
+                                    r = PPU.GetTextRangeFromShape(s);
+                                    if (r == null)
+                                    {
+                                        continue;
+                                    }
+                                    tags = s.Tags;
+
+                                    if (tags == null || tags.Count <= 0)
+                                    {
+                                        continue;
+                                    }
+
+                                    int length = tags.Count;
+                                    int counter = 0;
+                                    while (++counter <= length)
+                                    {
+                                        pf.SetProgress($"{progressText}, tag {counter} of {length}...", counter, length, false);
+
+                                        try
+                                        {
+                                            string name = Convert.ToString(tags.Name(counter));
+                                            string value = Convert.ToString(tags.Value(counter));
+                                            LinkTag linkAttribute = new LinkTag(name, value);
+                                            if (!linkAttribute.Valid)
+                                            {
+                                                continue;
+                                            }
+                                            if (AddHyperlinkFromTag(r, linkAttribute))
+                                            {
+                                                tags.Delete(name);
+                                                --counter;
+                                                --length;
+                                            }
+                                        }
+                                        catch (Exception e)
+                                        {
+                                            ErrorLogger.LogError(e, false, "ReleaseHyperlinks");
+                                        }
+                                    }
+
+                                }
+                                finally
+                                {
+                                    if (s != null) Marshal.ReleaseComObject(s);
+                                    if (tags != null) Marshal.ReleaseComObject(tags);
+                                    if (r != null) Marshal.ReleaseComObject(r);
+                                }
+                            }
+                        }
+                        finally
+                        {
+                            if (slide != null) Marshal.ReleaseComObject(slide);
+                        }
+                    }
+                }
+                finally
+                {
+                    pf.Close();
+
+                    if (slides != null)
+                        Marshal.ReleaseComObject(slides);
+                }
+            }
+        }
+
+        internal static UpdateablesList GetLinks(IxreLio.PowerPoint.Selection.PPItem item, Slide slide, FastHyperlinks fl, bool entireCell)
+        {
+            List<StableHyperlink> links = GetHyperlinksFromText(item, fl, entireCell);
+            return GetUpdateablesFromLinks(links, slide, fl.Hyperlinks);
+        }
+        internal static UpdateablesList GetUpdateablesFromLinks(List<StableHyperlink> links, Slide slide, HyperlinkList allLinks)
+        {
+            UpdateablesList l = new UpdateablesList(UpdateMode.All);
+
+            if (links == null || links.Count <= 0)
+            {
+                return l;
+            }
+            foreach (StableHyperlink link in links)
+            {
+                Updateable u = new Updateable(link, slide, allLinks);
+                if (u.HasValidLinks)
+                {
+                    l.Add(u);
+                }
+            }
+            return l;
+        }
+
+        internal static UpdateablesList GetLinks(Shape sh, TextRange r, Slide slide, Presentation p, FastHyperlinks fl, bool entireCell)
+        {
+            PPItem selection = new IxreLio.PowerPoint.Selection.PPItem(r, sh, slide, p);
+            return GetLinks(selection, slide, fl, entireCell);
+        }
+        internal static List<StableHyperlink> GetHyperlinksFromText(IxreLio.PowerPoint.Selection.PPItem text, FastHyperlinks fl, bool entireCell)
+        {
+            List<PPItem> links = fl.GetHyperlinksInRange(text, true, entireCell);
+            return GetStableHyperlinks(links);
+        }
+        internal static List<StableHyperlink> GetStableHyperlinks(List<PPItem> items)
+        {
+            if (items == null || items.Count <= 0)
+            {
+                return null;
+            }
+
+            List<StableHyperlink> slideLinks = new List<StableHyperlink>();
+
+            foreach (PPItem link in items)
+            {
+                StableHyperlink l = new StableHyperlink(link);
+                slideLinks.Add(l);
+            }
+            return slideLinks;
+        }
+
+        internal static bool AddHyperlinkFromTag(TextRange r, LinkTag tag)
+        {
+            TextRange find = null;
+            Hyperlink h = null;
+            try
+            {
+                if (r == null || !tag.Valid)
+                {
+                    return false;
+                }
+                find = r.Find(tag.OriginalValue, tag.Start, MsoTriState.msoFalse, MsoTriState.msoFalse);
+                if (find == null)
+                {
+                    return false;
+                }
+                h = PPU.GetHyperlink(find);
+                if (h == null)
+                {
+                    return false;
+                }
+                h.SubAddress = "-1,-1,FIRST";
+                h.ScreenTip = tag.LinkID;
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            finally
+            {
+                if (find != null)
+                    Marshal.ReleaseComObject(find);
+                if (h != null)
+                    Marshal.ReleaseComObject(h);
+            }
+        }
+
+        internal static UpdateablesList GetStableHyperlinksForShape(int shapeId, FastHyperlinks fastHl, Slide slide)
+        {
+            List<PPItem> links = fastHl.GetHyperlinksForShape(shapeId);
+            List<StableHyperlink> stableLinks = GetStableHyperlinks(links);
+            return GetUpdateablesFromLinks(stableLinks, slide, fastHl.Hyperlinks);
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using Microsoft.Office.Interop.PowerPoint;
+using IxreLio.Common.UI;
+using IxreLio.Common.Util;
+
+namespace IxreLio.PowerPoint.Shapes
+{
+    internal static class TableHyperlinkTagList
+    {
+        internal const string TableHyperlinkTagName = "VV_TBLTAGS";
+        internal const string TableHyperlinkTagSeparator = ";--TAG--:";
+
+        internal static void CheckReApplyTableTags(Shape sh, Slide slide, Presentation p, int shapeIndex, ProgressForm f)
+        {
+            Tags tags = null;
+            Table table = null;
+
+            try
+            {
+                if (sh == null)
+                    return;
+
+                if (sh.HasTable != Microsoft.Office.Core.MsoTriState.msoTrue)
+                    return;
+
+                tags = sh.Tags;
+
+                if (tags == null || tags.Count <= 0)
+                    return;
+
+                table = sh.Table;
+
+                if (table == null) return;
+
+                string val = tags[TableHyperlinkTagName];
+
+                if (string.IsNullOrEmpty(val)) return;
+
+                string[] ts = val.Split(new string[] { TableHyperlinkTagSeparator }, System.StringSplitOptions.None);
+
+                if (ts == null || ts.Length == 0) return;
+
+                int u = 0;
+                int us = ts.Length;
+
+                foreach (string t in ts)
+                {
+                    f?.SetProgress($"Processing table hyperlink {u++} of {us}...", u, us);
+                    TableHyperlinkTag thl = new TableHyperlinkTag(t, table, slide, p, shapeIndex);
+
+                    if (thl.IsValid)
+                    {
+                        thl.ReApplyTag();
+                    }
+                }
+
+                tags.Delete(TableHyperlinkTagName);
+            }
+            catch { return; }
+            finally
+            {
+                if (tags != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(tags);
+
+                if (table != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(table);
+            }
+        }
+    }
+}

@@ -1,0 +1,280 @@
+using BrightIdeasSoftware;
+using Microsoft.Office.Interop.Excel;
+using IxreLio.Common.Information;
+using IxreLio.Common.PowerPoint.ConvertToExcel;
+using IxreLio.Common.UserControls;
+using IxreLio.Common.Util;
+using IxreLio.Excel.Selection;
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+namespace IxreLio.Excel.FileCleaner.Cleaners
+{
+    /// <summary>
+    /// Controller that handles the cleaning of Excel names
+    /// </summary>
+    public class NameCleaningController : CleaningNodeView
+    {
+        public override List<CleaningNode> GetItems(ProgressBarController p)
+        {
+            List<CleaningNode> nodes = new List<CleaningNode>();
+            Microsoft.Office.Interop.Excel.Workbook wb = ExcelUtil.GetWorkbook();
+            if (wb == null)
+            {
+                return nodes;
+            }
+            // Workbook level names
+            // Use names from the workbook
+            Microsoft.Office.Interop.Excel.Names names = ExcelUtil.GetNames(wb.Name, NameSource.Workbook);
+            try
+            {
+                int count = names.Count;
+                p.SetMaximum(count);
+                for (int i = 1; i <= count; i++)
+                {
+                    Microsoft.Office.Interop.Excel.Name n = null;
+                    try
+                    {
+                        n = names.Item(Index: i);
+                        if (n == null)
+                        {
+                            continue;
+                        }
+                        string name = n.Name;
+                        if (string.IsNullOrEmpty(name))
+                        {
+                            continue;
+                        }
+                        // Ignored names:
+                        // Functions with _xlfn. prefix (begin with _xlfn. )
+                        // Names used by the add-in itself (contain __VV or begin with vv.)
+                        // The built-in print area, print titles and AutoFilter names
+                        if (!name.Contains("_xlfn.")
+                            && !name.ToUpper().Contains("__VV")
+                            && !name.ToLower().StartsWith("vv.")
+                            && !name.EndsWith("Print_Area")
+                            && !name.EndsWith("Print_Titles")
+                            && !name.EndsWith("_FilterDatabase"))
+                        {
+                            nodes.Add(new NameNode(n, wb));
+                        }
+                        p.Increment();
+                    }
+                    catch (Exception e)
+                    {
+                        ErrorLogger.LogError(e, MethodSource.Excel, breakFlow: false);
+                        continue;
+                    }
+                    finally
+                    {
+                        if (n != null)
+                        {
+                            Marshal.ReleaseComObject(n);
+                        }
+                    }
+                }
+                p.Finish();
+            }
+            finally
+            {
+                if (wb != null)
+                {
+                    Marshal.ReleaseComObject(wb);
+                }
+                if (names != null)
+                {
+                    Marshal.ReleaseComObject(names);
+                }
+            }
+            return nodes;
+        }
+
+        /// <summary>
+        /// Gets the additional columns besides Item and Danger.
+        /// (Item and Danger are always shown)
+        /// </summary>
+        /// <returns>Additional columns besides Item and Danger</returns>
+        public override List<OLVColumn> GetViewColumns()
+        {
+            List<OLVColumn> cols = new List<OLVColumn>();
+            cols.AddRange(GetBaseViewColumns());
+            var erm = new OLVColumn { Text = "ERR", AspectName = "IsBroken", CheckBoxes = true, IsEditable = false, Width = 40 };
+            var glob = new OLVColumn { Text = "WBL", AspectName = "IsGlobal", CheckBoxes = true, IsEditable = false, Width = 40 };
+            var vis = new OLVColumn { Text = "VIS", AspectName = "IsVisible", CheckBoxes = true, IsEditable = false, Width = 40 };
+            var ext = new OLVColumn { Text = "EXT", AspectName = "IsExternalLink", CheckBoxes = true, IsEditable = false, Width = 40 };
+            cols.Add(erm);
+            cols.Add(glob);
+            cols.Add(vis);
+            cols.Add(ext);
+            return cols;
+        }
+
+        public override ToolStripMenuItem[] GetFilterItems(FilterController filterController)
+        {
+            var erm = FileCleaningController.GetFilterItem(filterController, "Smart Filter", nameof(NameNode.IsSmartBroken), new Dictionary<string, object>
+            {
+                { "Smart WRONG", true },
+                { "Smart OK", false }
+            });
+            var erm2 = FileCleaningController.GetFilterItem(filterController, "Value/Reference", nameof(NameNode.IsBroken), new Dictionary<string, object>
+            {
+                { "Has Error(s)", true },
+                { "No Error(s)", false }
+            });
+            var vis = FileCleaningController.GetFilterItem(filterController, "Visible/Hidden", nameof(NameNode.IsVisible), new Dictionary<string, object>
+            {
+                { "Is Visible", true },
+                { "Is Hidden", false }
+            });
+            var glob = FileCleaningController.GetFilterItem(filterController, "Worksheet/Workbook Level", nameof(NameNode.IsGlobal), new Dictionary<string, object>
+            {
+                { "Workbook Level", true },
+                { "Worksheet Level", false }
+            });
+            var ext = FileCleaningController.GetFilterItem(filterController, "External Links", nameof(NameNode.IsExternalLink), new Dictionary<string, object>
+            {
+                { "External Links", true },
+                { "No External Links", false }
+            });
+            return new List<ToolStripMenuItem> { erm, erm2, vis, glob, ext }.ToArray();
+        }
+    }
+
+    /// <summary>
+    /// Node that stores name information
+    /// </summary>
+    public class NameNode : CleaningNode
+    {
+        /// <summary>
+        /// True if the Name points to an external reference
+        /// </summary>
+        public bool IsExternalLink { get; private set; }
+
+        /// <summary>
+        /// True if the name contains a #REF error or a name that does not exist
+        /// </summary>
+        public bool IsBroken { get; private set; }
+
+        /// <summary>
+        /// True if the name is valid for the entire workbook, false if it is valid only in a specific worksheet
+        /// </summary>
+        public bool IsGlobal { get; private set; }
+
+        /// <summary>
+        /// True if the Name is visible
+        /// </summary>
+        public bool IsVisible { get; private set; }
+
+        /// <summary>
+        /// True if the name points to nothing, i.e simply does: =
+        /// </summary>
+        public bool HasNoReference { get; private set; }
+
+        /// <summary>
+        /// True if IsExternalLink or IsBroken is true. This helps the user to more easily see potentially unwanted names
+        /// </summary>
+        public bool IsSmartBroken { get; private set; }
+
+        public NameNode(Microsoft.Office.Interop.Excel.Name source, Microsoft.Office.Interop.Excel.Workbook wb)
+        {
+            this.Name = source.Name;
+            this.ExcelSource = new ExcelItem(source, null, wb);
+            this.IsVisible = source.Visible;
+            this.Source = Convert.ToString(source.RefersTo);
+            this.Tooltip = "Deletes the name";
+            if (string.IsNullOrEmpty(Source))
+            {
+                this.HasNoReference = true;
+                return;
+            }
+            else
+            {
+                this.HasNoReference = false;
+            }
+            this.IsBroken = CheckBroken();
+            this.IsExternalLink = CheckExternalLink();
+            this.IsGlobal = this.ExcelSource.IsGlobalName;
+            this.IsSmartBroken = this.IsBroken || this.IsExternalLink;
+        }
+
+        private bool CheckIsBrokenRangeName()
+        {
+            try
+            {
+                // ! Indicates that the range points to a worksheet
+                // If no ! is included the name is treated as broken
+                return Source.LastIndexOf('!') < 0;
+            }
+            catch (Exception e)
+            {
+                ErrorLogger.LogError(e, MethodSource.Excel, breakFlow: false);
+            }
+            return false;
+        }
+
+        // Link characters: / and \
+        private bool CheckExternalLink()
+        {
+            try
+            {
+                return Source.Contains("/") || Source.Contains(@"\");
+            }
+            catch (Exception e)
+            {
+                ErrorLogger.LogError(e, MethodSource.Excel, breakFlow: false);
+            }
+            return false;
+        }
+
+        private bool CheckBroken()
+        {
+            try
+            {
+                return Source.Contains("#") || CheckIsBrokenRangeName();
+            }
+            catch (Exception e)
+            {
+                ErrorLogger.LogError(e, MethodSource.Excel, breakFlow: false);
+                return true;
+            }
+        }
+
+        public override void Delete()
+        {
+            Microsoft.Office.Interop.Excel.Name n = ExcelUtil.GetName(this.ExcelSource);
+            try
+            {
+                n?.Delete();
+            }
+            catch
+            {
+            }
+            finally
+            {
+                if (n != null)
+                {
+                    Marshal.ReleaseComObject(n);
+                }
+            }
+        }
+
+        public override string GetTooltip(int columnIndex)
+        {
+            switch (columnIndex)
+            {
+                case 3:
+                    return "Name contains an error";
+                case 4:
+                    return "Workbook level name (valid in the entire file)";
+                case 5:
+                    return "Name is visible";
+                case 6:
+                    return "Name links to an external file";
+                default:
+                    return string.Empty;
+            }
+        }
+    }
+}
