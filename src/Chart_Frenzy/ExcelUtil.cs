@@ -38,7 +38,7 @@ namespace IxreLio.Common.Util
 		/// Get the excel range
 		/// </summary>
 		/// <returns></returns>
-		internal static Microsoft.Office.Interop.Excel.Range GetRange(ExcelItem i)
+		internal static Microsoft.Office.Interop.Excel.Range GetRange(this ExcelItem i)
 		{
 			if (i == null) return null;
 			return GetRange(i.WorksheetName, i.RangeAddress, i.WorkbookName);
@@ -704,7 +704,7 @@ namespace IxreLio.Common.Util
 
 		}
 
-		internal static Microsoft.Office.Interop.Excel.Range GetChartRange(Shape sh)
+		internal static Microsoft.Office.Interop.Excel.Range GetChartRange(this Shape sh)
 		{
 			Microsoft.Office.Interop.Excel.Range r1 = null;
 			Microsoft.Office.Interop.Excel.Range r2 = null;
@@ -856,15 +856,15 @@ namespace IxreLio.Common.Util
 		/// </summary>
 		/// <param name="ws">Excel worksheet as base object</param>
 		/// <param name="type">whiche one do we need</param>
-		/// <param name="lookIn">exclude or include formulas</param>
+		/// <param name="LookWhere">exclude or include formulas</param>
 		/// <returns></returns>
-		internal static int GetLastCellNumberWithFallback(Microsoft.Office.Interop.Excel.Worksheet ws, LastCellType type = LastCellType.Column, XlFindLookIn lookIn = XlFindLookIn.xlValues, bool forceUsedRange = false)
+		internal static int GetLastCellNumberWithFallback(Microsoft.Office.Interop.Excel.Worksheet ws, LastCellType type = LastCellType.Column, XlFindLookIn LookWhere = XlFindLookIn.xlValues, bool forceUsedRange = false)
 		{
 			var usedRange = GetLastCellNumberOfUsedRange(ws, type);
 
 			if (!forceUsedRange)
 			{
-				var lastCell = GetLastCellNumber(ws, type, lookIn);
+				var lastCell = GetLastCellNumber(ws, type, LookWhere);
 				//check if there is a big difference between used range and actual usage by calculating ratio between used range and last cell - don't want to return an
 				//abstract way too big number because of one cell far away...
 				if (usedRange > lastCell && (usedRange / lastCell) < 3)

@@ -260,7 +260,7 @@ namespace IxreLio
         
         private void Dispatch(Action execute, Action additional = null, [System.Runtime.CompilerServices.CallerMemberName] string function = "")
         {
-            UsageController.Add(subModule: function);
+            UsageController.Add(function);
 
             DispatchAction(execute, function);
             DispatchAction(additional, function);

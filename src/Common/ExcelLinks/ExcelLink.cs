@@ -6,9 +6,7 @@ using System.Windows.Forms;
 using Microsoft.Office.Interop.Excel;
 using IxreLio.Common.Errors;
 using IxreLio.Common.ExcelLinks.Reconnect;
-using IxreLio.Common.ExcelLinks.Update;
 using IxreLio.Common.Links;
-using IxreLio.Common.UI.Dialogs;
 using IxreLio.Common.Util;
 using Enumerable = System.Linq.Enumerable;
 
@@ -58,7 +56,7 @@ namespace IxreLio.Common.ExcelLinks
             UpdateAddress(source.RefersTo);
             Source = source;
         }
-        public void GoToSource(SourceType type, bool silent = true)
+        public void GoToSource(SourceType type = SourceType.Item, bool silent = true)
         {
             if(Source == null)
             {

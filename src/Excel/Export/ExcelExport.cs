@@ -1,6 +1,4 @@
 using Excel = Microsoft.Office.Interop.Excel;
-using PowerPoint = Microsoft.Office.Interop.PowerPoint;
-using Word = Microsoft.Office.Interop.Word;
 
 using AddinExpress.MSO;
 using System;
@@ -12,6 +10,8 @@ using System.Runtime.InteropServices;
 
 namespace IxreLio.Excel.Export
 {
+    using PowerPoint = Microsoft.Office.Interop.PowerPoint;
+    using Word = Microsoft.Office.Interop.Word;
     /// <summary>
     /// Export controller class
     /// </summary>

@@ -5,10 +5,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace IxreLio.Excel.LinkHighlighting
 {
+    using Excel = Microsoft.Office.Interop.Excel;
     static class LinkHighlightController
     {
         #region private helper properties
@@ -37,7 +37,7 @@ namespace IxreLio.Excel.LinkHighlighting
             {
                 excelApp.ScreenUpdating = false;
                 var exports = GetLinksInActiveSheet();
-                TaskPaneController.WithTaskPane(ThisAddIn.Instance.LinkHighlightPane,
+                TaskPaneController.WithTaskPane<LinkHighlightPane>(ThisAddIn.Instance.LinkHighlightPane,
                                                 pane => { pane?.SetExports(exports); });
             }
             finally
@@ -181,8 +181,8 @@ namespace IxreLio.Excel.LinkHighlighting
 
         private static ExcelExportList GetLinksInActiveSheet()
         {
-            var ws = ExcelUtil.GetWorksheet(specifiedSheet: null, specifiedWorkbook: null);
-            var wb = ExcelUtil.GetWorkbook(specifiedWorkbook: null);
+            var ws = ExcelUtil.GetWorksheet();
+            var wb = ExcelUtil.GetWorkbook();
             try
             {
                 return GetLinksInSheet(ws, wb, true);

@@ -121,7 +121,7 @@ namespace IxreLio.PowerPoint.Shapes
 
                 if (r == null) return updateables;
 
-                return HyperlinkController.GetLinks(s, r, slide, p, fastHl);
+                return HyperlinkController.GetLinks(s, r, slide, p, fastHl, false);
             }
             finally
             {

@@ -10,6 +10,7 @@ using PPUtil = IxreLio.Common.Util.PPUtil;
 
 namespace IxreLio.PowerPoint.TOC
 {
+    using Shapes = Microsoft.Office.Interop.PowerPoint.Shapes;
     public static class TocController
     {
         private const string TocID = "VV_TOC";

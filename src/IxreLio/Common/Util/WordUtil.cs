@@ -15,6 +15,7 @@ using Field = Microsoft.Office.Interop.Word.Field;
 
 namespace IxreLio.Common.Util
 {
+    using Selection = Microsoft.Office.Interop.Word.Selection;
     internal static partial class WordUtil
     {
         internal static int GetPageNumber(Range r)

@@ -4,7 +4,6 @@ using Microsoft.Office.Interop.Excel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxreLio.Common.Properties;
 using IxreLio.Common.UI;
 using IxreLio.Common.UI.TaskPanes;
 using IxreLio.Common.UX;
@@ -34,7 +33,7 @@ namespace IxreLio.Excel.Export
                     Notifications.ShowKnownError(KnownError.HardCopyCannotBeGeneratedFromThisWorkbook);
                     return;
                 }
-                TaskPaneController.WithTaskPane(ThisAddIn.Instance.HardCopyPane, p =>
+                TaskPaneController.WithTaskPane<HardCopyPane>(ThisAddIn.Instance.HardCopyPane, p =>
                 {
                     if (p == null)
                     {

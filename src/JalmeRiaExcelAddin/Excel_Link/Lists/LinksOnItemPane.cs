@@ -156,7 +156,7 @@ namespace IxreLio.Common.ExcelLinks.Lists
             }
             else if (e.ColumnIndex == SourceInfoColumn.Index)
             {
-                LinkInfoController.DisplayLinkInfo(temp, output: null, links: Links);
+                LinkInfoController.DisplayLinkInfo(temp, null, Links);
                 return;
             }
             link.HighlightLink();

@@ -13,7 +13,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect
         internal static void SetLoading()
         {
             Cursor.Current = Cursors.WaitCursor;
-            TaskPaneController.WithTaskPane(ThisAddIn.Instance.LinksOnItemPane, pane =>
+            TaskPaneController.WithTaskPane<LinksOnItemPane>(ThisAddIn.Instance.LinksOnItemPane, pane =>
             {
                 if (pane == null)
                 {
@@ -31,7 +31,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect
 
         internal static void ShowDocumentIsFinalMessage(EventHandler action, Bitmap icon)
         {
-            TaskPaneController.WithTaskPane(ThisAddIn.Instance.LinksOnItemPane, pane =>
+            TaskPaneController.WithTaskPane<LinksOnItemPane>(ThisAddIn.Instance.LinksOnItemPane, pane =>
             {
                 String toDisplay = "Please switch back to edit mode before using this feature.";
                 if (pane == null)
@@ -40,7 +40,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect
                     return;
                 }
 
-                pane.SetMessageView(toDisplay, actionMessage: "Switch to edit mode", action: action, icon: icon);
+                pane.SetMessageView(toDisplay, actionText: "Switch to edit mode", action: action, icon: icon);
             });
         }
 
@@ -57,7 +57,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect
                 }
             }
 
-            TaskPaneController.WithTaskPane(ThisAddIn.Instance.LinksOnItemPane, pane =>
+            TaskPaneController.WithTaskPane<LinksOnItemPane>(ThisAddIn.Instance.LinksOnItemPane, pane =>
             {
                 if (pane == null)
                 {

@@ -8,8 +8,6 @@ using IxreLio.Common.Links.Updating;
 using IxreLio.Common.UI;
 using IxreLio.Common.Errors;
 using IxreLio.Common.Util;
-using IxreLio.Const;
-using IxreLio.En;
 using IxreLio.PowerPoint.Selection;
 using PPU = IxreLio.Common.Util.PPUtil;
 

@@ -2,13 +2,9 @@ using BrightIdeasSoftware;
 using Microsoft.Office.Interop.Excel;
 using IxreLio.Common;
 using IxreLio.Common.Errors;
-using IxreLio.Common.UserControls;
 using IxreLio.Common.Util;
 using IxreLio.Excel.FileCleaner.Cleaners;
-using IxreLio.Excel.GeneralForms.Adder;
 using IxreLio.Excel.Selection;
-using IxreLio.Excel.Selection.Util;
-using IxreLio.VSTOContrib.Util;
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -263,7 +259,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             }
             catch (Exception e)
             {
-                ErrorLogger.LogError(e, MethodSource.Excel, breakFlow: false);
+                ErrorLogger.LogError(e, MethodSource.Excel, hardError: false);
             }
         }
 

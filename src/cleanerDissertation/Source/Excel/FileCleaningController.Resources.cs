@@ -1,8 +1,6 @@
 using BrightIdeasSoftware;
 using Microsoft.Office.Interop.Excel;
-using IxreLio.Common.Information;
-using IxreLio.Common.PowerPoint.ConvertToExcel;
-using IxreLio.Common.UserControls;
+using IxreLio.Common.Errors;
 using IxreLio.Common.Util;
 using IxreLio.Excel.Selection;
 using System;
@@ -64,7 +62,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     }
                     catch (Exception e)
                     {
-                        ErrorLogger.LogError(e, MethodSource.Excel, breakFlow: false);
+                        ErrorLogger.LogError(e, MethodSource.Excel, hardError: false);
                         continue;
                     }
                     finally
@@ -209,7 +207,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             }
             catch (Exception e)
             {
-                ErrorLogger.LogError(e, MethodSource.Excel, breakFlow: false);
+                ErrorLogger.LogError(e, MethodSource.Excel, hardError: false);
             }
             return false;
         }
@@ -223,7 +221,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             }
             catch (Exception e)
             {
-                ErrorLogger.LogError(e, MethodSource.Excel, breakFlow: false);
+                ErrorLogger.LogError(e, MethodSource.Excel, hardError: false);
             }
             return false;
         }
@@ -236,7 +234,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             }
             catch (Exception e)
             {
-                ErrorLogger.LogError(e, MethodSource.Excel, breakFlow: false);
+                ErrorLogger.LogError(e, MethodSource.Excel, hardError: false);
                 return true;
             }
         }

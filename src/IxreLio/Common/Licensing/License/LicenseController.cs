@@ -10,7 +10,6 @@ using System.Windows.Forms;
 using System.Security.Cryptography;
 
 using IxreLio.Common.LocalStorage;
-using IxreLio.Common.Exceptions;
 using IxreLio.Common.Usage;
 using IxreLio.Common.Errors;
 

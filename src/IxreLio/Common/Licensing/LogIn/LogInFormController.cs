@@ -3,7 +3,6 @@ using System.Windows.Forms;
 
 using IxreLio.Common.Api;
 using IxreLio.Common.Licensing.Security;
-using IxreLio.Common.Exceptions;
 using IxreLio.Common.Errors;
 
 namespace IxreLio.Common.Licensing.LogIn

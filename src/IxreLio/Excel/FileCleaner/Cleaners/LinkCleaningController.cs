@@ -2,7 +2,6 @@ using BrightIdeasSoftware;
 using IxreLio.Common.Api;
 using IxreLio.Common.Errors;
 using IxreLio.Common.Util;
-using IxreLio.Excel.SheetStore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +11,6 @@ using System.Windows.Forms;
 using Microsoft.Office.Interop.Excel;
 using Workbook = Microsoft.Office.Interop.Excel.Workbook;
 using Worksheet = Microsoft.Office.Interop.Excel.Worksheet;
-using IxreLio.Common.Security;
 using System.Management;
 
 namespace IxreLio.Excel.FileCleaner.Cleaners

@@ -7,7 +7,7 @@ namespace IxreLio.Word.Links.Fields
     {
         internal static bool AreFieldsVisible()
         {
-            Microsoft.Office.Interop.Word.Application app = WordUtil.GetWordApp(out bool createdNew);
+            Microsoft.Office.Interop.Word.Application app = (Application)WordUtil.GetWordApp(out bool createdNew);
             Window w = null; View v = null;
             try
             {
@@ -32,7 +32,7 @@ namespace IxreLio.Word.Links.Fields
 
         internal static void ToggleFieldShading()
         {
-            Microsoft.Office.Interop.Word.Application app = WordUtil.GetWordApp(out bool createdNew);
+            Microsoft.Office.Interop.Word.Application app = (Application)WordUtil.GetWordApp(out bool createdNew);
             Window w = null; View v = null;
             try
             {

@@ -2,7 +2,6 @@ using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Interop.Word;
 using IxreLio.Common.ExcelLinks.Information;
 using IxreLio.Common.Links.Updating;
-using IxreLio.Common.Setup;
 using IxreLio.Common.Util;
 using IxreLio.Common.UX;
 using IxreLio.Word.Links.Update;
@@ -27,7 +26,7 @@ namespace IxreLio.Word.Links.Information
             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
 
             LinkInfoController.DisplayLinkInfo(
-                selectedField, GetUpdateablesOnCurrentPage, parentTaskGuid: null);
+                selectedField, GetUpdateablesOnCurrentPage);
         }
     }
 }

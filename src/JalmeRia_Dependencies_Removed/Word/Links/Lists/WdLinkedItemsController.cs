@@ -1,7 +1,6 @@
 using Microsoft.Office.Interop.Word;
 using System;
 using IxreLio.Common.ExcelLinks.Reconnect;
-using IxreLio.Common.Links.Information;
 using IxreLio.Common.Links.Updating;
 using IxreLio.Common.UI;
 using IxreLio.Word.Links.Information;

@@ -61,7 +61,7 @@ namespace IxreLio.Word.Links.Update
                 return;
             }
 
-            Microsoft.Office.Interop.Word.Application app = WordUtil.GetWordApp(out bool createdNew);
+            Microsoft.Office.Interop.Word.Application app = (Application)WordUtil.GetWordApp(out bool createdNew);
             try
             {
                 if (app == null) { return; }
@@ -101,7 +101,7 @@ namespace IxreLio.Word.Links.Update
 
         internal static void UpdateSelected()
         {
-            Microsoft.Office.Interop.Word.Application app = WordUtil.GetWordApp(out bool createdNew);
+            Microsoft.Office.Interop.Word.Application app = (Application)WordUtil.GetWordApp(out bool createdNew);
             try
             {
                 if (app == null) { return; }

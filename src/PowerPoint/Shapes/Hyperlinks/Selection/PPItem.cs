@@ -8,8 +8,6 @@ using Excel = Microsoft.Office.Interop.Excel;
 using IxreLio.Common.ExcelLinks;
 using IxreLio.Common.Links.Format;
 using IxreLio.Common.Links.Updating;
-using IxreLio.Const;
-using IxreLio.En;
 
 using PPU = IxreLio.Common.Util.PPUtil;
 using IxreLio.Common.UI;

@@ -5,7 +5,6 @@ using Microsoft.Office.Interop.PowerPoint;
 using IxreLio.Common.ExcelLinks;
 using IxreLio.Common.Links.Updating;
 using IxreLio.Common.Util;
-using IxreLio.Const;
 using PPU = IxreLio.Common.Util.PPUtil;
 
 namespace IxreLio.PowerPoint.Selection

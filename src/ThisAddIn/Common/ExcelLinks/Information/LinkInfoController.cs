@@ -36,7 +36,7 @@ namespace IxreLio.Common.ExcelLinks.Information
             TaskPaneController.WithTaskPane(ThisAddIn.Instance.LinkInfoPane, delegate (LinkInfoPane pane)
             {
                 pane?.SetToFirstOrMessage(links, getAllLinksOnElement, allLinks);
-            }, updateWidth: false, setSizing: true, delegate (LinkInfoPane pane)
+            }, false, true, delegate (LinkInfoPane pane)
             {
                 pane.SetMessageView("Please wait, loading...", null, null, null, true);
             });
@@ -52,7 +52,7 @@ namespace IxreLio.Common.ExcelLinks.Information
             TaskPaneController.WithTaskPane(ThisAddIn.Instance.LinkInfoPane, delegate (LinkInfoPane pane)
             {
 
-            }, updateWidth: false, setSizing: true, delegate (LinkInfoPane pane)
+            }, false, true, delegate (LinkInfoPane pane)
             {
                 pane.SetMessageView("Please wait, loading...", null, null, null, true);
             });

@@ -9,10 +9,10 @@ using IxreLio.Common.Links.Updating;
 using IxreLio.Common.UI;
 using IxreLio.Common.UI.TaskPanes;
 using IxreLio.Common.Util;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
 {
+    using Excel = Microsoft.Office.Interop.Excel;
     class ReconnectToFileSourceController
     {
         private readonly ComboBox ChartCombo;

@@ -6,10 +6,10 @@ using IxreLio.Common.Errors;
 using IxreLio.Common.Links.ExcelLinks.Reconnect;
 using IxreLio.Common.UI.TaskPanes;
 using IxreLio.Common.UX;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
 {
+    using Excel = Microsoft.Office.Interop.Excel;
     class ReconnectFile : ReconnectOptionsPage
     {
         internal override int ControlHeight { get { return 165; } }

@@ -11,10 +11,10 @@ using IxreLio.Common.UI;
 using IxreLio.Common.UI.TaskPanes;
 using IxreLio.Common.Util;
 using IxreLio.Common.UX;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
 {
+    using Excel = Microsoft.Office.Interop.Excel;
     class ReconnectOptionsPage : TabPage
     {
         public event EventHandler<LinkReconnectedArgs> OnLinkReconnected;

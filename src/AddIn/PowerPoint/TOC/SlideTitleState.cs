@@ -1,0 +1,11 @@
+namespace IxreLio.PowerPoint.TOC
+{
+    internal enum SlideTitleState
+    {
+        NoTitleNoSelection,
+        HasTitleNoSelection,
+        HasTitleSelectionCanBeUsed,
+        NoTitleSelectionCanBeUsed,
+        HasTitleIsSelected,
+    }
+}

@@ -1,0 +1,15 @@
+namespace IxreLio.Common.LocalStorage
+{
+    internal enum StorageLocation
+    {
+        License,
+        Log,
+        Usage,
+        PPHelp,
+        ExcelHelp,
+        WordHelp,
+        ExcelLock,
+        DebuggingTarget,
+        Temp,
+    }
+}

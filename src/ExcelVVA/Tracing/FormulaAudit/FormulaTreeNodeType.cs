@@ -1,0 +1,14 @@
+namespace IxreLio.Excel.Tracing.FormulaAudit
+{
+    internal enum FormulaTreeNodeType
+    {
+        Other,
+        Operation,
+        Logical,
+        Function,
+        Formula,
+        Reference,
+        NamedRange,
+        Empty,
+    }
+}

@@ -1,0 +1,9 @@
+namespace IxreLio.Excel.LinkHighlighting
+{
+    public enum ExcelExportType
+    {
+        Cell,
+        Range,
+        Chart,
+    }
+}

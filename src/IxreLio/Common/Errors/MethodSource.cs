@@ -1,0 +1,11 @@
+namespace IxreLio.Common.Errors
+{
+    public enum MethodSource
+    {
+        Library,
+        Excel,
+        Word,
+        PowerPoint,
+        ExcelVBA,
+    }
+}

@@ -1,0 +1,16 @@
+namespace IxreLio.Common.UI
+{
+    public enum Language
+    {
+        English,
+        Dutch,
+    }
+
+    public enum VVString
+    {
+        LogIn,
+        LogOut,
+        ErrorMessageExcelClosed,
+        ErrorMessagePPClosed,
+    }
+}

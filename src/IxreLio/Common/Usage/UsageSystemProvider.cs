@@ -1,0 +1,11 @@
+using System;
+
+namespace IxreLio.Common.Usage
+{
+    internal static class UsageSystemProvider
+    {
+        private static readonly Lazy<UsageSystemInformation> _instance = new Lazy<UsageSystemInformation>(() => new UsageSystemInformation());
+
+        internal static UsageSystemInformation Instance => _instance.Value;
+    }
+}

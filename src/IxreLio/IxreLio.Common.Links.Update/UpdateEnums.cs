@@ -1,0 +1,50 @@
+namespace IxreLio.Common.Links.Updating
+{
+    public enum UpdateMode
+    {
+        All,
+        Single,
+    }
+
+    public enum ObjectType
+    {
+        None,
+        PPChart,
+        PPImage,
+        PPText,
+        WordInlineChart,
+        WordShapeChart,
+        WordInlineImage,
+        WordShapeImage,
+        WordField,
+        TextBox,
+        TableCell,
+    }
+
+    public enum StatusUpdateType
+    {
+        None,
+        Success,
+        Error,
+    }
+
+    public enum ErrorType
+    {
+        None,
+    }
+
+    public enum KnownStatusUpdates
+    {
+        ImageCopy,
+        BeforeImagePaste,
+        CopyingLayout,
+        PreparingImageCopy,
+    }
+
+    public enum JalmeRiaColor
+    {
+        Blue,
+        Red,
+        Green,
+    }
+}

@@ -1,0 +1,8 @@
+namespace IxreLio.Excel.Tracing.DependantsPrecendents
+{
+    internal enum ConnectionType
+    {
+        Precedents,
+        Dependants,
+    }
+}

@@ -1,0 +1,9 @@
+namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
+{
+    //Index of the tab in LinkReconnectOptions
+    internal enum LinkReconnectOption
+    {
+        ReconnectFile = 0,
+        Relocate = 1,
+    }
+}

@@ -1,0 +1,8 @@
+namespace IxreLio.PowerPoint.Selection
+{
+    internal enum PPItemType
+    {
+        Text,
+        Shape,
+    }
+}

@@ -1,0 +1,26 @@
+// Stand-in for the Office host programs: the in-process clipboard that CopyPicture/Copy and Paste/PasteSpecial share.
+using System.Collections.Generic;
+
+namespace OfficeStandIn
+{
+    /// <summary>What was copied: a picture of a range or chart, or cells, or text.</summary>
+    public class ClipItem
+    {
+        /// <summary>"picture", "cells" or "text".</summary>
+        public string Kind;
+        /// <summary>Where it was copied from, e.g. "[Book.xlsx]Sheet1!$A$1:$B$2" or "[Book.xlsx]Sheet1!Chart 1".</summary>
+        public string Source;
+        /// <summary>The cell texts of a copied range (rows of columns); empty for a chart.</summary>
+        public List<List<string>> Cells = new List<List<string>>();
+        /// <summary>Plain text of the copy.</summary>
+        public string Text;
+        public double Width;
+        public double Height;
+    }
+
+    public static class Clipboard
+    {
+        public static ClipItem Current { get; set; }
+        public static void Clear() => Current = null;
+    }
+}
