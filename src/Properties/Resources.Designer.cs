@@ -29,7 +29,8 @@ namespace IxreLio.Properties
             set => resourceCulture = value;
         }
 
-        internal static string API => ResourceManager.GetString("API", resourceCulture);
+        // the JALMERIA_API setting (environment) points the add-in at another server, e.g. the local stand-in
+        internal static string API => System.Environment.GetEnvironmentVariable("JALMERIA_API") ?? ResourceManager.GetString("API", resourceCulture);
         internal static string Website => ResourceManager.GetString("Website", resourceCulture);
 
         internal static Bitmap Chart => (Bitmap)ResourceManager.GetObject("Chart", resourceCulture);

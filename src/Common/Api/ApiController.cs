@@ -14,7 +14,7 @@ namespace IxreLio.Common.Api
 {
     public static class ApiController
     {
-        const string API = "https://api.dataservice.example/";
+        static string API => Properties.Resources.API;
         internal static readonly HttpClient ApiClient = new HttpClient();
         public static string GetCustomEndpoint(string endpoint) => API + endpoint;
 
