@@ -121,8 +121,8 @@ namespace OfficeHost
                 ribbon.Controls.Add(new Label { Text = tab.StandInGetProperty(ADXRibbonControlPropertyType.ctpLabel) as string, AutoSize = true, Font = new Font(Font, FontStyle.Bold), Padding = new Padding(0, 30, 6, 0) });
                 foreach (var group in tab.Controls.Cast<ADXRibbonComponent>().OfType<ADXRibbonGroup>().Where(g => (g.Ribbons & mask) != 0))
                 {
-                    var flow = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, WrapContents = false };
-                    var box = new GroupBox { AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Padding = new Padding(3, 3, 3, 0) };
+                    var flow = new FlowLayoutPanel { Location = new Point(3, 16), AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, WrapContents = false };
+                    var box = new GroupBox { AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
                     box.Controls.Add(flow);
                     ribbon.Controls.Add(box);
                     Watch(group, box);
