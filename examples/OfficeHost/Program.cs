@@ -153,7 +153,12 @@ namespace OfficeHost
             control.Visible = c.StandInGetProperty(ADXRibbonControlPropertyType.ctpVisible) as bool? ?? true;
             if (c is ADXRibbonSeparator) return;
             control.Text = c.StandInGetProperty(ADXRibbonControlPropertyType.ctpLabel) as string;
-            if (c is ADXRibbonGroup g) { foreach (var child in g.Controls.Cast<ADXRibbonComponent>()) RefreshControl(child); return; }
+            if (c is ADXRibbonGroup g)
+            {
+                control.MinimumSize = new Size(TextRenderer.MeasureText(control.Text, Font).Width + 16, 0);
+                foreach (var child in g.Controls.Cast<ADXRibbonComponent>()) RefreshControl(child);
+                return;
+            }
             control.Enabled = c.StandInGetProperty(ADXRibbonControlPropertyType.ctpEnabled) as bool? ?? true;
             var image = c.StandInGetProperty(ADXRibbonControlPropertyType.ctpImage) as Image;
             ((Button)control).Image = image == null ? null : new Bitmap(image, 32, 32);
@@ -205,6 +210,7 @@ namespace OfficeHost
 
         private void SelectInHost(string text)
         {
+            if (text.Length == 0) return;
             dynamic app = apps[host];
             if (host == "excel")
             {
@@ -253,7 +259,7 @@ namespace OfficeHost
                 foreach (dynamic ws in app.ActiveWorkbook.Worksheets)
                 {
                     items.Add(ws.Name);
-                    items.Add(ws.Name + "!" + ws.UsedRange.get_Address());
+                    items.Add(ws.Name + "!" + ((Microsoft.Office.Interop.Excel.Range)ws.UsedRange).get_Address(false, false));
                     foreach (dynamic s in ws.Shapes) items.Add(s.Name);
                 }
             else if (host == "word")
@@ -288,7 +294,7 @@ namespace OfficeHost
             if (a == "excel")
             {
                 object s = app.Selection;
-                sel = s is Microsoft.Office.Interop.Excel.Range ? app.Selection.Worksheet.Name + "!" + app.Selection.get_Address() : s == null ? "nothing" : ((dynamic)s).Name;
+                sel = s is Microsoft.Office.Interop.Excel.Range r ? r.Worksheet.Name + "!" + r.get_Address(false, false) : s == null ? "nothing" : ((dynamic)s).Name;
             }
             else if (a == "word")
                 sel = app.Selection.Type + " " + app.Selection.Range.Start + "-" + app.Selection.Range.End;
