@@ -18,6 +18,7 @@ namespace BrightIdeasSoftware
         private int rowHeight = -1;
         private OLVListItem overItem;
         private int overColumn = -1;
+        private bool selecting, rebuildPending;
         private readonly ToolTip cellToolTip = new ToolTip();
 
         public ObjectListView()
@@ -108,11 +109,18 @@ namespace BrightIdeasSoftware
             set
             {
                 var wanted = value ?? new object[0];
-                foreach (OLVListItem item in Items)
+                // A selection handler may refill the list; mono's ListViewItem still needs its list after the event: refill after.
+                selecting = true;
+                try
                 {
-                    bool sel = wanted.Contains(item.RowObject);
-                    if (item.Selected != sel) item.Selected = sel;
+                    foreach (OLVListItem item in Items.Cast<OLVListItem>().ToList())
+                    {
+                        bool sel = wanted.Contains(item.RowObject);
+                        if (item.ListView == this && item.Selected != sel) item.Selected = sel;
+                    }
                 }
+                finally { selecting = false; }
+                if (rebuildPending) { rebuildPending = false; BuildList(); }
             }
         }
 
@@ -129,6 +137,7 @@ namespace BrightIdeasSoftware
         /// <summary>Fills the list anew from the models, keeping the selection and the sort.</summary>
         public virtual void BuildList()
         {
+            if (selecting) { rebuildPending = true; return; }
             var selected = SelectedObjects;
             BeginUpdate();
             try

@@ -107,6 +107,13 @@ namespace IxreLio.Common.Links.Updating
             Repaint();
         }
 
+        protected override void OnVisibleChanged(System.EventArgs e)
+        {
+            // under Mono a form shown, hidden and then shown modal (StartUpdate) comes up disabled
+            if (Visible && Modal && !Enabled) Enabled = true;
+            base.OnVisibleChanged(e);
+        }
+
         private void Repaint()
         {
             if (Visible && !IsDisposed)

@@ -64,6 +64,8 @@ namespace Microsoft.Office.Interop.Excel
 
         /// <summary>Number of cells (rows for Rows, columns for Columns); overflows like Excel on a whole sheet.</summary>
         public int Count => Kind == RangeKind.Rows ? RowCount : Kind == RangeKind.Columns ? ColCount : checked(RowCount * ColCount);
+        /// <summary>Count without the overflow: up to a whole sheet's 17,179,869,184 cells.</summary>
+        public dynamic CountLarge => Kind == RangeKind.Rows ? RowCount : Kind == RangeKind.Columns ? ColCount : (long)RowCount * ColCount;
 
         /// <summary>Cells[row, column] relative to the top left cell; one index counts cells row by row (or rows/columns of Rows/Columns).</summary>
         public dynamic this[object RowIndex, object ColumnIndex = null]
@@ -292,7 +294,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             var clip = new ClipItem { Kind = "picture", Source = "[" + Sheet.Book.Name + "]" + Sheet.Name + "!" + get_Address(), Width = Width, Height = Height };
             FillTexts(clip);
-            OfficeStandIn.Clipboard.Current = clip;
+            OfficeStandIn.Clipboard.SetPicture(clip);
             return true;
         }
 

@@ -113,7 +113,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public void CopyPicture(object Appearance = null, object Format = null)
         {
-            OfficeStandIn.Clipboard.Current = new ClipItem { Kind = "picture", Source = Clip?.Source ?? Source, Cells = Clip?.Cells ?? new List<List<string>>(), Text = Name, Width = Width, Height = Height };
+            OfficeStandIn.Clipboard.SetPicture(new ClipItem { Kind = "picture", Source = Clip?.Source ?? Source, Cells = Clip?.Cells ?? new List<List<string>>(), Text = Name, Width = Width, Height = Height });
         }
 
         public void Delete()

@@ -189,7 +189,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         internal int RowAt(double y) { int r = 1; double t = 0; while (r < Area.MaxRow && t + RowHeight(r) <= y) t += RowHeight(r++); return r; }
-        internal int ColAt(double x) { int c = 1; double t = 0; while (c < Area.MaxCol && t + ColWidthPt(c) <= x) t += ColWidthPt(c++); return c; }
+        internal int ColAt(double x) { int c = 1; while (c < Area.MaxCol && ColLeft(c + 1) <= x) c++; return c; }
     }
 
     public class Worksheet : _Worksheet

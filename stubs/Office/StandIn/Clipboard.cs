@@ -22,5 +22,12 @@ namespace OfficeStandIn
     {
         public static ClipItem Current { get; set; }
         public static void Clear() => Current = null;
+
+        /// <summary>A copied picture: as Office does, it is also put on the system clipboard as an enhanced metafile.</summary>
+        public static void SetPicture(ClipItem picture)
+        {
+            Current = picture;
+            System.Windows.Forms.Clipboard.SetData(System.Windows.Forms.DataFormats.EnhancedMetafile, picture.Source);
+        }
     }
 }

@@ -106,7 +106,9 @@ namespace Microsoft.Office.Interop.Word
             }
             foreach (var f in FieldList.ToList())
             {
-                bool inside = removed > 0 && f.Span.Start >= start && f.Span.End <= end && !(f.Span.Start == start && f.Span.End == end);
+                // an empty field at either edge of the edit lies outside it (Word keeps its code there)
+                bool inside = removed > 0 && f.Span.Start >= start && f.Span.End <= end && !(f.Span.Start == start && f.Span.End == end)
+                    && !(f.Span.Start == f.Span.End && (f.Span.Start == start || f.Span.Start == end));
                 if (inside) { f.Span.Deleted = true; FieldList.Remove(f); } else Move(f.Span, start, end, ins);
             }
             var others = ShapeList.Select(x => x.Anchor_).Concat(BookmarkList.Values).Concat(TableList)
@@ -118,7 +120,7 @@ namespace Microsoft.Office.Interop.Word
         {
             int removed = e - a, delta = ins - removed, s = sp.Start, t = sp.End;
             bool covers = removed > 0 ? s <= a && t >= e : s < a && t > a;
-            int ns = covers || s < a ? s : s >= e ? s + delta : a + ins;
+            int ns = covers || s < a || s == t && s == a && removed > 0 ? s : s >= e ? s + delta : a + ins;
             int ne = covers ? t + delta : t <= a ? t : t >= e ? t + delta : a;
             sp.Start = ns;
             sp.End = Math.Max(ns, ne);
@@ -225,7 +227,8 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly Range r;
         internal Characters(Range r) { this.r = r; }
-        public int Count => r.End - r.Start;
+        /// <summary>As in Word, a collapsed range counts the one character after it.</summary>
+        public int Count => r.End > r.Start ? r.End - r.Start : r.Start < r.Doc.Text.Length ? 1 : 0;
         public Range this[int index] => index >= 1 && index <= Count ? new Range(r.Doc, r.Start + index - 1, r.Start + index) : throw new ArgumentOutOfRangeException(nameof(index));
         public IEnumerator GetEnumerator() { for (int i = 1; i <= Count; i++) yield return this[i]; }
     }

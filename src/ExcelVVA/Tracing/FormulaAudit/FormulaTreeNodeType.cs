@@ -6,7 +6,7 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
         Operation,
         Logical,
         Function,
-        Formula,
+        Formula = Function, // the code names the function node by both (FormulaTreeParser makes it, FormulaTreeNode reads it)
         Reference,
         NamedRange,
         Empty,

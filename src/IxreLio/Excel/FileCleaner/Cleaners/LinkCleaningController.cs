@@ -138,7 +138,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     // Search range for links
                     long r = 0;
                     cells = ws.Cells;
-                    if (cells == null || cells.Count <= 0) { continue; }
+                    if (cells == null || cells.CountLarge <= 0) { continue; }
                     while (++r <= lastRow)
                     {
                         long c = 0;
@@ -348,7 +348,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     ws = (Worksheet)sheets[x];
                     if (ws == null) { continue; }
                     cells = ws.Cells;
-                    if (cells == null || cells.Count <= 0) { continue; }
+                    if (cells == null || cells.CountLarge <= 0) { continue; }
                     conds = cells.FormatConditions;
                     if (conds == null || conds.Count <= 0) { continue; }
                     for (int y = 1; y <= conds.Count; y++)
@@ -436,7 +436,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     ws = (Worksheet)sheets[x];
                     if (ws == null) { continue; }
                     cells = ws.Cells;
-                    if (cells == null || cells.Count <= 0) { continue; }
+                    if (cells == null || cells.CountLarge <= 0) { continue; }
                     validationCells = cells.SpecialCells(XlCellType.xlCellTypeAllValidation);
                     if (validationCells == null || cells.Count <= 0) { continue; }
                     rows = validationCells.Rows;

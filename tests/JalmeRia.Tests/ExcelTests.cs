@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AddinExpress.MSO;
+using BrightIdeasSoftware;
+using IxreLio;
+using IxreLio.Excel.Export;
+using IxreLio.Excel.FileCleaner;
+using IxreLio.Excel.FileCleaner.Cleaners;
+using IxreLio.Excel.LinkHighlighting;
+using IxreLio.Excel.Tracing.FormulaAudit;
+using Xunit;
+using XL = Microsoft.Office.Interop.Excel;
+
+namespace JalmeRia.Tests
+{
+    /// <summary>The Excel jobs of the "JalmeRia Functions", "Shortcuts" and "Excel Extras" groups, run from their handlers.</summary>
+    public class ExcelTests
+    {
+        private const string Book = @"{""type"":""workbook"",""activeSheet"":""Sheet1"",""names"":[{""name"":""Rate"",""refersTo"":""=Sheet2!$A$1""},
+   {""name"":""___VVRNG_abc"",""refersTo"":""=Sheet1!$A$1:$B$1""},{""name"":""Broken"",""refersTo"":""=#REF!""},
+   {""name"":""Ext"",""refersTo"":""='C:\\Data\\[Other.xlsx]Sheet1'!$A$1""},{""name"":""Secret"",""refersTo"":""=Sheet1!$A$4"",""visible"":false}],
+ ""sheets"":[{""name"":""Sheet1"",""tabColor"":255,""hiddenRows"":[3],
+   ""cells"":{""A1"":2,""B1"":3,""C1"":""=SUM(A1:B1)*Rate"",""D1"":""=C1+Sheet2!A2"",""E1"":""=IF(D1>1,ROUND(C1/3,1),0)"",""G1"":""='C:\\Data\\[Other.xlsx]Sheet1'!$A$1"",""A3"":""hidden"",""A4"":""after""},
+   ""shapes"":[{""name"":""Chart 1"",""type"":""chart"",""topLeftCell"":""B6"",""width"":200,""height"":100,""series"":[""=SERIES(Sheet1!$B$1,Sheet1!$A$1:$A$2,Sheet1!$B$1:$B$2,1)""]},
+     {""name"":""Picture 2"",""type"":""picture"",""topLeftCell"":""H2""}]},
+  {""name"":""Sheet2"",""cells"":{""A1"":10,""A2"":""=A1*2""}},{""name"":""Sheet3"",""cells"":{""A1"":""=Sheet1!D1""}},{""name"":""Hidden"",""visible"":false}]}";
+
+        private static (ThisAddIn addin, XL.Application app, XL.Workbook wb, XL.Worksheet ws) Open(string json = Book)
+        {
+            var app = new XL.Application();
+            var wb = app.Workbooks.Open(TestHost.File("book.xlsx", json));
+            return (TestHost.Start(app, ADXOfficeHostApp.ohaExcel), app, wb, (XL.Worksheet)wb.Worksheets["Sheet1"]);
+        }
+
+        /// <summary>The pane's control in the active window, its window made as when the host docks it.</summary>
+        private static T Pane<T>(ADXTaskPane pane, XL.Application app) where T : Control
+        {
+            var control = (T)pane[app.ActiveWindow]?.Control;
+            if (control != null && !control.IsHandleCreated) control.CreateControl();
+            return control;
+        }
+
+        private static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+
+        private static List<string> Rows(ObjectListView list) =>
+            list.Items.Cast<ListViewItem>().Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).ToList();
+
+        private static void Click(ObjectListView list, object model, int column)
+        {
+            var bounds = list.ModelToItem(model).SubItems[column].Bounds;
+            typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 1, bounds.X + 2, bounds.Y + 2, 0) });
+        }
+
+        private static string Selected(XL.Application app) => ((XL.Worksheet)app.ActiveSheet).Name + "!" + ((XL.Range)app.Selection).get_Address();
+
+        private static List<string> Press(ThisAddIn addin, string button) => Dialogs.Answer(() => TestHost.Button(addin, button).StandInClick());
+
+        [Fact]
+        public void FormulaAuditShowsTreeDrillsAndActivates()
+        {
+            var (addin, app, wb, ws) = Open();
+            app.StandInSelect(ws.Range["D1"]);
+            Assert.Empty(Press(addin, "Show Formula Audit"));
+
+            var pane = Pane<FormulaAuditPane>(addin.FormulaAuditPane, app);
+            var tree = Field<TreeListView>(pane, "FormulaTree");
+            Assert.Equal("=C1+Sheet2!A2", Field<RichTextBox>(pane, "FormulaText").Text);
+            Assert.Equal(new[] { "$D$1||$D$1||70", "C1||$C$1|Drill down|50", "Sheet2!A2||'Sheet2'!$A$2|Drill down|20" }, Rows(tree));
+
+            var c1 = ((IEnumerable<FormulaTreeNode>)tree.Roots).Single().First(n => n.DisplayText == "C1");
+            Click(tree, c1, 3);
+            Assert.Equal(new[] { "$D$1||$D$1||70", "C1||$C$1|Drill up|50", "SUM(...)||||5", "Rate||'Sheet2'!$A$1||10", "Sheet2!A2||'Sheet2'!$A$2|Drill down|20" }, Rows(tree));
+            Field<Button>(pane, "ContractAllBtn").PerformClick();
+            Assert.Single(Rows(tree));
+            Field<Button>(pane, "ExpandAllBtn").PerformClick();
+            Assert.Equal(6, Rows(tree).Count);
+            Click(tree, c1, 3);
+            Assert.Equal(3, Rows(tree).Count);
+
+            tree.SelectedObject = c1;
+            Assert.Equal("Sheet1!$C$1", Selected(app));
+        }
+
+        [Theory]
+        [InlineData("shape", "No cell selected")]
+        [InlineData("A1:B1", "Please select only a single cell.")]
+        [InlineData("hidden", "hidden")]
+        public void FormulaAuditRefusesSelection(string selection, string message)
+        {
+            var (addin, app, wb, ws) = Open(Book.Replace(@"""A4"":""after""", @"""A4"":""after"",""F1"":{""formula"":""=A1"",""formulaHidden"":true}},""protected"":true,""x"":{"));
+            app.StandInSelect(selection == "shape" ? (object)ws.Shapes.Item("Picture 2") : ws.Range[selection == "hidden" ? "F1" : selection]);
+            var texts = Press(addin, "Show Formula Audit");
+            Assert.Contains(message, Assert.Single(texts), StringComparison.OrdinalIgnoreCase);
+        }
+
+        [Fact]
+        public void FormulaTreeOfNestedFunctionsNamesArguments()
+        {
+            var (addin, app, wb, ws) = Open();
+            var root = FormulaTraceController.ParseFormulaTree(ws.Range["E1"]);
+            var iF = root.Single().Single();
+            Assert.Equal(("IF(...)", "16.70"), (iF.DisplayText, iF.Value));
+            Assert.Equal(new[] { "logical_test", "value_if_true", "value_if_false" }, iF.Select(n => n.Information));
+            var round = iF[1];
+            Assert.Equal(new[] { "number", "num_digits" }, round.Select(n => n.Information));
+            Assert.Equal(new[] { "$C$1", null }, round[0].Select(n => n.Address));
+
+            var sum = FormulaTraceController.ParseFormulaTree(ws.Range["C1"]).Single().ToList();
+            Assert.Equal(("A1:B1", "$A$1:$B$1", "[Range]", "number1"), (sum[0][0].DisplayText, sum[0][0].Address, sum[0][0].Value, sum[0][0].Information));
+            Assert.Equal((FormulaTreeNodeType.NamedRange, "'Sheet2'!$A$1", "10"), (sum[1].Type, sum[1].Address, sum[1].Value));
+        }
+
+        [Fact]
+        public void PrecedentsDependentsIterateAndBackHome()
+        {
+            var (addin, app, wb, ws) = Open(Book.Replace(@"""tabColor"":255,", @"""tabColor"":255,""protected"":true,"));
+            app.StandInSelect(ws.Range["D1"]);
+            var visits = new List<string>();
+            foreach (var b in new[] { "S", "Q", "Q", "H", "D", "Q" })
+            {
+                Assert.Empty(Press(addin, b));
+                visits.Add(Selected(app) + " " + app.StatusBar);
+            }
+            Assert.Equal(new[] { "Sheet1!$C$1 Origin: $D$1", "Sheet2!$A$2 Origin: $D$1", "Sheet1!$D$1 Origin: $D$1", "Sheet1!$D$1 False", "Sheet1!$E$1 Origin: $D$1", "Sheet3!$A$1 Origin: $D$1" }, visits);
+            Assert.True(ws.ProtectContents);
+
+            app.StandInSelect(ws.Range["A1"]);
+            Assert.StartsWith("No Precedents found.", Assert.Single(Press(addin, "S")));
+            app.StandInSelect(ws.Range["A4"]);
+            Assert.StartsWith("No Dependants found.", Assert.Single(Press(addin, "D")));
+        }
+
+        [Fact]
+        public void SheetShortcutsJumpToFirstAndLastSheet()
+        {
+            var (addin, app, wb, ws) = Open();
+            Press(addin, "Last Sheet");
+            Assert.Equal("Hidden", ((XL.Worksheet)app.ActiveSheet).Name);
+            Press(addin, "First Sheet");
+            Assert.Equal("Sheet1", ((XL.Worksheet)app.ActiveSheet).Name);
+
+            // the keys of the licensed Shortcuts group are licensed as the group is: not logged in, Excel keeps them
+            Assert.False(addin.StandInKeyDown(Keys.Control | Keys.Alt | Keys.End));
+            Assert.Equal("Sheet1", ((XL.Worksheet)app.ActiveSheet).Name);
+            var action = typeof(IxreLio.Source.Common.GlobalShortcuts.GlobalShortcutController).GetMethod("GetAction", BindingFlags.NonPublic | BindingFlags.Static);
+            Action Key(Keys k) => (Action)action.Invoke(null, new object[] { new ADXKeyDownEventArgs(k), null });
+            Key(Keys.Control | Keys.Alt | Keys.End)();
+            Assert.Equal("Hidden", ((XL.Worksheet)app.ActiveSheet).Name);
+            app.StandInSelect(ws.Range["D1"]);
+            Key(Keys.Control | Keys.Shift | Keys.S)();
+            Assert.Equal("Sheet1!$C$1", Selected(app));
+            Assert.Null(Key(Keys.Control | Keys.S));
+        }
+
+        [Fact]
+        public void HighlightExportsListsAndFramesThem()
+        {
+            var (addin, app, wb, ws) = Open();
+            Press(addin, "Highlight Exports");
+            var list = Field<ObjectListView>(Pane<LinkHighlightPane>(addin.LinkHighlightPane, app), "LinkedElementsList");
+            Assert.Equal(new[] { "Range $A$1:$B$1 2", "Chart $B$6 -" }, list.Objects.Cast<ExcelExport>().Select(e => e.TypeString + " " + e.Address + " " + e.Value));
+
+            Click(list, list.GetModelObject(0), 1);
+            Assert.Equal("Sheet1!$A$1:$B$1", Selected(app));
+            var frame = ws.Shapes.Item(3);
+            Assert.Equal((6f, ws.Range["A1"].Left - 15), (frame.Line.Weight, (double)frame.Left));
+            var until = DateTime.Now.AddSeconds(3);
+            while (ws.Shapes.Count > 2 && DateTime.Now < until) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            Assert.Equal(2, ws.Shapes.Count);
+        }
+
+        [Fact]
+        public void FileAnalyzerFlagsNamesAndDeletesCheckedOnes()
+        {
+            var (addin, app, wb, ws) = Open();
+            Press(addin, "Analyze File");
+            var pane = Pane<FileCleanerPane>(addin.FileCleanerPane, app);
+            pane.Analyze();
+            var names = Field<ObjectListView>(pane, "List").Objects.Cast<NameNode>().ToList();
+            Assert.Equal(new[] { "Rate ---V", "Broken E--V", "Ext -X-V", "Secret ----" },
+                names.Select(n => n.Name + " " + (n.IsBroken ? "E" : "-") + (n.IsExternalLink ? "X" : "-") + "-" + (n.IsVisible ? "V" : "-")));
+
+            names[1].DeleteItem = true;
+            names[2].DeleteItem = true;
+            Assert.Single(Dialogs.Answer(pane.DeleteChecked, DialogResult.Yes));
+            Assert.Equal(new[] { "Rate", "___VVRNG_abc", "Secret" }, wb.Names.Cast<XL.Name>().Select(n => n.Name));
+
+            var view = Field<ComboBox>(pane, "ViewSelector");
+            view.SelectedIndex = 1;
+            pane.Analyze();
+            Assert.Equal(new[] { @"|='C:\Data\[Other.xlsx]Sheet1'!$A$1|$G$1|Range", @"|C:\Data\Other.xlsx|C:\Data\Other.xlsx|Standard" }, Rows(Field<ObjectListView>(pane, "List")));
+            view.SelectedIndex = 2;
+            pane.Analyze();
+            Assert.Equal(new[] { "|Picture 2|Sheet1|$H$2:$J$6|100|50" }, Rows(Field<ObjectListView>(pane, "List")));
+        }
+
+        [Theory]
+        [InlineData(999, false)]
+        [InlineData(1000, true)]
+        public void FileAnalyzerWarnsAtThousandNames(int count, bool warns)
+        {
+            var names = string.Join(",", Enumerable.Range(1, count).Select(i => @"{""name"":""n" + i + @""",""refersTo"":""=Sheet1!$A$1""}"));
+            Open(@"{""type"":""workbook"",""names"":[" + names + "]}");
+            Assert.Equal(warns, IxreLio.Excel.FileCleaner.FileCleaningController.IsCurrentNameCountAProblem());
+        }
+
+        [Theory]
+        [InlineData(false, "after", "A3")]
+        [InlineData(true, null, "A4")]
+        public void HardCopyKeepsValuesFormatsAndDropsHiddenRows(bool keepLocation, string a3, string after)
+        {
+            var (addin, app, wb, ws) = Open();
+            Press(addin, "Export hard copy");
+            var pane = Pane<HardCopyPane>(addin.HardCopyPane, app);
+            var list = Field<CheckedListBox>(pane, "SheetList");
+            Assert.Equal(new[] { "Sheet1  (exports)", "Sheet2", "Sheet3" }, list.Items.Cast<object>().Select(o => o.ToString()));
+            Assert.Equal(new[] { 0 }, list.CheckedIndices.Cast<int>());
+
+            Field<CheckBox>(pane, "MaintainCellLocation").Checked = keepLocation;
+            Assert.Equal("Hard Copy created. Make sure to save the export.", Assert.Single(Dialogs.Answer(pane.CreateHardCopy)).Trim());
+            var copy = app.ActiveWorkbook;
+            Assert.NotSame(wb, copy);
+            var sheet = (XL.Worksheet)copy.Worksheets["Sheet1"];
+            Assert.Equal(1, copy.Worksheets.Count);
+            Assert.Equal((false, 50.0, 255.0), ((bool)sheet.Range["C1"].HasFormula, (double)sheet.Range["C1"].Value2, (double)sheet.Tab.Color));
+            Assert.Equal((a3, "after"), ((string)sheet.Range["A3"].Value2, (string)sheet.Range[after].Value2));
+            var chart = sheet.Shapes.Item(1);
+            Assert.Equal((Microsoft.Office.Core.MsoShapeType.msoPicture, 200f), (chart.Type, chart.Width));
+        }
+
+        [Fact]
+        public void OpenPanesFollowSelectionAndSheet()
+        {
+            var (addin, app, wb, ws) = Open();
+            app.StandInSelect(ws.Range["D1"]);
+            Press(addin, "Show Formula Audit");
+            app.StandInSelect(ws.Range["C1"]);
+            Assert.Equal("=SUM(A1:B1)*Rate", Field<RichTextBox>(Pane<FormulaAuditPane>(addin.FormulaAuditPane, app), "FormulaText").Text);
+
+            Press(addin, "Highlight Exports");
+            var pane = Pane<LinkHighlightPane>(addin.LinkHighlightPane, app);
+            app.StandInSelect(((XL.Worksheet)wb.Worksheets["Sheet2"]).Range["A1"]);
+            // Sheet2 has no exports: the pane says so
+            Assert.True((bool)typeof(LinkHighlightPane).BaseType.GetProperty("IsInMessageView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pane));
+        }
+    }
+}
