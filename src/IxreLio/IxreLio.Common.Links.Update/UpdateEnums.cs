@@ -31,6 +31,8 @@ namespace IxreLio.Common.Links.Updating
     public enum ErrorType
     {
         None,
+        NoError,
+        UpdateError,
     }
 
     public enum KnownStatusUpdates

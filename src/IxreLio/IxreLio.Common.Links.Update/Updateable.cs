@@ -316,6 +316,7 @@ namespace IxreLio.Common.Links.Updating
         private void Finish(bool success, string message)
         {
             Status = success ? StatusUpdateType.Success : StatusUpdateType.Error;
+            ErrorType = success ? ErrorType.NoError : ErrorType.UpdateError;
             Message = message;
             Report(true);
         }

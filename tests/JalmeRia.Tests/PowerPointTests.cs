@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AddinExpress.MSO;
+using IxreLio;
+using IxreLio.Common.Links.Updating;
+using IxreLio.PowerPoint.Links.Update;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using XL = Microsoft.Office.Interop.Excel;
+using PP = Microsoft.Office.Interop.PowerPoint;
+
+namespace JalmeRia.Tests
+{
+    /// <summary>PowerPoint jobs on a presentation holding a picture and a text linked to an open workbook.</summary>
+    public class PowerPointTests : IDisposable
+    {
+        private const string Range = "___VVRNG_AA11", Cell = "___VVRNG_BB21";
+        private readonly XL.Application xl = new XL.Application();
+        private readonly PP.Application pp = new PP.Application();
+        private readonly XL.Workbook wb;
+        private readonly PP.Presentation pres;
+        private readonly ThisAddIn addin;
+
+        public PowerPointTests()
+        {
+            string book = TestHost.File("Book.xlsx", @"{""type"":""workbook"",""names"":[{""name"":""" + Range + @""",""refersTo"":""=Data!$A$1:$B$2"",""visible"":false},
+                {""name"":""" + Cell + @""",""refersTo"":""=Data!$B$1"",""visible"":false}],
+                ""sheets"":[{""name"":""Data"",""cells"":{""A1"":""Sales"",""B1"":12,""A2"":""Cost"",""B2"":4}},{""name"":""Other""}]}");
+            wb = xl.Workbooks.Open(book);
+            string Link(string name, string address) => new JValue($"{book}#.#{Path.GetFileName(book)}#.#Data#.#{name}#.#{address}#.#10:00 01.01.2026#.#me#.#1").ToString(Newtonsoft.Json.Formatting.None);
+            string deck = @"{""type"":""presentation"",""slides"":[
+                {""name"":""S1"",""layout"":""Title and Content"",""shapes"":[{""id"":2,""name"":""Title 1"",""placeholder"":""title"",""text"":""Results""},
+                  {""id"":3,""name"":""Picture 3"",""kind"":""picture"",""tags"":{""$$JALMERIALINK$$"":" + Link(Range, "$A$1:$B$2") + @"},
+                    ""picture"":{""source"":""old"",""cells"":[[""Sales"",""10""],[""Cost"",""4""]]}},
+                  {""id"":4,""name"":""TextBox 4"",""text"":[{""text"":""Sales: ""},{""text"":""10"",""hyperlink"":{""subAddress"":""-1,-1,FIRST"",""screenTip"":" + Link(Cell, "$B$1") + @"}}]}]},
+                {""name"":""S2"",""layout"":""Title and Content"",""shapes"":[{""id"":2,""name"":""Title 1"",""placeholder"":""title"",""text"":""Outlook""},{""id"":3,""name"":""Body"",""text"":""plain""}]}]}";
+            pres = pp.Presentations.Open(TestHost.File("Deck.pptx", deck));
+            addin = TestHost.Start(pp, ADXOfficeHostApp.ohaPowerPoint);
+        }
+
+        public void Dispose()
+        {
+            addin.StandInShutdown();
+            pp.Quit();
+            xl.Quit();
+        }
+
+        private PP.Shape Shape(int slide, int shape) => pres.Slides[slide].Shapes[shape];
+
+        /// <summary>Runs a job, answering its message boxes and closing the update report; returns the messages and the report.</summary>
+        private static List<string> Run(Action job, DialogResult answer = DialogResult.OK)
+        {
+            var report = new List<string>();
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (var form in Application.OpenForms.OfType<UpdateStatusForm>().Where(f => f.Modal).ToList())
+                {
+                    T Field<T>(string n) => (T)typeof(UpdateStatusForm).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                    report.Add(Field<Label>("StatusText").Text);
+                    report.AddRange(Field<BrightIdeasSoftware.ObjectListView>("Numbers").Objects.Cast<UpdateResult>().Select(r => $"{r.Name} {r.Success}/{r.Total}"));
+                    report.AddRange(Field<ListBox>("Messages").Items.Cast<string>());
+                    form.Close();
+                }
+            };
+            timer.Start();
+            try { report.InsertRange(0, Dialogs.Answer(job, answer).Select(t => t.Trim())); }
+            finally { timer.Stop(); timer.Dispose(); }
+            return report;
+        }
+
+        private JObject Saved() { pres.Save(); return JObject.Parse(File.ReadAllText(pres.FullName)); }
+
+        /// <summary>The pane control of type T if its pane is shown in the active window.</summary>
+        private T Pane<T>() where T : Control => addin.TaskPanes.Cast<ADXTaskPane>().Where(p => p.ControlProgID == typeof(T).FullName)
+            .Select(p => p[pp.ActiveWindow]).Where(i => i != null && i.Visible).Select(i => i.Control).OfType<T>().FirstOrDefault();
+
+        private static IEnumerable<Control> All(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
+
+        private static IEnumerable<string> Texts(Control c) => All(c).Select(x => x.Text).Where(t => !string.IsNullOrEmpty(t));
+
+        /// <summary>Selects as a user does, after the add-in's 250 ms selection-event pause.</summary>
+        private void Select(object target) { System.Threading.Thread.Sleep(300); pp.StandInSelect(target); }
+
+        private void SetCell(string address, object value) => ((XL.Worksheet)wb.Worksheets["Data"]).Range[address].Value2 = value;
+
+        [Fact]
+        public void RefreshSlideRecopiesPictureAndText()
+        {
+            SetCell("B1", 42);
+            Select(pres.Slides[1]);
+            var report = Run(() => TestHost.Button(addin, "Refresh Page").StandInClick());
+            Assert.Equal("Sales: 42", Shape(1, 3).TextFrame.TextRange.Text);
+            Assert.Equal("42", (string)Saved()["slides"][0]["shapes"][1]["picture"]["cells"][0][1]);
+            Assert.Contains("Total 2/2", report);
+        }
+    
+        [Fact]
+        public void RefreshSelectionUpdatesOnlyThePicture()
+        {
+            SetCell("B1", 42);
+            Select(Shape(1, 2));
+            var report = Run(() => TestHost.Button(addin, "Refresh Selection").StandInClick());
+            Assert.Equal("42", (string)Saved()["slides"][0]["shapes"][1]["picture"]["cells"][0][1]);
+            Assert.Equal("Sales: 10", Shape(1, 3).TextFrame.TextRange.Text);
+            Assert.Contains("Images 1/1", report);
+        }
+
+        [Fact]
+        public void RefreshRefusals()
+        {
+            Select(pres.Slides[2]);
+            Assert.Equal(new[] { "No links found." }, Run(() => PPUpdateController.UpdateAll(true)));
+            Select(pres.Slides[1]);
+            wb.Close();
+            Assert.Contains(Run(() => PPUpdateController.UpdateAll(true)), m => m.Contains("open"));
+        }
+
+        [Fact]
+        public void GoToSourceActivatesTheRangeInExcel()
+        {
+            xl.StandInSelect(((XL.Worksheet)wb.Worksheets["Other"]).Range["C3"]);
+            Select(Shape(1, 2));
+            Assert.Empty(Run(() => TestHost.Button(addin, "Go to Source").StandInClick()));
+            Assert.Equal("Data", ((XL.Worksheet)xl.ActiveSheet).Name);
+            Assert.Equal("$A$1:$B$2", ((XL.Range)xl.Selection).Address[true, true]);
+            Select(Shape(2, 2));
+            Assert.Single(Run(() => TestHost.Button(addin, "Go to Source").StandInClick()));
+        }
+
+        [Fact]
+        public void FinalizeAndReleaseRoundTrip()
+        {
+            Run(() => TestHost.Button(addin, "Finalize").StandInClick());
+            var box = Saved()["slides"][0]["shapes"][2];
+            Assert.True((bool)Saved()["properties"]["%%VV_FILE_FINAL%%"]);
+            Assert.Null(box["text"][0]["hyperlink"]);
+            Assert.Contains(((JObject)box["tags"]).Properties(), t => t.Name.StartsWith("VVHYPERLINK_TAG_") && ((string)t.Value).Contains(Cell));
+            Assert.Contains(Run(() => PPUpdateController.UpdateAll(true)), m => m.Contains("as standard"));
+            Run(() => TestHost.Button(addin, "Finalize").StandInClick());
+            box = Saved()["slides"][0]["shapes"][2];
+            Assert.Contains(Cell, (string)box["text"][1]["hyperlink"]["screenTip"]);
+            Assert.Empty((JObject)box["tags"]);
+        }
+
+        [Fact]
+        public void AddTocListsChosenSlides()
+        {
+            Select(pres.Slides[1]);
+            Run(() => TestHost.Button(addin, "Add ToC ").StandInClick());
+            var pane = Pane<IxreLio.PowerPoint.TOC.TocPropertyPane>();
+            Assert.NotNull(pane);
+            var messages = Run(pane.Save);
+            Assert.Contains("Table of Contents have been updated.", messages);
+            var toc = pres.Slides[1];
+            Assert.Equal(2, toc.Tags["VV_TOC_SLIDERANGE"].Split(';').Length);
+            Assert.Contains("Results\t2", string.Join("|", toc.Shapes.Cast<PP.Shape>().Select(x => x.TextFrame?.TextRange.Text)));
+        }
+    
+        [Fact]
+        public void EditTocRangeElsewhereIsRefused() =>
+            Assert.Single(Run(() => TestHost.Button(addin, "Edit ToC Range").StandInClick()));
+
+        [Theory]
+        [InlineData(false, "Sales: 10", 3)]
+        [InlineData(true, "Sales: 10", 2)]
+        public void SetAsSlideTitle(bool slideWithoutTitleText, string title, int shapes)
+        {
+            if (slideWithoutTitleText) Shape(1, 1).TextFrame.TextRange.Text = "";
+            Select(Shape(1, 3).TextFrame.TextRange);
+            var messages = Run(() => TestHost.Button(addin, "Set as Slide Title").StandInClick(), DialogResult.Yes);
+            Assert.Equal(title, Shape(1, 1).TextFrame.TextRange.Text);
+            Assert.Equal(shapes, pres.Slides[1].Shapes.Count);
+            Assert.Equal(slideWithoutTitleText ? 0 : 1, messages.Count);
+        }
+
+        [Fact]
+        public void SourceInfoShowsTheLink()
+        {
+            Select(Shape(1, 2));
+            Run(() => TestHost.Button(addin, "Source Info").StandInClick());
+            var texts = Texts(Pane<IxreLio.Common.ExcelLinks.Information.LinkInfoPane>()).ToList();
+            Assert.Contains(wb.Name, texts);
+            Assert.Contains("$A$1:$B$2", texts);
+            Assert.Contains("10:00 01.01.2026", texts);
+        }
+
+        [Fact]
+        public void LinksOnSlideListsLinksAndOpeningClosesPanes()
+        {
+            Select(pres.Slides[1]);
+            Run(() => TestHost.Button(addin, "Links on Page").StandInClick());
+            var list = Pane<IxreLio.Common.ExcelLinks.Lists.LinksOnItemPane>().Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>()))
+                .OfType<BrightIdeasSoftware.ObjectListView>().Single();
+            Assert.Equal(2, list.Objects.Cast<Updateable>().Count(u => u.LinkStatusString == "Linked"));
+            pp.Presentations.Open(TestHost.File("Other.pptx", @"{""type"":""presentation"",""slides"":[{""name"":""X""}]}"));
+            Assert.Null(Pane<IxreLio.Common.ExcelLinks.Lists.LinksOnItemPane>());
+        }
+    
+        [Fact]
+        public void RelocateLinkAndUndo()
+        {
+            Select(Shape(1, 2));
+            Run(() => TestHost.Button(addin, "Source Info").StandInClick());
+            var relocate = All(Pane<IxreLio.Common.ExcelLinks.Information.LinkInfoPane>()).First(c => c.GetType().Name == "RelocateLink");
+            Button Click(string text) { var b = All(relocate).OfType<Button>().First(x => x.Text == text); Run(b.PerformClick, DialogResult.Yes); return b; }
+            xl.StandInSelect(((XL.Worksheet)wb.Worksheets["Data"]).Range["A2:B2"]);
+            Click("Fetch Selection");
+            var messages = Run(() => Click("Reconnect"), DialogResult.Yes);
+            Assert.Equal("DBG", string.Join("|", messages) + Shape(1, 2).Tags["$$JALMERIALINK$$"]);
+            Assert.Equal("Cost", (string)Saved()["slides"][0]["shapes"][1]["picture"]["cells"][0][0]);
+            Click("Undo");
+            Assert.Contains("$A$1:$B$2", Shape(1, 2).Tags["$$JALMERIALINK$$"]);
+        }
+    }
+}
