@@ -207,11 +207,11 @@ namespace JalmeRia.Tests
             Select(Shape(1, 2));
             Run(() => TestHost.Button(addin, "Source Info").StandInClick());
             var relocate = All(Pane<IxreLio.Common.ExcelLinks.Information.LinkInfoPane>()).First(c => c.GetType().Name == "RelocateLink");
-            Button Click(string text) { var b = All(relocate).OfType<Button>().First(x => x.Text == text); Run(b.PerformClick, DialogResult.Yes); return b; }
+            List<string> Click(string text) { var b = All(relocate).OfType<Button>().First(x => x.Text == text); return Run(() => typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(b, new object[] { EventArgs.Empty }), DialogResult.Yes); }
             xl.StandInSelect(((XL.Worksheet)wb.Worksheets["Data"]).Range["A2:B2"]);
-            Click("Fetch Selection");
-            var messages = Run(() => Click("Reconnect"), DialogResult.Yes);
-            Assert.Equal("DBG", string.Join("|", messages) + Shape(1, 2).Tags["$$JALMERIALINK$$"]);
+            var messages = Click("Fetch Selection").Concat(Click("Reconnect")).ToList();
+            Assert.Empty(messages);
+            Assert.Contains("$A$2:$B$2", Shape(1, 2).Tags["$$JALMERIALINK$$"]);
             Assert.Equal("Cost", (string)Saved()["slides"][0]["shapes"][1]["picture"]["cells"][0][0]);
             Click("Undo");
             Assert.Contains("$A$1:$B$2", Shape(1, 2).Tags["$$JALMERIALINK$$"]);
