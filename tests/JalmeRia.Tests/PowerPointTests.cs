@@ -100,6 +100,16 @@ namespace JalmeRia.Tests
         }
     
         [Fact]
+        public void RefreshAllAsksThenRecopiesEverySlide()
+        {
+            SetCell("B1", 7);
+            Select(pres.Slides[2]);
+            var report = Run(() => TestHost.Button(addin, "Refresh All").StandInClick(), DialogResult.Yes);
+            Assert.Equal("Sales: 7", Shape(1, 3).TextFrame.TextRange.Text);
+            Assert.Contains("Total 2/2", report);
+        }
+
+        [Fact]
         public void RefreshSelectionUpdatesOnlyThePicture()
         {
             SetCell("B1", 42);
@@ -159,6 +169,11 @@ namespace JalmeRia.Tests
             var toc = pres.Slides[1];
             Assert.Equal(2, toc.Tags["VV_TOC_SLIDERANGE"].Split(';').Length);
             Assert.Contains("Results\t2", string.Join("|", toc.Shapes.Cast<PP.Shape>().Select(x => x.TextFrame?.TextRange.Text)));
+
+            pres.Slides[2].Shapes.Title.TextFrame.TextRange.Text = "Outlook";
+            Select(toc);
+            Run(() => TestHost.Button(addin, "Update ToC").StandInClick());
+            Assert.Contains("Outlook\t2", string.Join("|", toc.Shapes.Cast<PP.Shape>().Select(x => x.TextFrame?.TextRange.Text)));
         }
     
         [Fact]
