@@ -147,22 +147,14 @@ namespace Microsoft.Office.Interop.PowerPoint
         public IEnumerator GetEnumerator() => List.GetEnumerator();
     }
 
-    public class Placeholders : ComObject, IEnumerable
+    public class Placeholders : ComList<Shape>
     {
-        private readonly List<Shape> list;
-        internal Placeholders(List<Shape> l) { list = l; }
-        public int Count => list.Count;
-        public Shape this[int index] => list[index - 1];
-        public IEnumerator GetEnumerator() => list.GetEnumerator();
+        internal Placeholders(List<Shape> l) : base(l) { }
     }
 
-    public class GroupShapes : ComObject, IEnumerable
+    public class GroupShapes : ComList<Shape>
     {
-        private readonly List<Shape> list;
-        internal GroupShapes(List<Shape> l) { list = l; }
-        public int Count => list.Count;
-        public Shape this[object index] => list[Convert.ToInt32(index) - 1];
-        public IEnumerator GetEnumerator() => list.GetEnumerator();
+        internal GroupShapes(List<Shape> l) : base(l) { }
     }
 
     /// <summary>A shape: kind "text" (text box or text placeholder), "picture", "table" or "group"; a table cell's shape has Cell set.</summary>

@@ -225,12 +225,8 @@ namespace Microsoft.Office.Interop.PowerPoint
         public void Delete() { if (Live != null) Body.Links.Remove(span); span = null; }
     }
 
-    public class Hyperlinks : ComObject, IEnumerable
+    public class Hyperlinks : ComList<Hyperlink>
     {
-        private readonly List<Hyperlink> list;
-        internal Hyperlinks(List<Hyperlink> l) { list = l; }
-        public int Count => list.Count;
-        public Hyperlink this[int index] => list[index - 1];
-        public IEnumerator GetEnumerator() => list.GetEnumerator();
+        internal Hyperlinks(List<Hyperlink> l) : base(l) { }
     }
 }

@@ -438,13 +438,9 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
-    public class InlineShapes : ComObject, IEnumerable
+    public class InlineShapes : ComList<InlineShape>
     {
-        private readonly List<InlineShape> list;
-        internal InlineShapes(List<InlineShape> l) { list = l; }
-        public int Count => list.Count;
-        public InlineShape this[int index] => list[index - 1];
-        public IEnumerator GetEnumerator() => list.GetEnumerator();
+        internal InlineShapes(List<InlineShape> l) : base(l) { }
     }
 
     /// <summary>A floating picture anchored at a text position.</summary>
@@ -468,21 +464,13 @@ namespace Microsoft.Office.Interop.Word
         public void Delete() => Doc.ShapeList.Remove(this);
     }
 
-    public class Shapes : ComObject, IEnumerable
+    public class Shapes : ComList<Shape>
     {
-        private readonly List<Shape> list;
-        internal Shapes(List<Shape> l) { list = l; }
-        public int Count => list.Count;
-        public Shape this[object index] => list[Convert.ToInt32(index) - 1];
-        public IEnumerator GetEnumerator() => list.GetEnumerator();
+        internal Shapes(List<Shape> l) : base(l) { }
     }
 
-    public class ShapeRange : ComObject, IEnumerable
+    public class ShapeRange : ComList<Shape>
     {
-        private readonly List<Shape> list;
-        internal ShapeRange(List<Shape> l) { list = l; }
-        public int Count => list.Count;
-        public Shape this[object index] => list[Convert.ToInt32(index) - 1];
-        public IEnumerator GetEnumerator() => list.GetEnumerator();
+        internal ShapeRange(List<Shape> l) : base(l) { }
     }
 }
