@@ -29,16 +29,9 @@ namespace IxreLio.Common.Util
                 if (from == null || string.IsNullOrEmpty(from.Text)) { return; }
 
                 shapes = s.Shapes;
-                if (shapes.HasTitle != MsoTriState.msoTrue)
-                {
-                    // a blank layout has no title placeholder
-                    if (s.Layout == PpSlideLayout.ppLayoutBlank) { s.Layout = PpSlideLayout.ppLayoutTitleOnly; }
-                    title = shapes.HasTitle == MsoTriState.msoTrue ? shapes.Title : shapes.AddTitle();
-                }
-                else
-                {
-                    title = shapes.Title;
-                }
+                // a blank layout has no title placeholder
+                if (shapes.HasTitle != MsoTriState.msoTrue && s.Layout == PpSlideLayout.ppLayoutBlank) { s.Layout = PpSlideLayout.ppLayoutTitleOnly; }
+                title = GetSlideTitleShape(s) ?? shapes.AddTitle();
                 if (title == null || title.Id == selected.Id) { return; }
 
                 to = GetTextRangeFromShape(title);
