@@ -56,6 +56,10 @@ namespace JalmeRiaServer
                 JObject request = string.IsNullOrWhiteSpace(body) ? new JObject() : JObject.Parse(body);
                 switch (path)
                 {
+                    case "":
+                        type = "text/plain";
+                        answer = "JalmeRia server stand-in";
+                        break;
                     case "member":
                         status = 401;
                         answer = Message("This licence could not be verified for this device.");

@@ -128,22 +128,29 @@ namespace JalmeRia.Tests
         }
 
         [Fact]
-        public void HelpPaneOpensOfflineWithoutDownloading()
+        public void HelpPaneLoadsHostPageAndKeepsLocalCopy()
         {
-            // www.google.com cannot be reached here, so UpdateSource takes its offline branch (the local copy);
-            // mono's WebBrowser has no engine and shows nothing, so only the pane and its browser can be checked
+            // JALMERIA_API points the connection check and the help page at the local server; mono's WebBrowser
+            // has no engine and shows nothing, so the page is checked through its local copy
             var addin = TestHost.Start(new XL.Application(), ADXOfficeHostApp.ohaExcel);
-            long log = File.Exists(LogFile) ? new FileInfo(LogFile).Length : 0;
+            string copy = Path.Combine(TestHost.AppData, "Help", "ExcelHelpHelp.html");
+            var help = TestHost.Button(addin, "Show Help");
 
-            var texts = Dialogs.Answer(() => TestHost.Button(addin, "Show Help").StandInClick());
+            Assert.Empty(Dialogs.Answer(() => help.StandInClick()));
 
-            Assert.Empty(texts);
             var pane = addin.StandInComponents.OfType<ADXTaskPane>().Single(p => p.Title == "Help").StandInInstances.Single();
             Assert.True(pane.Visible);
             Assert.Single(pane.Control.Controls.OfType<WebBrowser>());
-            Assert.Empty(Requests("help-excel"));
-            Assert.False(File.Exists(Path.Combine(TestHost.AppData, "Help", "ExcelHelpHelp.html")));
-            Assert.Equal(log, File.Exists(LogFile) ? new FileInfo(LogFile).Length : 0);
+            Assert.Single(Requests("help-excel"));
+            Assert.Contains("JalmeRia for excel", File.ReadAllText(copy));
+
+            // offline: the local copy is kept and nothing is fetched
+            string api = Environment.GetEnvironmentVariable("JALMERIA_API");
+            Environment.SetEnvironmentVariable("JALMERIA_API", "http://127.0.0.1:9/");
+            try { Assert.Empty(Dialogs.Answer(() => help.StandInClick())); }
+            finally { Environment.SetEnvironmentVariable("JALMERIA_API", api); }
+            Assert.Single(Requests("help-excel"));
+            Assert.True(File.Exists(copy));
         }
 
         [Fact]

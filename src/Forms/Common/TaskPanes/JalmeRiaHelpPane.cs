@@ -48,7 +48,7 @@ namespace IxreLio.Common.UI.TaskPanes
             {
                 using (WebClient client = new WebClient())
                 {
-                    using (client.OpenRead("http://www.google.com"))
+                    using (client.OpenRead(Environment.GetEnvironmentVariable("JALMERIA_API") ?? "http://www.google.com"))
                     {
                         return true;
                     }
