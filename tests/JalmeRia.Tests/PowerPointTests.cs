@@ -231,5 +231,50 @@ namespace JalmeRia.Tests
             Click("Undo");
             Assert.Contains("$A$1:$B$2", Shape(1, 2).Tags["$$JALMERIALINK$$"]);
         }
+
+        [Fact]
+        public void SelectionChangeRecomputesButtons()
+        {
+            object Get(string caption, ADXRibbonControlPropertyType p) => TestHost.Button(addin, caption).StandInGetProperty(p);
+            Select(Shape(1, 2));
+            Assert.Equal(true, Get("Go to Source", ADXRibbonControlPropertyType.ctpEnabled));
+            Assert.Equal(true, Get("Refresh Selection", ADXRibbonControlPropertyType.ctpEnabled));
+            Assert.Equal("Select title", Get("Set as Slide Title", ADXRibbonControlPropertyType.ctpLabel));
+            Select(Shape(2, 2));
+            Assert.Equal(false, Get("Go to Source", ADXRibbonControlPropertyType.ctpEnabled));
+            Assert.Equal(false, Get("Refresh Selection", ADXRibbonControlPropertyType.ctpEnabled));
+            Assert.Equal("Replace Title", Get("Set as Slide Title", ADXRibbonControlPropertyType.ctpLabel));
+            Select(Shape(2, 1));
+            Assert.Equal(false, Get("Set as Slide Title", ADXRibbonControlPropertyType.ctpEnabled));
+        }
+
+        [Fact]
+        public void SlideChangeRefreshesLinksOnSlide()
+        {
+            Select(pres.Slides[1]);
+            Run(() => TestHost.Button(addin, "Links on Page").StandInClick());
+            var pane = Pane<IxreLio.Common.ExcelLinks.Lists.LinksOnItemPane>();
+            Assert.Equal(2, All(pane).OfType<BrightIdeasSoftware.ObjectListView>().Single().Objects.Cast<object>().Count());
+            Select(pres.Slides[2]);
+            Assert.Contains(Texts(pane), t => t.StartsWith("No linked elements found"));
+        }
+
+        [Fact]
+        public void ReconnectFileToAnotherWorkbookAndUndo()
+        {
+            var book2 = xl.Workbooks.Open(TestHost.File("Book2.xlsx", @"{""type"":""workbook"",""sheets"":[{""name"":""Data"",""cells"":{""A1"":""Revenue"",""B1"":99}}]}"));
+            Select(Shape(1, 2));
+            Run(() => TestHost.Button(addin, "Source Info").StandInClick());
+            var tab = All(Pane<IxreLio.Common.ExcelLinks.Information.LinkInfoPane>()).First(c => c.GetType().Name == "ReconnectFile");
+            var combos = All(tab).OfType<ComboBox>().ToList();
+            combos[0].SelectedIndex = combos[0].Items.Cast<object>().ToList().FindIndex(i => i.ToString() == book2.Name);
+            Assert.Equal("Data", combos[1].Text);
+            List<string> Click(string text) { var b = All(tab).OfType<Button>().First(x => x.Text == text); return Run(() => typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(b, new object[] { EventArgs.Empty }), DialogResult.Yes); }
+            Assert.Empty(Click("Reconnect"));
+            Assert.Contains(book2.Name, Shape(1, 2).Tags["$$JALMERIALINK$$"]);
+            Assert.Equal("Revenue", (string)Saved()["slides"][0]["shapes"][1]["picture"]["cells"][0][0]);
+            Click("Undo");
+            Assert.Contains(wb.Name + "#.#Data", Shape(1, 2).Tags["$$JALMERIALINK$$"]);
+        }
     }
 }
