@@ -365,7 +365,7 @@ namespace IxreLio
 
                 if (!AuthController.IsLoggedIn)
                 {
-                    await AuthController.VerifyLicense();
+                    await AuthController.VerifyLicense(false, true);
                 }
                 else
                 {

@@ -75,36 +75,44 @@ namespace JalmeRia.Tests
         }
 
         [Fact]
-        public void LogInIsRefusedByServerAndUserStaysLoggedOut()
+        public void InfoShowsLicenceWithExpiryWhenLoggedIn()
         {
-            WriteLicense(Unsigned);
+            WriteLicense(Unsigned.Replace("99.0", "1.0")); // a stored licence of this version
             var addin = TestHost.Start(new XL.Application(), ADXOfficeHostApp.ohaExcel);
+            AuthController.IsLoggedIn = true; // the try begins behind the licence check
+
+            var texts = Dialogs.Answer(() => TestHost.Button(addin, "Professional valuation models").StandInClick());
+
+            Assert.Matches(@"^This add-in is created by JalmeRia\n\nJalmeRia Version 1\.0, licensed to:\n\nUsername: anna\nExpires: \w+day, December 3[01], 2099 ", Assert.Single(texts));
+        }
+
+        [Fact]
+        public void NewUserLogInIsRefusedAskedAgainAndCancelled()
+        {
+            var addin = TestHost.Start(new XL.Application(), ADXOfficeHostApp.ohaExcel); // no stored licence
             var logIn = TestHost.Button(addin, "Log In");
             int before = Requests("member").Length;
 
-            // first try: silent, with the stored licence's signature; refused without a message
-            var texts = Dialogs.Answer(() => { logIn.StandInClick(); Pump(() => LicenseController.VerificationFailedSilently); });
-            Assert.Empty(texts);
-            Assert.Contains("\"check_hash\": \"c2lnbmF0dXJl\"", Requests("member").Last());
-            Assert.False(AuthController.IsLoggedIn);
-
-            // next try: the refusal is reported, the log-in form asks for name and password, the server refuses again
+            // the form asks for name and password; after the server's refusal it asks again, and the user cancels
+            var asked = new System.Collections.Generic.List<LogInForm>();
             var form = new Timer { Interval = 100 };
             form.Tick += (s, e) =>
             {
                 var f = Application.OpenForms.OfType<LogInForm>().FirstOrDefault();
-                if (f == null) return;
+                if (f == null || asked.Contains(f)) return;
+                asked.Add(f);
+                if (asked.Count > 1) { f.Close(); return; }
                 f.UserTxt.Text = "anna@example.com";
                 f.PWTxt.Text = "secret";
                 f.LogInButton.PerformClick();
             };
             form.Start();
-            texts = Dialogs.Answer(() => { logIn.StandInClick(); Pump(() => Requests("member").Length == before + 2 && LicenseController.VerificationFailedSilently); });
+            var texts = Dialogs.Answer(() => { logIn.StandInClick(); Pump(() => asked.Count == 2 && !Application.OpenForms.OfType<LogInForm>().Any()); });
             form.Dispose();
 
-            Assert.Equal(2, texts.Count);
-            Assert.StartsWith("Your local license does not match the one stored on the JalmeRia server:\n\nThis licence could not be verified for this device.", texts[0]);
-            Assert.StartsWith("This licence could not be verified for this device.\n\nYour license could not be updated.", texts[1]);
+            Assert.Equal(2, asked.Count);
+            Assert.StartsWith("This licence could not be verified for this device.\n\nYour license could not be updated.", Assert.Single(texts));
+            Assert.Equal(before + 1, Requests("member").Length);
             var sent = JObject.Parse(Requests("member").Last());
             Assert.Equal("anna@example.com", (string)sent["member_nm"]);
             Assert.Equal("secret", (string)sent["member_pwd"]);

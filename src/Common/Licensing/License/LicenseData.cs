@@ -86,7 +86,7 @@ namespace IxreLio.Common.Licensing.License
         {
             if (!string.IsNullOrEmpty(license_dt))
             {
-                return DateTime.ParseExact(license_dt, "yyyyMMd", CultureInfo.InvariantCulture).ToString("U", CultureInfo.GetCultureInfo("US-us"));
+                return DateTime.ParseExact(license_dt, "yyyyMMd", CultureInfo.InvariantCulture).ToString("U", CultureInfo.GetCultureInfo("en-US"));
             }
             return license_dt;
         }
