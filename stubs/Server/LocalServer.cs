@@ -33,8 +33,8 @@ namespace JalmeRiaServer
         {
             using (var server = new LocalServer(args.Length > 0 ? int.Parse(args[0]) : 8642))
             {
-                Console.WriteLine($"Listening on {server.Address}; set JALMERIA_API={server.Address}. Press Enter to stop.");
-                Console.ReadLine();
+                Console.WriteLine($"Listening on {server.Address}; set JALMERIA_API={server.Address}. Stop it with Ctrl+C or kill.");
+                System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
             }
         }
 
