@@ -1,6 +1,6 @@
 // The start (DESIGN.md): does Office's part for JalmeRia and no more. Starts the stand-in Office application(s), opens the
-// documents, loads ThisAddIn as Add-in Express would, and shows one window: the ribbon tab, a selection box, Save, a status
-// line, and the task panes docked at the right.
+// documents, loads ThisAddIn as Add-in Express would, and shows one window: the ribbon tab, a selection box, Save, Open, a
+// status line, and the task panes docked at the right.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,7 +24,10 @@ namespace OfficeHost
                 Console.Error.WriteLine("usage: OfficeHost <excel|powerpoint|word> [documents...]");
                 return 2;
             }
-            Application.Run(new HostForm(host, args.Skip(1).ToList()));
+            // an add-in's unhandled exception on the window thread is shown and the host goes on, as in Office
+            var form = new HostForm(host, args.Skip(1).ToList());
+            Application.ThreadException += (s, e) => form.Try(() => throw e.Exception);
+            for (var closed = false; !closed;) form.Try(() => { Application.Run(form); closed = true; });
             return 0;
         }
 
@@ -68,31 +71,30 @@ namespace OfficeHost
             addin.StandInPaneVisibleChanged += OnPaneVisibleChanged;
             addin.StandInConnect(apps[host], host == "excel" ? ADXOfficeHostApp.ohaExcel : host == "word" ? ADXOfficeHostApp.ohaWord : ADXOfficeHostApp.ohaPowerPoint);
             addin.StandInStartup();
-            foreach (var file in documents)
-            {
-                var app = Program.AppOf(file, host);
-                if (!apps.ContainsKey(app)) apps[app] = NewApp(app);
-                Collection(app).Open(file);
-            }
+            foreach (var file in documents) Open(file);
             if (!documents.Any(f => Program.AppOf(f, host) == host)) Collection(host).Add();
 
             var bar = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, Padding = new Padding(2) };
             var selectBtn = new Button { Text = "Select", AutoSize = true };
             var menuBtn = new Button { Text = "Context menu", AutoSize = true };
             var saveBtn = new Button { Text = "Save", AutoSize = true };
-            bar.Controls.AddRange(new Control[] { new Label { Text = Hint(), AutoSize = true, Padding = new Padding(0, 6, 0, 0) }, selectBox, selectBtn, menuBtn, saveBtn });
+            var openBtn = new Button { Text = "Open", AutoSize = true };
+            var hint = new Label { Text = Hint(), AutoSize = true, MaximumSize = new Size(1360, 0), Padding = new Padding(0, 6, 0, 0) };
+            bar.Controls.AddRange(new Control[] { hint, selectBox, selectBtn, menuBtn, saveBtn, openBtn });
+            bar.SetFlowBreak(hint, true);
             body.Controls.Add(outline);
             Controls.AddRange(new Control[] { body, bar, ribbon, status });
 
             AcceptButton = selectBtn;
             selectBtn.Click += (s, e) => Try(() => SelectInHost(selectBox.Text.Trim()));
             outline.DoubleClick += (s, e) => { selectBox.Text = ((string)outline.SelectedItem)?.Split('\t')[0]; Try(() => SelectInHost(selectBox.Text)); };
-            saveBtn.Click += (s, e) => Try(() => { foreach (var a in apps) Active(a.Key)?.Save(); });
+            saveBtn.Click += (s, e) => Try(() => { foreach (var a in apps.Keys) foreach (dynamic d in Collection(a)) Save(d); });
+            openBtn.Click += (s, e) => Try(() => { using (var dialog = new OpenFileDialog()) if (dialog.ShowDialog(this) == DialogResult.OK) Open(dialog.FileName); });
             menuBtn.Click += (s, e) => BuildContextMenu().Show(menuBtn, 0, menuBtn.Height);
             KeyDown += (s, e) => e.Handled = addin.StandInKeyDown(e.KeyData);
             FormClosing += (s, e) => addin.StandInShutdown();
             var timer = new Timer { Interval = 500, Enabled = true };
-            timer.Tick += (s, e) => ShowStatus();
+            timer.Tick += (s, e) => { ShowStatus(); Try(FillOutline, false); };
 
             DrawRibbon();
             FillOutline();
@@ -106,10 +108,31 @@ namespace OfficeHost
 
         private dynamic Active(string app) => app == "excel" ? apps[app].ActiveWorkbook : app == "word" ? apps[app].ActiveDocument : apps[app].ActivePresentation;
 
+        /// <summary>Opens a document in its application (started when not yet running).</summary>
+        private void Open(string file)
+        {
+            var app = Program.AppOf(file, host);
+            if (!apps.ContainsKey(app)) apps[app] = NewApp(app);
+            Collection(app).Open(file);
+        }
+
+        /// <summary>Saves a document; one that has no file yet asks for a file name, as Office's Save does.</summary>
+        private void Save(dynamic doc)
+        {
+            if (doc.Path != "") { doc.Save(); return; }
+            using (var dialog = new SaveFileDialog { Title = "Save As", FileName = doc.Name })
+                if (dialog.ShowDialog(this) == DialogResult.OK) doc.SaveAs(dialog.FileName);
+        }
+
+        private static readonly Dictionary<string, string> Forms = new Dictionary<string, string>
+        {
+            ["excel"] = "Sheet1!B2:C4, a sheet or a shape name, or [Book.xlsx]Sheet1!A1 in another open workbook",
+            ["powerpoint"] = "slide n, n/shape name, n/shape name/start-end, or n/table name/row,column for a cell's text",
+            ["word"] = "characters start-end, or #n for inline shape n",
+        };
+
         private string Hint() =>
-            host == "excel" ? "Select (Sheet1!B2:C4, a sheet or a shape name):"
-            : host == "word" ? "Select (characters start-end, or #n for inline shape n):"
-            : "Select (slide n, n/shape name, or n/shape name/start-end):";
+            "Select (" + Forms[host] + ").   In another open application, prefix it: " + string.Join(";   ", Forms.Keys.Where(k => k != host).Select(k => k + ": " + Forms[k]));
 
         // ---- the ribbon tab, as PropertyChanging reports it ----
 
@@ -210,9 +233,11 @@ namespace OfficeHost
 
         private void SelectInHost(string text)
         {
+            var a = apps.Keys.FirstOrDefault(k => text.StartsWith(k + ":", StringComparison.OrdinalIgnoreCase));
+            if (a != null) text = text.Substring(a.Length + 1).Trim(); else a = host;
             if (text.Length == 0) return;
-            dynamic app = apps[host];
-            if (host == "excel")
+            dynamic app = apps[a];
+            if (a == "excel")
             {
                 dynamic book = app.ActiveWorkbook;
                 foreach (dynamic ws in book.Worksheets)
@@ -225,7 +250,7 @@ namespace OfficeHost
                 if (!(range is Microsoft.Office.Interop.Excel.Range)) throw new ArgumentException("No sheet, shape or range: " + text);
                 app.StandInSelect(range);
             }
-            else if (host == "word")
+            else if (a == "word")
             {
                 if (text.StartsWith("#"))
                     app.StandInSelect(((IEnumerable)app.ActiveDocument.Content.InlineShapes).Cast<object>().ElementAtOrDefault(int.Parse(text.Substring(1)) - 1)
@@ -239,6 +264,13 @@ namespace OfficeHost
                 if (parts.Length == 1) { app.StandInSelect(slide); return; }
                 dynamic shape = slide.Shapes[parts[1]];
                 if (parts.Length == 2) { app.StandInSelect(shape); return; }
+                if (parts[2].Contains(","))
+                {
+                    dynamic cell = shape.Table.Cell(int.Parse(parts[2].Split(',')[0]), int.Parse(parts[2].Split(',')[1])).Shape;
+                    app.StandInSelect(cell); // clicking into a cell selects the cell, then its text
+                    app.StandInSelect(cell.TextFrame.TextRange);
+                    return;
+                }
                 var span = Span(parts[2]);
                 app.StandInSelect(shape.TextFrame.TextRange.Characters(span.Item1 + 1, span.Item2 - span.Item1));
             }
@@ -250,7 +282,7 @@ namespace OfficeHost
             return Tuple.Create(int.Parse(p[0]), int.Parse(p.Length > 1 ? p[1] : p[0]));
         }
 
-        /// <summary>Lists what can be selected in the active document (double-click selects it).</summary>
+        /// <summary>Lists what can be selected in the active document (double-click selects it); refilled when it changes.</summary>
         private void FillOutline()
         {
             dynamic app = apps[host];
@@ -275,6 +307,8 @@ namespace OfficeHost
                     items.Add(slide.SlideIndex + "\t" + slide.Name);
                     foreach (dynamic s in slide.Shapes) items.Add(slide.SlideIndex + "/" + s.Name);
                 }
+            if (items.SequenceEqual(outline.Items.Cast<string>())) return;
+            outline.Items.Clear();
             outline.Items.AddRange(items.Cast<object>().ToArray());
         }
 
@@ -295,6 +329,7 @@ namespace OfficeHost
             {
                 object s = app.Selection;
                 sel = s is Microsoft.Office.Interop.Excel.Range r ? r.Worksheet.Name + "!" + r.get_Address(false, false) : s == null ? "nothing" : ((dynamic)s).Name;
+                if (app.StatusBar is string bar) sel += "   " + bar;
             }
             else if (a == "word")
                 sel = app.Selection.Type + " " + app.Selection.Range.Start + "-" + app.Selection.Range.End;
@@ -308,10 +343,10 @@ namespace OfficeHost
             return doc.Name + ": " + sel;
         }
 
-        private static void Try(Action action, bool show = true)
+        internal void Try(Action action, bool show = true)
         {
             try { action(); }
-            catch (Exception e) when (show) { MessageBox.Show(e.Message, "OfficeHost", MessageBoxButtons.OK, MessageBoxIcon.Error); }
+            catch (Exception e) when (show) { MessageBox.Show(this, e.Message, "OfficeHost", MessageBoxButtons.OK, MessageBoxIcon.Error); }
             catch (Exception) { }
         }
     }
