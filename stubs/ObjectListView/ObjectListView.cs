@@ -19,6 +19,7 @@ namespace BrightIdeasSoftware
         private OLVListItem overItem;
         private int overColumn = -1;
         private bool selecting, rebuildPending;
+        private IList pressed;
         private readonly ToolTip cellToolTip = new ToolTip();
 
         public ObjectListView()
@@ -269,6 +270,21 @@ namespace BrightIdeasSoftware
             return args;
         }
 
+        /// <summary>A press on a button cell selects no row, as in ObjectListView: mono's selection of it is given back at the release.</summary>
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            var args = HitCell<CellClickEventArgs>(e.Location);
+            pressed = args.Item != null && args.Column != null && args.Column.IsButton ? SelectedObjects : null;
+            base.OnMouseDown(e);
+        }
+
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            if (pressed != null) foreach (OLVListItem item in Items) item.Selected = pressed.Contains(item.RowObject);
+            pressed = null;
+            base.OnMouseUp(e);
+        }
+
         protected override void OnMouseClick(MouseEventArgs e)
         {
             base.OnMouseClick(e);
@@ -308,6 +324,17 @@ namespace BrightIdeasSoftware
         }
 
         protected override void OnSelectedIndexChanged(EventArgs e) { base.OnSelectedIndexChanged(e); OnSelectionChanged(e); }
+
+        /// <summary>Mono raises this inside the item's selection and goes on with the item: a rebuild asked for meanwhile runs after it.</summary>
+        protected override void OnItemSelectionChanged(ListViewItemSelectionChangedEventArgs e)
+        {
+            if (pressed != null) return;
+            bool outer = selecting;
+            selecting = true;
+            try { base.OnItemSelectionChanged(e); }
+            finally { selecting = outer; }
+            if (!outer && rebuildPending) BeginInvoke((Action)(() => { if (rebuildPending) { rebuildPending = false; BuildList(); } }));
+        }
 
         protected virtual void OnSelectionChanged(EventArgs e) => SelectionChanged?.Invoke(this, e);
         protected virtual void OnCellClick(CellClickEventArgs args) => CellClick?.Invoke(this, args);

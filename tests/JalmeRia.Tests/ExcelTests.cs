@@ -55,6 +55,19 @@ namespace JalmeRia.Tests
                 .Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 1, bounds.X + 2, bounds.Y + 2, 0) });
         }
 
+        /// <summary>Presses and releases the mouse on a cell of the list the way mono's ListView takes it: through its item control,
+        /// which reads the pointer's position.</summary>
+        private static void Mouse(ObjectListView list, object model, int column)
+        {
+            var items = (Control)typeof(ListView).GetField("item_control", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list);
+            var bounds = list.ModelToItem(model).SubItems[column].Bounds;
+            Cursor.Position = list.PointToScreen(new System.Drawing.Point(bounds.X + 2, bounds.Y + 2));
+            var e = new MouseEventArgs(MouseButtons.Left, 1, bounds.X + 2, bounds.Y + 2, 0);
+            foreach (var on in new[] { "OnMouseDown", "OnMouseUp" })
+                typeof(Control).GetMethod(on, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(items, new object[] { e });
+            Application.DoEvents();
+        }
+
         private static string Selected(XL.Application app) => ((XL.Worksheet)app.ActiveSheet).Name + "!" + ((XL.Range)app.Selection).get_Address();
 
         private static List<string> Press(ThisAddIn addin, string button) => Dialogs.Answer(() => TestHost.Button(addin, button).StandInClick());
@@ -83,6 +96,25 @@ namespace JalmeRia.Tests
 
             tree.SelectedObject = c1;
             Assert.Equal("Sheet1!$C$1", Selected(app));
+        }
+
+        [Fact]
+        public void FormulaAuditRowClickSelectsCellAndDrillButtonKeepsIt()
+        {
+            var (addin, app, wb, ws) = Open();
+            app.StandInSelect(ws.Range["D1"]);
+            Press(addin, "Show Formula Audit");
+            var pane = Pane<FormulaAuditPane>(addin.FormulaAuditPane, app);
+            var tree = Field<TreeListView>(pane, "FormulaTree");
+            var c1 = ((IEnumerable<FormulaTreeNode>)tree.Roots).Single().First(n => n.DisplayText == "C1");
+
+            Mouse(tree, c1, 3);
+            Assert.Equal(("Sheet1!$D$1", "C1||$C$1|Drill up|50", 5), (Selected(app), Rows(tree)[1], Rows(tree).Count));
+            Mouse(tree, c1, 3);
+            Assert.Equal(3, Rows(tree).Count);
+
+            Mouse(tree, c1, 1);
+            Assert.Equal(("Sheet1!$C$1", "=SUM(A1:B1)*Rate", "$C$1||$C$1||50"), (Selected(app), Field<RichTextBox>(pane, "FormulaText").Text, Rows(tree)[0]));
         }
 
         [Theory]
