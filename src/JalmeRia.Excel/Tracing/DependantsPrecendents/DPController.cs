@@ -233,7 +233,7 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
 
                 var prevCells = new ExcelItem(r, ws);
                 CellConnections.Add(prevCells);
-                var initInfo = prevCells.RangeAddress;
+                var initInfo = prevCells.GetId();
 
                 long arrowIndex = 0;
                 int precedentsIndex;
@@ -286,7 +286,7 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
                             if (arrowWs == null) continue;
 
                             var tempConnection = new ExcelItem(arrowRng, arrowWs);
-                            hasCircular = tempConnection.RangeAddress.Equals(initInfo);
+                            hasCircular = tempConnection.GetId().Equals(initInfo);
 
                             if (hasCircular && isInitial)
                             {
