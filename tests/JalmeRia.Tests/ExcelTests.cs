@@ -245,6 +245,33 @@ namespace JalmeRia.Tests
             Assert.Equal(new[] { "|Picture 2|Sheet1|$H$2:$J$6|100|50" }, Rows(Field<ObjectListView>(pane, "List")));
         }
 
+        /// <summary>The File Cleaning pane's external links of the book with the given cells and shapes added to Sheet1.</summary>
+        private static (FileCleanerPane pane, XL.Worksheet ws, List<LinkNode> links) ExternalLinks(string cells, string shapes)
+        {
+            var (addin, app, wb, ws) = Open(Book.Replace(@"""A4"":""after""", @"""A4"":""after""" + cells).Replace(@"""shapes"":[", @"""shapes"":[" + shapes));
+            Press(addin, "Analyze File");
+            var pane = Pane<FileCleanerPane>(addin.FileCleanerPane, app);
+            Field<ComboBox>(pane, "ViewSelector").SelectedIndex = 1;
+            pane.Analyze();
+            return (pane, ws, Field<ObjectListView>(pane, "List").Objects.Cast<LinkNode>().ToList());
+        }
+
+        [Fact]
+        public void FileAnalyzerListsValidationListOfAnotherWorkbook()
+        {
+            var (pane, ws, links) = ExternalLinks(@",""B4"":{""value"":""x"",""validation"":""='C:\\Data\\[Other.xlsx]Lists'!$A$1:$A$3""}", "");
+            Assert.Equal(@"='C:\Data\[Other.xlsx]Lists'!$A$1:$A$3", links.Single(l => l.Type == LinkType.DataValidation).Name);
+        }
+
+        [Fact]
+        public void FileAnalyzerDeletesShapesLink()
+        {
+            var (pane, ws, links) = ExternalLinks("", @"{""name"":""Linked 3"",""type"":""linkedPicture"",""topLeftCell"":""H9"",""formula"":""='C:\\Data\\[Other.xlsx]Sheet1'!$A$1:$B$2""},");
+            links.Single(l => l.Type == LinkType.Shape).DeleteItem = true;
+            Assert.Single(Dialogs.Answer(pane.DeleteChecked, DialogResult.Yes));
+            Assert.Equal("", (string)ws.Shapes.Item("Linked 3").DrawingObject.Formula);
+        }
+
         [Theory]
         [InlineData(999, false)]
         [InlineData(1000, true)]

@@ -173,7 +173,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                                 {
                                     break;
                                 }
-                                ((Microsoft.Office.Interop.Excel.Range)drawingObject).Formula = "";
+                                drawingObject.GetType().GetProperty("Formula").SetValue(drawingObject, "");
                             }
                             finally
                             {

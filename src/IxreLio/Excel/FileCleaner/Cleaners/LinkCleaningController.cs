@@ -438,7 +438,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     cells = ws.Cells;
                     if (cells == null || cells.CountLarge <= 0) { continue; }
                     validationCells = cells.SpecialCells(XlCellType.xlCellTypeAllValidation);
-                    if (validationCells == null || cells.Count <= 0) { continue; }
+                    if (validationCells == null || validationCells.Count <= 0) { continue; }
                     rows = validationCells.Rows;
                     columns = validationCells.Columns;
                     if (rows == null || rows.Count <= 0) { continue; }
