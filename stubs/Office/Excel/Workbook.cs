@@ -75,15 +75,37 @@ namespace Microsoft.Office.Interop.Excel
             return found.Length == 0 ? null : found;
         }
 
-        /// <summary>Replaces every formula reaching into the linked workbook by its value; names and series referring to it keep their text minus the link.</summary>
+        /// <summary>Turns every formula using the linked workbook into its value, as Excel does: a cell keeps its value, a linked picture
+        /// its picture, and names and chart series get the values of the link's ranges in place of the references.</summary>
         public void BreakLink(string Name, XlLinkType Type)
         {
             bool hits(string f) => f != null && Area.ExternalBooks(f).Any(b => b.Equals(Name, StringComparison.OrdinalIgnoreCase)
                                                                              || System.IO.Path.GetFileName(b).Equals(System.IO.Path.GetFileName(Name), StringComparison.OrdinalIgnoreCase));
+            string values(string f) => !hits(f) ? f : System.Text.RegularExpressions.Regex.Replace(f,
+                @"(?:'(?:[^']|'')*\[[^\]]+\](?:[^']|'')*'|\[[^\]]+\][\w\.]+)!\$?[A-Za-z]{1,3}\$?\d+(?::\$?[A-Za-z]{1,3}\$?\d+)?", m => hits(m.Value) ? Constant(Area.Parse(m.Value)) : m.Value);
             foreach (var ws in WsList)
+            {
                 foreach (var c in ws.CellMap.Values.Where(c => hits(c.Formula)).ToList())
                     c.Formula = null;
+                foreach (var s in ws.ShapeList)
+                {
+                    if (hits(s.Formula)) new Picture(s).Formula = "";
+                    foreach (var se in s.Series) se.Formula = values(se.Formula);
+                }
+            }
+            foreach (var n in NameList) n.RefersTo = values(Convert.ToString(n.RefersTo));
             Calc.Changed();
+        }
+
+        /// <summary>The values of a range of another workbook as a constant, read where that workbook is open here (the stand-in keeps
+        /// no copy of a closed one's values: #REF!).</summary>
+        private string Constant(Area a)
+        {
+            var ws = App.Books.FirstOrDefault(b => b.Name.Equals(a.Book, StringComparison.OrdinalIgnoreCase))?.FindSheet(a.Sheet);
+            if (ws == null) return "#REF!";
+            string one(int r, int c) { var v = ws.Book.Calc.Value(ws, r, c); return v is string t ? "\"" + t.Replace("\"", "\"\"") + "\"" : Range.InputText(v); }
+            if (a.R1 == a.R2 && a.C1 == a.C2) return one(a.R1, a.C1);
+            return "{" + string.Join(";", Enumerable.Range(a.R1, a.R2 - a.R1 + 1).Select(r => string.Join(",", Enumerable.Range(a.C1, a.C2 - a.C1 + 1).Select(c => one(r, c))))) + "}";
         }
 
         internal IEnumerable<string> FormulaTexts()
