@@ -42,7 +42,8 @@ namespace Microsoft.Office.Interop.Excel
                     try
                     {
                         if (d.NumberFormat != null) xc.Style.NumberFormat.Format = d.NumberFormat;
-                        if (d.Formula != null) xc.FormulaA1 = d.Formula.Substring(1);
+                        // a formula into another workbook, which ClosedXML can't compute, stays out with its stored value
+                        if (d.Formula != null && !Area.ExternalBooks(d.Formula).Any()) xc.FormulaA1 = d.Formula.Substring(1);
                         else if (d.Value != null) xc.Value = ToXL(d.Value);
                     }
                     catch { /* a formula ClosedXML can't parse is computed as #NAME? below */ }
