@@ -207,7 +207,7 @@ namespace IxreLio.PowerPoint.Links.Update
             {
                 shs = slide.Shapes;
 
-                if (shs == null || shs.Count <= 0) return null;
+                if (shs == null || shs.Count <= 0) return new UpdateablesList(UpdateMode.All);
 
                 using (ProgressForm pf = new ProgressForm())
                 {
