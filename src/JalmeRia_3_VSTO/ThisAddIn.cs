@@ -1901,7 +1901,7 @@ namespace IxreLio
             this.ctxUpdateSlideBtn.InsertBeforeIdMso = "Cut";
             this.ctxUpdateSlideBtn.Ribbons = AddinExpress.MSO.ADXRibbons.ppPresentation;
             this.ctxUpdateSlideBtn.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.UpdatePageBtn_OnClick);
-            this.ctxUpdateSlideBtn.PropertyChanging += new AddinExpress.MSO.ADXRibbonPropertyChanging_EventHandler(this.UpdateAllBtn_PropertyChanging);
+            this.ctxUpdateSlideBtn.PropertyChanging += new AddinExpress.MSO.ADXRibbonPropertyChanging_EventHandler(this.UpdatePageBtn_PropertyChanging);
             // 
             // LinkInfoPane
             // 
