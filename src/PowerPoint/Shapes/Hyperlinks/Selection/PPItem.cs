@@ -329,7 +329,7 @@ namespace IxreLio.PowerPoint.Selection
 
         public bool HasTextAtLocation(int start, int length, string text)
         {
-            string tr = string.IsNullOrEmpty(this.RangeText) ? this.ShapeText : this.RangeText;
+            string tr = string.IsNullOrEmpty(this.ShapeText) ? this.RangeText : this.ShapeText;
             int localStart = start - 1;
             if (string.IsNullOrEmpty(tr))
             {
