@@ -69,6 +69,7 @@ namespace IxreLio.PowerPoint.Selection
 
         internal static void GoToSource()
         {
+            RefreshSelection();
             bool createdNew = false;
             ExcelInterop._Application app = ExcelUtil.GetExcelApp(out createdNew);
             if (app == null)
