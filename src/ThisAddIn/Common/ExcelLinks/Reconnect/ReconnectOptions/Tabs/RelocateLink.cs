@@ -244,8 +244,8 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
 
                         switch (Updateable.Type)
                         {
-                            case ObjectType.TextBox:
-                            case ObjectType.TableCell:
+                            case ObjectType.PPText:
+                            case ObjectType.WordField:
                                 if (cells.Count != 1)
                                 {
                                     ShowMessage("Please only select a single cell to relocate your text export.", true, silent);
