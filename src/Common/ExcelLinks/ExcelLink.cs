@@ -243,6 +243,7 @@ namespace IxreLio.Common.ExcelLinks
                         }
                         Name = export.Name;
                         Address = export.Address;
+                        Sheet = ws.Name;
                         return true;
 
                     case LinkType.Range:
@@ -258,6 +259,7 @@ namespace IxreLio.Common.ExcelLinks
                         }
                         Name = export.Name;
                         Address = export.Address;
+                        Sheet = ws.Name;
                         return true;
                 }
             }
