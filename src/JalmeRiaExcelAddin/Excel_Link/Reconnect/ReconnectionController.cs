@@ -70,7 +70,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect
 
         internal static void Close()
         {
-            TaskPaneController.ToggleTaskPane(ThisAddIn.Instance.LinksOnItemPane);
+            TaskPaneController.ToggleTaskPane(ThisAddIn.Instance.LinksOnItemPane, false);
         }
 
         internal static Boolean IsClosed()
