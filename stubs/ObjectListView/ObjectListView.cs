@@ -252,6 +252,16 @@ namespace BrightIdeasSoftware
 
         protected override void OnResize(EventArgs e) { base.OnResize(e); ResizeFreeSpaceFillingColumns(); }
 
+        // Mono lays the rows out over the column headers when the items change while the list is hidden; lay the header out anew when shown.
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            if (!Visible) return;
+            var style = HeaderStyle;
+            HeaderStyle = ColumnHeaderStyle.None;
+            HeaderStyle = style;
+        }
+
         /// <summary>The row and column under a point of the client area.</summary>
         protected T HitCell<T>(Point p) where T : CellEventArgs, new()
         {
