@@ -97,6 +97,7 @@ namespace JalmeRia.Tests
             Assert.Equal("Sales: 42", Shape(1, 3).TextFrame.TextRange.Text);
             Assert.Equal("42", (string)Saved()["slides"][0]["shapes"][1]["picture"]["cells"][0][1]);
             Assert.Contains("Total 2/2", report);
+            Assert.Equal("Refresh Slide", TestHost.Button(addin, "Update Slide").StandInGetProperty(ADXRibbonControlPropertyType.ctpLabel));
         }
     
         [Fact]
@@ -275,6 +276,60 @@ namespace JalmeRia.Tests
             Assert.Equal("Revenue", (string)Saved()["slides"][0]["shapes"][1]["picture"]["cells"][0][0]);
             Click("Undo");
             Assert.Contains(wb.Name + "#.#Data", Shape(1, 2).Tags["$$JALMERIALINK$$"]);
+        }
+
+        /// <summary>Clicks a button of the Source Info pane's tab, answering its message boxes.</summary>
+        private static List<string> Press(Control tab, string text)
+        {
+            var b = All(tab).OfType<Button>().First(x => x.Text == text);
+            return Run(() => typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(b, new object[] { EventArgs.Empty }), DialogResult.Yes);
+        }
+
+        [Fact]
+        public void SlideWithoutShapesLeavesRefreshWorking()
+        {
+            Shape(2, 2).Delete();
+            Shape(2, 1).Delete();
+            SetCell("B1", 7);
+            Select(pres.Slides[2]);
+            Assert.Equal(new[] { "No links found." }, Run(() => TestHost.Button(addin, "Refresh Page").StandInClick()));
+            Assert.Contains("Total 2/2", Run(() => TestHost.Button(addin, "Refresh All").StandInClick(), DialogResult.Yes));
+            Assert.Equal("Sales: 7", Shape(1, 3).TextFrame.TextRange.Text);
+        }
+
+        [Fact]
+        public void RefreshSelectionOfTheLinkedNumberInsideItsText()
+        {
+            SetCell("B1", 42);
+            Select(Shape(1, 3).TextFrame.TextRange.Characters(8, 2));
+            var report = Run(() => TestHost.Button(addin, "Refresh Selection").StandInClick());
+            Assert.Equal("Sales: 42", Shape(1, 3).TextFrame.TextRange.Text);
+            Assert.Contains("Texts 1/1", report);
+        }
+
+        [Fact]
+        public void GoToSourceRightAfterRelocateGoesToTheNewSource()
+        {
+            Select(Shape(1, 2));
+            Run(() => TestHost.Button(addin, "Source Info").StandInClick());
+            var relocate = All(Pane<IxreLio.Common.ExcelLinks.Information.LinkInfoPane>()).First(c => c.GetType().Name == "RelocateLink");
+            xl.StandInSelect(((XL.Worksheet)wb.Worksheets["Data"]).Range["A2:B2"]);
+            Press(relocate, "Fetch Selection");
+            Press(relocate, "Reconnect");
+            pp.StandInSelect(Shape(1, 2));
+            xl.StandInSelect(((XL.Worksheet)wb.Worksheets["Other"]).Range["C3"]);
+            Assert.Empty(Run(() => TestHost.Button(addin, "Go to Source").StandInClick()));
+            Assert.Equal("$A$2:$B$2", ((XL.Range)xl.Selection).Address[true, true]);
+        }
+
+        [Fact]
+        public void RelocatingATextLinkTakesASingleCell()
+        {
+            Select(Shape(1, 3).TextFrame.TextRange);
+            Run(() => TestHost.Button(addin, "Source Info").StandInClick());
+            var relocate = All(Pane<IxreLio.Common.ExcelLinks.Information.LinkInfoPane>()).First(c => c.GetType().Name == "RelocateLink");
+            xl.StandInSelect(((XL.Worksheet)wb.Worksheets["Data"]).Range["A1:B2"]);
+            Assert.Equal(new[] { "Please only select a single cell to relocate your text export." }, Press(relocate, "Fetch Selection"));
         }
     }
 }

@@ -178,6 +178,26 @@ namespace JalmeRia.Tests
             Assert.Equal(2, rows.Count);
             Assert.Contains(rows, r => r.EndsWith("[Data] $B$1"));
             Assert.Contains(rows, r => r.EndsWith("[Data] $A$1:$B$2"));
+            Click("Refresh Page");
+            Assert.Empty(Pane(addin.LinksOnItemPane));
+        }
+
+        [Fact]
+        public void RelocatingTheTextLinkWritesTheNewSheetAndUndoTheOldOne()
+        {
+            Open(14, 14);
+            ((XL.Worksheet)wb.Worksheets["Other"]).Range["B1"].Value = 55;
+            Click("Source Info");
+            IEnumerable<Control> All(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
+            var tab = All(addin.LinkInfoPane.StandInInstances.Single(x => x.Visible).Control).First(c => c.GetType().Name == "RelocateLink");
+            void Press(string text) => Dialogs.Answer(() => typeof(Button).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(All(tab).OfType<Button>().First(b => b.Text == text), new object[] { EventArgs.Empty }), DialogResult.Yes);
+            xl.StandInSelect(((XL.Worksheet)wb.Worksheets["Other"]).Range["B1"]);
+            Press("Fetch Selection");
+            Press("Reconnect");
+            Assert.Contains("#.#Other#.#", (string)Saved()["fields"][0]["code"]);
+            Press("Undo");
+            Assert.Contains("#.#Data#.#", (string)Saved()["fields"][0]["code"]);
         }
 
         [Fact]
