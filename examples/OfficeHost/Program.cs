@@ -266,9 +266,7 @@ namespace OfficeHost
                 if (parts.Length == 2) { app.StandInSelect(shape); return; }
                 if (parts[2].Contains(","))
                 {
-                    dynamic cell = shape.Table.Cell(int.Parse(parts[2].Split(',')[0]), int.Parse(parts[2].Split(',')[1])).Shape;
-                    app.StandInSelect(cell); // clicking into a cell selects the cell, then its text
-                    app.StandInSelect(cell.TextFrame.TextRange);
+                    app.StandInSelect(shape.Table.Cell(int.Parse(parts[2].Split(',')[0]), int.Parse(parts[2].Split(',')[1])).Shape.TextFrame.TextRange);
                     return;
                 }
                 var span = Span(parts[2]);

@@ -211,7 +211,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         internal void SetSelection(object target, bool replace, Slide before = null)
         {
             before = before ?? CurrentSlide;
-            foreach (var c in SelShapes.Where(s => s.Cell != null)) c.Cell.Selected = false;
+            foreach (var c in SelShapes.Where(s => s.TableData != null).SelectMany(s => s.TableData.Cells.SelectMany(r => r))) c.Selected = false;
             if (replace || !(target is Shape) || SelType != PpSelectionType.ppSelectionShapes) SelShapes.Clear();
             SelText = null;
             switch (target)
@@ -229,6 +229,7 @@ namespace Microsoft.Office.Interop.PowerPoint
                     SelType = PpSelectionType.ppSelectionText;
                     SelText = t;
                     var owner = t.Body.Owner;
+                    if (owner.Cell != null) owner.Cell.Selected = true;
                     SelShapes.Add(owner.Cell != null || owner.Container != null ? owner.Container : owner);
                     ViewSlide = owner.Slide;
                     break;
