@@ -888,7 +888,7 @@ namespace IxreLio
 
         private void CtxUpdateCellBtn_OnClick(object sender, IRibbonControl control, bool pressed)
         {
-            Dispatch(() => { PPUpdateController.UpdateSingle(); });
+            Dispatch(() => { PPUpdateController.UpdateSingle(true); });
         }
 
         private void CtxUpdateCellBtn_PropertyChanging(object sender, ADXRibbonPropertyChangingEventArgs e)

@@ -31,7 +31,6 @@ namespace JalmeRia.Tests
                 {""name"":""" + Cell + @""",""refersTo"":""=Data!$B$1"",""visible"":false}],
                 ""sheets"":[{""name"":""Data"",""cells"":{""A1"":""Sales"",""B1"":12,""A2"":""Cost"",""B2"":4}},{""name"":""Other""}]}");
             wb = xl.Workbooks.Open(book);
-            string Link(string name, string address) => new JValue($"{book}#.#{Path.GetFileName(book)}#.#Data#.#{name}#.#{address}#.#10:00 01.01.2026#.#me#.#1").ToString(Newtonsoft.Json.Formatting.None);
             string deck = @"{""type"":""presentation"",""slides"":[
                 {""name"":""S1"",""layout"":""Title and Content"",""shapes"":[{""id"":2,""name"":""Title 1"",""placeholder"":""title"",""text"":""Results""},
                   {""id"":3,""name"":""Picture 3"",""kind"":""picture"",""tags"":{""$$JALMERIALINK$$"":" + Link(Range, "$A$1:$B$2") + @"},
@@ -41,6 +40,10 @@ namespace JalmeRia.Tests
             pres = pp.Presentations.Open(TestHost.File("Deck.pptx", deck));
             addin = TestHost.Start(pp, ADXOfficeHostApp.ohaPowerPoint);
         }
+
+        /// <summary>A link to a range of the workbook, as the add-in stores it (JSON text).</summary>
+        private string Link(string name, string address) =>
+            new JValue($"{wb.FullName}#.#{wb.Name}#.#Data#.#{name}#.#{address}#.#10:00 01.01.2026#.#me#.#1").ToString(Newtonsoft.Json.Formatting.None);
 
         public void Dispose()
         {
@@ -283,6 +286,22 @@ namespace JalmeRia.Tests
         {
             var b = All(tab).OfType<Button>().First(x => x.Text == text);
             return Run(() => typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(b, new object[] { EventArgs.Empty }), DialogResult.Yes);
+        }
+
+        [Fact]
+        public void RefreshCurrentCellUpdatesTheWholeCellWithTheCursor()
+        {
+            string cell(string text, string linked) => @"[{""text"":""" + text + @"""},{""text"":""" + linked + @""",""hyperlink"":{""subAddress"":""-1,-1,FIRST"",""screenTip"":" + Link(Cell, "$B$1") + "}}]";
+            var table = pp.Presentations.Open(TestHost.File("Table.pptx", @"{""type"":""presentation"",""slides"":[{""shapes"":[{""id"":2,""name"":""Table 2"",""kind"":""table"",
+                ""table"":[[" + cell("Sales: ", "10") + "," + cell("", "11") + "]]}]}]}")).Slides[1].Shapes[1].Table;
+            SetCell("B1", 42);
+            Select(table.Cell(1, 2).Shape.TextFrame.TextRange);
+            Select(table.Cell(1, 1).Shape.TextFrame.TextRange.Characters(1, 5)); // the cursor on "Sales", not on the linked number
+
+            var report = Run(() => TestHost.Button(addin, "Refresh Current Cell").StandInClick());
+
+            Assert.Equal(("Sales: 42", "11"), (table.Cell(1, 1).Shape.TextFrame.TextRange.Text, table.Cell(1, 2).Shape.TextFrame.TextRange.Text));
+            Assert.Contains("Texts 1/1", report);
         }
 
         [Fact]
