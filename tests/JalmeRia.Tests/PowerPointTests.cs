@@ -223,16 +223,13 @@ namespace JalmeRia.Tests
         [Fact]
         public void RelocateLinkAndUndo()
         {
-            Select(Shape(1, 2));
-            Run(() => TestHost.Button(addin, "Source Info").StandInClick());
-            var relocate = All(Pane<IxreLio.Common.ExcelLinks.Information.LinkInfoPane>()).First(c => c.GetType().Name == "RelocateLink");
-            List<string> Click(string text) { var b = All(relocate).OfType<Button>().First(x => x.Text == text); return Run(() => typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(b, new object[] { EventArgs.Empty }), DialogResult.Yes); }
+            var relocate = SourceInfoTab(Shape(1, 2), "RelocateLink");
             xl.StandInSelect(((XL.Worksheet)wb.Worksheets["Data"]).Range["A2:B2"]);
-            var messages = Click("Fetch Selection").Concat(Click("Reconnect")).ToList();
+            var messages = Press(relocate, "Fetch Selection").Concat(Press(relocate, "Reconnect")).ToList();
             Assert.Empty(messages);
             Assert.Contains("$A$2:$B$2", Shape(1, 2).Tags["$$JALMERIALINK$$"]);
             Assert.Equal("Cost", (string)Saved()["slides"][0]["shapes"][1]["picture"]["cells"][0][0]);
-            Click("Undo");
+            Press(relocate, "Undo");
             Assert.Contains("$A$1:$B$2", Shape(1, 2).Tags["$$JALMERIALINK$$"]);
         }
 
@@ -267,18 +264,23 @@ namespace JalmeRia.Tests
         public void ReconnectFileToAnotherWorkbookAndUndo()
         {
             var book2 = xl.Workbooks.Open(TestHost.File("Book2.xlsx", @"{""type"":""workbook"",""sheets"":[{""name"":""Data"",""cells"":{""A1"":""Revenue"",""B1"":99}}]}"));
-            Select(Shape(1, 2));
-            Run(() => TestHost.Button(addin, "Source Info").StandInClick());
-            var tab = All(Pane<IxreLio.Common.ExcelLinks.Information.LinkInfoPane>()).First(c => c.GetType().Name == "ReconnectFile");
+            var tab = SourceInfoTab(Shape(1, 2), "ReconnectFile");
             var combos = All(tab).OfType<ComboBox>().ToList();
             combos[0].SelectedIndex = combos[0].Items.Cast<object>().ToList().FindIndex(i => i.ToString() == book2.Name);
             Assert.Equal("Data", combos[1].Text);
-            List<string> Click(string text) { var b = All(tab).OfType<Button>().First(x => x.Text == text); return Run(() => typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(b, new object[] { EventArgs.Empty }), DialogResult.Yes); }
-            Assert.Empty(Click("Reconnect"));
+            Assert.Empty(Press(tab, "Reconnect"));
             Assert.Contains(book2.Name, Shape(1, 2).Tags["$$JALMERIALINK$$"]);
             Assert.Equal("Revenue", (string)Saved()["slides"][0]["shapes"][1]["picture"]["cells"][0][0]);
-            Click("Undo");
+            Press(tab, "Undo");
             Assert.Contains(wb.Name + "#.#Data", Shape(1, 2).Tags["$$JALMERIALINK$$"]);
+        }
+
+        /// <summary>Selects the item, opens Source Info on it and returns the pane's tab of that type.</summary>
+        private Control SourceInfoTab(object item, string tab)
+        {
+            Select(item);
+            Run(() => TestHost.Button(addin, "Source Info").StandInClick());
+            return All(Pane<IxreLio.Common.ExcelLinks.Information.LinkInfoPane>()).First(c => c.GetType().Name == tab);
         }
 
         /// <summary>Clicks a button of the Source Info pane's tab, answering its message boxes.</summary>
@@ -329,9 +331,7 @@ namespace JalmeRia.Tests
         [Fact]
         public void GoToSourceRightAfterRelocateGoesToTheNewSource()
         {
-            Select(Shape(1, 2));
-            Run(() => TestHost.Button(addin, "Source Info").StandInClick());
-            var relocate = All(Pane<IxreLio.Common.ExcelLinks.Information.LinkInfoPane>()).First(c => c.GetType().Name == "RelocateLink");
+            var relocate = SourceInfoTab(Shape(1, 2), "RelocateLink");
             xl.StandInSelect(((XL.Worksheet)wb.Worksheets["Data"]).Range["A2:B2"]);
             Press(relocate, "Fetch Selection");
             Press(relocate, "Reconnect");
@@ -344,9 +344,7 @@ namespace JalmeRia.Tests
         [Fact]
         public void RelocatingATextLinkTakesASingleCell()
         {
-            Select(Shape(1, 3).TextFrame.TextRange);
-            Run(() => TestHost.Button(addin, "Source Info").StandInClick());
-            var relocate = All(Pane<IxreLio.Common.ExcelLinks.Information.LinkInfoPane>()).First(c => c.GetType().Name == "RelocateLink");
+            var relocate = SourceInfoTab(Shape(1, 3).TextFrame.TextRange, "RelocateLink");
             xl.StandInSelect(((XL.Worksheet)wb.Worksheets["Data"]).Range["A1:B2"]);
             Assert.Equal(new[] { "Please only select a single cell to relocate your text export." }, Press(relocate, "Fetch Selection"));
         }
