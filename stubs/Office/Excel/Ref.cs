@@ -134,7 +134,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         // A reference inside a formula: optional sheet (quoted or plain, optionally with [Book]) then a cell, area, column or row range.
-        private static readonly Regex FormulaRef = new Regex(
+        internal static readonly Regex FormulaRef = new Regex(
             @"(?<![\w\.\$!:])(?:(?:'(?<q>(?:[^']|'')+)'|(?<s>(?:\[[^\]]+\])?[A-Za-z_][\w\.]*))!)?(?<a>\$?[A-Za-z]{1,3}\$?\d+(?::\$?[A-Za-z]{1,3}\$?\d+)?|\$?[A-Za-z]{1,3}:\$?[A-Za-z]{1,3}|\$?\d+:\$?\d+)(?![\w\(!])");
 
         /// <summary>All references in a formula (string literals skipped); Sheet is null where the formula names no sheet.</summary>

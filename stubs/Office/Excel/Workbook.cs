@@ -81,8 +81,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             bool hits(string f) => f != null && Area.ExternalBooks(f).Any(b => b.Equals(Name, StringComparison.OrdinalIgnoreCase)
                                                                              || System.IO.Path.GetFileName(b).Equals(System.IO.Path.GetFileName(Name), StringComparison.OrdinalIgnoreCase));
-            string values(string f) => !hits(f) ? f : System.Text.RegularExpressions.Regex.Replace(f,
-                @"(?:'(?:[^']|'')*\[[^\]]+\](?:[^']|'')*'|\[[^\]]+\][\w\.]+)!\$?[A-Za-z]{1,3}\$?\d+(?::\$?[A-Za-z]{1,3}\$?\d+)?", m => hits(m.Value) ? Constant(Area.Parse(m.Value)) : m.Value);
+            string values(string f) => !hits(f) ? f : Area.FormulaRef.Replace(f, m => hits(m.Value) ? Constant(Area.Parse(m.Value)) : m.Value);
             foreach (var ws in WsList)
             {
                 foreach (var c in ws.CellMap.Values.Where(c => hits(c.Formula)).ToList())
