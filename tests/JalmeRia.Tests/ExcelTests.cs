@@ -169,16 +169,16 @@ namespace JalmeRia.Tests
         [Fact]
         public void DependentsOnOtherSheetsAtTheOriginsAddressAreFound()
         {
-            var (addin, app, wb, ws) = Open(@"{""type"":""workbook"",""sheets"":[{""name"":""Sheet1"",""cells"":{""B2"":5}},
+            var (addin, app, wb, ws) = Open(@"{""type"":""workbook"",""sheets"":[{""name"":""Sheet1"",""cells"":{""B2"":5,""C2"":""=B2+1"",""B3"":""=B2"",""B4"":""=B2*3""}},
   {""name"":""Calc"",""cells"":{""B1"":""=Sheet1!B2+1"",""B2"":""=Sheet1!B2*2""}},{""name"":""Secure"",""protected"":true,""cells"":{""B2"":""=Sheet1!B2""}}]}");
             app.StandInSelect(ws.Range["B2"]);
             var visits = new List<string>();
-            foreach (var b in new[] { "D", "Q", "Q", "Q" })
+            foreach (var b in new[] { "D", "Q", "Q", "Q", "Q", "Q", "Q" })
             {
                 Assert.Empty(Press(addin, b));
                 visits.Add(Selected(app));
             }
-            Assert.Equal(new[] { "Calc!$B$1", "Calc!$B$2", "Secure!$B$2", "Sheet1!$B$2" }, visits);
+            Assert.Equal(new[] { "Sheet1!$C$2", "Sheet1!$B$3", "Sheet1!$B$4", "Calc!$B$1", "Calc!$B$2", "Secure!$B$2", "Sheet1!$B$2" }, visits);
         }
 
         [Fact]

@@ -264,7 +264,7 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
 
                             try
                             {
-                                arrowRng = (Range)r.NavigateArrow(precedents, precedentsIndex, arrowIndex);
+                                arrowRng = (Range)r.NavigateArrow(precedents, arrowIndex, precedentsIndex);
                             }
                             catch
                             {
