@@ -319,7 +319,12 @@ namespace IxreLio.Common.Util
 				if (ws == null) return null;
 				shapes = ws.Shapes;
 				if (shapes == null || shapes.Count <= 0) return null;
-				return shapes.Item(id);
+				foreach (Shape s in shapes)
+				{
+					if (s.ID == id) return s;
+					Marshal.ReleaseComObject(s);
+				}
+				return null;
 			}
 			finally
 			{

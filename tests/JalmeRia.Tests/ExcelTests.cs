@@ -245,6 +245,22 @@ namespace JalmeRia.Tests
             Assert.Equal(new[] { "|Picture 2|Sheet1|$H$2:$J$6|100|50" }, Rows(Field<ObjectListView>(pane, "List")));
         }
 
+        [Fact]
+        public void FileAnalyzerDeletesExactlyTheCheckedImages()
+        {
+            var (addin, app, wb, ws) = Open(Book.Replace(@"""shapes"":[", @"""shapes"":[{""name"":""Photo 1"",""type"":""picture"",""topLeftCell"":""L2""},
+     {""name"":""Org Diagram"",""type"":""picture"",""topLeftCell"":""L9""},"));
+            Press(addin, "Analyze File");
+            var pane = Pane<FileCleanerPane>(addin.FileCleanerPane, app);
+            Field<ComboBox>(pane, "ViewSelector").SelectedIndex = 2;
+            pane.Analyze();
+            var images = Field<ObjectListView>(pane, "List").Objects.Cast<ImageNode>().ToList();
+            images.First(i => i.Name == "Photo 1").DeleteItem = true;
+            images.First(i => i.Name == "Org Diagram").DeleteItem = true;
+            Assert.Single(Dialogs.Answer(pane.DeleteChecked, DialogResult.Yes));
+            Assert.Equal(new[] { "Chart 1", "Picture 2" }, ws.Shapes.Cast<XL.Shape>().Select(s => s.Name));
+        }
+
         /// <summary>The File Cleaning pane's external links of the book with the given cells and shapes added to Sheet1.</summary>
         private static (FileCleanerPane pane, XL.Worksheet ws, List<LinkNode> links) ExternalLinks(string cells, string shapes)
         {

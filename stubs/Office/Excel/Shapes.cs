@@ -64,7 +64,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             Sheet = ws; Kind = kind;
             ID = ws.NextShapeId++;
-            Name = name ?? (kind == "chart" ? "Chart " : kind == "picture" || kind == "linkedPicture" ? "Picture " : kind == "group" ? "Group " : "Rectangle ") + ID;
+            Name = name ?? (kind == "chart" ? "Chart " : kind == "picture" || kind == "linkedPicture" ? "Picture " : kind == "group" ? "Group " : "Rectangle ") + ID % 1024;
         }
 
         public string Name { get; set; }

@@ -6,7 +6,7 @@
 //    "cells":{"A1":{"formula":"=B1*2","value":4,"numberFormat":"0.00","validation":"=List","locked":true,"formulaHidden":false,
 //                   "style":{"Interior.Color":255,"Font.Bold":true}}},                       (value: number, text, true/false, "#DIV/0!"...)
 //    "hiddenRows":[3],"hiddenColumns":[2],"rowHeights":{"3":20},"columnWidths":{"2":12},"names":[...sheet-level names...],
-//    "shapes":[{"name":"Chart 1","type":"chart","id":1,"left":10,"top":20,"width":300,"height":200,"topLeftCell":"B2",
+//    "shapes":[{"name":"Chart 1","type":"chart","id":1025,"left":10,"top":20,"width":300,"height":200,"topLeftCell":"B2",
 //               "altText":"","title":"","series":["=SERIES(Sheet1!$B$1,Sheet1!$A$2:$A$4,Sheet1!$B$2:$B$4,1)"],
 //               "formula":"=Sheet1!$A$1:$B$2",                                            (linked picture source)
 //               "source":"[Book.xlsx]Sheet1!$A$1:$B$2","cells":[["a","b"]],               (a pasted picture: what it shows)

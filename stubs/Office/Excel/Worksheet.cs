@@ -29,12 +29,13 @@ namespace Microsoft.Office.Interop.Excel
         internal readonly Dictionary<int, double> RowHeights = new Dictionary<int, double>(), ColWidths = new Dictionary<int, double>();
         internal readonly List<Shape> ShapeList = new List<Shape>();
         internal readonly List<object> FormatConditionList = new List<object>();
-        internal int NextShapeId = 1;
+        internal int NextShapeId;
         internal Range Selected;
         internal string Password;
         private string _name;
 
-        internal _Worksheet(Workbook wb, string name) { Book = wb; _name = name; Selected = new Range((Worksheet)this, 1, 1, 1, 1); }
+        /// <summary>As in Excel, a sheet numbers its shapes from its own block of 1024 IDs: 1025 up on the first sheet.</summary>
+        internal _Worksheet(Workbook wb, string name) { Book = wb; _name = name; Selected = new Range((Worksheet)this, 1, 1, 1, 1); NextShapeId = 1024 * (wb.WsList.Count + 1) + 1; }
         internal Worksheet Self => (Worksheet)this;
 
         public string Name
