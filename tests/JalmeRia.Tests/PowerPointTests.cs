@@ -345,8 +345,12 @@ namespace JalmeRia.Tests
         public void RelocatingATextLinkTakesASingleCell()
         {
             var relocate = SourceInfoTab(Shape(1, 3).TextFrame.TextRange, "RelocateLink");
+            xl.StandInSelect(((XL.Worksheet)wb.Worksheets["Data"]).Range["B2"]);
+            Press(relocate, "Fetch Selection");
             xl.StandInSelect(((XL.Worksheet)wb.Worksheets["Data"]).Range["A1:B2"]);
             Assert.Equal(new[] { "Please only select a single cell to relocate your text export." }, Press(relocate, "Fetch Selection"));
+            Assert.StartsWith("The new value for your text export is empty", Assert.Single(Press(relocate, "Reconnect")));
+            Assert.Contains("#.#$B$1#.#", (string)Saved()["slides"][0]["shapes"][2]["text"][1]["hyperlink"]["screenTip"]);
         }
     }
 }

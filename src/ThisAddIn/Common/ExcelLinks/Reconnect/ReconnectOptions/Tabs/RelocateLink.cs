@@ -185,6 +185,8 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
             try
             {
                 RelocationTargetText.Text = TextDash;
+                SelectedRange = null;
+                SelectedChart = null;
                 try
                 {
                     wb = app.ActiveWorkbook;
