@@ -173,7 +173,7 @@ namespace Microsoft.Office.Interop.Excel
 
         internal double RowHeight(int r) => HiddenRows.Contains(r) ? 0 : RowHeights.TryGetValue(r, out var h) ? h : 15;
         internal double ColWidthChars(int c) => ColWidths.TryGetValue(c, out var w) ? w : 8.43;
-        internal double ColWidthPt(int c) => HiddenCols.Contains(c) ? 0 : (ColWidthChars(c) * 7 + 5) * 0.75;
+        internal double ColWidthPt(int c) => HiddenCols.Contains(c) ? 0 : Math.Round(ColWidthChars(c) * 7 + 5) * 0.75; // whole pixels, as Excel
 
         internal double RowTop(int r)
         {
