@@ -245,44 +245,38 @@ namespace JalmeRia.Tests
             Assert.Equal(new[] { "|Picture 2|Sheet1|$H$2:$J$6|100|50" }, Rows(Field<ObjectListView>(pane, "List")));
         }
 
+        /// <summary>The File Cleaning pane's rows in a view (1 external links, 2 images) of the book with the given cells and shapes added to Sheet1.</summary>
+        private static (FileCleanerPane pane, XL.Worksheet ws, List<T> rows) Analyzed<T>(int view, string cells, string shapes)
+        {
+            var (addin, app, wb, ws) = Open(Book.Replace(@"""A4"":""after""", @"""A4"":""after""" + cells).Replace(@"""shapes"":[", @"""shapes"":[" + shapes));
+            Press(addin, "Analyze File");
+            var pane = Pane<FileCleanerPane>(addin.FileCleanerPane, app);
+            Field<ComboBox>(pane, "ViewSelector").SelectedIndex = view;
+            pane.Analyze();
+            return (pane, ws, Field<ObjectListView>(pane, "List").Objects.Cast<T>().ToList());
+        }
+
         [Fact]
         public void FileAnalyzerDeletesExactlyTheCheckedImages()
         {
-            var (addin, app, wb, ws) = Open(Book.Replace(@"""shapes"":[", @"""shapes"":[{""name"":""Photo 1"",""type"":""picture"",""topLeftCell"":""L2""},
-     {""name"":""Org Diagram"",""type"":""picture"",""topLeftCell"":""L9""},"));
-            Press(addin, "Analyze File");
-            var pane = Pane<FileCleanerPane>(addin.FileCleanerPane, app);
-            Field<ComboBox>(pane, "ViewSelector").SelectedIndex = 2;
-            pane.Analyze();
-            var images = Field<ObjectListView>(pane, "List").Objects.Cast<ImageNode>().ToList();
+            var (pane, ws, images) = Analyzed<ImageNode>(2, "", @"{""name"":""Photo 1"",""type"":""picture"",""topLeftCell"":""L2""},{""name"":""Org Diagram"",""type"":""picture"",""topLeftCell"":""L9""},");
             images.First(i => i.Name == "Photo 1").DeleteItem = true;
             images.First(i => i.Name == "Org Diagram").DeleteItem = true;
             Assert.Single(Dialogs.Answer(pane.DeleteChecked, DialogResult.Yes));
             Assert.Equal(new[] { "Chart 1", "Picture 2" }, ws.Shapes.Cast<XL.Shape>().Select(s => s.Name));
         }
 
-        /// <summary>The File Cleaning pane's external links of the book with the given cells and shapes added to Sheet1.</summary>
-        private static (FileCleanerPane pane, XL.Worksheet ws, List<LinkNode> links) ExternalLinks(string cells, string shapes)
-        {
-            var (addin, app, wb, ws) = Open(Book.Replace(@"""A4"":""after""", @"""A4"":""after""" + cells).Replace(@"""shapes"":[", @"""shapes"":[" + shapes));
-            Press(addin, "Analyze File");
-            var pane = Pane<FileCleanerPane>(addin.FileCleanerPane, app);
-            Field<ComboBox>(pane, "ViewSelector").SelectedIndex = 1;
-            pane.Analyze();
-            return (pane, ws, Field<ObjectListView>(pane, "List").Objects.Cast<LinkNode>().ToList());
-        }
-
         [Fact]
         public void FileAnalyzerListsValidationListOfAnotherWorkbook()
         {
-            var (pane, ws, links) = ExternalLinks(@",""B4"":{""value"":""x"",""validation"":""='C:\\Data\\[Other.xlsx]Lists'!$A$1:$A$3""}", "");
+            var (pane, ws, links) = Analyzed<LinkNode>(1, @",""B4"":{""value"":""x"",""validation"":""='C:\\Data\\[Other.xlsx]Lists'!$A$1:$A$3""}", "");
             Assert.Equal(@"='C:\Data\[Other.xlsx]Lists'!$A$1:$A$3", links.Single(l => l.Type == LinkType.DataValidation).Name);
         }
 
         [Fact]
         public void FileAnalyzerDeletesShapesLink()
         {
-            var (pane, ws, links) = ExternalLinks("", @"{""name"":""Linked 3"",""type"":""linkedPicture"",""topLeftCell"":""H9"",""formula"":""='C:\\Data\\[Other.xlsx]Sheet1'!$A$1:$B$2""},");
+            var (pane, ws, links) = Analyzed<LinkNode>(1, "", @"{""name"":""Linked 3"",""type"":""linkedPicture"",""topLeftCell"":""H9"",""formula"":""='C:\\Data\\[Other.xlsx]Sheet1'!$A$1:$B$2""},");
             links.Single(l => l.Type == LinkType.Shape).DeleteItem = true;
             Assert.Single(Dialogs.Answer(pane.DeleteChecked, DialogResult.Yes));
             Assert.Equal("", (string)ws.Shapes.Item("Linked 3").DrawingObject.Formula);
