@@ -103,6 +103,33 @@ namespace JalmeRia.Tests
             Assert.Equal("Refresh Slide", TestHost.Button(addin, "Update Slide").StandInGetProperty(ADXRibbonControlPropertyType.ctpLabel));
         }
     
+        [Theory]
+        [InlineData(0f, 0)]  // a placeholder at the slide's top left corner
+        [InlineData(40f, 1)] // the first paste fails (clipboard busy), the next one goes through
+        public void RefreshOfAPlaceholderPictureReplacesIt(float at, int busyPastes)
+        {
+            var other = pp.Presentations.Open(TestHost.File("Placeholder.pptx", @"{""type"":""presentation"",""slides"":[{""layout"":""Title Only"",""shapes"":[
+                {""id"":2,""name"":""Title 1"",""placeholder"":""title"",""left"":100,""top"":300,""text"":""Results""},
+                {""id"":3,""name"":""Picture 3"",""kind"":""picture"",""placeholder"":""body"",""left"":" + at + @",""top"":" + at + @",""width"":400,""height"":200,
+                  ""tags"":{""$$JALMERIALINK$$"":" + Link(Range, "$A$1:$B$2") + @"},""picture"":{""source"":""old"",""cells"":[[""Sales"",""10""],[""Cost"",""4""]]}}]}]}"));
+            SetCell("B1", 42);
+            Select(other.Slides[1].Shapes[2]);
+            OfficeStandIn.Clipboard.BusyPastes = busyPastes;
+            try { Run(() => TestHost.Button(addin, "Refresh Selection").StandInClick()); }
+            finally { OfficeStandIn.Clipboard.BusyPastes = 0; }
+            other.Save();
+            var pictures = JObject.Parse(File.ReadAllText(other.FullName))["slides"][0]["shapes"].Where(x => (string)x["kind"] == "picture").ToList();
+            Assert.Equal("42", (string)Assert.Single(pictures)["picture"]["cells"][0][1]);
+        }
+
+        [Fact]
+        public void CopiedLayoutLeavesATopMostShapeWhereItIs()
+        {
+            var top = Shape(1, 3);
+            new IxreLio.Common.Links.Format.Dimensions(top).ApplyDimensions(top);
+            Assert.Equal(3, top.ZOrderPosition);
+        }
+
         [Fact]
         public void RefreshAllAsksThenRecopiesEverySlide()
         {

@@ -171,6 +171,16 @@ namespace JalmeRia.Tests
             Assert.Equal(2, wb.Names.Count);
         }
 
+        [Fact]
+        public void RangeNameOfASheetWithASpaceIsFoundAgain()
+        {
+            Open(null);
+            Sheet.Name = "My Data";
+            wb.Names.Add("___VVRNG_EARLIER1", Sheet.Range["A1:B2"], false); // made by an earlier export; Excel quotes the sheet name
+            Assert.Equal("___VVRNG_EARLIER1", ExportIDController.NameExportRange(Sheet.Range["A1:B2"], Sheet, wb, LinkType.Range).Name);
+            Assert.Equal(1, wb.Names.Count);
+        }
+
         [Theory]
         [InlineData(@"C:\Books\Q1.xlsx#.#Q1.xlsx#.#Data#.#___VVRNG_AB1#.#$A$1:$B$2#.#15:00 10.12.2026#.#ann#.#1", true, "$A$1:$B$2", 1)]
         [InlineData(@"C:\Books\Q1.xlsx#.#Q1.xlsx#.#Data#.#___VVCHRTAB2#.#Chart 1#.#15:00 10.12.2026#.#ann#.#2", true, "Chart 1", 2)]

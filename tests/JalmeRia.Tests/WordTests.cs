@@ -146,6 +146,21 @@ namespace JalmeRia.Tests
         }
 
         [Fact]
+        public void RefreshOfAPictureWhileTheClipboardIsBusyKeepsThePicture()
+        {
+            Open(16, 17);
+            SetSource(99, 5);
+            OfficeStandIn.Clipboard.BusyPastes = 100; // another program holds the clipboard: every paste fails
+            List<string> shown;
+            try { shown = Click("Refresh Selection"); }
+            finally { OfficeStandIn.Clipboard.BusyPastes = 0; }
+            var d = Saved();
+            Assert.Equal(2, d["inlineShapes"].Count());
+            Assert.Equal("Sales,10,Cost,4", Cells(d, 0));
+            Assert.Contains("Images 0 1 1", shown);
+        }
+
+        [Fact]
         public void GoToSourceActivatesTheSourceRangeInExcel()
         {
             Open();

@@ -125,7 +125,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         /// <summary>Pastes what is on the stand-in clipboard as a picture, centred on the slide.</summary>
         public ShapeRange PasteSpecial(PpPasteDataType DataType = PpPasteDataType.ppPasteDefault, MsoTriState DisplayAsIcon = MsoTriState.msoFalse, string IconFileName = "", int IconIndex = 0, string IconLabel = "", MsoTriState Link = MsoTriState.msoFalse)
         {
-            var clip = Clipboard.Current ?? throw new InvalidOperationException("The clipboard is empty.");
+            var clip = Clipboard.ForPaste();
             float w = clip.Width > 0 ? (float)clip.Width : 200, h = clip.Height > 0 ? (float)clip.Height : 100;
             var s = slide.NewShape("picture", "Picture", (slide.Pres.SlideWidth - w) / 2, (slide.Pres.SlideHeight - h) / 2, w, h);
             s.Picture = new ClipItem { Kind = clip.Kind, Source = clip.Source, Text = clip.Text, Width = w, Height = h, Cells = clip.Cells.Select(r => r.ToList()).ToList() };
@@ -189,7 +189,9 @@ namespace Microsoft.Office.Interop.PowerPoint
         public string Title { get; set; } = "";
         public Tags Tags { get; } = new Tags();
 
-        public MsoShapeType Type => Placeholder != null ? MsoShapeType.msoPlaceholder : ContainedType;
+        /// <summary>Set by Delete: as in PowerPoint, the deleted shape's object no longer works.</summary>
+        internal bool Deleted;
+        public MsoShapeType Type => Deleted ? throw new InvalidOperationException("The shape has been deleted.") : Placeholder != null ? MsoShapeType.msoPlaceholder : ContainedType;
         internal MsoShapeType ContainedType => Kind == "picture" ? MsoShapeType.msoPicture : Kind == "table" ? MsoShapeType.msoTable : Kind == "group" ? MsoShapeType.msoGroup : MsoShapeType.msoTextBox;
         public MsoTriState HasTable => Kind == "table" ? MsoTriState.msoTrue : MsoTriState.msoFalse;
         public MsoTriState HasTextFrame => Body != null ? MsoTriState.msoTrue : MsoTriState.msoFalse;
@@ -204,6 +206,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         {
             if (Container != null) throw new InvalidOperationException("A table cell or group item cannot be deleted alone.");
             Slide.Shapes.List.Remove(this);
+            Deleted = true;
             Slide.Pres.Window.Forget(this);
         }
 

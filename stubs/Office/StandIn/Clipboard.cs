@@ -23,6 +23,20 @@ namespace OfficeStandIn
         public static ClipItem Current { get; set; }
         public static void Clear() => Current = null;
 
+        /// <summary>How many of the next pastes fail, as when another program holds the clipboard: Office then throws.</summary>
+        public static int BusyPastes { get; set; }
+
+        /// <summary>What a paste takes from the clipboard.</summary>
+        internal static ClipItem ForPaste()
+        {
+            if (BusyPastes > 0)
+            {
+                BusyPastes--;
+                throw new System.Runtime.InteropServices.COMException("OpenClipboard Failed", unchecked((int)0x800401D0));
+            }
+            return Current ?? throw new System.InvalidOperationException("The clipboard is empty.");
+        }
+
         /// <summary>A copied picture: as Office does, it is also put on the system clipboard as an enhanced metafile.</summary>
         public static void SetPicture(ClipItem picture)
         {

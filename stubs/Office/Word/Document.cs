@@ -206,7 +206,7 @@ namespace Microsoft.Office.Interop.Word
         /// what was pasted): a picture becomes an inline shape (Placement wdInLine) or a floating shape anchored here (wdFloatOverText).</summary>
         public void PasteSpecial(ref object IconIndex, ref object Link, ref object Placement, ref object DisplayAsIcon, ref object DataType, ref object IconLabel, ref object IconFileName)
         {
-            var clip = Clipboard.Current ?? throw new InvalidOperationException("The clipboard is empty.");
+            var clip = Clipboard.ForPaste();
             int s = Start;
             bool inline = Placement == null || Placement is System.Reflection.Missing || Convert.ToInt32(Placement) == (int)WdOLEPlacement.wdInLine;
             bool asText = DataType != null && !(DataType is System.Reflection.Missing) && Convert.ToInt32(DataType) == (int)WdPasteDataType.wdPasteText;

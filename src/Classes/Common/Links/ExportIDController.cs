@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using IxreLio.Common.Errors;
 using IxreLio.Common.ExcelLinks;
 using IxreLio.Common.Util;
@@ -52,7 +53,7 @@ namespace IxreLio.Common.Links
                 // knows where to add the hyperlink
                 if (string.IsNullOrEmpty(altText))
                 {
-                    string workbookName = c.Name;
+                    string workbookName = chart.WorkbookName;
                     string chartName = c.Name;
                     string linkID = CreateNameHash(workbookName + chartName, LinkType.Chart);
 
@@ -103,7 +104,8 @@ namespace IxreLio.Common.Links
             //Name the range if it has no name
             
             string sheetAddress = r.get_Address(Type.Missing,Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing);
-            string refersTo = s.Name + "!" + sheetAddress;
+            string sheetName = Regex.IsMatch(s.Name, @"^[A-Za-z_][\w\.]*$") ? s.Name : "'" + s.Name.Replace("'", "''") + "'";
+            string refersTo = sheetName + "!" + sheetAddress;
 
             rangeInfo.Address = sheetAddress;
             

@@ -889,6 +889,7 @@ namespace IxreLio.Common.Links
                                         continue;
                                     }
                                     previousShape.Delete();
+                                    previousShape = null;
                                     break;
                                 }
                                 finally
@@ -1067,7 +1068,7 @@ namespace IxreLio.Common.Links
                     num2++;
                 }
                 while (num2 <= num);
-                if (r != null && !ImageIsInTable(r) && previousShape != null)
+                if (flag && r != null && !ImageIsInTable(r) && previousShape != null)
                 {
                     previousShape.Delete();
                 }

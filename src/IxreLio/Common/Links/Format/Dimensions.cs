@@ -128,7 +128,7 @@ namespace IxreLio.Common.Links.Format
                         sh.ZOrder(Microsoft.Office.Core.MsoZOrderCmd.msoSendBackward);
                         curZOrder--;
                     }
-                    else
+                    else if (curZOrder < targetZOrder)
                     {
                         sh.ZOrder(Microsoft.Office.Core.MsoZOrderCmd.msoBringForward);
                         curZOrder++;
@@ -145,7 +145,7 @@ namespace IxreLio.Common.Links.Format
         private bool FloatsAreEqual(float a, float b, double marginOfError = 0)
         {
             double difference = a / b;
-            return difference >= 1 - marginOfError && difference <= 1 + marginOfError;
+            return a == b || (difference >= 1 - marginOfError && difference <= 1 + marginOfError);
         }
 
         public bool IsSameLocation(Dimensions d)
