@@ -221,6 +221,10 @@ namespace JalmeRia.Tests
             Assert.Equal(3, api.Rows);
             Assert.Equal(new object[] { "2024-03-01", 2.9 }, api.Values[2]);
             Assert.Equal(3, (int)JObject.Parse(Requests("country_series").Last())["period_m"]);
+
+            api = new CalculationController("country_series", new object[] { "NL", "2024-01-01", 2.0, "gdp" }); // whole numbers past 32 bits
+            Assert.True(api.IsSuccessStatusCode, api.StatusMessage);
+            Assert.Equal(new object[] { "2024-02-01", 262000000000.0 }, api.Values[1]);
         }
 
         [Theory]
@@ -260,6 +264,23 @@ namespace JalmeRia.Tests
             Assert.Equal(4, (int)sent["usage_info"][0]["usage"][0]["count"]);
             var kept = JObject.Parse(File.ReadAllText(UsageFile))["usage_info"];
             Assert.Equal(new[] { today }, kept.Select(u => (string)u["date"]));
+            Assert.Contains(kept[0]["usage"], u => (string)u["name"] == "InfoBtn_OnClick");
+        }
+
+        [Fact]
+        public void UsageSentOnLogOutIsNotSavedAndSentAgain()
+        {
+            WriteLicense(Unsigned);
+            string past = DateTime.Now.AddDays(-2).ToString("dd.MM.yyyy");
+            Directory.CreateDirectory(Path.GetDirectoryName(UsageFile));
+            File.WriteAllText(UsageFile, "{\"usage_info\":[{\"date\":\"" + past + "\",\"usage\":[{\"name\":\"X\",\"source\":\"Excel\",\"count\":1}]}]}");
+            typeof(UsageController).GetField("UsageData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+            UsageController.Send(true);
+            UsageController.Add(IxreLio.Common.Errors.MethodSource.Excel, "InfoBtn_OnClick");
+
+            var kept = JObject.Parse(File.ReadAllText(UsageFile))["usage_info"];
+            Assert.DoesNotContain(past, kept.Select(u => (string)u["date"]));
             Assert.Contains(kept[0]["usage"], u => (string)u["name"] == "InfoBtn_OnClick");
         }
 

@@ -100,7 +100,7 @@ namespace IxreLio.Common.Debugging
             if (!Directory.Exists(folder)) return;
             string fileName = Enum.GetName(typeof(ADXOfficeHostApp), ThisAddIn.Instance.HostType);
             if (string.IsNullOrEmpty(fileName)) return;
-            File.Create(Path.Combine(folder, CURRENT_HOST_FILE_PREFIX + fileName + ".txt"));
+            File.Create(Path.Combine(folder, CURRENT_HOST_FILE_PREFIX + fileName + ".txt")).Dispose();
         }
 
         private static ADXOfficeHostApp GetCurrentTarget(ADXOfficeHostApp host)
@@ -144,7 +144,7 @@ namespace IxreLio.Common.Debugging
                 return false;
             }
             string fileName = Enum.GetName(typeof(ADXOfficeHostApp), host);
-            File.Create(Path.Combine(folder, fileName + ".txt"));
+            File.Create(Path.Combine(folder, fileName + ".txt")).Dispose();
             return true;
         }
         private static string GetProcessName(ADXOfficeHostApp host)

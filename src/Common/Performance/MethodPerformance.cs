@@ -133,7 +133,7 @@ namespace IxreLio.Common.Performance
                 }
                 if (Count <= 2)
                 {
-                    return this[0].Ticks;
+                    return this[Count - 1].Ticks;
                 }
 
                 int middleIndex = Count / 2;
@@ -191,7 +191,7 @@ namespace IxreLio.Common.Performance
                 }
                 if (LastHalfAverageTicks == 0 && FirstHalfAverageTicks > 0)
                 {
-                    return "100%";
+                    return "-100%";
                 }
                 return ((double) LastHalfAverageTicks / FirstHalfAverageTicks - 1).ToString("P");
             }

@@ -17,7 +17,7 @@ namespace IxreLio.Common.Performance
         internal void StopMeasurement()
         {
             Watch.Stop();
-            Ticks = Watch.ElapsedTicks;
+            Ticks = Watch.Elapsed.Ticks;
         }
 
         public override string ToString()

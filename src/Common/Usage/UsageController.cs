@@ -62,6 +62,7 @@ namespace IxreLio.Common.Usage
                 else
                 {
                     ClearLocalData();
+                    UsageData = null;
                 }
             }
             catch(Exception ex)

@@ -27,7 +27,7 @@ namespace IxreLio.Common.Api.Calculation
             var json = GetServerResponse(p, requestBody);
             if(json == default)
             {
-                SetStatus(400, StatusMessage ?? "The server sent an empty response.");
+                SetStatus(IsSuccessStatusCode ? 400 : StatusCode, StatusMessage ?? "The server sent an empty response.");
                 return;
             }
             ParseJSON(json);
@@ -171,7 +171,7 @@ namespace IxreLio.Common.Api.Calculation
                 case JTokenType.None:
                     return null;
                 case JTokenType.Boolean: return value.ToObject(typeof(bool));
-                case JTokenType.Integer: return value.ToObject(typeof(int));
+                case JTokenType.Integer: return Math.Abs(value.ToObject<double>()) <= int.MaxValue ? value.ToObject(typeof(int)) : value.ToObject(typeof(double));
                 case JTokenType.Float: return value.ToObject(typeof(double));
                 default: return value.ToString();
             }

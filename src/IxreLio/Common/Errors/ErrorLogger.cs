@@ -32,19 +32,19 @@ namespace IxreLio.Common.Errors
                 if (criticalErrors.Length == 0) return;
 
                 DateTime cuttoffDate = DateTime.Now.AddDays(-howLongShouldErrorsBeKept);
+                bool entryKept = false; // lines without a date continue the entry above them (multi-line exception text)
                 IEnumerable<string> newLogEntries = criticalErrors.Where(x =>
                 {
                     if (string.IsNullOrEmpty(x))
                         return false;
                     if (!x.Contains("\t"))
-                        return false;
+                        return entryKept;
                     var splits = x.Split('\t');
                     if (splits.Length < 1) return false;
                     if (!DateTime.TryParse(splits[0], out var result))
-                        return false;
-                    if (result <= cuttoffDate)
-                        return false;
-                    return true;
+                        return entryKept;
+                    entryKept = result > cuttoffDate;
+                    return entryKept;
                 });
 
                 File.WriteAllLines(filePath, newLogEntries);
