@@ -133,12 +133,16 @@ namespace IxreLio.Common.Util
 			if (i.IsGlobalName)
 				names = GetNames(i.WorkbookName, NameSource.Workbook);
 			else
-				names = GetNames(i.WorksheetName, NameSource.Worksheet);
+				names = GetNames(i.WorksheetName, NameSource.Worksheet, i.WorkbookName);
 			if (names == null) return null;
 
 			try
 			{
 				return names.Item(i.Name);
+			}
+			catch
+			{
+				return null;
 			}
 			finally
 			{
@@ -151,7 +155,7 @@ namespace IxreLio.Common.Util
 		/// Get the given name or naming source from excel (it its there)
 		/// </summary>
 		/// <returns>the name or null if not found</returns>
-		internal static Microsoft.Office.Interop.Excel.Names GetNames(string name = null, NameSource source = NameSource.Workbook)
+		internal static Microsoft.Office.Interop.Excel.Names GetNames(string name = null, NameSource source = NameSource.Workbook, string workbookName = null)
 		{
 			Microsoft.Office.Interop.Excel._Application xlApp;
 			var release = false;
@@ -170,7 +174,7 @@ namespace IxreLio.Common.Util
 						if (wb == null) return null;
 						return wb.Names;
 					case NameSource.Worksheet:
-						ws = GetWorksheet(name);
+						ws = GetWorksheet(name, workbookName);
 						if (ws == null) return null;
 						return ws.Names;
 					default:
@@ -501,9 +505,11 @@ namespace IxreLio.Common.Util
 
 				rows = r.Rows as Microsoft.Office.Interop.Excel.Range;
 				cols = r.Columns as Microsoft.Office.Interop.Excel.Range;
+				resizeRows = Math.Max(resizeRows, 1);
+				resizeCols = Math.Max(resizeCols, 1);
 				if (resizeRows > rows.Count || resizeCols > cols.Count)
 				{
-					s2 = s.Resize[rows.Count, cols.Count];
+					s2 = s.Resize[Math.Min(resizeRows, rows.Count), Math.Min(resizeCols, cols.Count)];
 				}
 				else
 					s2 = s.Resize[resizeRows, resizeCols];
@@ -844,7 +850,7 @@ namespace IxreLio.Common.Util
 				if (r == null) return -1;
 				c = type == LastCellType.Column ? r.Columns : r.Rows;
 				if (c == null) return -1;
-				return c.Count;
+				return (type == LastCellType.Column ? r.Column : r.Row) + c.Count - 1;
 			}
 			finally
 			{

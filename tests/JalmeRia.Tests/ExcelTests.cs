@@ -245,6 +245,23 @@ namespace JalmeRia.Tests
             Assert.Equal(new[] { "|Picture 2|Sheet1|$H$2:$J$6|100|50" }, Rows(Field<ObjectListView>(pane, "List")));
         }
 
+        [Fact]
+        public void FileAnalyzerDeletesCheckedNamesOnceAnotherBookIsActiveOrOneIsGone()
+        {
+            var (addin, app, wb, ws) = Open(Book.Replace(@"{""name"":""Sheet2"",", @"{""name"":""Sheet2"",""names"":[{""name"":""Local"",""refersTo"":""=Sheet2!$A$1""}],"));
+            Press(addin, "Analyze File");
+            var pane = Pane<FileCleanerPane>(addin.FileCleanerPane, app);
+            pane.Analyze();
+            var names = Field<ObjectListView>(pane, "List").Objects.Cast<NameNode>().ToList();
+            names.Single(n => n.Name == "Broken").DeleteItem = true;
+            names.Single(n => n.Name == "Sheet2!Local").DeleteItem = true;
+            wb.Names.Item("Broken").Delete(); // meanwhile gone, e.g. in the Name Manager
+            app.Workbooks.Add();
+
+            Assert.Single(Dialogs.Answer(pane.DeleteChecked, DialogResult.Yes));
+            Assert.Equal(new[] { "Rate", "___VVRNG_abc", "Ext", "Secret" }, wb.Names.Cast<XL.Name>().Select(n => n.Name));
+        }
+
         /// <summary>The File Cleaning pane's rows in a view (1 external links, 2 images) of the book with the given cells and shapes added to Sheet1.</summary>
         private static (FileCleanerPane pane, XL.Worksheet ws, List<T> rows) Analyzed<T>(int view, string cells, string shapes)
         {
@@ -314,6 +331,27 @@ namespace JalmeRia.Tests
             Assert.Equal((a3, "after"), ((string)sheet.Range["A3"].Value2, (string)sheet.Range[after].Value2));
             var chart = sheet.Shapes.Item(1);
             Assert.Equal((Microsoft.Office.Core.MsoShapeType.msoPicture, 200f), (chart.Type, chart.Width));
+        }
+
+        [Fact]
+        public void HardCopyOfDataBelowRowOneKeepsTheFormatsOfTheWholeUsedRange()
+        {
+            var (addin, app, wb, ws) = Open(@"{""type"":""workbook"",""names"":[{""name"":""___VVRNG_abc"",""refersTo"":""=Sheet1!$C$5:$D$5""}],""sheets"":[{""name"":""Sheet1"",""cells"":{""C5"":""Sales"",""D5"":12,""C8"":""Net"",""D8"":""=D5*2"",
+  ""E10"":{""style"":{""Interior.Color"":255}}}}]}");
+            Press(addin, "Export hard copy");
+            Dialogs.Answer(Pane<HardCopyPane>(addin.HardCopyPane, app).CreateHardCopy);
+            var sheet = (XL.Worksheet)app.ActiveWorkbook.Worksheets["Sheet1"];
+            Assert.Equal((24.0, 255.0), ((double)sheet.Range["D8"].Value2, (double)sheet.Range["E10"].Interior.Color));
+        }
+
+        [Theory]
+        [InlineData(5, 2, "$A$1:$B$3")]
+        [InlineData(2, 0, "$A$1:$A$2")]
+        public void RangeContentTakesEachDimensionAsAskedUpToTheRange(int rows, int cols, string expected)
+        {
+            var (addin, app, wb, ws) = Open();
+            var content = IxreLio.Common.Util.ExcelUtil.GetRangeContent(ws.Range["A1:C3"], 1, 1, rows, cols);
+            Assert.Equal(ws.Range[expected].Value2, content);
         }
 
         [Fact]

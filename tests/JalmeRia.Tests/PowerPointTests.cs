@@ -234,6 +234,18 @@ namespace JalmeRia.Tests
         }
 
         [Fact]
+        public void RelocateThatFailsLeavesNothingToUndo()
+        {
+            var relocate = SourceInfoTab(Shape(1, 2), "RelocateLink");
+            xl.StandInSelect(((XL.Worksheet)wb.Worksheets["Other"]).Range["A1"]);
+            Press(relocate, "Fetch Selection");
+            ((XL.Worksheet)wb.Worksheets["Other"]).Name = "Renamed";
+            Assert.StartsWith("Item could not be relinked", Assert.Single(Press(relocate, "Reconnect")));
+            Assert.False(All(relocate).OfType<Button>().First(x => x.Text == "Undo").Enabled);
+            Assert.Contains("$A$1:$B$2", Shape(1, 2).Tags["$$JALMERIALINK$$"]);
+        }
+
+        [Fact]
         public void SelectionChangeRecomputesButtons()
         {
             object Get(string caption, ADXRibbonControlPropertyType p) => TestHost.Button(addin, caption).StandInGetProperty(p);

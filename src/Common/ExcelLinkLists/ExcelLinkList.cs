@@ -334,7 +334,8 @@ namespace IxreLio.Common.ExcelLinks
                         }
                         catch
                         {
-                            //Swallow because we failed to delete, keep name, keep looking
+                            //Swallow because we failed to delete, keep name and stop looking: it would be fetched again
+                            break;
                         }
 
                     } while (!keepLooking);

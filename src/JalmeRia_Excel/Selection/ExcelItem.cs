@@ -143,6 +143,7 @@ namespace IxreLio.Excel.Selection
             {
                 o = n.Parent;
                 IsGlobalName = o != null && COMUtil.GetType(o) == ComType.Workbook;
+                if (!IsGlobalName && WorksheetName == null) WorksheetName = o?.Name;
             }
             catch
             {

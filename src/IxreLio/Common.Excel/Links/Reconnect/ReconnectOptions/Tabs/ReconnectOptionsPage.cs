@@ -101,15 +101,15 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
                         return;
                     }
 
-                    AddToUndoQueue(undoItem);
-                    UndoButton.Enabled = CanUndo;
-
                     pf.SetProgress("Updating link...", 75);
                     if (!Updateable.RelocateLink(newLink))
                     {
                         Notifications.ShowError("Item could not be relinked. Please try again with another file or recreate the link from scratch.");
                         return;
                     }
+
+                    AddToUndoQueue(undoItem);
+                    UndoButton.Enabled = CanUndo;
 
                     pf.SetProgress("Saving new link...", 75);
                     Updateable.UpdateAlternativeTextToLinkId();
