@@ -56,7 +56,15 @@ namespace IxreLio.Common.ExcelLinks
 
             try
             {
-                s = n.RefersToRange;
+                try
+                {
+                    s = n.RefersToRange;
+                }
+                catch
+                {
+                    // The name refers to a constant or a formula, not to a range
+                    return rt;
+                }
 
                 if (s == null)
                 {

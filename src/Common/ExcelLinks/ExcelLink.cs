@@ -183,14 +183,14 @@ namespace IxreLio.Common.ExcelLinks
             Workbook wb = ExcelUtil.GetWorkbook(d.WorkbookName);
             Microsoft.Office.Interop.Excel.Worksheet ws = ExcelUtil.GetWorksheet(d.WorksheetName, d.WorkbookName);
             Microsoft.Office.Interop.Excel.Range r = null;
-            
-            if(wb == null || ws == null)
-            {
-                return false;
-            }
 
             try
             {
+                if(wb == null || ws == null)
+                {
+                    return false;
+                }
+
                 if(string.IsNullOrEmpty(d.RangeAddress) || d.Chart != null)
                 {
                     return Relocate(wb, ws, chart: d.Chart);

@@ -132,9 +132,9 @@ namespace IxreLio.Excel.Export
                     controller.Notifications.AddKnownError(KnownError.UnexpectedError);
                 controller.ShowErrors();
             }
-            catch
+            catch (System.Exception ex)
             {
-                Notifications.ShowKnownError(KnownError.PPClosed);
+                ErrorLogger.LogError(ex, MethodSource.Excel, true, "ExportToPowerPoint");
             }
             finally
             {
@@ -240,9 +240,9 @@ namespace IxreLio.Excel.Export
                     controller.Notifications.AddKnownError(KnownError.UnexpectedError);
                 controller.ShowErrors();
             }
-            catch
+            catch (System.Exception ex)
             {
-                Notifications.ShowKnownError(KnownError.WordClosed);
+                ErrorLogger.LogError(ex, MethodSource.Excel, true, "ExportToWord");
             }
             finally
             {

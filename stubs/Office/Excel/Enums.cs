@@ -3,6 +3,7 @@ namespace Microsoft.Office.Interop.Excel
 {
     public enum XlReferenceStyle { xlA1 = 1, xlR1C1 = -4150 }
     public enum XlSheetVisibility { xlSheetVisible = -1, xlSheetHidden = 0, xlSheetVeryHidden = 2 }
+    public enum XlColorIndex { xlColorIndexAutomatic = -4105, xlColorIndexNone = -4142 }
     public enum XlFindLookIn { xlFormulas = -4123, xlComments = -4144, xlValues = -4163 }
     public enum XlLookAt { xlWhole = 1, xlPart = 2 }
     public enum XlSearchOrder { xlByRows = 1, xlByColumns = 2 }

@@ -245,8 +245,8 @@ namespace IxreLio.Excel.LinkHighlighting
             if (exports == null) return;
             List<ExcelExport> l = exports.GetContent();
             if (l == null || l.Count == 0) return;
-            if (exports.HasDuplicates)
-                DuplicateLinkWarningLabel.Text = "Some of your exports are referenced multiple times. We will only show these once in the list.";
+            DuplicateLinkWarningLabel.Text = exports.HasDuplicates
+                ? "Some of your exports are referenced multiple times. We will only show these once in the list." : "";
             LinkedElementsList.SetObjects(l);
         }
 

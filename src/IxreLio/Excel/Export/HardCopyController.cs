@@ -60,6 +60,11 @@ namespace IxreLio.Excel.Export
             {
                 return;
             }
+            if (from == null)
+            {
+                Notifications.ShowKnownError(KnownError.HardCopyCannotBeGeneratedFromThisWorkbook);
+                return;
+            }
             using (ProgressForm p = new ProgressForm(true, false, false))
             {
                 p.Show();
@@ -135,6 +140,7 @@ namespace IxreLio.Excel.Export
                     {
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(export);
                     }
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(from);
                     if (excel != null)
                     {
                         try
@@ -1699,7 +1705,8 @@ namespace IxreLio.Excel.Export
         {
             Interior interior = null;
             ThemeColor themeColor = null;
-            int color = 0;
+            int color = -1;
+            bool noFill = false;
             try
             {
                 if (targetIndex == null)
@@ -1711,6 +1718,7 @@ namespace IxreLio.Excel.Export
                 {
                     return;
                 }
+                noFill = Convert.ToInt32(interior.ColorIndex) == (int)XlColorIndex.xlColorIndexNone;
                 color = Convert.ToInt32(interior.Color);
                 interior.ThemeColor = index; // THIS OVERWRITES BLACK (A LA SMART BLACK)
                 themeColor = target.Colors((MsoThemeColorSchemeIndex)targetIndex);
@@ -1724,7 +1732,11 @@ namespace IxreLio.Excel.Export
             {
                 if (interior != null)
                 {
-                    if (color > 0)
+                    if (noFill)
+                    {
+                        interior.ColorIndex = XlColorIndex.xlColorIndexNone;
+                    }
+                    else if (color >= 0)
                     {
                         interior.Color = color;
                     }

@@ -25,6 +25,7 @@ namespace IxreLio.Common.ExcelLinks.Lists
         private TableLayoutPanel tableLayoutPanel1;
         private Button RefreshButton;
         private EventHandler RefreshClickHandler;
+        private static readonly Font CellFont = new Font("Microsoft Sans Serif", 8, FontStyle.Regular);
 
         public LinksOnItemPane() : base("Linked Objects", 750)
         {
@@ -109,8 +110,7 @@ namespace IxreLio.Common.ExcelLinks.Lists
             {
                 return;
             }
-            Font font = new Font("Microsoft Sans Serif", 8, FontStyle.Regular);
-            e.SubItem.Font = font;
+            e.SubItem.Font = CellFont;
             if (e.ColumnIndex == TypeColumn.Index || e.ColumnIndex == StatusColumn.Index)
             {
                 e.SubItem.Text = "";
@@ -192,7 +192,7 @@ namespace IxreLio.Common.ExcelLinks.Lists
                 RefreshClickHandler = (sender, e) =>
                 {
                     SetLoading();
-                    RefreshLinks(refreshHandler());
+                    RefreshLinks(Links = refreshHandler());
                 };
                 RefreshButton.Click += RefreshClickHandler;
             }

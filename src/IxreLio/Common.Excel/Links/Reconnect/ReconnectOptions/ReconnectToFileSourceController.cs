@@ -28,6 +28,10 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
                 Dock = DockStyle.Fill,
                 Enabled = false
             };
+            ChartCombo.SelectedIndexChanged += (s, e) =>
+            {
+                HighlightChartButton.Focus();
+            };
 
             RangeTextBox = new TextBox
             {
@@ -182,7 +186,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
                         ExportableChart chart = new ExportableChart(s, ws, wb, true);
                         if (chart == null) continue;
                         if (!chart.IsValid) continue;
-                        string key = string.Format("{0}_{1}", chart.Row, chart.Column);
+                        string key = string.Format("{0}_{1}_{2}", chart.Row, chart.Column, i);
                         charts.Add(key, chart);
 
                         if (Updateable.Link.IsSource(chart))
@@ -210,15 +214,13 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
                 ChartCombo.Enabled = true;
                 HighlightChartButton.Enabled = true;
                 UpdateChartComboSelectionToChart(currentChart);
-                ChartCombo.SelectedIndexChanged += (s, e) =>
-                {
-                    HighlightChartButton.Focus();
-                };
 
                 return;
             }
-            catch
+            catch (Exception e)
             {
+                e.LogError();
+                ChartCombo.Text = "Charts could not be loaded.";
                 return;
             }
             finally

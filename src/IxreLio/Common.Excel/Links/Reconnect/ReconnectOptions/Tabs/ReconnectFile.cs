@@ -51,6 +51,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
             Content.SetColumnSpan(l, 2);
 
             SourceFileCombo = new ComboBox() { Dock = DockStyle.Fill };
+            SourceFileCombo.SelectedValueChanged += (s, e) => { SourceTypeLabel.Focus(); };
             Content.Controls.Add(LabelFactory.GetLabel("Select File", LabelFactory.LabelFont.Regular), 0, 1);
             Content.Controls.Add(SourceFileCombo, 1, 1);
 
@@ -158,15 +159,8 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
 
                 SourceSheetCombo.Enabled = true;
                 SourceComboController.UpdateChartListToWorksheet(wb.Name, firstSheetName);
-                SourceSheetCombo.SelectedIndexChanged += (s, e) =>
-                {
-                    if (SourceSheetCombo.SelectedItem == null) return;
-                    var selectedCBItem = SourceSheetCombo.SelectedItem as ReconnectToSheetComboItem;
-                    if (selectedCBItem == null) return;
-
-                    SourceComboController.UpdateChartListToWorksheet(selectedCBItem.WorkbookName, selectedCBItem.WorksheetName);
-                    SourceTypeLabel.Focus();
-                };
+                SourceSheetCombo.SelectedIndexChanged -= SourceSheetCombo_SelectedIndexChanged;
+                SourceSheetCombo.SelectedIndexChanged += SourceSheetCombo_SelectedIndexChanged;
                 SourceTypeLabel.Focus();
             }
             catch
@@ -178,6 +172,16 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
                 if (wb != null) Marshal.ReleaseComObject(wb);
             }
 
+            SourceTypeLabel.Focus();
+        }
+
+        private void SourceSheetCombo_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (SourceSheetCombo.SelectedItem == null) return;
+            var selectedCBItem = SourceSheetCombo.SelectedItem as ReconnectToSheetComboItem;
+            if (selectedCBItem == null) return;
+
+            SourceComboController.UpdateChartListToWorksheet(selectedCBItem.WorkbookName, selectedCBItem.WorksheetName);
             SourceTypeLabel.Focus();
         }
 
@@ -269,7 +273,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
                 SourceFileCombo.Items.AddRange(ReconnectToFileComboItems.ToArray());
                 SourceFileCombo.Enabled = true;
                 SourceFileCombo.SelectedIndex = 0;
-                SourceFileCombo.SelectedValueChanged += (s, e) => { SourceTypeLabel.Focus(); };
+                SourceFileCombo.SelectedIndexChanged -= SourceFileCombo_SelectedIndexChanged;
                 SourceFileCombo.SelectedIndexChanged += SourceFileCombo_SelectedIndexChanged;
                 SourceSheetCombo.Enabled = true;
                 SourceTypeLabel.Focus();

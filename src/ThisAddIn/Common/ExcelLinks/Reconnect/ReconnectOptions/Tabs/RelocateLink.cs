@@ -182,6 +182,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
             Range range = null, cells = null, selectedCell = null;
             Worksheet sheet = null;
             Workbook wb = null;
+            Sheets worksheets = null;
             try
             {
                 RelocationTargetText.Text = TextDash;
@@ -199,7 +200,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
                 try
                 {
                     //When Excel starts, ActiveSheet is null, but if we call app.Worksheets - it will somehow get set on this object
-                    var worksheets = app.Worksheets as Sheets;
+                    worksheets = app.Worksheets as Sheets;
                     sheet = (Worksheet)app.ActiveSheet;
                     if (sheet == null) return;
                     SelectedWorksheet = sheet.Name;
@@ -312,6 +313,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
                 if (sheet != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(sheet);
                 if (wb != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(wb);
                 if (range != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(range);
+                if (worksheets != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(worksheets);
             }
         }
 
