@@ -329,6 +329,19 @@ namespace JalmeRia.Tests
         }
 
         [Fact]
+        public void RefreshSelectionWithTheCursorInALinkLeavesTheNextLink()
+        {
+            string run(string text, string link) => @"{""text"":""" + text + @""",""hyperlink"":{""subAddress"":""-1,-1,FIRST"",""screenTip"":" + link + "}}";
+            var box = pp.Presentations.Open(TestHost.File("Two.pptx", @"{""type"":""presentation"",""slides"":[{""shapes"":[{""id"":2,""name"":""TextBox 2"",""text"":[{""text"":""Sales: ""},"
+                + run("10", Link(Cell, "$B$1")) + "," + run("11", Link(Cell, "$B$2")) + "]}]}]}")).Slides[1].Shapes[1].TextFrame.TextRange;
+            SetCell("B1", 42);
+            Select(box.Characters(9, 0)); // the cursor in "10", right before the next link
+            var report = Run(() => TestHost.Button(addin, "Refresh Selection").StandInClick());
+            Assert.Equal("Sales: 4211", box.Text);
+            Assert.Contains("Texts 1/1", report);
+        }
+
+        [Fact]
         public void GoToSourceRightAfterRelocateGoesToTheNewSource()
         {
             var relocate = SourceInfoTab(Shape(1, 2), "RelocateLink");

@@ -343,7 +343,7 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
                             {
                                 if ((compareText && range.HasTextAtLocation(link)) || !compareText)
                                 {
-                                    if (link.TextStart != ind || results.Count <= 0 || ind <= rangeStart || totalCount > 1)
+                                    if (link.TextStart != i || results.Count <= 0 || i <= rangeStart || totalCount > 1)
                                     {
                                         if (!results.ContainsKey(link.GetId()))
                                         {
