@@ -185,12 +185,13 @@ namespace JalmeRia.Tests
             Assert.Single(Run(() => TestHost.Button(addin, "Edit ToC Range").StandInClick()));
 
         [Theory]
-        [InlineData(false, "Sales: 10", 3)]
-        [InlineData(true, "Sales: 10", 2)]
-        public void SetAsSlideTitle(bool slideWithoutTitleText, string title, int shapes)
+        [InlineData(false, false, "Sales: 10", 3)]
+        [InlineData(true, false, "Sales: 10", 2)]
+        [InlineData(false, true, "Sales: 10", 3)]
+        public void SetAsSlideTitle(bool slideWithoutTitleText, bool cursorOnly, string title, int shapes)
         {
             if (slideWithoutTitleText) Shape(1, 1).TextFrame.TextRange.Text = "";
-            Select(Shape(1, 3).TextFrame.TextRange);
+            Select(cursorOnly ? Shape(1, 3).TextFrame.TextRange.Characters(3, 0) : Shape(1, 3).TextFrame.TextRange);
             var messages = Run(() => TestHost.Button(addin, "Set as Slide Title").StandInClick(), DialogResult.Yes);
             Assert.Equal(title, Shape(1, 1).TextFrame.TextRange.Text);
             Assert.Equal(shapes, pres.Slides[1].Shapes.Count);

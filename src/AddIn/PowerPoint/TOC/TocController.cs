@@ -232,7 +232,7 @@ namespace IxreLio.PowerPoint.TOC
                         var text = range.Text;
                         if (string.IsNullOrEmpty(text))
                         {
-                            shapeRange = PPUtil.GetTextRangeFromShape(title);
+                            shapeRange = PPUtil.GetTextRangeFromShape(shape);
                             text = shapeRange?.Text;
                             if (string.IsNullOrEmpty(text))
                             {
