@@ -180,6 +180,8 @@ namespace JalmeRia.Tests
             Assert.Contains(rows, r => r.EndsWith("[Data] $A$1:$B$2"));
             Click("Refresh Page");
             Assert.Empty(Pane(addin.LinksOnItemPane));
+            doc = wd.Documents.Open(TestHost.File("Other.docx", @"{""type"":""document"",""text"":""Other\r""}"));
+            Assert.Contains(Click("Links on Page"), t => t.StartsWith("No Links found."));
         }
 
         [Fact]

@@ -29,15 +29,7 @@ namespace IxreLio.Word.Links.Lists
                 if (string.IsNullOrEmpty(thisFilename)) { return; }
 
                 int thisPage = Convert.ToInt32(r.Information[WdInformation.wdActiveEndPageNumber]);
-                if (thisPage == CurrentPage & dontRefreshOnSamePage) { return; }
-
-                if (!string.IsNullOrEmpty(CurrentFile))
-                {
-                    if (!thisFilename.Equals(CurrentFile))
-                    {
-                        return;
-                    }
-                }
+                if (thisPage == CurrentPage & dontRefreshOnSamePage & thisFilename.Equals(CurrentFile)) { return; }
 
                 CurrentFile = thisFilename;
                 CurrentPage = thisPage;
