@@ -104,6 +104,18 @@ namespace JalmeRia.Tests
         }
     
         [Fact]
+        public void RefreshSlideWithAPlainCopyOfTheLinkedTextOverIt()
+        {
+            string box(string text) => @"{""name"":""Box"",""left"":40,""top"":40,""text"":[{""text"":""Sales: ""},{""text"":""10""" + text + "}]}";
+            var slide = pp.Presentations.Open(TestHost.File("Copy.pptx", @"{""type"":""presentation"",""slides"":[{""shapes"":["
+                + box(@",""hyperlink"":{""subAddress"":""-1,-1,FIRST"",""screenTip"":" + Link(Cell, "$B$1") + "}") + "," + box("") + "]}]}")).Slides[1];
+            SetCell("B1", 42);
+            Select(slide);
+            Assert.Contains("ALL DONE", Run(() => TestHost.Button(addin, "Refresh Page").StandInClick()));
+            Assert.Equal(("Sales: 42", "Sales: 10"), (slide.Shapes[1].TextFrame.TextRange.Text, slide.Shapes[2].TextFrame.TextRange.Text));
+        }
+
+        [Fact]
         public void RefreshAllAsksThenRecopiesEverySlide()
         {
             SetCell("B1", 7);

@@ -105,6 +105,7 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
                             if (el.HasTextAtLocation(txtStart, txtLength, t))
                             {
                                 this.AddHyperlink(el, hyp, hypTxtRange, s, p, i);
+                                break;
                             }
                         }
                     }
