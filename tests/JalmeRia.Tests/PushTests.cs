@@ -137,6 +137,19 @@ namespace JalmeRia.Tests
         }
 
         [Fact]
+        public void CellIsPushedIntoATableCellAtTheCursor()
+        {
+            Open("PowerPoint");
+            var cell = pp.Presentations.Open(TestHost.File("Table.pptx", @"{""type"":""presentation"",""slides"":[{""shapes"":[{""name"":""Table"",""kind"":""table"",""table"":[[""Sales:  EUR""]]}]}]}"))
+                .Slides[1].Shapes[1].Table.Cell(1, 1).Shape.TextFrame;
+            pp.StandInSelect(cell.TextRange.Characters(8, 0));
+
+            Push("Push to PowerPoint", Sheet.Range["B1"], DialogResult.Yes);
+
+            Assert.Equal("Sales: 10 EUR", cell.TextRange.Text);
+        }
+
+        [Fact]
         public void CellIsPushedToWordAsDocVariableWithFields()
         {
             Open("Word");

@@ -632,7 +632,7 @@ namespace IxreLio.Common.Util
                     return r;
                 }
 
-                return GetCharacters(r, i.TextStart, i.TextLength);
+                return GetCharacters(r, i.TextStart + startOffset, i.TextLength, allowZeroCharWidth);
             }
             finally
             {
