@@ -422,7 +422,7 @@ namespace IxreLio.Common.Util
 
         internal static Variable GetDocVariable(FieldWithMetadata l)
         {
-            return GetVariableByName(l.DocVariableName);
+            return GetVariableByName(l.DocVariableName, l.DocumentName);
         }
     }
 }
