@@ -173,14 +173,7 @@ namespace IxreLio.PowerPoint.TOC
             var tocSlide = PPUtil.GetSlide();
             if (tocSlide == null) return;
 
-            try
-            {
-                RefreshTocSlide(tocSlide, false);
-            }
-            finally
-            {
-                if (tocSlide != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(tocSlide);
-            }
+            RefreshTocSlide(tocSlide, false); // releases tocSlide
         }
         internal static bool CanSetCurrentShapeAsSlideTitle()
         {

@@ -88,9 +88,6 @@ namespace IxreLio.PowerPoint.Links.Update
                                 if (slides != null)
                                     System.Runtime.InteropServices.Marshal.ReleaseComObject(slides);
 
-                                if (p != null)
-                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(p);
-
                                 f.Close();
                             }
                         }
@@ -190,6 +187,9 @@ namespace IxreLio.PowerPoint.Links.Update
 
                 if (sp != null)
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(sp);
+
+                if (p != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(p);
             }
         }
 

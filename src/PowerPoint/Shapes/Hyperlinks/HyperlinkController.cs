@@ -127,6 +127,7 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
                         }
                         finally
                         {
+                            if (hyperlinks != null) Marshal.ReleaseComObject(hyperlinks);
                             if (slide != null) Marshal.ReleaseComObject(slide);
                         }
                     }
@@ -255,6 +256,7 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
                         }
                         finally
                         {
+                            if (shs != null) Marshal.ReleaseComObject(shs);
                             if (slide != null) Marshal.ReleaseComObject(slide);
                         }
                     }

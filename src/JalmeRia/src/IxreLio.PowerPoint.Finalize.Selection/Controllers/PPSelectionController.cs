@@ -142,7 +142,6 @@ namespace IxreLio.PowerPoint.Selection
                         finally
                         {
                             if (t != null) { Marshal.ReleaseComObject(t); }
-                            if (h != null) { Marshal.ReleaseComObject(h); }
                         }
 
                     case PPInterop.PpSelectionType.ppSelectionText:
