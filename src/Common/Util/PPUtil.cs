@@ -407,7 +407,7 @@ namespace IxreLio.Common.Util
                                 PowerPoint.TextRange r = GetTextRangeFromShape(thisShape);
                                 if (r == null)
                                 {
-                                    return null;
+                                    continue;
                                 }
 
                                 return r;

@@ -44,7 +44,7 @@ namespace IxreLio.PowerPoint.Shapes
 
                 foreach (string t in ts)
                 {
-                    f?.SetProgress($"Processing table hyperlink {u++} of {us}...", u, us);
+                    f?.SetProgress($"Processing table hyperlink {++u} of {us}...", u, us);
                     TableHyperlinkTag thl = new TableHyperlinkTag(t, table, slide, p, shapeIndex);
 
                     if (thl.IsValid)

@@ -288,7 +288,7 @@ namespace IxreLio.PowerPoint.Selection
                             this.Dimensions = new Dimensions(shape, true);
                             this.TableRow = r;
                             this.TableColumn = c;
-                            break;
+                            return;
                         }
                         finally
                         {
