@@ -131,6 +131,18 @@ namespace JalmeRia.Tests
         }
 
         [Fact]
+        public void RefreshSlideWithAPlainCopyOfTheLinkedTextOverIt()
+        {
+            string box(string text) => @"{""name"":""Box"",""left"":40,""top"":40,""text"":[{""text"":""Sales: ""},{""text"":""10""" + text + "}]}";
+            var slide = pp.Presentations.Open(TestHost.File("Copy.pptx", @"{""type"":""presentation"",""slides"":[{""shapes"":["
+                + box(@",""hyperlink"":{""subAddress"":""-1,-1,FIRST"",""screenTip"":" + Link(Cell, "$B$1") + "}") + "," + box("") + "]}]}")).Slides[1];
+            SetCell("B1", 42);
+            Select(slide);
+            Assert.Contains("ALL DONE", Run(() => TestHost.Button(addin, "Refresh Page").StandInClick()));
+            Assert.Equal(("Sales: 42", "Sales: 10"), (slide.Shapes[1].TextFrame.TextRange.Text, slide.Shapes[2].TextFrame.TextRange.Text));
+        }
+
+        [Fact]
         public void RefreshAllAsksThenRecopiesEverySlide()
         {
             SetCell("B1", 7);
@@ -212,12 +224,13 @@ namespace JalmeRia.Tests
             Assert.Single(Run(() => TestHost.Button(addin, "Edit ToC Range").StandInClick()));
 
         [Theory]
-        [InlineData(false, "Sales: 10", 3)]
-        [InlineData(true, "Sales: 10", 2)]
-        public void SetAsSlideTitle(bool slideWithoutTitleText, string title, int shapes)
+        [InlineData(false, false, "Sales: 10", 3)]
+        [InlineData(true, false, "Sales: 10", 2)]
+        [InlineData(false, true, "Sales: 10", 3)]
+        public void SetAsSlideTitle(bool slideWithoutTitleText, bool cursorOnly, string title, int shapes)
         {
             if (slideWithoutTitleText) Shape(1, 1).TextFrame.TextRange.Text = "";
-            Select(Shape(1, 3).TextFrame.TextRange);
+            Select(cursorOnly ? Shape(1, 3).TextFrame.TextRange.Characters(3, 0) : Shape(1, 3).TextFrame.TextRange);
             var messages = Run(() => TestHost.Button(addin, "Set as Slide Title").StandInClick(), DialogResult.Yes);
             Assert.Equal(title, Shape(1, 1).TextFrame.TextRange.Text);
             Assert.Equal(shapes, pres.Slides[1].Shapes.Count);
@@ -364,6 +377,19 @@ namespace JalmeRia.Tests
             Select(Shape(1, 3).TextFrame.TextRange.Characters(8, 2));
             var report = Run(() => TestHost.Button(addin, "Refresh Selection").StandInClick());
             Assert.Equal("Sales: 42", Shape(1, 3).TextFrame.TextRange.Text);
+            Assert.Contains("Texts 1/1", report);
+        }
+
+        [Fact]
+        public void RefreshSelectionWithTheCursorInALinkLeavesTheNextLink()
+        {
+            string run(string text, string link) => @"{""text"":""" + text + @""",""hyperlink"":{""subAddress"":""-1,-1,FIRST"",""screenTip"":" + link + "}}";
+            var box = pp.Presentations.Open(TestHost.File("Two.pptx", @"{""type"":""presentation"",""slides"":[{""shapes"":[{""id"":2,""name"":""TextBox 2"",""text"":[{""text"":""Sales: ""},"
+                + run("10", Link(Cell, "$B$1")) + "," + run("11", Link(Cell, "$B$2")) + "]}]}]}")).Slides[1].Shapes[1].TextFrame.TextRange;
+            SetCell("B1", 42);
+            Select(box.Characters(9, 0)); // the cursor in "10", right before the next link
+            var report = Run(() => TestHost.Button(addin, "Refresh Selection").StandInClick());
+            Assert.Equal("Sales: 4211", box.Text);
             Assert.Contains("Texts 1/1", report);
         }
 

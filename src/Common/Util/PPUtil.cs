@@ -407,7 +407,7 @@ namespace IxreLio.Common.Util
                                 PowerPoint.TextRange r = GetTextRangeFromShape(thisShape);
                                 if (r == null)
                                 {
-                                    return null;
+                                    continue;
                                 }
 
                                 return r;
@@ -632,7 +632,7 @@ namespace IxreLio.Common.Util
                     return r;
                 }
 
-                return GetCharacters(r, i.TextStart, i.TextLength);
+                return GetCharacters(r, i.TextStart + startOffset, i.TextLength, allowZeroCharWidth);
             }
             finally
             {

@@ -173,14 +173,7 @@ namespace IxreLio.PowerPoint.TOC
             var tocSlide = PPUtil.GetSlide();
             if (tocSlide == null) return;
 
-            try
-            {
-                RefreshTocSlide(tocSlide, false);
-            }
-            finally
-            {
-                if (tocSlide != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(tocSlide);
-            }
+            RefreshTocSlide(tocSlide, false); // releases tocSlide
         }
         internal static bool CanSetCurrentShapeAsSlideTitle()
         {
@@ -232,7 +225,7 @@ namespace IxreLio.PowerPoint.TOC
                         var text = range.Text;
                         if (string.IsNullOrEmpty(text))
                         {
-                            shapeRange = PPUtil.GetTextRangeFromShape(title);
+                            shapeRange = PPUtil.GetTextRangeFromShape(shape);
                             text = shapeRange?.Text;
                             if (string.IsNullOrEmpty(text))
                             {
