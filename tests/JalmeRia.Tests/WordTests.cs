@@ -54,8 +54,6 @@ namespace JalmeRia.Tests
             string json = linked ? Doc.Replace("LINK1", Link("___VVRNG_T1", "$B$1", 1)).Replace("LINK2", Link("___VVRNG_P1", "$A$1:$B$2", 1)).Replace("LINK3", Link("___VVCHRT1", "Chart 1", 2))
                 : @"{""type"":""document"",""text"":""Intro\r\fPage two\r""}";
             doc = wd.Documents.Open(TestHost.File("Doc.docx", json));
-            // a new Word session: the Linked Items pane has not followed any document yet
-            typeof(IxreLio.Word.Links.Lists.WdLinkedItemsController).GetField("CurrentFile", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, "");
             addin = TestHost.Start(wd, ADXOfficeHostApp.ohaWord);
             wd.StandInSelect(start, end);
         }
