@@ -162,6 +162,19 @@ namespace JalmeRia.Tests
         }
 
         [Fact]
+        public void HelpPaneShowsThePageWhereNoLocalCopyCanBeKept()
+        {
+            // a folder holds the local copy's name, so the copy cannot be written: the pane still opens, with no error
+            var addin = TestHost.Start(new XL.Application(), ADXOfficeHostApp.ohaExcel);
+            string copy = Path.Combine(TestHost.AppData, "Help", "ExcelHelpHelp.html");
+            if (File.Exists(copy)) File.Delete(copy);
+            Directory.CreateDirectory(copy);
+            try { Assert.Empty(Dialogs.Answer(() => TestHost.Button(addin, "Show Help").StandInClick())); }
+            finally { Directory.Delete(copy); }
+            Assert.True(addin.StandInComponents.OfType<ADXTaskPane>().Single(p => p.Title == "Help").StandInInstances.Single().Visible);
+        }
+
+        [Fact]
         public void WebPaneNavigatesOrReportsMalformedUrl()
         {
             var addin = TestHost.Start(new XL.Application(), ADXOfficeHostApp.ohaExcel);

@@ -83,8 +83,17 @@ namespace IxreLio.Common.UI.TaskPanes
                 Browser.Url = uri;
 
                 //Update local cache
-                WebClient client = new WebClient();
-                client.DownloadFile(uri, LocalStorageController.GetFilePath(target));
+                using (WebClient client = new WebClient())
+                {
+                    try
+                    {
+                        client.DownloadFile(uri, LocalStorageController.GetFilePath(target));
+                    }
+                    catch
+                    {
+                        // the connection dropped or the cache folder cannot be had: no copy is kept this time
+                    }
+                }
             }
             else
             {
