@@ -209,6 +209,34 @@ namespace JalmeRia.Tests
         }
 
         [Fact]
+        public void SourceInfoLoadingBarStopsWhenItsPaneIsRemoved()
+        {
+            Run(IxreLio.Common.ExcelLinks.Information.LinkInfoController.SetPaneLoading);
+            var bar = All(Pane<IxreLio.Common.ExcelLinks.Information.LinkInfoPane>()).OfType<JalmeRiaProgressBar>().Single();
+            addin.UninstallControls(); // Office removes the panes, disposing their controls
+            System.Threading.Thread.Sleep(100);
+            double value = bar.DoubleValue;
+            System.Threading.Thread.Sleep(300);
+            Assert.Equal(value, bar.DoubleValue);
+        }
+
+        [Fact]
+        public void LoadingBarStoppedOnItsWayBackPaintsProgress()
+        {
+            using (var bar = new JalmeRiaProgressBar { Width = 200, Height = 10 })
+            using (var picture = new System.Drawing.Bitmap(200, 10))
+            {
+                bar.ToggleInfiniteScroll(true);
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                while (!bar.InfiniteScrollIsReversed && watch.ElapsedMilliseconds < 10000) System.Threading.Thread.Sleep(10);
+                bar.ToggleInfiniteScroll(false);
+                bar.IncrementTo(50);
+                bar.DrawToBitmap(picture, bar.ClientRectangle);
+                Assert.Equal(System.Drawing.Color.FromArgb(8, 120, 215).ToArgb(), picture.GetPixel(20, 5).ToArgb());
+            }
+        }
+
+        [Fact]
         public void LinksOnSlideListsLinksAndOpeningClosesPanes()
         {
             Select(pres.Slides[1]);

@@ -38,6 +38,7 @@ namespace IxreLio.Common.Links.Updating
         {
             InfiniteTimer?.Stop();
             InfiniteTimer?.Dispose();
+            IsInfiniteScroll = InfiniteScrollIsReversed = false;
         }
 
 
@@ -78,7 +79,7 @@ namespace IxreLio.Common.Links.Updating
                     InfiniteScrollIsReversed = !InfiniteScrollIsReversed;
                     DoubleValue = 0;
                 }
-                OnPaint(new PaintEventArgs(CreateGraphics(), ClientRectangle));
+                using (Graphics g = CreateGraphics()) OnPaint(new PaintEventArgs(g, ClientRectangle));
             }
             catch
             {
@@ -116,7 +117,7 @@ namespace IxreLio.Common.Links.Updating
             {
                 DoubleValue = value;
             }
-            OnPaint(new PaintEventArgs(CreateGraphics(), ClientRectangle));
+            using (Graphics g = CreateGraphics()) OnPaint(new PaintEventArgs(g, ClientRectangle));
         }
 
         /// <summary>
@@ -137,7 +138,7 @@ namespace IxreLio.Common.Links.Updating
             {
                 DoubleValue += step;
             }
-            OnPaint(new PaintEventArgs(CreateGraphics(), ClientRectangle));
+            using (Graphics g = CreateGraphics()) OnPaint(new PaintEventArgs(g, ClientRectangle));
         }
 
         /// <summary>
@@ -154,7 +155,7 @@ namespace IxreLio.Common.Links.Updating
             Minimum = minimum;
             Maximum = maximum;
             DoubleValue = 0;
-            OnPaint(new PaintEventArgs(CreateGraphics(), ClientRectangle));
+            using (Graphics g = CreateGraphics()) OnPaint(new PaintEventArgs(g, ClientRectangle));
         }
 
         public void ChangeBarColor(JalmeRiaColor c)
@@ -194,7 +195,6 @@ namespace IxreLio.Common.Links.Updating
             finally
             {
                 brush.Dispose();
-                e.Graphics.Dispose();
             }
         }
 
@@ -205,7 +205,7 @@ namespace IxreLio.Common.Links.Updating
             Dispose(true);
         }
 
-        public new void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             StopInfiniteScroll();
             base.Dispose(disposing);

@@ -64,7 +64,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect
 
         protected override void Dispose(Boolean disposing)
         {
-            Progress?.Dispose(disposing);
+            if (disposing) Progress?.Dispose();
             base.Dispose(disposing);
         }
     }
