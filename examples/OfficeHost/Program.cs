@@ -58,6 +58,7 @@ namespace OfficeHost
         private readonly Label status = new Label { Dock = DockStyle.Bottom, Height = 22, TextAlign = ContentAlignment.MiddleLeft, BorderStyle = BorderStyle.Fixed3D };
         private readonly Dictionary<ADXRibbonComponent, Control> drawn = new Dictionary<ADXRibbonComponent, Control>();
         private readonly Dictionary<ADXTaskPane.ADXCustomTaskPaneInstance, Control> panes = new Dictionary<ADXTaskPane.ADXCustomTaskPaneInstance, Control>();
+        private ContextMenuStrip contextMenu;
 
         public HostForm(string host, List<string> documents)
         {
@@ -90,7 +91,7 @@ namespace OfficeHost
             outline.DoubleClick += (s, e) => { selectBox.Text = ((string)outline.SelectedItem)?.Split('\t')[0]; Try(() => SelectInHost(selectBox.Text)); };
             saveBtn.Click += (s, e) => Try(() => { foreach (var a in apps.Keys) foreach (dynamic d in Collection(a)) Save(d); });
             openBtn.Click += (s, e) => Try(() => { using (var dialog = new OpenFileDialog()) if (dialog.ShowDialog(this) == DialogResult.OK) Open(dialog.FileName); });
-            menuBtn.Click += (s, e) => BuildContextMenu().Show(menuBtn, 0, menuBtn.Height);
+            menuBtn.Click += (s, e) => { contextMenu?.Dispose(); contextMenu = BuildContextMenu(); contextMenu.Show(menuBtn, 0, menuBtn.Height); };
             KeyDown += (s, e) => e.Handled = addin.StandInKeyDown(e.KeyData);
             FormClosing += (s, e) => addin.StandInShutdown();
             var timer = new Timer { Interval = 500, Enabled = true };
@@ -184,6 +185,7 @@ namespace OfficeHost
             }
             control.Enabled = c.StandInGetProperty(ADXRibbonControlPropertyType.ctpEnabled) as bool? ?? true;
             var image = c.StandInGetProperty(ADXRibbonControlPropertyType.ctpImage) as Image;
+            ((Button)control).Image?.Dispose();
             ((Button)control).Image = image == null ? null : new Bitmap(image, 32, 32);
         }
 
@@ -215,6 +217,7 @@ namespace OfficeHost
             {
                 old.Controls.Remove(instance.Control);
                 body.Controls.Remove(old);
+                old.Dispose();
                 panes.Remove(instance);
             }
             if (!instance.Visible || instance.Control.IsDisposed) return;

@@ -83,6 +83,8 @@ namespace IxreLio.Common.UI.TaskPanes
             Controls.Remove(MessageText);
             Controls.Remove(MessageViewAction);
             Controls.Remove(MessagePanel);
+            MessageText?.Font.Dispose();
+            MessagePanel?.Dispose();
 
             foreach (Control control in Controls)
             {

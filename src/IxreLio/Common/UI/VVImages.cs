@@ -39,7 +39,7 @@ namespace IxreLio.Common.UI
         public static Bitmap GoToExcelSourceIcon => GetIcon(Resources.GotoExcelSource, 21);
 
         public static Bitmap LinkInfoIcon => GetIcon(Resources.LinkInfo, 21);
-        public static Bitmap LinkInfoIconGrayscale => ApplyGrayscale(LinkInfoIcon);
+        public static Bitmap LinkInfoIconGrayscale { get { using (Bitmap icon = LinkInfoIcon) { return ApplyGrayscale(icon); } } }
 
         public static Bitmap ReleasePPTIcon => GetIcon(Resources.ReleasePPT, 21);
         public static Bitmap ReleaseWordIcon => GetIcon(Resources.ReleaseWord, 21);

@@ -42,15 +42,15 @@ namespace IxreLio.Common.UI.TaskPanes
             btn.TextAlign = ContentAlignment.MiddleCenter;
 
             btn.Height = 35;
-            btn.EnabledChanged += Btn_EnabledChanged;
+            btn.EnabledChanged += (sender, e) => Btn_EnabledChanged(sender, e, backColorResult);
         }
 
-        private static void Btn_EnabledChanged(object sender, System.EventArgs e)
+        private static void Btn_EnabledChanged(object sender, System.EventArgs e, Color backColor)
         {
             if (!(sender is Button b)) { return; }
-            b.BackColor = b.Enabled ? VVColors.Primary : Color.LightGray;
+            b.BackColor = b.Enabled ? backColor : Color.LightGray;
             b.ForeColor = b.Enabled ? Color.White : Color.DarkGray;
-            b.FlatAppearance.BorderColor = b.Enabled ? VVColors.Primary : Color.LightGray;
+            b.FlatAppearance.BorderColor = b.Enabled ? backColor : Color.LightGray;
         }
     }
 
