@@ -223,18 +223,18 @@ namespace JalmeRia.Tests
         [Fact]
         public void FileAnalyzerFlagsNamesAndDeletesCheckedOnes()
         {
-            var (addin, app, wb, ws) = Open();
+            var (addin, app, wb, ws) = Open(Book.Replace(@"""visible"":false}],", @"""visible"":false},{""name"":""Half"",""refersTo"":""=Sheet1!$A$1/2""}],"));
             Press(addin, "Analyze File");
             var pane = Pane<FileCleanerPane>(addin.FileCleanerPane, app);
             pane.Analyze();
             var names = Field<ObjectListView>(pane, "List").Objects.Cast<NameNode>().ToList();
-            Assert.Equal(new[] { "Rate ---V", "Broken E--V", "Ext -X-V", "Secret ----" },
+            Assert.Equal(new[] { "Rate ---V", "Broken E--V", "Ext -X-V", "Secret ----", "Half ---V" },
                 names.Select(n => n.Name + " " + (n.IsBroken ? "E" : "-") + (n.IsExternalLink ? "X" : "-") + "-" + (n.IsVisible ? "V" : "-")));
 
             names[1].DeleteItem = true;
             names[2].DeleteItem = true;
             Assert.Single(Dialogs.Answer(pane.DeleteChecked, DialogResult.Yes));
-            Assert.Equal(new[] { "Rate", "___VVRNG_abc", "Secret" }, wb.Names.Cast<XL.Name>().Select(n => n.Name));
+            Assert.Equal(new[] { "Rate", "___VVRNG_abc", "Secret", "Half" }, wb.Names.Cast<XL.Name>().Select(n => n.Name));
 
             var view = Field<ComboBox>(pane, "ViewSelector");
             view.SelectedIndex = 1;
@@ -245,10 +245,29 @@ namespace JalmeRia.Tests
             Assert.Equal(new[] { "|Picture 2|Sheet1|$H$2:$J$6|100|50" }, Rows(Field<ObjectListView>(pane, "List")));
         }
 
-        /// <summary>The File Cleaning pane's rows in a view (1 external links, 2 images) of the book with the given cells and shapes added to Sheet1.</summary>
-        private static (FileCleanerPane pane, XL.Worksheet ws, List<T> rows) Analyzed<T>(int view, string cells, string shapes)
+        [Fact]
+        public void FileAnalyzerSearchStaysFuzzyBesideOtherFilters()
+        {
+            var (pane, ws, names) = Analyzed<NameNode>(0, "", "");
+            var list = Field<ObjectListView>(pane, "List");
+            List<string> Shown() => Rows(list).Select(r => r.Split('|')[1]).ToList();
+            Field<TextBox>(pane, "SearchText").Text = "r";
+            var visible = Field<ContextMenuStrip>(pane, "FilterMenu").Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Visible/Hidden");
+            visible.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Is Visible").PerformClick();
+            Assert.Equal(new[] { "Rate", "Broken" }, Shown());
+
+            // the user removes the Visible/Hidden filter with its delete label
+            var chip = Field<FlowLayoutPanel>(pane, "ActiveFilters").Controls.OfType<FilterItem>().Single(f => f.PropertyName == nameof(NameNode.IsVisible));
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Field<Label>(chip, "_delete"), new object[] { EventArgs.Empty });
+            Assert.Equal(new[] { "Rate", "Broken", "Secret" }, Shown());
+        }
+
+        /// <summary>The File Cleaning pane's rows in a view (0 names, 1 external links, 2 images) of the book with the given cells and shapes added
+        /// to Sheet1 (and what setUp adds).</summary>
+        private static (FileCleanerPane pane, XL.Worksheet ws, List<T> rows) Analyzed<T>(int view, string cells, string shapes, Action<XL.Worksheet> setUp = null)
         {
             var (addin, app, wb, ws) = Open(Book.Replace(@"""A4"":""after""", @"""A4"":""after""" + cells).Replace(@"""shapes"":[", @"""shapes"":[" + shapes));
+            setUp?.Invoke(ws);
             Press(addin, "Analyze File");
             var pane = Pane<FileCleanerPane>(addin.FileCleanerPane, app);
             Field<ComboBox>(pane, "ViewSelector").SelectedIndex = view;
@@ -269,8 +288,22 @@ namespace JalmeRia.Tests
         [Fact]
         public void FileAnalyzerListsValidationListOfAnotherWorkbook()
         {
-            var (pane, ws, links) = Analyzed<LinkNode>(1, @",""B4"":{""value"":""x"",""validation"":""='C:\\Data\\[Other.xlsx]Lists'!$A$1:$A$3""}", "");
-            Assert.Equal(@"='C:\Data\[Other.xlsx]Lists'!$A$1:$A$3", links.Single(l => l.Type == LinkType.DataValidation).Name);
+            // the validations of B4 and E9 are two areas apart
+            var (pane, ws, links) = Analyzed<LinkNode>(1, @",""B4"":{""value"":""x"",""validation"":""='C:\\Data\\[Other.xlsx]Lists'!$A$1:$A$3""}" +
+                @",""E9"":{""value"":""y"",""validation"":""='C:\\Data\\[Other.xlsx]Lists'!$B$1:$B$3""}", "");
+            Assert.Equal(new[] { @"='C:\Data\[Other.xlsx]Lists'!$A$1:$A$3", @"='C:\Data\[Other.xlsx]Lists'!$B$1:$B$3" },
+                links.Where(l => l.Type == LinkType.DataValidation).Select(l => l.Name));
+        }
+
+        [Fact]
+        public void FileAnalyzerListsConditionalFormatLinkAfterAColourScale()
+        {
+            var (pane, ws, links) = Analyzed<LinkNode>(1, "", "", s =>
+            {
+                s.Range["A1:A3"].FormatConditions.AddColorScale(3);
+                s.Range["B1:B3"].FormatConditions.Add(XL.XlFormatConditionType.xlExpression, Formula1: @"='C:\Data\[Other.xlsx]Sheet1'!$A$1>1");
+            });
+            Assert.Equal(@"='C:\Data\[Other.xlsx]Sheet1'!$A$1>1", links.Single(l => l.Type == LinkType.ConditionalFormatting).Name);
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace IxreLio.Excel.FileCleaner
             
             if (!TryGetValue(userTitle, out FilterItem filter))
             {
-                Add(userTitle, new FilterItem(this, userTitle, propertyName, userfriendlyValueName, value));
+                Add(userTitle, new FilterItem(this, userTitle, propertyName, userfriendlyValueName, value, fuzzyFilter));
             }
             else
             {
@@ -44,7 +44,7 @@ namespace IxreLio.Excel.FileCleaner
                 }
             }
             
-            ApplyFilter(fuzzyFilter);
+            ApplyFilter();
         }
 
         public new void Add(string key, FilterItem value)
@@ -83,7 +83,7 @@ namespace IxreLio.Excel.FileCleaner
             ApplyFilter();
         }
 
-        private void ApplyFilter(bool useFuzzyFilter = false)
+        private void ApplyFilter()
         {
             if (List == null)
             {
@@ -108,13 +108,13 @@ namespace IxreLio.Excel.FileCleaner
                     {
                         var value = x.GetType().GetProperty(filterValue.PropertyName).GetValue(x, null);
 
-                        if (useFuzzyFilter)
+                        if (filterValue.IsFuzzy)
                         {
                             valid = Convert.ToString(value).ToUpper().Contains(Convert.ToString(filterValue.Value).ToUpper());
                         }
                         else
                         {
-                            valid = value.Equals(filterValue.Value);
+                            valid = Equals(value, filterValue.Value);
                         }
                         
                         x.GetType().GetProperty("IsDisplayed").SetValue(x, valid);
@@ -125,6 +125,7 @@ namespace IxreLio.Excel.FileCleaner
                         }
                     }
 
+                    x.GetType().GetProperty("IsDisplayed").SetValue(x, true);
                     return true;
                 });
 

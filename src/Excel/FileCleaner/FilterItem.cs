@@ -13,11 +13,16 @@ namespace IxreLio.Excel.FileCleaner
         private readonly Label _filterValueLabel;
 
         public object Value { get; private set; }
-        public FilterItem(FilterController filterController, string text, string propertyName, string valueName,  object value)
+
+        /// <summary>True if the filter shows the items whose property contains the value, ignoring case, rather than equals it</summary>
+        public bool IsFuzzy { get; }
+
+        public FilterItem(FilterController filterController, string text, string propertyName, string valueName,  object value, bool isFuzzy = false)
         {
             var layout = new TableLayoutPanel();
 
             Value = value;
+            IsFuzzy = isFuzzy;
             PropertyName = propertyName;
 
             _filterText = new Label()

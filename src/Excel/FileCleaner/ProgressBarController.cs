@@ -43,7 +43,7 @@ namespace IxreLio.Excel.FileCleaner
 
             if (ProgressLabel != null)
             {
-                ProgressLabel.Text = $@"{ProgressBar.PercentDone:P} processed...";
+                ProgressLabel.Text = $@"{ProgressBar?.PercentDone:P} processed...";
                 ProgressLabel.Update();
             }
         }

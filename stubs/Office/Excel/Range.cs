@@ -23,6 +23,8 @@ namespace Microsoft.Office.Interop.Excel
         internal readonly Worksheet Sheet;
         internal readonly int R1, C1, R2, C2;
         internal readonly RangeKind Kind;
+        /// <summary>The areas of a range of several blocks (SpecialCells), the first one being this range; null for one block.</summary>
+        internal List<Range> AreaList;
 
         internal Range(Worksheet ws, int r1, int c1, int r2, int c2, RangeKind kind = RangeKind.Cells)
         {
@@ -56,14 +58,15 @@ namespace Microsoft.Office.Interop.Excel
         public Range Columns => new Range(Sheet, R1, C1, R2, C2, RangeKind.Columns);
         public Range EntireRow => new Range(Sheet, R1, 1, R2, Area.MaxCol, RangeKind.Rows);
         public Range EntireColumn => new Range(Sheet, 1, C1, Area.MaxRow, C2, RangeKind.Columns);
+        public Areas Areas => new Areas(AreaList ?? new List<Range> { this });
         public int Row => R1;
         public int Column => C1;
         public Worksheet Worksheet => Sheet;
         public dynamic Parent => Sheet;
         public _Application Application => App;
 
-        /// <summary>Number of cells (rows for Rows, columns for Columns); overflows like Excel on a whole sheet.</summary>
-        public int Count => Kind == RangeKind.Rows ? RowCount : Kind == RangeKind.Columns ? ColCount : checked(RowCount * ColCount);
+        /// <summary>Number of cells (rows for Rows, columns for Columns, those of the first area); overflows like Excel on a whole sheet.</summary>
+        public int Count => Kind == RangeKind.Rows ? RowCount : Kind == RangeKind.Columns ? ColCount : AreaList != null ? AreaList.Sum(a => a.RowCount * a.ColCount) : checked(RowCount * ColCount);
         /// <summary>Count without the overflow: up to a whole sheet's 17,179,869,184 cells.</summary>
         public dynamic CountLarge => Kind == RangeKind.Rows ? RowCount : Kind == RangeKind.Columns ? ColCount : (long)RowCount * ColCount;
 
@@ -407,7 +410,8 @@ namespace Microsoft.Office.Interop.Excel
             return new Range(Sheet, hit.Item1, hit.Item2, hit.Item1, hit.Item2);
         }
 
-        /// <summary>xlCellTypeAllValidation: the smallest block holding every cell with data validation; COMException when there is none.</summary>
+        /// <summary>xlCellTypeAllValidation: the cells with data validation, as blocks of rows whose cells in a row follow each other
+        /// (the first block, with the others in Areas); COMException when there is none.</summary>
         public Range SpecialCells(XlCellType Type, object Value = null)
         {
             Func<CellData, bool> f;
@@ -420,7 +424,21 @@ namespace Microsoft.Office.Interop.Excel
             }
             var keys = UsedKeys().Where(k => f(Sheet.CellMap[k])).ToList();
             if (keys.Count == 0) throw new COMException("No cells were found.", unchecked((int)0x800A03EC));
-            return new Range(Sheet, keys.Min(k => k.Item1), keys.Min(k => k.Item2), keys.Max(k => k.Item1), keys.Max(k => k.Item2));
+            var areas = new List<Range>();
+            foreach (var k in keys.OrderBy(k => k.Item1).ThenBy(k => k.Item2))
+            {
+                var run = areas.LastOrDefault(a => a.R2 == k.Item1 && a.C2 == k.Item2 - 1);   // the cell goes on a run of its row
+                if (run != null) areas[areas.IndexOf(run)] = new Range(Sheet, run.R1, run.C1, run.R2, k.Item2);
+                else areas.Add(new Range(Sheet, k.Item1, k.Item2, k.Item1, k.Item2));
+            }
+            foreach (var a in areas.ToList())   // a run under one of the same columns joins its block
+            {
+                var above = areas.FirstOrDefault(b => b.R2 == a.R1 - 1 && b.C1 == a.C1 && b.C2 == a.C2);
+                if (above != null) { areas[areas.IndexOf(above)] = new Range(Sheet, above.R1, above.C1, a.R2, a.C2); areas.Remove(a); }
+            }
+            var first = new Range(Sheet, areas[0].R1, areas[0].C1, areas[0].R2, areas[0].C2);
+            if (areas.Count > 1) first.AreaList = new List<Range> { first }.Concat(areas.Skip(1)).ToList();
+            return first;
         }
 
         // ---- trace arrows ----
@@ -453,6 +471,17 @@ namespace Microsoft.Office.Interop.Excel
             else if (Kind == RangeKind.Columns) for (int c = C1; c <= C2; c++) yield return new Range(Sheet, R1, c, R2, c, RangeKind.Columns);
             else foreach (var p in Positions()) yield return new Range(Sheet, p.r, p.c, p.r, p.c);
         }
+    }
+
+    /// <summary>The blocks of a range.</summary>
+    public class Areas : ComObject, IEnumerable
+    {
+        private readonly List<Range> _areas;
+        internal Areas(List<Range> areas) { _areas = areas; }
+        public int Count => _areas.Count;
+        [System.Runtime.CompilerServices.IndexerName("_Default")] public Range this[int Index] => Item(Index);
+        public Range Item(int Index) => Index >= 1 && Index <= Count ? _areas[Index - 1] : throw new COMException("Invalid procedure call or argument", unchecked((int)0x800A0005));
+        public IEnumerator GetEnumerator() => _areas.GetEnumerator();
     }
 
     public class Validation : ComObject

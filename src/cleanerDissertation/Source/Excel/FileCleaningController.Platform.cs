@@ -173,7 +173,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                                 {
                                     break;
                                 }
-                                drawingObject.GetType().GetProperty("Formula").SetValue(drawingObject, "");
+                                ((dynamic)drawingObject).Formula = ""; // late bound: reflection sees no members on a COM object
                             }
                             finally
                             {

@@ -5,6 +5,7 @@ using IxreLio.Common.Util;
 using IxreLio.Excel.Selection;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
@@ -182,6 +183,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             this.IsVisible = source.Visible;
             this.Source = Convert.ToString(source.RefersTo);
             this.Tooltip = "Deletes the name";
+            this.IsGlobal = this.ExcelSource.IsGlobalName;
             if (string.IsNullOrEmpty(Source))
             {
                 this.HasNoReference = true;
@@ -193,7 +195,6 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             }
             this.IsBroken = CheckBroken();
             this.IsExternalLink = CheckExternalLink();
-            this.IsGlobal = this.ExcelSource.IsGlobalName;
             this.IsSmartBroken = this.IsBroken || this.IsExternalLink;
         }
 
@@ -212,12 +213,12 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             return false;
         }
 
-        // Link characters: / and \
+        // Link characters: \ and a / between single quotes (a path or address; a sheet name holds neither, and outside quotes / divides)
         private bool CheckExternalLink()
         {
             try
             {
-                return Source.Contains("/") || Source.Contains(@"\");
+                return Source.Split('\'').Where((part, i) => i % 2 == 1).Any(part => part.Contains("/")) || Source.Contains(@"\");
             }
             catch (Exception e)
             {
@@ -246,8 +247,9 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             {
                 n?.Delete();
             }
-            catch
+            catch (Exception e)
             {
+                ErrorLogger.LogError(e, MethodSource.Excel, hardError: false);
             }
             finally
             {

@@ -251,9 +251,9 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 if (shape == null) { return; }
                 drawingObject = shape.DrawingObject;
                 if (drawingObject == null) { return; }
-                var formula = drawingObject.GetType().GetProperty("Formula");
-                if (formula == null) { return; }
-                string result_shape = Convert.ToString(formula.GetValue(drawingObject));
+                string result_shape;
+                try { result_shape = Convert.ToString(((dynamic)drawingObject).Formula); } // late bound: reflection sees no members on a COM object
+                catch (Exception e) when (e is Microsoft.CSharp.RuntimeBinder.RuntimeBinderException || e is COMException) { return; } // no Formula (e.g. a chart's)
                 if (!IsLinked(LinkTarget.Shapes, result_shape)) { return; }
                 result.Add(new LinkNode(result_shape, shape, ws, wb));
             }
@@ -356,11 +356,15 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                         FormatCondition cond = null;
                         try
                         {
-                            cond = (FormatCondition)conds.Item(y);
+                            cond = conds.Item(y) as FormatCondition; // null for a colour scale, data bar, icon set, top or average rule
                             if (cond == null) { continue; }
                             string formular1 = cond.Formula1;
                             if (!IsLinked(LinkTarget.ConditionalFormatting, formular1)) { continue; }
                             result.Add(new LinkNode(formular1, ws, cond, y));
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorLogger.LogError(ex, MethodSource.Excel, false, "GetLinksFromWorksheetConditionalFormatting");
                         }
                         finally
                         {
@@ -429,6 +433,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 Worksheet ws = null;
                 Excel.Range cells = null;
                 Excel.Range validationCells = null;
+                Excel.Areas areas = null;
                 Excel.Range rows = null;
                 Excel.Range columns = null;
                 try
@@ -439,31 +444,47 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     if (cells == null || cells.CountLarge <= 0) { continue; }
                     validationCells = cells.SpecialCells(XlCellType.xlCellTypeAllValidation);
                     if (validationCells == null || validationCells.Count <= 0) { continue; }
-                    rows = validationCells.Rows;
-                    columns = validationCells.Columns;
-                    if (rows == null || rows.Count <= 0) { continue; }
-                    if (columns == null || columns.Count <= 0) { continue; }
-                    for (int row = 1; row <= rows.Count; row++)
+                    // A validation applied to blocks apart is several areas: Rows, Columns and the cells' indexes are those of one area
+                    areas = validationCells.Areas;
+                    for (int a = 1; a <= areas.Count; a++)
                     {
-                        for (int col = 1; col <= columns.Count; col++)
+                        Excel.Range area = null;
+                        try
                         {
-                            Excel.Range cell = null;
-                            Validation cellValidation = null;
-                            try
+                            area = areas[a];
+                            rows = area.Rows;
+                            columns = area.Columns;
+                            if (rows == null || rows.Count <= 0) { continue; }
+                            if (columns == null || columns.Count <= 0) { continue; }
+                            for (int row = 1; row <= rows.Count; row++)
                             {
-                                cell = (Excel.Range)validationCells[row, col];
-                                if (cell == null) { continue; }
-                                cellValidation = cell.Validation;
-                                if (cellValidation == null) { continue; }
-                                string formula = cellValidation.Formula1;
-                                if (!IsLinked(LinkTarget.DataValidation, formula)) { continue; }
-                                result.Add(new LinkNode(formula, cell, ws, wb, true));
+                                for (int col = 1; col <= columns.Count; col++)
+                                {
+                                    Excel.Range cell = null;
+                                    Validation cellValidation = null;
+                                    try
+                                    {
+                                        cell = (Excel.Range)area[row, col];
+                                        if (cell == null) { continue; }
+                                        cellValidation = cell.Validation;
+                                        if (cellValidation == null) { continue; }
+                                        string formula = cellValidation.Formula1;
+                                        if (!IsLinked(LinkTarget.DataValidation, formula)) { continue; }
+                                        result.Add(new LinkNode(formula, cell, ws, wb, true));
+                                    }
+                                    finally
+                                    {
+                                        if (cell != null) { Marshal.ReleaseComObject(cell); }
+                                        if (cellValidation != null) { Marshal.ReleaseComObject(cellValidation); }
+                                    }
+                                }
                             }
-                            finally
-                            {
-                                if (cell != null) { Marshal.ReleaseComObject(cell); }
-                                if (cellValidation != null) { Marshal.ReleaseComObject(cellValidation); }
-                            }
+                        }
+                        finally
+                        {
+                            if (area != null) { Marshal.ReleaseComObject(area); }
+                            if (rows != null) { Marshal.ReleaseComObject(rows); rows = null; }
+                            if (columns != null) { Marshal.ReleaseComObject(columns); columns = null; }
                         }
                     }
                 }
@@ -473,6 +494,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     if (cells != null) { Marshal.ReleaseComObject(cells); }
                     if (ws != null) { Marshal.ReleaseComObject(ws); }
                     if (validationCells != null) { Marshal.ReleaseComObject(validationCells); }
+                    if (areas != null) { Marshal.ReleaseComObject(areas); }
                     if (rows != null) { Marshal.ReleaseComObject(rows); }
                     if (columns != null) { Marshal.ReleaseComObject(columns); }
                 }
