@@ -147,6 +147,23 @@ namespace JalmeRia.Tests
         }
 
         [Fact]
+        public void FormulaTreeKeepsRangeSheetsAndUnaryMinusBrackets()
+        {
+            var (addin, app, wb, ws) = Open(Book.Replace(@"""A4"":""after""", @"""A4"":""after"",""F2"":""=SUM(Sheet2!A1:A2)"",""F3"":""=-(A1+B1)*2""")
+                .Replace(@"""A2"":""=A1*2""", @"""A2"":""=A1*2"",""A3"":""=SUM(A1:A2)"""));
+            var other = FormulaTraceController.ParseFormulaTree(ws.Range["F2"]).Single().Single().Single();
+            Assert.Equal(("Sheet2!A1:A2", "'Sheet2'!$A$1:$A$2", "[Range]"), (other.DisplayText, other.Address, other.Value));
+            // drilled into from Sheet1, a range of Sheet2!A3 without a sheet is on Sheet2
+            var drilled = FormulaTraceController.ParseFormulaTree(((XL.Worksheet)wb.Worksheets["Sheet2"]).Range["A3"], true).Single().Single().Single();
+            Assert.Equal("'Sheet2'!$A$1:$A$2", drilled.Address);
+
+            var minus = FormulaTraceController.ParseFormulaTree(ws.Range["F3"]);
+            Assert.Equal(("=-(A1+B1)*2", "-10"), (minus.GetRootFormula(), minus[0].Value));
+            var copy = new FormulaTreeNode(minus[0], true);
+            Assert.All(copy, child => Assert.Same(copy, child.Parent));
+        }
+
+        [Fact]
         public void PrecedentsDependentsIterateAndBackHome()
         {
             var (addin, app, wb, ws) = Open(Book.Replace(@"""tabColor"":255,", @"""tabColor"":255,""protected"":true,"));

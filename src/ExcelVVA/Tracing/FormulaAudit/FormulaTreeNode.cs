@@ -173,7 +173,7 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
 
          if (deepCopy) {
             foreach (var child in copy) {
-               Add(new FormulaTreeNode(child, true));
+               Add(new FormulaTreeNode(child, true) { Parent = this });
             }
          }
       }
@@ -284,13 +284,14 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
                   var x = this[0];
                   var y = this[1];
 
-                  DisplayText = "(" + x.DisplayText + Text.Trim() + y.DisplayText + ")";
-                  Text = x.Text + Text.Trim() + y.Text;
+                  // The operator is _text: Text begins with the prefix of a unary operation (e.g. "-" of "-(A1+B1)")
+                  DisplayText = "(" + x.DisplayText + _text.Trim() + y.DisplayText + ")";
+                  Text = x.Text + _text.Trim() + y.Text;
 
                   // We will want parenthesis here if we are actually showing the children.
                   // There is a root node that the children shouldn't be in parenthesis for.
                   if (Parent != null && Parent.Parent != null) {
-                     Text = "(" + Text + ")";
+                     Text = "(" + _text + ")";
                   }
                }
 
@@ -437,7 +438,7 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
          }
 
          if (n.Type == FormulaTreeNodeType.Operation) {
-            if (Count > 0) {
+            if (n.Count > 0) {
                return GetFirstOperand(n[0]);
             }
 
@@ -453,7 +454,7 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
          }
 
          if (n.Type == FormulaTreeNodeType.Operation) {
-            if (Count > 1) {
+            if (n.Count > 1) {
                return GetLastOperand(n[1]);
             }
 
@@ -522,7 +523,7 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
             columns = visible?.Columns;
             var columnCount = columns?.Count ?? 0;
 
-            if (this[0].Location.Column <= columnCount / 2) {
+            if (this[0].Location.Column - (visible?.Column ?? 1) + 1 <= columnCount / 2) {
                return -1;
             }
 

@@ -250,12 +250,13 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
                     arrowIndex++;
                     precedentsIndex = 0;
 
-                    Worksheet arrowWs = null;
-                    Range arrowRng = null;
                     while (true)
                     {
                         // do not snapshot more than 50 cell connections at once, user should refine his search
                         if (CellConnectionSetUp.Count > counter) break;
+
+                        Worksheet arrowWs = null;
+                        Range arrowRng = null;
 
                         try
                         {

@@ -134,7 +134,7 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
                             if (type.Equals("Cell"))
                             {
                                 refName = tree.ChildNodes[0].FindTokenAndGetText();
-                                if (isDrillDown && !string.IsNullOrEmpty(rootSheet)) refPrefix = "'" + rootSheet + "'!";
+                                if (isDrillDown && !string.IsNullOrEmpty(rootSheet)) refPrefix = "'" + rootSheet.Replace("'", "''") + "'!";
                             }
                             else
                             {
@@ -174,9 +174,11 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
 
             if (op.Equals(":"))
             {
-                var a = logicalA.ChildNodes[0].FindTokenAndGetText();
-                var b = logicalB.ChildNodes[0].FindTokenAndGetText();
-                var value = a + ":" + b;
+                // the whole of each end, with its sheet; an unqualified range of a drilled cell is on that cell's sheet, as a cell is
+                var a = pArgs[0].Print();
+                var b = pArgs[1].Print();
+                var prefix = isDrillDown && !string.IsNullOrEmpty(rootSheet) && ExcelFormulaParser.Type(logicalA) != "Prefix" ? "'" + rootSheet.Replace("'", "''") + "'!" : null;
+                var value = prefix + a + ":" + b;
                 return new FormulaTreeNode(root, value, value, FormulaTreeNodeType.Reference);
             }
 

@@ -137,7 +137,7 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
                 {
                     int start = node.TextStart;
                     int length = node.TextLength;
-                    if (start > -1 && length > -2)
+                    if (start > -1 && length > -1)
                     {
                         this.FormulaText.Select(node.TextStart, node.TextLength);
                         this.FormulaText.SelectionColor = System.Drawing.Color.FromArgb(230, 61, 66);
