@@ -65,7 +65,7 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic Parent => Sheet;
         public _Application Application => App;
 
-        /// <summary>Number of cells (rows for Rows, columns for Columns, those of the first area); overflows like Excel on a whole sheet.</summary>
+        /// <summary>Number of cells, of every area (rows for Rows, columns for Columns, of the first area); overflows like Excel on a whole sheet.</summary>
         public int Count => Kind == RangeKind.Rows ? RowCount : Kind == RangeKind.Columns ? ColCount : AreaList != null ? AreaList.Sum(a => a.RowCount * a.ColCount) : checked(RowCount * ColCount);
         /// <summary>Count without the overflow: up to a whole sheet's 17,179,869,184 cells.</summary>
         public dynamic CountLarge => Kind == RangeKind.Rows ? RowCount : Kind == RangeKind.Columns ? ColCount : (long)RowCount * ColCount;
@@ -474,14 +474,9 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>The blocks of a range.</summary>
-    public class Areas : ComObject, IEnumerable
+    public class Areas : ComList<Range>
     {
-        private readonly List<Range> _areas;
-        internal Areas(List<Range> areas) { _areas = areas; }
-        public int Count => _areas.Count;
-        [System.Runtime.CompilerServices.IndexerName("_Default")] public Range this[int Index] => Item(Index);
-        public Range Item(int Index) => Index >= 1 && Index <= Count ? _areas[Index - 1] : throw new COMException("Invalid procedure call or argument", unchecked((int)0x800A0005));
-        public IEnumerator GetEnumerator() => _areas.GetEnumerator();
+        internal Areas(List<Range> areas) : base(areas) { }
     }
 
     public class Validation : ComObject
