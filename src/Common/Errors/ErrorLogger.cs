@@ -28,22 +28,22 @@ namespace IxreLio.Common.Errors
                 string filePath = LocalStorageController.GetFilePath(StorageLocation.Log);
                 if (!File.Exists(filePath)) return;
                 if (string.IsNullOrEmpty(filePath)) return;
-                string[] criticalErrors = File.ReadAllLines(filePath);
-                if (criticalErrors.Length == 0) return;
+                string[] logLines = File.ReadAllLines(filePath);
+                if (logLines.Length == 0) return;
 
-                DateTime cuttoffDate = DateTime.Now.AddDays(-howLongShouldErrorsBeKept);
+                DateTime cutoffDate = DateTime.Now.AddDays(-howLongShouldErrorsBeKept);
                 bool entryKept = false; // lines without a date continue the entry above them (multi-line exception text)
-                IEnumerable<string> newLogEntries = criticalErrors.Where(x =>
+                IEnumerable<string> newLogEntries = logLines.Where(line =>
                 {
-                    if (string.IsNullOrEmpty(x))
+                    if (string.IsNullOrEmpty(line))
                         return false;
-                    if (!x.Contains("\t"))
+                    if (!line.Contains("\t"))
                         return entryKept;
-                    var splits = x.Split('\t');
-                    if (splits.Length < 1) return false;
-                    if (!DateTime.TryParse(splits[0], out var result))
+                    var fields = line.Split('\t');
+                    if (fields.Length < 1) return false;
+                    if (!DateTime.TryParse(fields[0], out var entryDate))
                         return entryKept;
-                    entryKept = result > cuttoffDate;
+                    entryKept = entryDate > cutoffDate;
                     return entryKept;
                 });
 
@@ -54,7 +54,7 @@ namespace IxreLio.Common.Errors
                 // there's a catch-22 of not logging an error while cleaning up logs...I think it's better to just let this silently fail
             }
         }
-        public static void LogError(Exception e, MethodSource s, bool hardError = false, [System.Runtime.CompilerServices.CallerMemberName] string function = "")
+        public static void LogError(Exception e, MethodSource source, bool hardError = false, [System.Runtime.CompilerServices.CallerMemberName] string function = "")
         {
             try
             {
@@ -62,11 +62,11 @@ namespace IxreLio.Common.Errors
                 bool fileSuccess = false;
                 if (!string.IsNullOrEmpty(filePath))
                 {
-                    string text = $"{DateTime.Now:G}\t{Enum.GetName(typeof(MethodSource), s)}\t{function}\t{e}";
+                    string logLine = $"{DateTime.Now:G}\t{Enum.GetName(typeof(MethodSource), source)}\t{function}\t{e}";
                     
                     try
                     {
-                        File.AppendAllLines(filePath, new string[] { text });
+                        File.AppendAllLines(filePath, new string[] { logLine });
                         fileSuccess = File.Exists(filePath);
                     }
                     catch (Exception exc)
@@ -75,7 +75,7 @@ namespace IxreLio.Common.Errors
                         fileSuccess = false;
                     }
                 }
-                UsageController.Add(e, hardError, function, s);
+                UsageController.Add(e, hardError, function, source);
                 if (!hardError)
                     return;
                 if (MessageBox.Show("Oops, there was an error. " + (fileSuccess ? "It has been saved in the logs." : "It could not be saved to the logs.") +
