@@ -6,13 +6,13 @@ namespace IxreLio.Common.LocalStorage
 {
     internal static class LocalStorageController
     {
-        internal static string GetFilePath(StorageLocation l)
+        internal static string GetFilePath(StorageLocation location)
         {
-            string folder = GetFolderPath(l);
+            string folder = GetFolderPath(location);
             
             if (!string.IsNullOrEmpty(folder))
             {
-                switch (l)
+                switch (location)
                 {
                     case StorageLocation.License:
                         return Path.Combine(folder, "license.json");
@@ -23,7 +23,7 @@ namespace IxreLio.Common.LocalStorage
                     case StorageLocation.PPHelp:
                     case StorageLocation.ExcelHelp:
                     case StorageLocation.WordHelp:
-                        return Path.Combine(folder, GetHelpPath(l));
+                        return Path.Combine(folder, GetHelpPath(location));
                     case StorageLocation.ExcelLock:
                         return Path.Combine(folder, "lock.txt");
 
@@ -31,11 +31,11 @@ namespace IxreLio.Common.LocalStorage
             }
             return null;
         }
-        private static string GetHelpPath(StorageLocation s)
+        private static string GetHelpPath(StorageLocation location)
         {
-            return Enum.GetName(typeof(StorageLocation), s) + "Help.html";
+            return Enum.GetName(typeof(StorageLocation), location) + "Help.html";
         }
-        internal static string GetFolderPath(StorageLocation l)
+        internal static string GetFolderPath(StorageLocation location)
         {
             string vvFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "JalmeRia");
             
@@ -46,7 +46,7 @@ namespace IxreLio.Common.LocalStorage
             }
 
             string folder = null;
-            switch (l)
+            switch (location)
             {
                 case StorageLocation.License:
                     folder = Path.Combine(vvFolder, "License");
