@@ -36,11 +36,11 @@ namespace IxreLio.Common.Debugging
             WriteCurrentHostFile();
             IsRunning = true;
             CurrentSession = target;
-            string pName = GetProcessName(target);
-            string exec = GetExecPath(target);
-            if (string.IsNullOrEmpty(exec)) return;
-            if (string.IsNullOrEmpty(pName)) return;
-            StartDebuggingApp(exec, pName);
+            string processName = GetProcessName(target);
+            string execPath = GetExecPath(target);
+            if (string.IsNullOrEmpty(execPath)) return;
+            if (string.IsNullOrEmpty(processName)) return;
+            StartDebuggingApp(execPath, processName);
         }
         private static ADXOfficeHostApp GetAppropriateDebugTarget()
         {
@@ -82,7 +82,7 @@ namespace IxreLio.Common.Debugging
                         {
                             string process = GetProcessName(host);
                             if (process == default) return false;
-                            if (IsProcessRunning(process) == default) return false;
+                            if (FindRunningProcess(process) == default) return false;
                             return true;
                         }
                     }
@@ -91,7 +91,7 @@ namespace IxreLio.Common.Debugging
             return false;
         }
 
-        private static bool IsIdeRunning() => IsProcessRunning("devenv") != null;
+        private static bool IsIdeRunning() => FindRunningProcess("devenv") != null;
 
         private static void WriteCurrentHostFile()
         {
@@ -163,7 +163,7 @@ namespace IxreLio.Common.Debugging
             if (string.IsNullOrEmpty(execName)) return null;
             return Path.Combine(OFFICEPATH, execName + ".EXE");
         }
-        private static Process IsProcessRunning(params string[] names)
+        private static Process FindRunningProcess(params string[] names)
         {
             if (names == null || names.Length == 0) return null;
             foreach (Process p in Process.GetProcesses().ToList())
@@ -177,7 +177,7 @@ namespace IxreLio.Common.Debugging
         }
         private static void StartDebuggingApp(string path, string processName)
         {
-            Process oldProcess = IsProcessRunning(processName);
+            Process oldProcess = FindRunningProcess(processName);
             oldProcess?.Kill();
             Process process = Process.Start(path);
             if (process == null) return;
