@@ -19,16 +19,16 @@ namespace IxreLio.Common.Usage
         {
             Add((MethodSource?)null, function);
         }
-        public static void Add(MethodSource? s = null, [CallerMemberName]string function = "")
+        public static void Add(MethodSource? source = null, [CallerMemberName]string function = "")
         {
-            Add(e: null, hardError: false, function: function, s: s);
+            Add(e: null, hardError: false, function: function, source: source);
         }
-        public static void Add(Exception e = null, bool hardError = false, [CallerMemberName]string function = "", MethodSource? s = null)
+        public static void Add(Exception e = null, bool hardError = false, [CallerMemberName]string function = "", MethodSource? source = null)
         {
             try
             {
                 if (UsageData == null) UsageController.Load();
-                UsageData.Add(DateTime.Now, function, s ?? AdxUtil.MapHostToMethodSource(), e, hardError);
+                UsageData.Add(DateTime.Now, function, source ?? AdxUtil.MapHostToMethodSource(), e, hardError);
                 UsageController.Save();
             } catch { }
 
