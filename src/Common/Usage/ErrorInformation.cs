@@ -13,10 +13,10 @@ namespace IxreLio.Common.Usage
 
         public ErrorInformation() { }
 
-        public ErrorInformation(string n, MethodSource s, Exception e, bool isHardError)
+        public ErrorInformation(string methodName, MethodSource methodSource, Exception e, bool isHardError)
         {
-            source = Enum.GetName(typeof(MethodSource), s);
-            name = n;
+            source = Enum.GetName(typeof(MethodSource), methodSource);
+            name = methodName;
             app_info = ThisAddIn.Instance.OfficeAppInformation;
             Add(e, isHardError);
         }

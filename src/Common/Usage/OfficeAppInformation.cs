@@ -46,10 +46,10 @@ namespace IxreLio.Common.Usage
             }
         }
 
-        private string GetLanguageFromCulture(System.Globalization.CultureInfo c)
+        private string GetLanguageFromCulture(System.Globalization.CultureInfo culture)
         {
-            if (c == null) return null;
-            return c.DisplayName + " (" + c.Name + ")";
+            if (culture == null) return null;
+            return culture.DisplayName + " (" + culture.Name + ")";
         }
     }
 }

@@ -15,31 +15,31 @@ namespace IxreLio.Common.Usage
 
         public UsageData() { }
 
-        internal UsageData(UsageData u)
+        internal UsageData(UsageData other)
         {
-            member_nm = u.member_nm;
-            check_hash = u.check_hash;
+            member_nm = other.member_nm;
+            check_hash = other.check_hash;
 
             usage_info = new List<UsageInformation>();
             DateTime today = DateTime.Now;
-            foreach(var i in u.usage_info)
+            foreach(var info in other.usage_info)
             {
-                if (!i.IsSameDate(today)) { usage_info.Add(i); }
+                if (!info.IsSameDate(today)) { usage_info.Add(info); }
             }
         }
 
-        public void Add(DateTime date, string name, MethodSource s, Exception e = null, bool hardError = false)
+        public void Add(DateTime date, string name, MethodSource source, Exception e = null, bool hardError = false)
         {
             if (usage_info == null) { usage_info = new List<UsageInformation>(); }
-            foreach (var v in usage_info)
+            foreach (var info in usage_info)
             {
-                if (v.IsSameDate(date))
+                if (info.IsSameDate(date))
                 {
-                    v.Add(name, s, e, hardError);
+                    info.Add(name, source, e, hardError);
                     return;
                 }
             }
-            usage_info.Add(new UsageInformation(date, name, s, e, hardError));
+            usage_info.Add(new UsageInformation(date, name, source, e, hardError));
         }
 
         internal void ClearAllButCurrentDay()
@@ -68,34 +68,34 @@ namespace IxreLio.Common.Usage
         {
             system = UsageSystemProvider.Instance;
         }
-        internal UsageInformation(DateTime t, string name, MethodSource s, Exception e, bool isHardError)
+        internal UsageInformation(DateTime time, string name, MethodSource source, Exception e, bool isHardError)
         {
-            SetDate(t);
-            Add(name, s, e, isHardError);
+            SetDate(time);
+            Add(name, source, e, isHardError);
         }
 
-        internal bool IsSameDate(DateTime d)
+        internal bool IsSameDate(DateTime time)
         {
-            return date.Equals(d.ToString(DateStringFormat));
+            return date.Equals(time.ToString(DateStringFormat));
         }
 
-        private void SetDate(DateTime t) { date = t.ToString(DateStringFormat); }
+        private void SetDate(DateTime time) { date = time.ToString(DateStringFormat); }
 
-        internal void Add(string name, MethodSource s, Exception e, bool isHardError)
+        internal void Add(string name, MethodSource source, Exception e, bool isHardError)
         {
             if (system == null) { system = UsageSystemProvider.Instance; }
             if (e == null)
             {
                 if (usage == null) { usage = new List<UsedFormula>(); }
-                foreach(var u in usage)
+                foreach(var formula in usage)
                 {
-                    if (u.name.Equals(name))
+                    if (formula.name.Equals(name))
                     {
-                        u.Increment();
+                        formula.Increment();
                         return;
                     }
                 }
-                var usedFormula = new UsedFormula(name, s);
+                var usedFormula = new UsedFormula(name, source);
                 usage.Add(usedFormula);
             }
             else
@@ -110,7 +110,7 @@ namespace IxreLio.Common.Usage
                         return;
                     }
                 }
-                var errorInfo = new ErrorInformation(name, s, e, isHardError);
+                var errorInfo = new ErrorInformation(name, source, e, isHardError);
                 errors.Add(errorInfo);
             }
         }
@@ -185,10 +185,10 @@ namespace IxreLio.Common.Usage
         public OfficeAppInformation app_info { get; set; }
 
         public UsedFormula() { }
-        internal UsedFormula(string n, MethodSource s)
+        internal UsedFormula(string methodName, MethodSource methodSource)
         {
-            source = Enum.GetName(typeof(MethodSource), s);
-            name = n;
+            source = Enum.GetName(typeof(MethodSource), methodSource);
+            name = methodName;
             app_info = ThisAddIn.Instance.OfficeAppInformation;
         }
 
