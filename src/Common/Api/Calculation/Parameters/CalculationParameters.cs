@@ -13,9 +13,9 @@ namespace IxreLio.Common.Api.Calculation.Parameters
         internal bool IsValid { get; set; } = true;
         internal string ValidationErrorMessage { get; set; }
 
-        protected CalculationParameters(LicenseData l)
+        protected CalculationParameters(LicenseData license)
         {
-            _license = l;
+            _license = license;
         }
 
         /// <summary>

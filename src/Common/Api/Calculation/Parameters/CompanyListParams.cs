@@ -4,7 +4,7 @@ namespace IxreLio.Common.Api.Calculation.Parameters
 {
     class CompanyListParams : CalculationParameters
     {
-        internal CompanyListParams(object[] parameters, LicenseData l) : base(l)
+        internal CompanyListParams(object[] parameters, LicenseData license) : base(license)
         {
             Endpoint = "comp_list";
             if (parameters == null || parameters.Length != 2) 

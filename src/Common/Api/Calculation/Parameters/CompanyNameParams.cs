@@ -4,7 +4,7 @@ namespace IxreLio.Common.Api.Calculation.Parameters
 {
     class CompanyNameParams : CalculationParameters
     {
-        internal CompanyNameParams(object[] parameters, LicenseData l) : base(l)
+        internal CompanyNameParams(object[] parameters, LicenseData license) : base(license)
         {
             Endpoint = "comp_nm";
             if (parameters == null || parameters.Length != 1) 

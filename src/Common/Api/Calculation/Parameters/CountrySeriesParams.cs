@@ -4,7 +4,7 @@ namespace IxreLio.Common.Api.Calculation.Parameters
 {
     class CountrySeriesParams : CalculationParameters
     {
-        internal CountrySeriesParams(object[] parameters, LicenseData l) : base(l)
+        internal CountrySeriesParams(object[] parameters, LicenseData license) : base(license)
         {
             Endpoint = "country_series";
             if (parameters == null || parameters.Length != 4)

@@ -5,7 +5,7 @@ namespace IxreLio.Common.Api.Calculation.Parameters
     class SectorNameParams : CalculationParameters
     {
 
-        internal SectorNameParams(object[] parameters, LicenseData l) : base(l)
+        internal SectorNameParams(object[] parameters, LicenseData license) : base(license)
         {
             Endpoint = "sector_nm";
             if (parameters == null || parameters.Length != 1) 
