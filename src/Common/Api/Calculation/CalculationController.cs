@@ -21,10 +21,10 @@ namespace IxreLio.Common.Api.Calculation
         public object[][] Values { get; private set; }
         public CalculationController(string formula, object[] parameters)
         {
-            CalculationParameters p = GetParams(formula, parameters);
+            CalculationParameters calculationParams = GetParams(formula, parameters);
             if (!IsSuccessStatusCode) return;
-            var requestBody = GetRequestBody(p);
-            var json = GetServerResponse(p, requestBody);
+            var requestBody = GetRequestBody(calculationParams);
+            var json = GetServerResponse(calculationParams, requestBody);
             if(json == default)
             {
                 SetStatus(IsSuccessStatusCode ? 400 : StatusCode, StatusMessage ?? "The server sent an empty response.");
@@ -52,14 +52,14 @@ namespace IxreLio.Common.Api.Calculation
             }
             return calculationParams;
         }
-        private StringContent GetRequestBody(CalculationParameters p)
+        private StringContent GetRequestBody(CalculationParameters calculationParams)
         {
-            return new StringContent(p.GetParams(), Encoding.UTF8, "application/json");
+            return new StringContent(calculationParams.GetParams(), Encoding.UTF8, "application/json");
         }
 
-        private string TryGetJsonValue(JToken j, string key)
+        private string TryGetJsonValue(JToken token, string key)
         {
-            try { return j[key]?.ToString(); }
+            try { return token[key]?.ToString(); }
             catch { return null;}
         }
         private string GetErrorMessage(JToken json, HttpResponseMessage res)
