@@ -149,32 +149,32 @@ namespace IxreLio.Common.Performance
 
         private long Percentile(double percentile)
         {
-            List<long> numbers = new List<long>();
+            List<long> ticks = new List<long>();
             foreach (PerformanceMeasurement measurement in this)
             {
-                numbers.Add(measurement.Ticks);
+                ticks.Add(measurement.Ticks);
             }
-            long[] orderedArray = numbers.ToArray();
+            long[] sortedTicks = ticks.ToArray();
 
-            Array.Sort(orderedArray);
+            Array.Sort(sortedTicks);
 
-            var count = orderedArray.Length;
+            var count = sortedTicks.Length;
 
-            var r = ((double) (count - 1) * percentile) + 1;
+            var rank = ((double) (count - 1) * percentile) + 1;
 
-            if (r == 1)
+            if (rank == 1)
             {
-                return orderedArray[0];
+                return sortedTicks[0];
             }
-            if (r == count)
+            if (rank == count)
             {
-                return orderedArray[count - 1];
+                return sortedTicks[count - 1];
             }
 
-            var k = (int) r;
-            var decimalPart = r - k;
+            var lowerRank = (int) rank;
+            var decimalPart = rank - lowerRank;
 
-            return (long) (orderedArray[k - 1] + (decimalPart * (orderedArray[k] - orderedArray[k - 1])));
+            return (long) (sortedTicks[lowerRank - 1] + (decimalPart * (sortedTicks[lowerRank] - sortedTicks[lowerRank - 1])));
         }
 
         internal long FiftiethPercentileTicks => Percentile(0.5);
