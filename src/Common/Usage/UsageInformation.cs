@@ -95,8 +95,7 @@ namespace IxreLio.Common.Usage
                         return;
                     }
                 }
-                var usedFormula = new UsedFormula(name, source);
-                usage.Add(usedFormula);
+                usage.Add(new UsedFormula(name, source));
             }
             else
             {
@@ -110,8 +109,7 @@ namespace IxreLio.Common.Usage
                         return;
                     }
                 }
-                var errorInfo = new ErrorInformation(name, source, e, isHardError);
-                errors.Add(errorInfo);
+                errors.Add(new ErrorInformation(name, source, e, isHardError));
             }
         }
     }
