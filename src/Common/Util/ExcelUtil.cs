@@ -38,10 +38,10 @@ namespace IxreLio.Common.Util
 		/// Get the excel range
 		/// </summary>
 		/// <returns></returns>
-		internal static Microsoft.Office.Interop.Excel.Range GetRange(this ExcelItem i)
+		internal static Microsoft.Office.Interop.Excel.Range GetRange(this ExcelItem item)
 		{
-			if (i == null) return null;
-			return GetRange(i.WorksheetName, i.RangeAddress, i.WorkbookName);
+			if (item == null) return null;
+			return GetRange(item.WorksheetName, item.RangeAddress, item.WorkbookName);
 		}
 
 		internal static Microsoft.Office.Interop.Excel.Range GetRange(string worksheetName, string rangeAddress, string workbookName = null)
@@ -82,33 +82,33 @@ namespace IxreLio.Common.Util
 			}
 		}
 
-		internal static string GetTopLeftCellValue(string wb, string ws, string address)
+		internal static string GetTopLeftCellValue(string workbookName, string worksheetName, string address)
 		{
 			if (string.IsNullOrEmpty(address)) return null;
-			var sheet = ExcelUtil.GetWorksheet(ws, wb);
-			if (ws == null || sheet == null) return null;
-			Microsoft.Office.Interop.Excel.Range r = null;
-			Microsoft.Office.Interop.Excel.Range c = null;
-			Microsoft.Office.Interop.Excel.Range f = null;
+			var sheet = ExcelUtil.GetWorksheet(worksheetName, workbookName);
+			if (worksheetName == null || sheet == null) return null;
+			Microsoft.Office.Interop.Excel.Range range = null;
+			Microsoft.Office.Interop.Excel.Range cells = null;
+			Microsoft.Office.Interop.Excel.Range topLeftCell = null;
 			try
 			{
-				r = sheet.Range[address];
-				if (r == null) return null;
-				c = r.Cells;
-				if (c == null) return null;
-				f = c[1, 1];
-				if (f == null) return null;
+				range = sheet.Range[address];
+				if (range == null) return null;
+				cells = range.Cells;
+				if (cells == null) return null;
+				topLeftCell = cells[1, 1];
+				if (topLeftCell == null) return null;
 
-				return Convert.ToString(f.Text);
+				return Convert.ToString(topLeftCell.Text);
 			}
 			finally
 			{
-				if (r != null)
-					Marshal.ReleaseComObject(r);
-				if (c != null)
-					Marshal.ReleaseComObject(c);
-				if (f != null)
-					Marshal.ReleaseComObject(f);
+				if (range != null)
+					Marshal.ReleaseComObject(range);
+				if (cells != null)
+					Marshal.ReleaseComObject(cells);
+				if (topLeftCell != null)
+					Marshal.ReleaseComObject(topLeftCell);
 				if (sheet != null)
 					Marshal.ReleaseComObject(sheet);
 			}
@@ -121,24 +121,24 @@ namespace IxreLio.Common.Util
 		/// Get the given name or naming source from excel (it its there)
 		/// </summary>
 		/// <returns>the name or null if not found (won't create it)</returns>
-		internal static Microsoft.Office.Interop.Excel.Name GetName(ExcelItem i)
+		internal static Microsoft.Office.Interop.Excel.Name GetName(ExcelItem item)
 		{
-			if (i == null) return null;
-			if (string.IsNullOrEmpty(i.Name))
+			if (item == null) return null;
+			if (string.IsNullOrEmpty(item.Name))
 				return null;
 			//we need a name to be able to get the object, otherwise we have to enumerate the collection 
 			//and get all names to find a match - too time-consuming..
 
 			Names names;
-			if (i.IsGlobalName)
-				names = GetNames(i.WorkbookName, NameSource.Workbook);
+			if (item.IsGlobalName)
+				names = GetNames(item.WorkbookName, NameSource.Workbook);
 			else
-				names = GetNames(i.WorksheetName, NameSource.Worksheet, i.WorkbookName);
+				names = GetNames(item.WorksheetName, NameSource.Worksheet, item.WorkbookName);
 			if (names == null) return null;
 
 			try
 			{
-				return names.Item(i.Name);
+				return names.Item(item.Name);
 			}
 			catch
 			{
@@ -243,16 +243,16 @@ namespace IxreLio.Common.Util
 		/// Get a shape from excel identified by its excel item
 		/// </summary>
 		/// <returns></returns>
-		internal static Shape GetShape(ExcelItem i)
+		internal static Shape GetShape(ExcelItem item)
 		{
-			Shape s = null;
-			if (i == null) return null;
+			Shape shape = null;
+			if (item == null) return null;
 			//if we have the shape id, we can use index
-			if (i.ShapeID > 0)
-				s = GetShape(i.ShapeID, i.WorksheetName, i.WorkbookName);
-			if (s != null)
-				return s;
-			return GetShape(i.AlternativeText, i.Top, i.Left, i.WorksheetName, i.WorkbookName);
+			if (item.ShapeID > 0)
+				shape = GetShape(item.ShapeID, item.WorksheetName, item.WorkbookName);
+			if (shape != null)
+				return shape;
+			return GetShape(item.AlternativeText, item.Top, item.Left, item.WorksheetName, item.WorkbookName);
 		}
 
 		/// <summary>
@@ -275,30 +275,30 @@ namespace IxreLio.Common.Util
 				if (shapes == null || shapes.Count <= 0) return null;
 				for (int i = 1; i <= shapes.Count; i++)
 				{
-					Shape s = null;
+					Shape shape = null;
 					bool release = true;
 					try
 					{
-						s = shapes.Item(i);
-						if (s == null) continue;
+						shape = shapes.Item(i);
+						if (shape == null) continue;
 						if (!string.IsNullOrEmpty(alternativeText)
-							&& alternativeText.Equals(s.AlternativeText))
+							&& alternativeText.Equals(shape.AlternativeText))
 						{
 							release = false;
-							return s;
+							return shape;
 						}
 
-						if (s.Top != top)
+						if (shape.Top != top)
 							continue;
-						if (s.Left != left)
+						if (shape.Left != left)
 							continue;
 						release = false;
-						return s;
+						return shape;
 					}
 					finally
 					{
-						if (release && s != null)
-							Marshal.ReleaseComObject(s);
+						if (release && shape != null)
+							Marshal.ReleaseComObject(shape);
 					}
 				}
 				return null;
@@ -323,10 +323,10 @@ namespace IxreLio.Common.Util
 				if (ws == null) return null;
 				shapes = ws.Shapes;
 				if (shapes == null || shapes.Count <= 0) return null;
-				foreach (Shape s in shapes)
+				foreach (Shape shape in shapes)
 				{
-					if (s.ID == id) return s;
-					Marshal.ReleaseComObject(s);
+					if (shape.ID == id) return shape;
+					Marshal.ReleaseComObject(shape);
 				}
 				return null;
 			}
@@ -346,10 +346,10 @@ namespace IxreLio.Common.Util
 		/// Get the worksheet an item is on
 		/// </summary>
 		/// <returns></returns>
-		internal static Worksheet GetWorksheet(ExcelItem i)
+		internal static Worksheet GetWorksheet(ExcelItem item)
 		{
-			if (i == null) return null;
-			return GetWorksheet(i.WorksheetName, i.WorkbookName);
+			if (item == null) return null;
+			return GetWorksheet(item.WorksheetName, item.WorkbookName);
 		}
 
 		internal static Worksheet GetWorksheet(string sheetname = null, string workbookName = null)
@@ -407,17 +407,17 @@ namespace IxreLio.Common.Util
 		#endregion
 
 		#region CONTENT LOGIC
-		private static dynamic GetCellContent(Microsoft.Office.Interop.Excel.Range r, ContentType t)
+		private static dynamic GetCellContent(Microsoft.Office.Interop.Excel.Range range, ContentType type)
 		{
 			try
 			{
-				switch (t)
+				switch (type)
 				{
 					//values
 					case ContentType.Values:
-						return r.Value2;
+						return range.Value2;
 					case ContentType.Formulas:
-						return r.Formula;
+						return range.Formula;
 				}
 			}
 			catch
@@ -484,37 +484,37 @@ namespace IxreLio.Common.Util
 		{
 			if (rowStart <= 0 || colStart <= 0) return null;
 
-			Microsoft.Office.Interop.Excel.Range r = null;
-			Microsoft.Office.Interop.Excel.Range s = null;
-			Microsoft.Office.Interop.Excel.Range s2 = null;
+			Microsoft.Office.Interop.Excel.Range cells = null;
+			Microsoft.Office.Interop.Excel.Range firstCell = null;
+			Microsoft.Office.Interop.Excel.Range sized = null;
 			Microsoft.Office.Interop.Excel.Range rows = null;
 			Microsoft.Office.Interop.Excel.Range cols = null;
 			try
 			{
-				r = withCells.Cells as Microsoft.Office.Interop.Excel.Range;
-				if (r == null) return null;
-				s = r[rowStart, colStart] as Microsoft.Office.Interop.Excel.Range;
-				if (s == null) return null;
+				cells = withCells.Cells as Microsoft.Office.Interop.Excel.Range;
+				if (cells == null) return null;
+				firstCell = cells[rowStart, colStart] as Microsoft.Office.Interop.Excel.Range;
+				if (firstCell == null) return null;
 
 				if (resizeRows <= 1 && resizeCols <= 1)
 				{
-					object[,] r2 = (object[,])Array.CreateInstance(typeof(object), new int[] { 1, 1 }, new int[] { 1, 1 });
-					r2[1, 1] = GetCellContent(s, valueType);
-					return r2;
+					object[,] singleCell = (object[,])Array.CreateInstance(typeof(object), new int[] { 1, 1 }, new int[] { 1, 1 });
+					singleCell[1, 1] = GetCellContent(firstCell, valueType);
+					return singleCell;
 				}
 
-				rows = r.Rows as Microsoft.Office.Interop.Excel.Range;
-				cols = r.Columns as Microsoft.Office.Interop.Excel.Range;
+				rows = cells.Rows as Microsoft.Office.Interop.Excel.Range;
+				cols = cells.Columns as Microsoft.Office.Interop.Excel.Range;
 				resizeRows = Math.Max(resizeRows, 1);
 				resizeCols = Math.Max(resizeCols, 1);
 				if (resizeRows > rows.Count || resizeCols > cols.Count)
 				{
-					s2 = s.Resize[Math.Min(resizeRows, rows.Count), Math.Min(resizeCols, cols.Count)];
+					sized = firstCell.Resize[Math.Min(resizeRows, rows.Count), Math.Min(resizeCols, cols.Count)];
 				}
 				else
-					s2 = s.Resize[resizeRows, resizeCols];
-				if (s2 == null) return null;
-				var content = GetCellContent(s2, valueType);
+					sized = firstCell.Resize[resizeRows, resizeCols];
+				if (sized == null) return null;
+				var content = GetCellContent(sized, valueType);
 				if (content == null) return null;
 				return (object[,])content;
 			}
@@ -528,12 +528,12 @@ namespace IxreLio.Common.Util
 					Marshal.ReleaseComObject(rows);
 				if (cols != null)
 					Marshal.ReleaseComObject(cols);
-				if (r != null)
-					Marshal.ReleaseComObject(r);
-				if (s != null)
-					Marshal.ReleaseComObject(s);
-				if (s2 != null)
-					Marshal.ReleaseComObject(s2);
+				if (cells != null)
+					Marshal.ReleaseComObject(cells);
+				if (firstCell != null)
+					Marshal.ReleaseComObject(firstCell);
+				if (sized != null)
+					Marshal.ReleaseComObject(sized);
 			}
 			return null;
 		}
@@ -545,16 +545,16 @@ namespace IxreLio.Common.Util
 
 			if (wb == null) return true;
 			
-			Microsoft.Office.Interop.Excel.Names ns = null;
+			Microsoft.Office.Interop.Excel.Names names = null;
 			try
 			{
 				//Prevent operation on workbooks with lots of names (the operations will work, but they will be very slow (especially creating names))
-				ns = wb.Names;
-				if (ns == null || ns.Count <= MAX_NAMES) return true;
+				names = wb.Names;
+				if (names == null || names.Count <= MAX_NAMES) return true;
 				
-				var namecount = ns.Count;
-				var message = string.Format("You have over {0} named Ranges in your selected file.", namecount);
-				if (namecount < MAX_NAMES_LIMIT)
+				var nameCount = names.Count;
+				var message = string.Format("You have over {0} named Ranges in your selected file.", nameCount);
+				if (nameCount < MAX_NAMES_LIMIT)
 				{
 					message += " Please be aware that the action you selected might take a bit longer because of this. You can use our FileCleaner tool to remove some of those names to speed up this process.\n\nDo you still want to update?";
 					var result = MessageBox.Show(message, "Too many links", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
@@ -569,21 +569,21 @@ namespace IxreLio.Common.Util
 			}
 			finally
 			{
-				if (ns != null)
-					Marshal.ReleaseComObject(ns);
+				if (names != null)
+					Marshal.ReleaseComObject(names);
 			}
 		}
 		#endregion
 
 		#region FORMULA ADDIN
-		internal static string GetRangeText(Microsoft.Office.Interop.Excel.Range r)
+		internal static string GetRangeText(Microsoft.Office.Interop.Excel.Range range)
 		{
-			if (r == null) return null;
+			if (range == null) return null;
 			try
 			{
-				string t = Convert.ToString(r.Text);
-				if (string.IsNullOrEmpty(t)) return null;
-				return t.Trim();
+				string text = Convert.ToString(range.Text);
+				if (string.IsNullOrEmpty(text)) return null;
+				return text.Trim();
 			}
 			catch
 			{
@@ -592,21 +592,21 @@ namespace IxreLio.Common.Util
 
 		}
 		
-		internal static Microsoft.Office.Interop.Excel.Range GetHighlightRange(Microsoft.Office.Interop.Excel.Range r)
+		internal static Microsoft.Office.Interop.Excel.Range GetHighlightRange(Microsoft.Office.Interop.Excel.Range range)
 		{
-			int MAX_OFFSET_ROW = 5;
-			int MAX_OFFSET_COL = 4;
+			int rowOffset = 5;
+			int columnOffset = 4;
 			try
 			{
-				if (r.Row == 0)
-					MAX_OFFSET_ROW = 0;
-				else if (r.Row <= MAX_OFFSET_ROW)
-					MAX_OFFSET_ROW = r.Row - 1;
+				if (range.Row == 0)
+					rowOffset = 0;
+				else if (range.Row <= rowOffset)
+					rowOffset = range.Row - 1;
 
-				if (r.Column == 0)
-					MAX_OFFSET_COL = 0;
-				else if (r.Column <= MAX_OFFSET_COL)
-					MAX_OFFSET_COL = r.Column - 1;
+				if (range.Column == 0)
+					columnOffset = 0;
+				else if (range.Column <= columnOffset)
+					columnOffset = range.Column - 1;
 				//Added offset to highlight the parent cell also while clickthrough action
 			}
 			catch
@@ -615,9 +615,9 @@ namespace IxreLio.Common.Util
 
 			try
 			{
-				var h = r.Offset[-MAX_OFFSET_ROW, -MAX_OFFSET_COL];
-				if (h == null) return r;
-				return h;
+				var highlight = range.Offset[-rowOffset, -columnOffset];
+				if (highlight == null) return range;
+				return highlight;
 			}
 			catch
 			{
@@ -625,75 +625,75 @@ namespace IxreLio.Common.Util
 			return null;
 		}
 
-		internal static Microsoft.Office.Interop.Excel.PivotTable GetPivotTable(int tableId, string wsName = null, string wb = null)
+		internal static Microsoft.Office.Interop.Excel.PivotTable GetPivotTable(int tableId, string worksheetName = null, string workbookName = null)
 		{
-			Microsoft.Office.Interop.Excel.Worksheet ws = null;
-			PivotTables pts = null;
-			ws = GetWorksheet(wsName, wb);
-			if (ws == null) return null;
+			Microsoft.Office.Interop.Excel.Worksheet worksheet = null;
+			PivotTables pivotTables = null;
+			worksheet = GetWorksheet(worksheetName, workbookName);
+			if (worksheet == null) return null;
 
 			try
 			{
-				pts = ws.PivotTables();
-				if (pts == null || pts.Count <= 0) return null;
-				return pts.Item(tableId);
+				pivotTables = worksheet.PivotTables();
+				if (pivotTables == null || pivotTables.Count <= 0) return null;
+				return pivotTables.Item(tableId);
 			}
 			finally
 			{
-				if (ws != null)
-					Marshal.ReleaseComObject(ws);
-				if (pts != null)
-					Marshal.ReleaseComObject(pts);
+				if (worksheet != null)
+					Marshal.ReleaseComObject(worksheet);
+				if (pivotTables != null)
+					Marshal.ReleaseComObject(pivotTables);
 			}
 		}
 
-		internal static Microsoft.Office.Interop.Excel.FormatCondition GetFormatCondition(int formatId, string wsName = null, string wb = null)
+		internal static Microsoft.Office.Interop.Excel.FormatCondition GetFormatCondition(int formatId, string worksheetName = null, string workbookName = null)
 		{
-			Microsoft.Office.Interop.Excel.Worksheet ws = null;
-			ws = GetWorksheet(wsName, wb);
-			if (ws == null) return null;
-			Microsoft.Office.Interop.Excel.Range r = null;
-			Microsoft.Office.Interop.Excel.FormatConditions fcs = null;
+			Microsoft.Office.Interop.Excel.Worksheet worksheet = null;
+			worksheet = GetWorksheet(worksheetName, workbookName);
+			if (worksheet == null) return null;
+			Microsoft.Office.Interop.Excel.Range cells = null;
+			Microsoft.Office.Interop.Excel.FormatConditions formatConditions = null;
 			try
 			{
-				r = ws.Cells;
-				if (r == null) return null;
-				fcs = r.FormatConditions;
-				if (fcs == null || fcs.Count <= 0) return null;
-				return (FormatCondition)fcs.Item(formatId);
+				cells = worksheet.Cells;
+				if (cells == null) return null;
+				formatConditions = cells.FormatConditions;
+				if (formatConditions == null || formatConditions.Count <= 0) return null;
+				return (FormatCondition)formatConditions.Item(formatId);
 			}
 			finally
 			{
-				if (ws != null)
-					Marshal.ReleaseComObject(ws);
-				if (r != null)
-					Marshal.ReleaseComObject(r);
-				if (fcs != null)
-					Marshal.ReleaseComObject(fcs);
+				if (worksheet != null)
+					Marshal.ReleaseComObject(worksheet);
+				if (cells != null)
+					Marshal.ReleaseComObject(cells);
+				if (formatConditions != null)
+					Marshal.ReleaseComObject(formatConditions);
 			}
 		}
 
-		internal static Microsoft.Office.Interop.Excel.Series GetChartSeries(int seriesId, int chartId, string wsName = null, string wb = null)
+		internal static Microsoft.Office.Interop.Excel.Series GetChartSeries(int seriesId, int chartId, string worksheetName = null, string workbookName = null)
 		{
-			Microsoft.Office.Interop.Excel.Worksheet ws = null;
-			ChartObjects cos = null;
-			ChartObject co = null;
-			Microsoft.Office.Interop.Excel.Chart c = null;
-			SeriesCollection scoll = null;
-			ws = GetWorksheet(wsName, wb);
-			if (ws == null) return null;
+			Microsoft.Office.Interop.Excel.Worksheet worksheet = null;
+			ChartObjects chartObjects = null;
+			ChartObject chartObject = null;
+			Microsoft.Office.Interop.Excel.Chart chart = null;
+			SeriesCollection seriesCollection = null;
+			worksheet = GetWorksheet(worksheetName, workbookName);
+			if (worksheet == null) return null;
 
 			try
 			{
-				cos = ws.ChartObjects();
-				if (cos == null || cos.Count <= 0) return null;
-				co = (ChartObject)cos.Item(chartId);
-				if (co == null) return null;
-				c = co.Chart;
-				if (c == null) return null;
-				scoll = c.SeriesCollection();
-				if (scoll == null || scoll.Count <= 0) return null;
-				return scoll.Item(seriesId);
+				chartObjects = worksheet.ChartObjects();
+				if (chartObjects == null || chartObjects.Count <= 0) return null;
+				chartObject = (ChartObject)chartObjects.Item(chartId);
+				if (chartObject == null) return null;
+				chart = chartObject.Chart;
+				if (chart == null) return null;
+				seriesCollection = chart.SeriesCollection();
+				if (seriesCollection == null || seriesCollection.Count <= 0) return null;
+				return seriesCollection.Item(seriesId);
 			}
 			catch
 			{
@@ -701,56 +701,56 @@ namespace IxreLio.Common.Util
 			}
 			finally
 			{
-				if (ws != null)
-					Marshal.ReleaseComObject(ws);
-				if (co != null)
-					Marshal.ReleaseComObject(co);
-				if (c != null)
-					Marshal.ReleaseComObject(c);
-				if (scoll != null)
-					Marshal.ReleaseComObject(scoll);
-				if (cos != null)
-					Marshal.ReleaseComObject(cos);
+				if (worksheet != null)
+					Marshal.ReleaseComObject(worksheet);
+				if (chartObject != null)
+					Marshal.ReleaseComObject(chartObject);
+				if (chart != null)
+					Marshal.ReleaseComObject(chart);
+				if (seriesCollection != null)
+					Marshal.ReleaseComObject(seriesCollection);
+				if (chartObjects != null)
+					Marshal.ReleaseComObject(chartObjects);
 			}
 
 		}
 
-		internal static Microsoft.Office.Interop.Excel.Range GetChartRange(this Shape sh)
+		internal static Microsoft.Office.Interop.Excel.Range GetChartRange(this Shape shape)
 		{
-			Microsoft.Office.Interop.Excel.Range r1 = null;
-			Microsoft.Office.Interop.Excel.Range r2 = null;
-			bool release1 = false;
-			bool release2 = false;
+			Microsoft.Office.Interop.Excel.Range topLeft = null;
+			Microsoft.Office.Interop.Excel.Range bottomRight = null;
+			bool releaseTopLeft = false;
+			bool releaseBottomRight = false;
 			try
 			{
-				if (sh == null) return null;
-				r1 = sh.TopLeftCell;
-				r2 = sh.BottomRightCell;
-				if (r2 == null) return r1;
-				release1 = true;
-				release2 = true;
-				var rowCount = r2.Row - r1.Row + 1;
-				var colCount = r2.Column - r1.Column + 1;
-				return r1.Resize[rowCount, colCount];
+				if (shape == null) return null;
+				topLeft = shape.TopLeftCell;
+				bottomRight = shape.BottomRightCell;
+				if (bottomRight == null) return topLeft;
+				releaseTopLeft = true;
+				releaseBottomRight = true;
+				var rowCount = bottomRight.Row - topLeft.Row + 1;
+				var colCount = bottomRight.Column - topLeft.Column + 1;
+				return topLeft.Resize[rowCount, colCount];
 			}
 			finally
 			{
-				if (release1 && r1 != null)
-					Marshal.ReleaseComObject(r1);
-				if (release2 && r2 != null)
-					Marshal.ReleaseComObject(r2);
+				if (releaseTopLeft && topLeft != null)
+					Marshal.ReleaseComObject(topLeft);
+				if (releaseBottomRight && bottomRight != null)
+					Marshal.ReleaseComObject(bottomRight);
 			}
 		}
 
-		internal static string GetHighlightRangeAddress(Microsoft.Office.Interop.Excel.Range r, Microsoft.Office.Interop.Excel.XlReferenceStyle refStyle = Microsoft.Office.Interop.Excel.XlReferenceStyle.xlA1)
+		internal static string GetHighlightRangeAddress(Microsoft.Office.Interop.Excel.Range range, Microsoft.Office.Interop.Excel.XlReferenceStyle refStyle = Microsoft.Office.Interop.Excel.XlReferenceStyle.xlA1)
 		{
-			Microsoft.Office.Interop.Excel.Range r2 = null;
+			Microsoft.Office.Interop.Excel.Range highlight = null;
 			try
 			{
-				r2 = GetHighlightRange(r);
-				if (r2 == null)
-					return r.Address[true, true, refStyle];
-				return r2.Address[true, true, refStyle];
+				highlight = GetHighlightRange(range);
+				if (highlight == null)
+					return range.Address[true, true, refStyle];
+				return highlight.Address[true, true, refStyle];
 			}
 			catch
 			{
@@ -758,8 +758,8 @@ namespace IxreLio.Common.Util
 			}
 			finally
 			{
-				if (r2 != null)
-					Marshal.ReleaseComObject(r2);
+				if (highlight != null)
+					Marshal.ReleaseComObject(highlight);
 			}
 			return null;
 		}
@@ -769,17 +769,17 @@ namespace IxreLio.Common.Util
 
 		private static int FindLastCellNumber(dynamic withCells, LastCellType type = LastCellType.Column, XlFindLookIn lookIn = XlFindLookIn.xlFormulas)
 		{
-			Microsoft.Office.Interop.Excel.Range found = null, r = null, lastcell = null;
+			Microsoft.Office.Interop.Excel.Range found = null, cells = null, firstCell = null;
 			try
 			{
 				if (withCells == null) return -1;
-				r = withCells.Cells;
-				if (r == null) return -1;
-				lastcell = r[1, 1];
+				cells = withCells.Cells;
+				if (cells == null) return -1;
+				firstCell = cells[1, 1];
 
-				found = r.Find(
+				found = cells.Find(
 					What: "*",
-					After: lastcell,
+					After: firstCell,
 					LookIn: lookIn,
 					LookAt: XlLookAt.xlPart,
 					SearchOrder: type,
@@ -800,10 +800,10 @@ namespace IxreLio.Common.Util
 			{
 				if (found != null)
 					Marshal.ReleaseComObject(found);
-				if (r != null)
-					Marshal.ReleaseComObject(r);
-				if (lastcell != null)
-					Marshal.ReleaseComObject(lastcell);
+				if (cells != null)
+					Marshal.ReleaseComObject(cells);
+				if (firstCell != null)
+					Marshal.ReleaseComObject(firstCell);
 			}
 		}
 
@@ -842,22 +842,22 @@ namespace IxreLio.Common.Util
 
 		internal static int GetLastCellNumberOfUsedRange(Microsoft.Office.Interop.Excel.Worksheet ws, LastCellType type = LastCellType.Column)
 		{
-			Microsoft.Office.Interop.Excel.Range r = null;
-			Microsoft.Office.Interop.Excel.Range c = null;
+			Microsoft.Office.Interop.Excel.Range usedRange = null;
+			Microsoft.Office.Interop.Excel.Range rowsOrColumns = null;
 			try
 			{
-				r = ws.UsedRange;
-				if (r == null) return -1;
-				c = type == LastCellType.Column ? r.Columns : r.Rows;
-				if (c == null) return -1;
-				return (type == LastCellType.Column ? r.Column : r.Row) + c.Count - 1;
+				usedRange = ws.UsedRange;
+				if (usedRange == null) return -1;
+				rowsOrColumns = type == LastCellType.Column ? usedRange.Columns : usedRange.Rows;
+				if (rowsOrColumns == null) return -1;
+				return (type == LastCellType.Column ? usedRange.Column : usedRange.Row) + rowsOrColumns.Count - 1;
 			}
 			finally
 			{
-				if (r != null)
-					Marshal.ReleaseComObject(r);
-				if (c != null)
-					Marshal.ReleaseComObject(c);
+				if (usedRange != null)
+					Marshal.ReleaseComObject(usedRange);
+				if (rowsOrColumns != null)
+					Marshal.ReleaseComObject(rowsOrColumns);
 			}
 		}
 
@@ -886,29 +886,29 @@ namespace IxreLio.Common.Util
 			return usedRange;
 		}
 		#endregion
-		internal static bool IsSheetLocked(Microsoft.Office.Interop.Excel.Worksheet w)
+		internal static bool IsSheetLocked(Microsoft.Office.Interop.Excel.Worksheet worksheet)
 		{
-			return w.ProtectContents;
+			return worksheet.ProtectContents;
 		}
 		//Check if the formula of the range is hidden on a protected sheet
-		internal static bool FormulaHidden(Microsoft.Office.Interop.Excel.Range r)
+		internal static bool FormulaHidden(Microsoft.Office.Interop.Excel.Range range)
 		{
-			if (r == null) return false;
-			Microsoft.Office.Interop.Excel.Worksheet s = null;
+			if (range == null) return false;
+			Microsoft.Office.Interop.Excel.Worksheet sheet = null;
 			try
 			{
-				s = r.Worksheet;
-				if (!COMUtil.GetBoolFromDynamic(r.FormulaHidden))
+				sheet = range.Worksheet;
+				if (!COMUtil.GetBoolFromDynamic(range.FormulaHidden))
 					return false;
-				if (!COMUtil.GetBoolFromDynamic(r.Locked))
+				if (!COMUtil.GetBoolFromDynamic(range.Locked))
 					return false;
-				if (s == null) return false;
-				return COMUtil.GetBoolFromDynamic(s.ProtectContents);
+				if (sheet == null) return false;
+				return COMUtil.GetBoolFromDynamic(sheet.ProtectContents);
 			}
 			finally
 			{
-				if (s != null)
-					Marshal.ReleaseComObject(s);
+				if (sheet != null)
+					Marshal.ReleaseComObject(sheet);
 			}
 		}
 
@@ -920,17 +920,17 @@ namespace IxreLio.Common.Util
 
 			app = GetExcelApp(out release);
 
-			object sel = null;
-			bool releaseSel = false;
+			object selection = null;
+			bool releaseSelection = false;
 			try
 			{
-				sel = app.Selection;
-				if (sel == null) return null;
-				if (!COMUtil.IsRange(sel)) return null;
+				selection = app.Selection;
+				if (selection == null) return null;
+				if (!COMUtil.IsRange(selection)) return null;
 				try
 				{
-					releaseSel = false;
-					return (Microsoft.Office.Interop.Excel.Range)sel;
+					releaseSelection = false;
+					return (Microsoft.Office.Interop.Excel.Range)selection;
 				}
 				catch (Exception ex)
 				{
@@ -942,9 +942,9 @@ namespace IxreLio.Common.Util
 			{
 				if (app != null && release)
 					Marshal.ReleaseComObject(app);
-				if (releaseSel)
-					if (sel != null)
-						Marshal.ReleaseComObject(sel);
+				if (releaseSelection)
+					if (selection != null)
+						Marshal.ReleaseComObject(selection);
 			}
 		}
 
