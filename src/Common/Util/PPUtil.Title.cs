@@ -15,7 +15,7 @@ namespace IxreLio.Common.Util
         /// </summary>
         internal static void ReplaceCurrentTitleWithSelectedShape()
         {
-            PowerPoint.Slide s = GetSlide();
+            PowerPoint.Slide slide = GetSlide();
             PowerPoint.Shape selected = GetFirstSelectedShape();
             PowerPoint.Shapes shapes = null;
             PowerPoint.Shape title = null;
@@ -23,15 +23,15 @@ namespace IxreLio.Common.Util
 
             try
             {
-                if (s == null || selected == null) { return; }
+                if (slide == null || selected == null) { return; }
 
                 from = GetTextRangeFromShape(selected);
                 if (from == null || string.IsNullOrEmpty(from.Text)) { return; }
 
-                shapes = s.Shapes;
+                shapes = slide.Shapes;
                 // a blank layout has no title placeholder
-                if (shapes.HasTitle != MsoTriState.msoTrue && s.Layout == PpSlideLayout.ppLayoutBlank) { s.Layout = PpSlideLayout.ppLayoutTitleOnly; }
-                title = GetSlideTitleShape(s) ?? shapes.AddTitle();
+                if (shapes.HasTitle != MsoTriState.msoTrue && slide.Layout == PpSlideLayout.ppLayoutBlank) { slide.Layout = PpSlideLayout.ppLayoutTitleOnly; }
+                title = GetSlideTitleShape(slide) ?? shapes.AddTitle();
                 if (title == null || title.Id == selected.Id) { return; }
 
                 to = GetTextRangeFromShape(title);
@@ -56,7 +56,7 @@ namespace IxreLio.Common.Util
                 if (title != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(title);
                 if (shapes != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(shapes);
                 if (selected != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(selected);
-                if (s != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(s);
+                if (slide != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(slide);
             }
         }
     }

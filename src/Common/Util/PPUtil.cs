@@ -97,38 +97,38 @@ namespace IxreLio.Common.Util
             return null;
         }
 
-        private static bool HandleAddingNewTitleToSlideInternal(PowerPoint.Slide s, string title)
+        private static bool HandleAddingNewTitleToSlideInternal(PowerPoint.Slide slide, string title)
         {
             PowerPoint.Shapes shapes = null;
-            PowerPoint.Shape sh = null;
+            PowerPoint.Shape titleShape = null;
             PowerPoint.TextFrame txtShapeFrame = null;
             PowerPoint.TextRange txtRange = null;
 
             try
             {
-                if (s.Layout == PpSlideLayout.ppLayoutBlank)
+                if (slide.Layout == PpSlideLayout.ppLayoutBlank)
                 {
                     return false;
                 }
 
-                shapes = s.Shapes;
+                shapes = slide.Shapes;
                 if (shapes == null)
                 {
                     return false;
                 }
 
-                sh = shapes.AddTitle();
-                if (sh == null)
+                titleShape = shapes.AddTitle();
+                if (titleShape == null)
                 {
                     return false;
                 }
 
-                if (sh.HasTextFrame != MsoTriState.msoTrue)
+                if (titleShape.HasTextFrame != MsoTriState.msoTrue)
                 {
                     return false;
                 }
 
-                txtShapeFrame = sh.TextFrame;
+                txtShapeFrame = titleShape.TextFrame;
                 if (txtShapeFrame == null)
                 {
                     return false;
@@ -150,9 +150,9 @@ namespace IxreLio.Common.Util
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(shapes);
                 }
 
-                if (sh != null)
+                if (titleShape != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(sh);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(titleShape);
                 }
 
                 if (txtShapeFrame != null)
@@ -167,9 +167,9 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static void AddNewTitleToSlide(PowerPoint.Slide s, string title)
+        internal static void AddNewTitleToSlide(PowerPoint.Slide slide, string title)
         {
-            if (HandleAddingNewTitleToSlideInternal(s, title))
+            if (HandleAddingNewTitleToSlideInternal(slide, title))
             {
                 return;
             }
@@ -219,15 +219,15 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static PowerPoint.Shape GetShapeFromTextRange(PowerPoint.TextRange r)
+        internal static PowerPoint.Shape GetShapeFromTextRange(PowerPoint.TextRange textRange)
         {
             PowerPoint.TextFrame txtFrame = null;
             object txtFrameParent = null;
-            bool weNeedToReleaseThatThingToo = false;
+            bool releaseParent = false;
 
             try
             {
-                txtFrame = (PowerPoint.TextFrame)r.Parent;
+                txtFrame = (PowerPoint.TextFrame)textRange.Parent;
                 if (txtFrame == null)
                 {
                     return null;
@@ -240,7 +240,7 @@ namespace IxreLio.Common.Util
                     return shape;
                 }
 
-                weNeedToReleaseThatThingToo = true;
+                releaseParent = true;
                 return null;
             }
             catch
@@ -254,25 +254,25 @@ namespace IxreLio.Common.Util
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(txtFrame);
                 }
 
-                if (weNeedToReleaseThatThingToo && txtFrameParent != null)
+                if (releaseParent && txtFrameParent != null)
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(txtFrameParent);
                 }
             }
         }
 
-        private static object GetTextRangeFromHyperlinkFast(PowerPoint.Hyperlink l)
+        private static object GetTextRangeFromHyperlinkFast(PowerPoint.Hyperlink hyperlink)
         {
             PowerPoint.ActionSetting actionSetting = null;
 
             try
             {
-                if (l == null)
+                if (hyperlink == null)
                 {
                     return null;
                 }
 
-                actionSetting = (PowerPoint.ActionSetting)l.Parent;
+                actionSetting = (PowerPoint.ActionSetting)hyperlink.Parent;
                 if (actionSetting == null)
                 {
                     return null;
@@ -289,7 +289,7 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static PowerPoint.TextRange GetTextRangeFromHyperlink(PowerPoint.Hyperlink l)
+        internal static PowerPoint.TextRange GetTextRangeFromHyperlink(PowerPoint.Hyperlink hyperlink)
         {
             object actionSettingParent = null;
             object textRangeParent = null;
@@ -298,7 +298,7 @@ namespace IxreLio.Common.Util
 
             try
             {
-                actionSettingParent = GetTextRangeFromHyperlinkFast(l);
+                actionSettingParent = GetTextRangeFromHyperlinkFast(hyperlink);
 
                 if (actionSettingParent == null)
                 {
@@ -336,23 +336,23 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static PowerPoint.TextRange GetTextRangeFromShape(PowerPoint.Shape s)
+        internal static PowerPoint.TextRange GetTextRangeFromShape(PowerPoint.Shape shape)
         {
             PowerPoint.TextFrame txtFrame = null;
 
             try
             {
-                if (s == null)
+                if (shape == null)
                 {
                     return null;
                 }
 
-                if (s.HasTextFrame != MsoTriState.msoTrue)
+                if (shape.HasTextFrame != MsoTriState.msoTrue)
                 {
                     return null;
                 }
 
-                txtFrame = s.TextFrame;
+                txtFrame = shape.TextFrame;
                 if (txtFrame == null)
                 {
                     return null;
@@ -499,9 +499,9 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static PowerPoint.TextRange GetSlideTitle(PowerPoint.Slide s)
+        internal static PowerPoint.TextRange GetSlideTitle(PowerPoint.Slide slide)
         {
-            PowerPoint.Shape sh = GetSlideTitleShape(s);
+            PowerPoint.Shape sh = GetSlideTitleShape(slide);
 
             try
             {
@@ -516,13 +516,13 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static PowerPoint.Shape GetSlideTitleShape(PowerPoint.Slide s)
+        internal static PowerPoint.Shape GetSlideTitleShape(PowerPoint.Slide slide)
         {
             PowerPoint.Shapes shapes = null;
 
             try
             {
-                shapes = s.Shapes;
+                shapes = slide.Shapes;
 
                 if (shapes == null || shapes.Count <= 0)
                 {
@@ -545,25 +545,25 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static PowerPoint.TextRange GetSlideTitleRange(PowerPoint.Slide s)
+        internal static PowerPoint.TextRange GetSlideTitleRange(PowerPoint.Slide slide)
         {
-            return GetTextRangeFromShape(GetSlideTitleShape(s));
+            return GetTextRangeFromShape(GetSlideTitleShape(slide));
         }
 
-        internal static PowerPoint.Hyperlink GetHyperlink(PowerPoint.TextRange r)
+        internal static PowerPoint.Hyperlink GetHyperlink(PowerPoint.TextRange textRange)
         {
             PowerPoint.ActionSetting actionSetting = null;
-            PowerPoint.ActionSettings actionSettingThings = null;
+            PowerPoint.ActionSettings actionSettings = null;
 
             try
             {
-                actionSettingThings = r.ActionSettings;
-                if (actionSettingThings == null)
+                actionSettings = textRange.ActionSettings;
+                if (actionSettings == null)
                 {
                     return null;
                 }
 
-                actionSetting = actionSettingThings[PpMouseActivation.ppMouseClick];
+                actionSetting = actionSettings[PpMouseActivation.ppMouseClick];
                 if (actionSetting == null)
                 {
                     return null;
@@ -578,16 +578,16 @@ namespace IxreLio.Common.Util
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(actionSetting);
                 }
 
-                if (actionSettingThings != null)
+                if (actionSettings != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(actionSettingThings);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(actionSettings);
                 }
             }
         }
 
-        internal static PowerPoint.TextRange GetShapeTextRange(PPItem p)
+        internal static PowerPoint.TextRange GetShapeTextRange(PPItem item)
         {
-            return GetTextRangeFromShape(GetShape(p));
+            return GetTextRangeFromShape(GetShape(item));
         }
 
         #region Getting SELECTED TextRange
@@ -606,17 +606,17 @@ namespace IxreLio.Common.Util
             return GetTextRange(selection.Selection, false, startOffset, allowZeroCharWidth);
         }
 
-        internal static PowerPoint.TextRange GetTextRange(PPItem i, bool entireCell = false, int startOffset = 0, bool allowZeroCharWidth = false)
+        internal static PowerPoint.TextRange GetTextRange(PPItem item, bool entireCell = false, int startOffset = 0, bool allowZeroCharWidth = false)
         {
-            if (i == null)
+            if (item == null)
             {
                 return null;
             }
 
             // if its not in a table then's its easy! Use other method.
-            if (!i.IsInTable)
+            if (!item.IsInTable)
             {
-                return GetTextRange(i.TextStart + startOffset, i.TextLength, i.ShapeID, i.SlideID, i.PresentationName, allowZeroCharWidth);
+                return GetTextRange(item.TextStart + startOffset, item.TextLength, item.ShapeID, item.SlideID, item.PresentationName, allowZeroCharWidth);
             }
 
             PowerPoint.Shape cellShape = null;
@@ -624,7 +624,7 @@ namespace IxreLio.Common.Util
 
             try
             {
-                cellShape = GetTableCell(i);
+                cellShape = GetTableCell(item);
                 r = GetTextRangeFromShape(cellShape);
 
                 if (entireCell)
@@ -632,7 +632,7 @@ namespace IxreLio.Common.Util
                     return r;
                 }
 
-                return GetCharacters(r, i.TextStart + startOffset, i.TextLength, allowZeroCharWidth);
+                return GetCharacters(r, item.TextStart + startOffset, item.TextLength, allowZeroCharWidth);
             }
             finally
             {
@@ -648,14 +648,14 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static PowerPoint.Shape GetTableCell(PPItem i)
+        internal static PowerPoint.Shape GetTableCell(PPItem item)
         {
-            if (i == null)
+            if (item == null)
             {
                 return null;
             }
 
-            if (!i.IsInTable)
+            if (!item.IsInTable)
             {
                 return null;
             }
@@ -666,7 +666,7 @@ namespace IxreLio.Common.Util
 
             try
             {
-                shape = GetShape(i);
+                shape = GetShape(item);
                 if (shape == null)
                 {
                     return null;
@@ -683,7 +683,7 @@ namespace IxreLio.Common.Util
                     return null;
                 }
 
-                cell = table.Cell(i.TableRow, i.TableColumn);
+                cell = table.Cell(item.TableRow, item.TableColumn);
                 if (cell == null)
                 {
                     return null;
@@ -709,9 +709,9 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static PowerPoint.TextRange GetTextRangeByText(PPItem p)
+        internal static PowerPoint.TextRange GetTextRangeByText(PPItem item)
         {
-            PowerPoint.TextRange range = GetShapeTextRange(p);
+            PowerPoint.TextRange range = GetShapeTextRange(item);
 
             try
             {
@@ -720,8 +720,8 @@ namespace IxreLio.Common.Util
                     return null;
                 }
 
-                int startPos = p.TextStart > p.TextLength ? p.TextStart - p.TextLength : 0;
-                return range.Find(p.RangeText, startPos);
+                int startPos = item.TextStart > item.TextLength ? item.TextStart - item.TextLength : 0;
+                return range.Find(item.RangeText, startPos);
             }
             finally
             {
@@ -732,14 +732,14 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static PowerPoint.TextRange GetCharacters(PowerPoint.TextRange r, int start, int length, bool allowZeroCharWidth = false)
+        internal static PowerPoint.TextRange GetCharacters(PowerPoint.TextRange textRange, int start, int length, bool allowZeroCharWidth = false)
         {
-            if (r == null)
+            if (textRange == null)
             {
                 return null;
             }
 
-            return r.Characters(start, length == 1 & allowZeroCharWidth ? 0 : length);
+            return textRange.Characters(start, length == 1 & allowZeroCharWidth ? 0 : length);
         }
 
         internal static PowerPoint.TextRange GetTextRange(int start,
@@ -843,7 +843,7 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static int GetShapeIndex(PowerPoint.Shape s, PowerPoint.Slide slide)
+        internal static int GetShapeIndex(PowerPoint.Shape shape, PowerPoint.Slide slide)
         {
             PowerPoint.Shapes shapes = null;
 
@@ -867,7 +867,7 @@ namespace IxreLio.Common.Util
                             continue;
                         }
 
-                        if (sh.Id != s.Id)
+                        if (sh.Id != shape.Id)
                         {
                             continue;
                         }
@@ -894,14 +894,14 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static PowerPoint.Shape GetShape(PPItem p)
+        internal static PowerPoint.Shape GetShape(PPItem item)
         {
-            if (p == null)
+            if (item == null)
             {
                 return null;
             }
 
-            return GetShape(p.ShapeID, p.SlideID, p.PresentationName);
+            return GetShape(item.ShapeID, item.SlideID, item.PresentationName);
         }
 
         internal static PowerPoint.Shape GetShape(int shapeIndex, int slideIndex, string presentation = null)
@@ -943,9 +943,9 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static PowerPoint.Hyperlink GetHyperlinkFromTextRange(PPItem i)
+        internal static PowerPoint.Hyperlink GetHyperlinkFromTextRange(PPItem item)
         {
-            PowerPoint.TextRange range = GetTextRange(i);
+            PowerPoint.TextRange range = GetTextRange(item);
             if (range == null)
             {
                 return null;
@@ -1020,7 +1020,7 @@ namespace IxreLio.Common.Util
                 for (int i = 1; i <= slides.Count; i++)
                 {
                     PowerPoint.Slide thisSlide = null;
-                    bool needToRelesase = true;
+                    bool needToRelease = true;
 
                     try
                     {
@@ -1035,12 +1035,12 @@ namespace IxreLio.Common.Util
                             continue;
                         }
 
-                        needToRelesase = false;
+                        needToRelease = false;
                         return thisSlide;
                     }
                     finally
                     {
-                        if (needToRelesase && thisSlide != null)
+                        if (needToRelease && thisSlide != null)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(thisSlide);
                         }
@@ -1205,22 +1205,22 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static ExcelLink GetLinkFromTextRange(PowerPoint.TextRange r, out bool probablyLinked)
+        internal static ExcelLink GetLinkFromTextRange(PowerPoint.TextRange textRange, out bool probablyLinked)
         {
             probablyLinked = false;
 
-            if (r == null)
+            if (textRange == null)
             {
                 return null;
             }
 
             PowerPoint.ActionSettings actionSettings = null;
             PowerPoint.ActionSetting actionSetting = null;
-            PowerPoint.Hyperlink h = null;
+            PowerPoint.Hyperlink hyperlink = null;
 
             try
             {
-                actionSettings = r.ActionSettings;
+                actionSettings = textRange.ActionSettings;
                 if (actionSettings == null)
                 {
                     return null;
@@ -1243,21 +1243,21 @@ namespace IxreLio.Common.Util
                     return null;
                 }
 
-                h = actionSetting.Hyperlink;
-                if (h == null)
+                hyperlink = actionSetting.Hyperlink;
+                if (hyperlink == null)
                 {
                     return null;
                 }
 
-                if (string.IsNullOrEmpty(h.ScreenTip))
+                if (string.IsNullOrEmpty(hyperlink.ScreenTip))
                 {
                     return null;
                 }
 
-                var l = new ExcelLink(h.ScreenTip);
-                probablyLinked = l.IsValid;
+                var link = new ExcelLink(hyperlink.ScreenTip);
+                probablyLinked = link.IsValid;
 
-                return l;
+                return link;
             }
             finally
             {
@@ -1271,16 +1271,16 @@ namespace IxreLio.Common.Util
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(actionSettings);
                 }
 
-                if (h != null)
+                if (hyperlink != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(h);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(hyperlink);
                 }
             }
         }
 
-        internal static int GetSlideIndex(PowerPoint.Slide s)
+        internal static int GetSlideIndex(PowerPoint.Slide slide)
         {
-            return s.SlideIndex;
+            return slide.SlideIndex;
         }
 
         internal static PowerPoint.TextRange GetTextRangeOfShape(PPItem source)
