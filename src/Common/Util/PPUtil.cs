@@ -261,7 +261,7 @@ namespace IxreLio.Common.Util
             }
         }
 
-        private static object GetTextRangeFromHyperlinkFast(PowerPoint.Hyperlink hyperlink)
+        private static object GetActionSettingParent(PowerPoint.Hyperlink hyperlink)
         {
             PowerPoint.ActionSetting actionSetting = null;
 
@@ -298,7 +298,7 @@ namespace IxreLio.Common.Util
 
             try
             {
-                actionSettingParent = GetTextRangeFromHyperlinkFast(hyperlink);
+                actionSettingParent = GetActionSettingParent(hyperlink);
 
                 if (actionSettingParent == null)
                 {
