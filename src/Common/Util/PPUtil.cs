@@ -795,7 +795,7 @@ namespace IxreLio.Common.Util
             return GetShape(sel.Selection);
         }
 
-        internal static Dictionary<int, int> GetSHapeIndexMapForSlide(PowerPoint.Slide slide)
+        internal static Dictionary<int, int> GetShapeIndexMapForSlide(PowerPoint.Slide slide)
         {
             var map = new Dictionary<int, int>();
 
