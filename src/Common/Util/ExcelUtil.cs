@@ -954,8 +954,7 @@ namespace IxreLio.Common.Util
 			if (!COMUtil.IsRange(selection)) return null;
 			try
 			{
-				var r = (Microsoft.Office.Interop.Excel.Range)selection;
-				return r;
+				return (Microsoft.Office.Interop.Excel.Range)selection;
 			}
 			catch (Exception ex)
 			{

@@ -84,7 +84,6 @@ namespace IxreLio.Common.Util
 
         internal static Shape GetShape(int index, int rangeStart, int rangeEnd, string alternativeText, string documentName = null)
         {
-            Shapes shapes = null;
             Range r = null;
             Microsoft.Office.Interop.Word.Document d = null;
             dynamic shps = null;
@@ -115,8 +114,6 @@ namespace IxreLio.Common.Util
                 if (d != null) { Marshal.ReleaseComObject(d); }
 
                 if (shps != null) { Marshal.ReleaseComObject(shps); }
-
-                if (shapes != null) { Marshal.ReleaseComObject(shapes); }
             }
 
         }
@@ -149,9 +146,7 @@ namespace IxreLio.Common.Util
 
                 shapes = shapesContainer.InlineShapes;
 
-                InlineShape shape = GetShapeFromShapeCollection(shapes, index, alternativeText);
-
-                return shape;
+                return GetShapeFromShapeCollection(shapes, index, alternativeText);
             }
             finally
             {
@@ -314,9 +309,7 @@ namespace IxreLio.Common.Util
 
                 vars = d.Variables;
 
-                Variable var = GetVariableByName(vars, varName);
-
-                return var;
+                return GetVariableByName(vars, varName);
             }
             finally
             {
