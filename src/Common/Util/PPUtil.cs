@@ -76,7 +76,7 @@ namespace IxreLio.Common.Util
                     return null;
                 }
 
-                return presentations[(object)name];
+                return presentations[name];
             }
             catch
             {
