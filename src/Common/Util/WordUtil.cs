@@ -18,15 +18,15 @@ namespace IxreLio.Common.Util
     using Selection = Microsoft.Office.Interop.Word.Selection;
     internal static partial class WordUtil
     {
-        internal static int GetPageNumber(Range r)
+        internal static int GetPageNumber(Range range)
         {
             try
             {
-                string num = Convert.ToString(r.get_Information(WdInformation.wdActiveEndPageNumber));
-                if (string.IsNullOrEmpty(num)) return -1;
-                int numInt;
-                if (!int.TryParse(num, out numInt)) return -1;
-                return numInt;
+                string pageText = Convert.ToString(range.get_Information(WdInformation.wdActiveEndPageNumber));
+                if (string.IsNullOrEmpty(pageText)) return -1;
+                int pageNumber;
+                if (!int.TryParse(pageText, out pageNumber)) return -1;
+                return pageNumber;
             }
             catch
             {
@@ -52,18 +52,18 @@ namespace IxreLio.Common.Util
 
         }
 
-        internal static InlineShape GetPastedInlineShape(Range r)
+        internal static InlineShape GetPastedInlineShape(Range range)
         {
             try
             {
-                Range fpR = r.Paragraphs.First.Range;
-                if (fpR.InlineShapes == null) { return null; }
-                if (fpR.InlineShapes.Count == 0) { return null; }
-                foreach (InlineShape isoShape in fpR.InlineShapes)
+                Range firstParagraphRange = range.Paragraphs.First.Range;
+                if (firstParagraphRange.InlineShapes == null) { return null; }
+                if (firstParagraphRange.InlineShapes.Count == 0) { return null; }
+                foreach (InlineShape inlineShape in firstParagraphRange.InlineShapes)
                 {
-                    if (string.IsNullOrEmpty(isoShape.AlternativeText))
+                    if (string.IsNullOrEmpty(inlineShape.AlternativeText))
                     {
-                        return isoShape;
+                        return inlineShape;
                     }
                 }
             }
@@ -75,54 +75,54 @@ namespace IxreLio.Common.Util
             return null;
         }
 
-        internal static Shape GetShape(Updateable u)
+        internal static Shape GetShape(Updateable updateable)
         {
-            if (u == null) { return null; }
+            if (updateable == null) { return null; }
 
-            return GetShape(u.WDShapeIndex, u.WDRangeStart, u.WDRangeEnd, u.WDShapeAlternativeText, u.DocumentName);
+            return GetShape(updateable.WDShapeIndex, updateable.WDRangeStart, updateable.WDRangeEnd, updateable.WDShapeAlternativeText, updateable.DocumentName);
         }
 
         internal static Shape GetShape(int index, int rangeStart, int rangeEnd, string alternativeText, string documentName = null)
         {
-            Range r = null;
-            Microsoft.Office.Interop.Word.Document d = null;
-            dynamic shps = null;
+            Range range = null;
+            Microsoft.Office.Interop.Word.Document document = null;
+            dynamic shapes = null;
 
             try
             {
 
                 if (index > 0 && rangeStart > 0)
                 {
-                    r = GetRange(rangeStart, rangeEnd, documentName);
-                    if (r == null) { return null; }
-                    shps = r.ShapeRange; // this may be null if there are no shapes within the range
+                    range = GetRange(rangeStart, rangeEnd, documentName);
+                    if (range == null) { return null; }
+                    shapes = range.ShapeRange; // this may be null if there are no shapes within the range
                 }
                 else
                 {
-                    d = GetDocument(documentName);
-                    if (d == null) { return null; }
+                    document = GetDocument(documentName);
+                    if (document == null) { return null; }
 
-                    shps = d.Shapes;
+                    shapes = document.Shapes;
                 }
 
-                return GetShapeFromShapeCollection(shps, index, alternativeText);
+                return GetShapeFromShapeCollection(shapes, index, alternativeText);
             }
             finally
             {
-                if (r != null) { Marshal.ReleaseComObject(r); }
+                if (range != null) { Marshal.ReleaseComObject(range); }
 
-                if (d != null) { Marshal.ReleaseComObject(d); }
+                if (document != null) { Marshal.ReleaseComObject(document); }
 
-                if (shps != null) { Marshal.ReleaseComObject(shps); }
+                if (shapes != null) { Marshal.ReleaseComObject(shapes); }
             }
 
         }
 
-        internal static InlineShape GetInlineShape(Updateable u)
+        internal static InlineShape GetInlineShape(Updateable updateable)
         {
-            if (u == null) { return null; }
+            if (updateable == null) { return null; }
 
-            return GetInlineShape(u.WDInlineShapeIndex, u.WDShapeCollectionRangeStart, u.WDShapeCollectionRangeEnd, u.WDShapeAlternativeText, u.DocumentName);
+            return GetInlineShape(updateable.WDInlineShapeIndex, updateable.WDShapeCollectionRangeStart, updateable.WDShapeCollectionRangeEnd, updateable.WDShapeAlternativeText, updateable.DocumentName);
         }
 
 
@@ -268,14 +268,14 @@ namespace IxreLio.Common.Util
             }
         }
 
-        internal static Field GetFieldVariableAtIndex(FieldWithMetadata f)
+        internal static Field GetFieldVariableAtIndex(FieldWithMetadata field)
         {
-            return GetFieldAtIndex(f.VarFieldIndex, f.DocumentName);
+            return GetFieldAtIndex(field.VarFieldIndex, field.DocumentName);
         }
 
-        internal static Field GetRefFieldAtIndex(FieldWithMetadata f)
+        internal static Field GetRefFieldAtIndex(FieldWithMetadata field)
         {
-            return GetFieldAtIndex(f.RefFieldIndex, f.DocumentName);
+            return GetFieldAtIndex(field.RefFieldIndex, field.DocumentName);
         }
         internal static Field GetFieldAtIndex(int index, string documentName = null)
         {
@@ -318,27 +318,27 @@ namespace IxreLio.Common.Util
             }
         }
 
-        private static String GetLinkRelevantCodeTextFromField(Field f)
+        private static String GetLinkRelevantCodeTextFromField(Field field)
         {
-            Range r = null;
+            Range code = null;
             try
             {
-                r = f.Code;
-                if (r == null) { return null; }
+                code = field.Code;
+                if (code == null) { return null; }
 
-                if (string.IsNullOrEmpty(r.Text))
+                if (string.IsNullOrEmpty(code.Text))
                 {
                     return null;
                 }
 
                 // header links do not contain any text
                 // the codetext would then be: DOCVARIABLE  
-                if (!r.Text.Contains("___VVRNG_"))
+                if (!code.Text.Contains("___VVRNG_"))
                 {
                     return null;
                 }
 
-                return r.Text;
+                return code.Text;
             }
             catch
             {
@@ -346,26 +346,26 @@ namespace IxreLio.Common.Util
             }
             finally
             {
-                if (r != null)
+                if (code != null)
                 {
-                    Marshal.ReleaseComObject(r);
+                    Marshal.ReleaseComObject(code);
                 }
             }
             return null;
         }
 
-        internal static string GetLinkIdFromField(Field f)
+        internal static string GetLinkIdFromField(Field field)
         {
-            return GetLinkRelevantCodeTextFromField(f);
+            return GetLinkRelevantCodeTextFromField(field);
         }
 
-        internal static string GetCleanVariableNameFromFieldCode(Field f)
+        internal static string GetCleanVariableNameFromFieldCode(Field field)
         {
-            String fmt = GetLinkRelevantCodeTextFromField(f);
-            if (string.IsNullOrEmpty(fmt)) { return null; }
+            String codeText = GetLinkRelevantCodeTextFromField(field);
+            if (string.IsNullOrEmpty(codeText)) { return null; }
             String docVariableString = "DOCVARIABLE";
             String mergeFormatString = "\\* MERGEFORMAT";
-            return fmt.Replace(docVariableString, "").Replace(mergeFormatString, "").Trim();
+            return codeText.Replace(docVariableString, "").Replace(mergeFormatString, "").Trim();
 
         }
 
@@ -413,9 +413,9 @@ namespace IxreLio.Common.Util
         }
 
 
-        internal static Variable GetDocVariable(FieldWithMetadata l)
+        internal static Variable GetDocVariable(FieldWithMetadata field)
         {
-            return GetVariableByName(l.DocVariableName, l.DocumentName);
+            return GetVariableByName(field.DocVariableName, field.DocumentName);
         }
     }
 }
