@@ -9,20 +9,20 @@ namespace IxreLio.Common.Util
     {
         public static MethodSource MapHostToMethodSource()
         {
-            MethodSource ms = MethodSource.Library;
+            MethodSource source = MethodSource.Library;
             switch (ThisAddIn.Instance.HostType)
             {
                 case AddinExpress.MSO.ADXOfficeHostApp.ohaWord:
-                    ms = MethodSource.Word;
+                    source = MethodSource.Word;
                     break;
                 case AddinExpress.MSO.ADXOfficeHostApp.ohaPowerPoint:
-                    ms = MethodSource.PowerPoint;
+                    source = MethodSource.PowerPoint;
                     break;
                 case AddinExpress.MSO.ADXOfficeHostApp.ohaExcel:
-                    ms = MethodSource.Excel;
+                    source = MethodSource.Excel;
                     break;
             }
-            return ms;
+            return source;
         }
     }
 }

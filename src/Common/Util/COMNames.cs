@@ -16,9 +16,9 @@ namespace IxreLio.Common.Util
             get { return GetAppName(nameof(Word)); }
         }
 
-        private static string GetAppName(string start)
+        private static string GetAppName(string appName)
         {
-            return $"{start}.Application";
+            return $"{appName}.Application";
         }
     }
 }

@@ -16,13 +16,13 @@ namespace IxreLio.Common.Util
         [DllImport("user32.dll")]
         public static extern bool SetForegroundWindow(IntPtr hWnd);
 
-        internal static bool GetBoolFromDynamic(dynamic p)
+        internal static bool GetBoolFromDynamic(dynamic value)
         {
             try
             {
-                if (p.GetType() == typeof(Boolean))
+                if (value.GetType() == typeof(Boolean))
                 {
-                    return Convert.ToBoolean(p);
+                    return Convert.ToBoolean(value);
                 }
 
                 return false;
@@ -63,14 +63,14 @@ namespace IxreLio.Common.Util
                 return false;
             }
 
-            List<string> typesNames = new List<string>();
+            List<string> typeNames = new List<string>();
             foreach (ComType item in allowedTypes)
             {
-                typesNames.Add(Enum.GetName(typeof(ComType), item));
+                typeNames.Add(Enum.GetName(typeof(ComType), item));
             }
             string selectionType = COMUtil.GetTypeName(selection);
             if (string.IsNullOrEmpty(selectionType)) return false;
-            return typesNames.Contains(selectionType);
+            return typeNames.Contains(selectionType);
         }
 
         public static bool IsChart(dynamic selection)
@@ -86,10 +86,10 @@ namespace IxreLio.Common.Util
         {
             return COMUtil.IsType(slide, ComType.Slide);
         }
-        public static string GetTypeName(dynamic obj)
+        public static string GetTypeName(dynamic comObject)
         {
-            if (obj == null) return string.Empty;
-            return Information.TypeName(obj);
+            if (comObject == null) return string.Empty;
+            return Information.TypeName(comObject);
         }
     }
 }
