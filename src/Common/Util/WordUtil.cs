@@ -9,7 +9,6 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 
-using IxreLio.Common.Util;
 using IxreLio.Common.Errors;
 using Field = Microsoft.Office.Interop.Word.Field;
 
