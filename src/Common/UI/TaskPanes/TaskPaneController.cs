@@ -7,20 +7,20 @@ namespace IxreLio.Common.UI.TaskPanes
     public static class TaskPaneController
     {
         /// <summary>
-        /// Is the pane registered under t ProgID closed
+        /// Is the pane registered under taskPane's ProgID closed
         /// </summary>
-        public static  bool IsPaneClosed(ADXTaskPane t)
+        public static  bool IsPaneClosed(ADXTaskPane taskPane)
         {
             
-                dynamic application = ThisAddIn.Instance.HostApplication?.ActiveWindow;
+                dynamic window = ThisAddIn.Instance.HostApplication?.ActiveWindow;
                 try
                 {
-                    ADXTaskPane.ADXCustomTaskPaneInstance pane = t[application];
+                    ADXTaskPane.ADXCustomTaskPaneInstance pane = taskPane[window];
                     return pane == null || !pane.Visible;
                 }
                 finally
                 {
-                    if (application != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(application);
+                    if (window != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(window);
                 }
             
         }
@@ -30,33 +30,33 @@ namespace IxreLio.Common.UI.TaskPanes
         /// by setting doNotShowAfterwards. You can force showing before the action was done by setting showImmediatly
         /// Accepts an action to be applied to the usercontrol before anything else is done
         /// </summary>
-        public static void WithTaskPane<T>(ADXTaskPane t, Action<T> withControl, bool doNotShowAfterwards = false,
+        public static void WithTaskPane<T>(ADXTaskPane taskPane, Action<T> withControl, bool doNotShowAfterwards = false,
             bool showImmediatly = false, Action<T> beforeShowing = null)
             where T : UserControl
         {
-            var pane = GetTaskPaneControl<T>(t);
+            var pane = GetTaskPaneControl<T>(taskPane);
             beforeShowing?.Invoke(pane);
-            if (showImmediatly) ToggleTaskPane(t);
+            if (showImmediatly) ToggleTaskPane(taskPane);
 
             withControl(pane);
             if (doNotShowAfterwards || showImmediatly) return;
-            ToggleTaskPane(t);
+            ToggleTaskPane(taskPane);
         }
 
 
         /// <summary>
         /// Obtains the taskpanes usercontrol in the active window
         /// </summary>
-        private static T GetTaskPaneControl<T>(ADXTaskPane t) where T : UserControl
+        private static T GetTaskPaneControl<T>(ADXTaskPane taskPane) where T : UserControl
         {
-            dynamic application = ThisAddIn.Instance.HostApplication?.ActiveWindow;
+            dynamic window = ThisAddIn.Instance.HostApplication?.ActiveWindow;
             try
             {
-                return t[application]?.Control as T;
+                return taskPane[window]?.Control as T;
             }
             finally
             {
-                if (application != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(application);
+                if (window != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(window);
             }
         }
 
@@ -66,22 +66,22 @@ namespace IxreLio.Common.UI.TaskPanes
         /// <param name="except">ProgID of the pane to leave as it is</param>
         public static void HideAllTaskPanes(string except = null)
         {
-            dynamic application = ThisAddIn.Instance.HostApplication?.ActiveWindow;
+            dynamic window = ThisAddIn.Instance.HostApplication?.ActiveWindow;
             try
             {
                 foreach (ADXTaskPane pane in ThisAddIn.Instance.TaskPanes)
                 {
                     try
                     {
-                        if (pane[application] == null) continue;
-                        if (!pane[application].Visible) continue;
+                        if (pane[window] == null) continue;
+                        if (!pane[window].Visible) continue;
 
                         if (!string.IsNullOrEmpty(except) && pane.ControlProgID.Equals(except))
                         {
                             continue;
                         }
 
-                        pane[application].Visible = false;
+                        pane[window].Visible = false;
                     }
                     catch
                     {
@@ -91,31 +91,31 @@ namespace IxreLio.Common.UI.TaskPanes
             }
             finally
             {
-                if (application != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(application);
+                if (window != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(window);
             }
         }
 
         /// <summary>
         /// Toggles the selcted taskpane
         /// </summary>
-        public static void ToggleTaskPane(ADXTaskPane t, bool show = true)
+        public static void ToggleTaskPane(ADXTaskPane taskPane, bool show = true)
         {
             // Hide all others.
-            HideAllTaskPanes(t.ControlProgID);
+            HideAllTaskPanes(taskPane.ControlProgID);
 
-            dynamic application = ThisAddIn.Instance.HostApplication?.ActiveWindow;
+            dynamic window = ThisAddIn.Instance.HostApplication?.ActiveWindow;
             try
             {
-                if (t[application] == null) return;
+                if (taskPane[window] == null) return;
 
-                if (t[application].Visible != show)
+                if (taskPane[window].Visible != show)
                 {
-                    t[application].Visible = show;
+                    taskPane[window].Visible = show;
                 }
             }
             finally
             {
-                if (application != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(application);
+                if (window != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(window);
             }
         }
     }
