@@ -197,31 +197,31 @@ namespace IxreLio
 
         private void ToggleEvents(bool enable = true)
         {
-            dynamic objApp = null;
+            dynamic app = null;
 
-            bool isWorksheet = false;
+            bool release = false;
 
             try
             {
                 switch (HostType)
                 {
                     case ADXOfficeHostApp.ohaExcel:
-                        objApp = ExcelUtil.GetExcelApp(out isWorksheet);
+                        app = ExcelUtil.GetExcelApp(out release);
 
-                        if (objApp != null)
+                        if (app != null)
                         {
-                            objApp.ScreenUpdating = enable;
-                            objApp.EnableEvents = enable;
-                            objApp.DisplayAlerts = enable;
+                            app.ScreenUpdating = enable;
+                            app.EnableEvents = enable;
+                            app.DisplayAlerts = enable;
                         }
 
                         break;
                     case ADXOfficeHostApp.ohaWord:
-                        objApp = WordUtil.GetWordApp(out isWorksheet);
+                        app = WordUtil.GetWordApp(out release);
 
-                        if (objApp != null)
+                        if (app != null)
                         {
-                            objApp.ScreenUpdating = enable;
+                            app.ScreenUpdating = enable;
                         }
 
                         break;
@@ -234,23 +234,23 @@ namespace IxreLio
             }
             finally
             {
-                if (objApp != null && isWorksheet)
+                if (app != null && release)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(objApp);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(app);
                 }
             }
         }
 
-        private void DispatchAction(Action a, string function)
+        private void DispatchAction(Action action, string function)
         {
-            if (a == null)
+            if (action == null)
             {
                 return;
             }
 
             try
             {
-                a();
+                action();
             }
             catch (Exception e)
             {
@@ -318,24 +318,24 @@ namespace IxreLio
         {
             try
             {
-                var sendBtn = sender as ADXRibbonButton;
+                var button = sender as ADXRibbonButton;
 
-                if (sendBtn == null)
+                if (button == null)
                 {
                     return false;
                 }
 
-                if (sendBtn.Collection == null)
+                if (button.Collection == null)
                 {
                     return false;
                 }
                 
-                if (sendBtn.Collection.Owner == null)
+                if (button.Collection.Owner == null)
                 {
                     return false;
                 }
 
-                return sendBtn.Collection.Owner is ADXRibbonContextMenu;
+                return button.Collection.Owner is ADXRibbonContextMenu;
             }
             catch
             {
@@ -587,10 +587,10 @@ namespace IxreLio
                     }
                 case ADXRibbonControlPropertyType.ctpSuperTip:
                     {
-                        var wordOrSlide = HostType == ADXOfficeHostApp.ohaWord ? "this document" : "this presentation";
+                        var documentOrPresentation = HostType == ADXOfficeHostApp.ohaWord ? "this document" : "this presentation";
 
                         e.Value =
-                            "Will try to update every linked object in " + wordOrSlide + " to the latest source version." +
+                            "Will try to update every linked object in " + documentOrPresentation + " to the latest source version." +
                             "\n\nOnly works if all of the required files are open.";
                         break;
                     }
@@ -778,7 +778,7 @@ namespace IxreLio
             }
         }
 
-        private void SelectionChange(object Sel)
+        private void SelectionChange(object selection)
         {
             if (!CheckIfEventHandlerNeedsToRun())
             {
@@ -930,9 +930,9 @@ namespace IxreLio
         {
             Dispatch(() =>
             {
-                var param = (int)((ADXRibbonButton)sender).Tag;
+                var traceAction = (int)((ADXRibbonButton)sender).Tag;
 
-                switch (param)
+                switch (traceAction)
                 {
                     case 1: // Precedents
                         DPController.SetUpCellConnections(ConnectionType.Precedents);
