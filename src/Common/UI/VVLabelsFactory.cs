@@ -33,9 +33,9 @@ namespace IxreLio.Common.UI
     {
         public VVLabels()
         {
-            foreach(var x in System.Enum.GetValues(typeof(VVString)))
+            foreach(var value in System.Enum.GetValues(typeof(VVString)))
             {
-                this.Add((VVString)x, new VVTranslation((VVString)x));
+                this.Add((VVString)value, new VVTranslation((VVString)value));
             }
         }
         public string GetLabel(VVString v)

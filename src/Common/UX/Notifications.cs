@@ -8,9 +8,9 @@ namespace IxreLio.Common.UX
     [ClassInterface(ClassInterfaceType.None)]
     public class Notifications : List<string>
     {
-        public static void ShowKnownInformation(KnownError msg)
+        public static void ShowKnownInformation(KnownError error)
         {
-            string @string = GetKnownErrorMessage(msg);
+            string @string = GetKnownErrorMessage(error);
 
             Notifications n = new Notifications
             {
