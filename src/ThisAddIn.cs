@@ -483,8 +483,7 @@ namespace IxreLio
             switch (e.PropertyType)
             {
                 case ADXRibbonControlPropertyType.ctpImage:
-                    var img = HostType == ADXOfficeHostApp.ohaPowerPoint ? Resources.UpdateOnePowerPoint : Resources.UpdateOneWord;
-                    e.Value = img;
+                    e.Value = HostType == ADXOfficeHostApp.ohaPowerPoint ? Resources.UpdateOnePowerPoint : Resources.UpdateOneWord;
                     break;
 
                 case ADXRibbonControlPropertyType.ctpEnabled:
@@ -568,8 +567,7 @@ namespace IxreLio
             switch (e.PropertyType)
             {
                 case ADXRibbonControlPropertyType.ctpImage:
-                    var img = HostType == ADXOfficeHostApp.ohaPowerPoint ? Resources.UpdateAllPowerPoint : Resources.UpdateAllWord;
-                    e.Value = img;
+                    e.Value = HostType == ADXOfficeHostApp.ohaPowerPoint ? Resources.UpdateAllPowerPoint : Resources.UpdateAllWord;
                     break;
 
                 case ADXRibbonControlPropertyType.ctpEnabled:
@@ -1085,8 +1083,7 @@ namespace IxreLio
                     return;
                 }
 
-                var p = (object[])parameters;
-                _calculationApi = new CalculationController(name, p);
+                _calculationApi = new CalculationController(name, (object[])parameters);
 
                 if (_calculationApi.IsSuccessStatusCode)
                 {

@@ -10,11 +10,9 @@ namespace IxreLio.Common.UX
     {
         public static void ShowKnownInformation(KnownError error)
         {
-            string @string = GetKnownErrorMessage(error);
-
             Notifications n = new Notifications
             {
-                @string
+                GetKnownErrorMessage(error)
             };
 
             n.Show();

@@ -83,7 +83,7 @@ namespace IxreLio.Common.UI.TaskPanes
 
         public static Label GetLabel(string text, LabelFont font = LabelFont.Regular, Color? color = null)
         {
-            Label l = new Label()
+            return new Label()
             {
                 Dock = DockStyle.Fill,
                 ForeColor = color ?? Color.Black,
@@ -92,8 +92,6 @@ namespace IxreLio.Common.UI.TaskPanes
                 Font = GetFont(font),
                 AutoSize = true,
             };
-
-            return l;
         }
 
     }
