@@ -155,7 +155,7 @@ namespace IxreLio.Common.UX
         {
             if (Count > 0)
             {
-                var message = (string)null;
+                string message = null;
 
                 if (HasError && Count > 1)
                 {
