@@ -8,13 +8,11 @@ namespace IxreLio.Common.UX
     [ClassInterface(ClassInterfaceType.None)]
     public class Notifications : List<string>
     {
-        public static void ShowKnownInformation(KnownError msg)
+        public static void ShowKnownInformation(KnownError error)
         {
-            string @string = GetKnownErrorMessage(msg);
-
             Notifications n = new Notifications
             {
-                @string
+                GetKnownErrorMessage(error)
             };
 
             n.Show();
@@ -157,7 +155,7 @@ namespace IxreLio.Common.UX
         {
             if (Count > 0)
             {
-                var message = (string)null;
+                string message = null;
 
                 if (HasError && Count > 1)
                 {
