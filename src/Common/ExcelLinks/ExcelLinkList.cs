@@ -121,15 +121,15 @@ namespace IxreLio.Common.ExcelLinks
 
         private void FillSourceCharts(Excel.Workbooks workbooks)
         {
-            var i = 0;
+            var sourcesTaken = 0;
 
-            for (int l = 1; l <= workbooks.Count; l++)
+            for (int wbIndex = 1; wbIndex <= workbooks.Count; wbIndex++)
             {
                 Excel.Workbook wb = null;
                 Excel.Sheets wss = null;
                 try
                 {
-                    wb = workbooks[l];
+                    wb = workbooks[wbIndex];
 
                     if (wb == null)
                     {
@@ -186,20 +186,20 @@ namespace IxreLio.Common.ExcelLinks
 
                                     RefersTo chartAddress = ExcelLinkSourceController.ParseChartAddress(s, ws);
 
-                                    ExcelLinkSource lSource = new ExcelLinkSource(wb, ws, s, chartAddress);
-                                    var link = new ExcelLink(this, lSource);
+                                    ExcelLinkSource linkSource = new ExcelLinkSource(wb, ws, s, chartAddress);
+                                    var link = new ExcelLink(this, linkSource);
                                     Sources.Add(link);
 
-                                    if (i != 0)
+                                    if (sourcesTaken != 0)
                                     {
                                         continue;
                                     }
 
-                                    Source = lSource;
+                                    Source = linkSource;
 
                                     Update(wb, chartAddress);
 
-                                    ++i;
+                                    ++sourcesTaken;
                                 }
                                 catch
                                 {
@@ -253,15 +253,15 @@ namespace IxreLio.Common.ExcelLinks
 
         private void FillSourceRanges(Excel.Workbooks workbooks)
         {
-            var i = 0;
+            var sourcesTaken = 0;
             var numberOfWbs = workbooks.Count;
-            for (int l = 1; l <= numberOfWbs; l++)
+            for (int wbIndex = 1; wbIndex <= numberOfWbs; wbIndex++)
             {
                 Excel.Workbook wb = null;
                 Excel.Names names = null;
                 try
                 {
-                    wb = workbooks[l];
+                    wb = workbooks[wbIndex];
 
                     if (wb == null)
                     {
@@ -275,24 +275,24 @@ namespace IxreLio.Common.ExcelLinks
                         continue;
                     }
 
-                    var keepLooking = false;
-                    Excel.Name n = null;
+                    var foundGlobalName = false;
+                    Excel.Name name = null;
                     string refersTo = null;
                     string nameText;
                     do
                     {
                         nameText = null;
-                        keepLooking = false;
-                        n = GetName(names);
-                        if (n == null)
+                        foundGlobalName = false;
+                        name = GetName(names);
+                        if (name == null)
                         {
                             break;
                         }
 
                         try
                         {
-                            nameText = n.Name;
-                            refersTo = Convert.ToString(n.RefersTo);
+                            nameText = name.Name;
+                            refersTo = Convert.ToString(name.RefersTo);
                         }
                         catch (Exception e)
                         {
@@ -309,16 +309,16 @@ namespace IxreLio.Common.ExcelLinks
                         {
                             //Name that refers to a range that doesn't exist means something is wrong with this workbook,
                             //so we delete that name
-                            n.Delete();
-                            keepLooking = false;
+                            name.Delete();
+                            foundGlobalName = false;
                             continue;
                         }
 
                         //We've found a name, now we need to see if it's a global name or not
                         //If it is a global name we can stop looking, since only 1 name with a
                         //given can exist per workbook in the global scope
-                        keepLooking = NameIsGlobal(n);
-                        if (keepLooking)
+                        foundGlobalName = NameIsGlobal(name);
+                        if (foundGlobalName)
                         {
                             //We've found a global name, so now we break to continue with
                             //that name
@@ -328,8 +328,8 @@ namespace IxreLio.Common.ExcelLinks
                         //If we've found a name that isn't global, we delete it
                         try
                         {
-                            n.Delete();
-                            Marshal.ReleaseComObject(n);
+                            name.Delete();
+                            Marshal.ReleaseComObject(name);
                             continue;
                         }
                         catch
@@ -338,15 +338,15 @@ namespace IxreLio.Common.ExcelLinks
                             break;
                         }
 
-                    } while (!keepLooking);
+                    } while (!foundGlobalName);
 
-                    if (n == null)
+                    if (name == null)
                     {
                         continue;
                     }
 
                     //We've found a global name, so we get the address it refers to
-                    RefersTo address = ExcelLinkSourceController.GetNameAddress(n);
+                    RefersTo address = ExcelLinkSourceController.GetNameAddress(name);
 
                     //Even though we have a global name, it might not actually refer
                     //to a range, so we try and parse the name a different way
@@ -356,22 +356,22 @@ namespace IxreLio.Common.ExcelLinks
                     }
 
                     //We've found at least one range so we set up a link source
-                    ExcelLinkSource lSource = new ExcelLinkSource(wb, n, address);
+                    ExcelLinkSource linkSource = new ExcelLinkSource(wb, name, address);
 
                     //Set up a link
-                    var link = new ExcelLink(this, lSource);
+                    var link = new ExcelLink(this, linkSource);
                     Sources.Add(link);
                     
-                    if (i != 0)
+                    if (sourcesTaken != 0)
                     {
                         continue;
                     }
 
-                    Source = lSource;
+                    Source = linkSource;
 
                     Update(wb, address);
                     
-                    ++i;
+                    ++sourcesTaken;
                 }
                 finally
                 {
@@ -388,11 +388,11 @@ namespace IxreLio.Common.ExcelLinks
             }
         }
 
-        private Excel.Name GetName(Excel.Names n)
+        private Excel.Name GetName(Excel.Names names)
         {
             try
             {
-                return n.Item(Name);
+                return names.Item(Name);
             }
             catch
             {
@@ -402,13 +402,13 @@ namespace IxreLio.Common.ExcelLinks
             return null;
         }
 
-        private bool NameIsGlobal(Excel.Name n)
+        private bool NameIsGlobal(Excel.Name name)
         {
             object parent = null;
 
             try
             {
-                var nameText = n.Name;
+                var nameText = name.Name;
 
                 if (string.IsNullOrEmpty(nameText))
                 {
@@ -430,7 +430,7 @@ namespace IxreLio.Common.ExcelLinks
                 }
 
                 //The only way to determine whether a name is a global name or a worksheet name is to see the type of the parent
-                parent = n.Parent;
+                parent = name.Parent;
                 if (parent == null)
                 {
                     return false;
