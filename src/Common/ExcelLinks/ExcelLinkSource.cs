@@ -67,20 +67,20 @@ namespace IxreLio.Common.ExcelLinks
             }
         }
         
-        public ExcelLinkSource(Excel.Workbook wb, Excel.Worksheet ws, Excel.Shape s, RefersTo r)
+        public ExcelLinkSource(Excel.Workbook wb, Excel.Worksheet ws, Excel.Shape shape, RefersTo refersTo)
         {
             WorkbookName = wb.Name;
             WorkbookPath = wb.FullName;
-            ChartSource = new ExportableChart(s, ws, wb, true);
-            RefersTo = r;
+            ChartSource = new ExportableChart(shape, ws, wb, true);
+            RefersTo = refersTo;
         }
 
-        public ExcelLinkSource(Excel.Workbook wb, Excel.Name n, RefersTo r)
+        public ExcelLinkSource(Excel.Workbook wb, Excel.Name name, RefersTo refersTo)
         {
-            RangeName = n.Name;
+            RangeName = name.Name;
             WorkbookName = wb.Name;
             WorkbookPath = wb.FullName;
-            RefersTo = r;
+            RefersTo = refersTo;
         }
 
         public string GetText()
@@ -110,8 +110,8 @@ namespace IxreLio.Common.ExcelLinks
         public void GoToFile()
         {
             Excel.Workbook wb = null;
-            Excel.Windows wbs = null;
-            Excel.Window w = null;
+            Excel.Windows windows = null;
+            Excel.Window window = null;
 
             try
             {
@@ -122,26 +122,26 @@ namespace IxreLio.Common.ExcelLinks
                     return;
                 }
 
-                wbs = wb.Windows;
+                windows = wb.Windows;
 
-                if (wbs == null || wbs.Count <= 0)
+                if (windows == null || windows.Count <= 0)
                 {
                     return;
                 }
 
-                w = wbs[1];
+                window = windows[1];
 
-                if (w == null)
+                if (window == null)
                 {
                     return;
                 }
 
-                if (w.WindowState == Excel.XlWindowState.xlMinimized)
+                if (window.WindowState == Excel.XlWindowState.xlMinimized)
                 {
-                    w.WindowState = Excel.XlWindowState.xlMaximized;
+                    window.WindowState = Excel.XlWindowState.xlMaximized;
                 }
 
-                COMUtil.SetForegroundWindow((IntPtr)w.Hwnd);
+                COMUtil.SetForegroundWindow((IntPtr)window.Hwnd);
 
                 wb.Activate();
             }
@@ -156,14 +156,14 @@ namespace IxreLio.Common.ExcelLinks
                     Marshal.ReleaseComObject(wb);
                 }
 
-                if (wbs != null)
+                if (windows != null)
                 {
-                    Marshal.ReleaseComObject(wbs);
+                    Marshal.ReleaseComObject(windows);
                 }
 
-                if (w != null)
+                if (window != null)
                 {
-                    Marshal.ReleaseComObject(w);
+                    Marshal.ReleaseComObject(window);
                 }
             }
         }

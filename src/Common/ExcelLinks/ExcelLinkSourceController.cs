@@ -6,35 +6,35 @@ namespace IxreLio.Common.ExcelLinks
 
     public static class ExcelLinkSourceController
     {
-        public static RefersTo ParseChartAddress(Excel.Shape s, Excel.Worksheet ws )
+        public static RefersTo ParseChartAddress(Excel.Shape shape, Excel.Worksheet ws )
         {
-            Excel.Range r = null;
-            RefersTo rt = new RefersTo()
+            Excel.Range chartRange = null;
+            RefersTo refersTo = new RefersTo()
             {
                 Sheet = ws.Name,
-                Address = (r = ExcelUtil.GetChartRange(s))?.Address[true, true],
-                ChartName = s.Name,
+                Address = (chartRange = ExcelUtil.GetChartRange(shape))?.Address[true, true],
+                ChartName = shape.Name,
                 IsEmpty = true,
                 TopLeftText = ""
             };
 
             try
             {
-                rt.IsEmpty = string.IsNullOrEmpty(rt.Sheet) || string.IsNullOrEmpty(rt.Address);
-                return rt;
+                refersTo.IsEmpty = string.IsNullOrEmpty(refersTo.Sheet) || string.IsNullOrEmpty(refersTo.Address);
+                return refersTo;
             }
             finally
             {
-                if (r!= null)
+                if (chartRange!= null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(r);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(chartRange);
                 }
             }
         }
 
-        public static RefersTo GetNameAddress(Excel.Name n)
+        public static RefersTo GetNameAddress(Excel.Name name)
         {
-            RefersTo rt = new RefersTo()
+            RefersTo refersTo = new RefersTo()
             {
                 Sheet = null,
                 Address = null,
@@ -43,39 +43,39 @@ namespace IxreLio.Common.ExcelLinks
                 TopLeftText = "",
             };
 
-            if (n == null)
+            if (name == null)
             {
-                return rt;
+                return refersTo;
             }
 
-            Excel.Range s = null;
+            Excel.Range nameRange = null;
 
             Excel.Range cells = null;
-            Excel.Range range= null;
+            Excel.Range topLeftCell= null;
             Excel.Worksheet ws = null;
 
             try
             {
                 try
                 {
-                    s = n.RefersToRange;
+                    nameRange = name.RefersToRange;
                 }
                 catch
                 {
                     // The name refers to a constant or a formula, not to a range
-                    return rt;
+                    return refersTo;
                 }
 
-                if (s == null)
+                if (nameRange == null)
                 {
-                    return rt;
+                    return refersTo;
                 }
 
                 try
                 {
-                    cells = s.Cells;
-                    range = (Excel.Range)cells?[1, 1];
-                    rt.TopLeftText = System.Convert.ToString(range?.Text);
+                    cells = nameRange.Cells;
+                    topLeftCell = (Excel.Range)cells?[1, 1];
+                    refersTo.TopLeftText = System.Convert.ToString(topLeftCell?.Text);
                 }
                 catch
                 {
@@ -84,22 +84,22 @@ namespace IxreLio.Common.ExcelLinks
                 }
 
                 //Set the Address
-                rt.Address = s.Address[true, true];
+                refersTo.Address = nameRange.Address[true, true];
 
                 //Get Sheet Name Object
-                ws = (Excel.Worksheet)s.Parent;
+                ws = (Excel.Worksheet)nameRange.Parent;
 
                 if (ws == null)
                 {
-                    return rt;
+                    return refersTo;
                 }
 
                 //Set the name, and address if we can get it
-                rt.Sheet = ws.Name;
+                refersTo.Sheet = ws.Name;
 
                 //Check if it is empty
-                rt.IsEmpty = string.IsNullOrEmpty(rt.Sheet) || string.IsNullOrEmpty(rt.Address);
-                return rt;
+                refersTo.IsEmpty = string.IsNullOrEmpty(refersTo.Sheet) || string.IsNullOrEmpty(refersTo.Address);
+                return refersTo;
             }
             finally
             {
@@ -108,9 +108,9 @@ namespace IxreLio.Common.ExcelLinks
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(ws);
                 }
 
-                if (range != null)
+                if (topLeftCell != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(range);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(topLeftCell);
                 }
 
                 if (cells != null)
@@ -118,16 +118,16 @@ namespace IxreLio.Common.ExcelLinks
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(cells);
                 }
 
-                if (s != null)
+                if (nameRange != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(s);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(nameRange);
                 }
             }
         }
         
         public static RefersTo ParseNameAddress(string address)
         {
-            RefersTo rt = new RefersTo()
+            RefersTo refersTo = new RefersTo()
             {
                 Sheet = null,
                 Address = null,
@@ -139,7 +139,7 @@ namespace IxreLio.Common.ExcelLinks
             {
                 //Nothing to parse, it's an empty range, but not technically
                 //the same fault as something with a global name
-                return rt;
+                return refersTo;
             }
 
             var parts = address.Split(new[] { '!' });
@@ -149,17 +149,17 @@ namespace IxreLio.Common.ExcelLinks
                 //Spliting didn't work out, so probably a bad name,
                 //but still not a bad range, so we don't cause more
                 //problems by dealing with invalid names
-                return rt;
+                return refersTo;
             }
 
             var n = parts[0]?.Replace("\"", "")?.Replace("'", "")?.Replace("=", "");
             var a = parts[1]?.Replace("\"", "");
-            rt.Sheet = n;
-            rt.Address = a;
+            refersTo.Sheet = n;
+            refersTo.Address = a;
                     
             //Check if it is empty
-            rt.IsEmpty = string.IsNullOrEmpty(rt.Sheet) || string.IsNullOrEmpty(rt.Address);
-            return rt;
+            refersTo.IsEmpty = string.IsNullOrEmpty(refersTo.Sheet) || string.IsNullOrEmpty(refersTo.Address);
+            return refersTo;
         }
     }
 }
