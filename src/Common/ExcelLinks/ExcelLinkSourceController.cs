@@ -152,10 +152,8 @@ namespace IxreLio.Common.ExcelLinks
                 return refersTo;
             }
 
-            var n = parts[0]?.Replace("\"", "")?.Replace("'", "")?.Replace("=", "");
-            var a = parts[1]?.Replace("\"", "");
-            refersTo.Sheet = n;
-            refersTo.Address = a;
+            refersTo.Sheet = parts[0]?.Replace("\"", "")?.Replace("'", "")?.Replace("=", "");
+            refersTo.Address = parts[1]?.Replace("\"", "");
                     
             //Check if it is empty
             refersTo.IsEmpty = string.IsNullOrEmpty(refersTo.Sheet) || string.IsNullOrEmpty(refersTo.Address);
