@@ -174,15 +174,15 @@ namespace IxreLio.Common.ExcelLinks
 
             return false;
         }
-        internal bool Relocate(ReconnectLinkData d)
+        internal bool Relocate(ReconnectLinkData data)
         {
-            if(d == null)
+            if(data == null)
             {
                 return false;
             }
-            Workbook wb = ExcelUtil.GetWorkbook(d.WorkbookName);
-            Microsoft.Office.Interop.Excel.Worksheet ws = ExcelUtil.GetWorksheet(d.WorksheetName, d.WorkbookName);
-            Microsoft.Office.Interop.Excel.Range r = null;
+            Workbook wb = ExcelUtil.GetWorkbook(data.WorkbookName);
+            Microsoft.Office.Interop.Excel.Worksheet ws = ExcelUtil.GetWorksheet(data.WorksheetName, data.WorkbookName);
+            Microsoft.Office.Interop.Excel.Range range = null;
 
             try
             {
@@ -191,18 +191,18 @@ namespace IxreLio.Common.ExcelLinks
                     return false;
                 }
 
-                if(string.IsNullOrEmpty(d.RangeAddress) || d.Chart != null)
+                if(string.IsNullOrEmpty(data.RangeAddress) || data.Chart != null)
                 {
-                    return Relocate(wb, ws, chart: d.Chart);
+                    return Relocate(wb, ws, chart: data.Chart);
                 }
-                r = ws.get_Range(d.RangeAddress);
+                range = ws.get_Range(data.RangeAddress);
 
-                if(r == null)
+                if(range == null)
                 {
                     return false;
                 }
 
-                return Relocate(wb, ws, r);
+                return Relocate(wb, ws, range);
             }
             finally
             {
@@ -214,14 +214,14 @@ namespace IxreLio.Common.ExcelLinks
                 {
                     Marshal.ReleaseComObject(ws);
                 }
-                if(r != null)
+                if(range != null)
                 {
-                    Marshal.ReleaseComObject(r);
+                    Marshal.ReleaseComObject(range);
                 }
             }
 
         }
-        internal bool Relocate(Workbook wb, Microsoft.Office.Interop.Excel.Worksheet ws, Microsoft.Office.Interop.Excel.Range r = null, ExportableChart chart = null)
+        internal bool Relocate(Workbook wb, Microsoft.Office.Interop.Excel.Worksheet ws, Microsoft.Office.Interop.Excel.Range range = null, ExportableChart chart = null)
         {
             try
             {
@@ -247,12 +247,12 @@ namespace IxreLio.Common.ExcelLinks
                         return true;
 
                     case LinkType.Range:
-                        if (r == null)
+                        if (range == null)
                         {
                             return false;
                         }
                         UpdateSource(wb);
-                        export = ExportIDController.NameExportRange(r, ws, wb, Type);
+                        export = ExportIDController.NameExportRange(range, ws, wb, Type);
                         if (export.IsEmpty)
                         {
                             return false;
@@ -268,10 +268,10 @@ namespace IxreLio.Common.ExcelLinks
             }
             return false;
         }
-        public void Update(Workbook wb, RefersTo r)
+        public void Update(Workbook wb, RefersTo refersTo)
         {
             UpdateSource(wb);
-            UpdateAddress(r);
+            UpdateAddress(refersTo);
         }
 
         public void UpdateMetadata()

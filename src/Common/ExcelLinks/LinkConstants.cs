@@ -34,17 +34,17 @@ namespace IxreLio.Common.ExcelLinks
         public const Word.WdFieldType LinkedWordFieldVariableType = Word.WdFieldType.wdFieldDocVariable;
 
 
-        public static bool IsProbablyLinked(string something)
+        public static bool IsProbablyLinked(string text)
         {
             try
             {
-                if (string.IsNullOrEmpty(something))
+                if (string.IsNullOrEmpty(text))
                 {
                     return false;
                 }
 
-                return something.Contains(RANGE_NAME_PREFIX) ||
-                    something.Contains(CHART_NAME_PREFIX);
+                return text.Contains(RANGE_NAME_PREFIX) ||
+                    text.Contains(CHART_NAME_PREFIX);
             }
             catch
             {

@@ -18,10 +18,10 @@ namespace IxreLio.Common.ExcelLinks
 
         public bool Valid { get; }
 
-        public LinkTag(PPItem h)
+        public LinkTag(PPItem item)
         {
-            Tag = string.Join(PropertySeparator, h.HyperlinkScreenTip, h.HyperlinkText, $"{h.TextStart - 1}", $"{h.TextLength}");
-            TagName = $"{TagNameStart}{h.TextStart}_{h.TextLength}";
+            Tag = string.Join(PropertySeparator, item.HyperlinkScreenTip, item.HyperlinkText, $"{item.TextStart - 1}", $"{item.TextLength}");
+            TagName = $"{TagNameStart}{item.TextStart}_{item.TextLength}";
             Valid = true;
         }
 
