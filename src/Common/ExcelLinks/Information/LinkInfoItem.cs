@@ -17,19 +17,19 @@ namespace IxreLio.Common.ExcelLinks.Information
         Font LabelFont = new Font(FontName, FontSize, FontStyle.Regular);
         Font LabelFontUnderline = new Font(FontName, FontSize, FontStyle.Underline | FontStyle.Bold);
 
-        internal LinkInfoItem(ExcelLink l)
+        internal LinkInfoItem(ExcelLink link)
         {
             BackColor = Color.White;
-            _link = l;
+            _link = link;
             Dock = DockStyle.Fill;
             AutoSize = true;
             RowCount = 2;
             ColumnCount = 3;
 
-            var filenameLabel = GetLabel(Color.Black, l.Filename, LabelFontBold);
-            var sheetLabel = GetLabel(Color.Black, l.Sheet, LabelFontBold);
-            var dateLabel = GetLabel(Color.Black, l.Date, LabelFont);
-            var addressLabel = GetLabel(Color.Black, l.Address, LabelFontBold);
+            var filenameLabel = GetLabel(Color.Black, link.Filename, LabelFontBold);
+            var sheetLabel = GetLabel(Color.Black, link.Sheet, LabelFontBold);
+            var dateLabel = GetLabel(Color.Black, link.Date, LabelFont);
+            var addressLabel = GetLabel(Color.Black, link.Address, LabelFontBold);
 
             AddLabelEvents(filenameLabel, File_Click);
             AddLabelEvents(sheetLabel, Sheet_Click);
@@ -42,9 +42,9 @@ namespace IxreLio.Common.ExcelLinks.Information
 
             SetColumnSpan(filenameLabel, 3);
 
-            foreach (ColumnStyle s in ColumnStyles)
+            foreach (ColumnStyle style in ColumnStyles)
             {
-                s.SizeType = SizeType.AutoSize;
+                style.SizeType = SizeType.AutoSize;
             }
         }
 
@@ -72,18 +72,18 @@ namespace IxreLio.Common.ExcelLinks.Information
             Controls.Add(pic, 0, 0);
             SetColumnSpan(label, 2);
 
-            foreach (ColumnStyle s in ColumnStyles)
+            foreach (ColumnStyle style in ColumnStyles)
             {
-                s.SizeType = SizeType.AutoSize;
+                style.SizeType = SizeType.AutoSize;
             }
         }
 
-        private void AddLabelEvents(Label l, EventHandler e)
+        private void AddLabelEvents(Label label, EventHandler onClick)
         {
-            l.Click += e;
-            l.MouseEnter += LinkedLabel_MouseEnter;
-            l.MouseLeave += LinkedLabel_MouseLeave;
-            l.Cursor = Cursors.Hand;
+            label.Click += onClick;
+            label.MouseEnter += LinkedLabel_MouseEnter;
+            label.MouseLeave += LinkedLabel_MouseLeave;
+            label.Cursor = Cursors.Hand;
         }
 
         private void LinkedLabel_MouseLeave(object sender, EventArgs e)

@@ -88,10 +88,10 @@ namespace IxreLio.Common.ExcelLinks.Information
             UpdateablesList all = AllLinks ?? GetAllLinksOnElement?.Invoke();
             if (all == null || all.Count == 0) return;
             LinkSelector.Items.Clear();
-            foreach (Updateable u in all)
+            foreach (Updateable link in all)
             {
-                LinkSelector.Items.Add(new LinkChoice(u));
-                if (Current != null && u.Link?.ToString() == Current.Link?.ToString() && LinkSelector.SelectedIndex < 0)
+                LinkSelector.Items.Add(new LinkChoice(link));
+                if (Current != null && link.Link?.ToString() == Current.Link?.ToString() && LinkSelector.SelectedIndex < 0)
                 {
                     LinkSelector.SelectedIndex = LinkSelector.Items.Count - 1;
                 }
@@ -100,9 +100,9 @@ namespace IxreLio.Common.ExcelLinks.Information
 
         private void LinkSelector_SelectionChangeCommitted(object sender, EventArgs e)
         {
-            if (LinkSelector.SelectedItem is LinkChoice c && c.Link != Current)
+            if (LinkSelector.SelectedItem is LinkChoice choice && choice.Link != Current)
             {
-                ShowLink(c.Link);
+                ShowLink(choice.Link);
             }
         }
 
@@ -116,7 +116,7 @@ namespace IxreLio.Common.ExcelLinks.Information
         private class LinkChoice
         {
             internal readonly Updateable Link;
-            internal LinkChoice(Updateable l) { Link = l; }
+            internal LinkChoice(Updateable link) { Link = link; }
             public override string ToString() => $"{Link.TypeString}: {Link.Link?.Location ?? "No source"}";
         }
     }
