@@ -15,11 +15,11 @@ namespace IxreLio.Common.ExcelLinks.Lists
         private ObjectListView LinkReconnectList;
         private OLVColumn StatusColumn;
         private OLVColumn TypeColumn;
-        private OLVColumn olvColumn3;
+        private OLVColumn ValueColumn;
         private OLVColumn AddressColumn;
         private OLVColumn SourceInfoColumn;
         private OLVColumn PriorityColumn;
-        private OLVColumn olvColumn1;
+        private OLVColumn EndColumn;
         private UpdateablesList Links;
         private OLVColumn GoToSourceColumn;
         private TableLayoutPanel tableLayoutPanel1;
@@ -67,10 +67,10 @@ namespace IxreLio.Common.ExcelLinks.Lists
             LinkReconnectList.UseHotItem = true;
             LinkReconnectList.RowHeight = 24;
             NaturalColumnSorter.ApplySorter(LinkReconnectList);
-            OnResizeLayout += LinkReconnectPane_OnResizeLayout;
+            OnResizeLayout += LinksOnItemPane_OnResizeLayout;
         }
 
-        private void LinkReconnectPane_OnResizeLayout(object sender, EventArgs e)
+        private void LinksOnItemPane_OnResizeLayout(object sender, EventArgs e)
         {
             LinkReconnectList.SuspendLayout();
             LinkReconnectList.Width = GetWidth();
@@ -148,7 +148,7 @@ namespace IxreLio.Common.ExcelLinks.Lists
                 return;
             }
             Updateable link = (Updateable)e.Item.RowObject;
-            UpdateablesList temp = new UpdateablesList(UpdateMode.All) { link };
+            UpdateablesList clickedLinks = new UpdateablesList(UpdateMode.All) { link };
             if (e.ColumnIndex == GoToSourceColumn.Index)
             {
                 link.GoToSource();
@@ -156,7 +156,7 @@ namespace IxreLio.Common.ExcelLinks.Lists
             }
             else if (e.ColumnIndex == SourceInfoColumn.Index)
             {
-                LinkInfoController.DisplayLinkInfo(temp, null, Links);
+                LinkInfoController.DisplayLinkInfo(clickedLinks, null, Links);
                 return;
             }
             link.HighlightLink();
@@ -229,11 +229,11 @@ namespace IxreLio.Common.ExcelLinks.Lists
             StatusColumn = new OLVColumn();
             TypeColumn = new OLVColumn();
             PriorityColumn = new OLVColumn();
-            olvColumn3 = new OLVColumn();
+            ValueColumn = new OLVColumn();
             AddressColumn = new OLVColumn();
             GoToSourceColumn = new OLVColumn();
             SourceInfoColumn = new OLVColumn();
-            olvColumn1 = new OLVColumn();
+            EndColumn = new OLVColumn();
             tableLayoutPanel1 = new TableLayoutPanel();
             RefreshButton = new Button();
             ((System.ComponentModel.ISupportInitialize)LinkReconnectList).BeginInit();
@@ -245,14 +245,14 @@ namespace IxreLio.Common.ExcelLinks.Lists
             LinkReconnectList.AllColumns.Add(StatusColumn);
             LinkReconnectList.AllColumns.Add(TypeColumn);
             LinkReconnectList.AllColumns.Add(PriorityColumn);
-            LinkReconnectList.AllColumns.Add(olvColumn3);
+            LinkReconnectList.AllColumns.Add(ValueColumn);
             LinkReconnectList.AllColumns.Add(AddressColumn);
             LinkReconnectList.AllColumns.Add(GoToSourceColumn);
             LinkReconnectList.AllColumns.Add(SourceInfoColumn);
-            LinkReconnectList.AllColumns.Add(olvColumn1);
+            LinkReconnectList.AllColumns.Add(EndColumn);
             LinkReconnectList.BorderStyle = BorderStyle.FixedSingle;
             LinkReconnectList.CellEditUseWholeCell = false;
-            LinkReconnectList.Columns.AddRange(new ColumnHeader[] { StatusColumn, TypeColumn, PriorityColumn, olvColumn3, AddressColumn, GoToSourceColumn, SourceInfoColumn, olvColumn1 });
+            LinkReconnectList.Columns.AddRange(new ColumnHeader[] { StatusColumn, TypeColumn, PriorityColumn, ValueColumn, AddressColumn, GoToSourceColumn, SourceInfoColumn, EndColumn });
             LinkReconnectList.Cursor = Cursors.Default;
             LinkReconnectList.Dock = DockStyle.Fill;
             LinkReconnectList.HideSelection = false;
@@ -281,12 +281,12 @@ namespace IxreLio.Common.ExcelLinks.Lists
             PriorityColumn.Text = "Index";
             PriorityColumn.Width = 40;
             // 
-            // olvColumn3
+            // ValueColumn
             // 
-            olvColumn3.AspectName = "Name";
-            olvColumn3.FillsFreeSpace = true;
-            olvColumn3.Text = "Value";
-            olvColumn3.Width = 150;
+            ValueColumn.AspectName = "Name";
+            ValueColumn.FillsFreeSpace = true;
+            ValueColumn.Text = "Value";
+            ValueColumn.Width = 150;
             // 
             // AddressColumn
             // 
@@ -306,10 +306,10 @@ namespace IxreLio.Common.ExcelLinks.Lists
             SourceInfoColumn.TextAlign = HorizontalAlignment.Right;
             SourceInfoColumn.Width = 100;
             // 
-            // olvColumn1
+            // EndColumn
             // 
-            olvColumn1.Text = "";
-            olvColumn1.Width = 30;
+            EndColumn.Text = "";
+            EndColumn.Width = 30;
             // 
             // tableLayoutPanel1
             // 
