@@ -57,9 +57,9 @@ namespace IxreLio.Common.ExcelLinks.Reconnect
             OnReconnectOptionChange?.Invoke(sender, e);
         }
 
-        internal void RefreshLink(Updateable l, Boolean fromReconnect = false)
+        internal void RefreshLink(Updateable link, Boolean fromReconnect = false)
         {
-            LinkReconnectOptions.RefreshLink(l, fromReconnect);
+            LinkReconnectOptions.RefreshLink(link, fromReconnect);
         }
 
         protected override void Dispose(Boolean disposing)

@@ -22,28 +22,28 @@ namespace IxreLio.Common.ExcelLinks.Reconnect
         internal ExcelLinkList UnlinkedLink { get; private set; }
         internal Boolean IsUnlinkedLink { get; private set; }
 
-        public ReconnectLinkData(String rangeAddress, String wbName, String wsName, ExportableChart ch)
+        public ReconnectLinkData(String rangeAddress, String workbookName, String worksheetName, ExportableChart chart)
         {
             try
             {
                 RangeAddress = rangeAddress;
-                if (ch != null && !String.IsNullOrEmpty(ch.RangeAddress))
+                if (chart != null && !String.IsNullOrEmpty(chart.RangeAddress))
                 {
-                    RangeAddress = ch.RangeAddress;
+                    RangeAddress = chart.RangeAddress;
                 }
             }
             catch
             {
                 // The object could be deleted
             }
-            WorkbookName = wbName;
-            WorksheetName = wsName;
-            Chart = ch;
+            WorkbookName = workbookName;
+            WorksheetName = worksheetName;
+            Chart = chart;
             try
             {
-                if (ch != null)
+                if (chart != null)
                 {
-                    ShapeID = ch.ShapeID;
+                    ShapeID = chart.ShapeID;
                 }
             }
             catch
@@ -51,11 +51,11 @@ namespace IxreLio.Common.ExcelLinks.Reconnect
                 // The object could be deleted
             }
 
-            if (ch == null)
+            if (chart == null)
             {
                 try
                 {
-                    RangeValue = ExcelUtil.GetTopLeftCellValue(wbName, wsName, rangeAddress);
+                    RangeValue = ExcelUtil.GetTopLeftCellValue(workbookName, worksheetName, rangeAddress);
                 }
                 catch (Exception e)
                 {
@@ -65,26 +65,26 @@ namespace IxreLio.Common.ExcelLinks.Reconnect
             IsValid = true;
         }
 
-        public ReconnectLinkData(Updateable l)
+        public ReconnectLinkData(Updateable link)
         {
             IsValid = false;
-            FillValueFromLink(l);
-            if (!l.HasSource)
+            FillValueFromLink(link);
+            if (!link.HasSource)
             {
-                if (l.Link == null)
+                if (link.Link == null)
                 {
                     return;
                 }
                 IsValid = true;
                 IsUnlinkedLink = true;
-                UnlinkedLink = new ExcelLinkList(l.Link.ToString(), true);
+                UnlinkedLink = new ExcelLinkList(link.Link.ToString(), true);
             }
             else
             {
-                RangeAddress = l.Link.Address;
-                if (l.Link.Source != null && l.Link.Source.ChartSource != null)
+                RangeAddress = link.Link.Address;
+                if (link.Link.Source != null && link.Link.Source.ChartSource != null)
                 {
-                    Chart = new ExportableChart(l.Link.Source.ChartSource, true);
+                    Chart = new ExportableChart(link.Link.Source.ChartSource, true);
                     ShapeID = Chart.ShapeID;
                     IsValid = Chart.IsValid;
                 }
@@ -93,8 +93,8 @@ namespace IxreLio.Common.ExcelLinks.Reconnect
                     IsValid = true;
                 }
 
-                WorksheetName = l.Link.Sheet;
-                WorkbookName = l.Link.Source.WorkbookName;
+                WorksheetName = link.Link.Sheet;
+                WorkbookName = link.Link.Source.WorkbookName;
             }
         }
 
@@ -103,22 +103,22 @@ namespace IxreLio.Common.ExcelLinks.Reconnect
             return link != null && ((link.Type == ObjectType.PPText || link.Type == ObjectType.WordField) && String.IsNullOrEmpty(RangeValue));
         }
 
-        private void FillValueFromLink(Updateable u)
+        private void FillValueFromLink(Updateable link)
         {
-            if (u == null || (u.Type != ObjectType.PPText && u.Type != ObjectType.WordField))
+            if (link == null || (link.Type != ObjectType.PPText && link.Type != ObjectType.WordField))
             {
                 return;
             }
 
             try
             {
-                switch (u.Type)
+                switch (link.Type)
                 {
                     case ObjectType.PPText:
-                        RangeValue = u.Hyperlink.Text;
+                        RangeValue = link.Hyperlink.Text;
                         break;
                     case ObjectType.WordField:
-                        RangeValue = u.WDRangeText;
+                        RangeValue = link.WDRangeText;
                         break;
                 }
             }

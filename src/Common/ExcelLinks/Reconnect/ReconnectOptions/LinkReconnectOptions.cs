@@ -48,10 +48,10 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
             }
         }
 
-        internal void RefreshLink(Updateable l, Boolean fromReconnect)
+        internal void RefreshLink(Updateable link, Boolean fromReconnect)
         {
-            ReconnectFileTab.RefreshLink(l, fromReconnect);
-            RelocateLinkTab.RefreshLink(l, fromReconnect);
+            ReconnectFileTab.RefreshLink(link, fromReconnect);
+            RelocateLinkTab.RefreshLink(link, fromReconnect);
         }
 
         private Int32 FitHeightToClientSize()
@@ -60,19 +60,19 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
             {
                 return 0;
             }
-            Int32 width = ((ReconnectOptionsPage)SelectedTab).ControlHeight;
-            Height = width + 10 + ItemSize.Height;
-            return width;
+            Int32 controlHeight = ((ReconnectOptionsPage)SelectedTab).ControlHeight;
+            Height = controlHeight + 10 + ItemSize.Height;
+            return controlHeight;
         }
 
         private void LinkReconnectOptions_SelectedIndexChanged(object sender, EventArgs e)
         {
-            Int32 width = FitHeightToClientSize();
+            Int32 controlHeight = FitHeightToClientSize();
             VisibleTab = (LinkReconnectOption)SelectedIndex;
             OnTabPageChanged?.Invoke(this, new LinkReconnectOptionIndexChangedArgs()
             {
                 Index = SelectedIndex,
-                Height = width
+                Height = controlHeight
             });
         }
     }
