@@ -47,8 +47,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect
         internal static void ShowReconnectionPane(UpdateablesList links, Boolean isFromSelectionChange, Func<UpdateablesList> getAllElements)
         {
             new Notifications();
-            Boolean show = isFromSelectionChange;
-            if (!show)
+            if (!isFromSelectionChange)
             {
                 if (links == null || links.Count <= 0)
                 {
