@@ -54,7 +54,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
                         if (fromReconnect)
                         {
                             if (l.Link.Source == null) return;
-                            UpdateChartComboSelectionToChart(l.Link.Source.ChartSource as ExportableChart);
+                            UpdateChartComboSelectionToChart(l.Link.Source.ChartSource);
                         }
                     }
                     break;
@@ -120,15 +120,13 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
 
         private void ActivateChartButton_Click(object sender, EventArgs e)
         {
-            var c = GetChartFromComboBox();
-            c?.Activate(false, false);
+            GetChartFromComboBox()?.Activate(false, false);
         }
 
         internal ExportableChart GetChartFromComboBox()
         {
             if (ChartCombo.SelectedItem == null) return null;
-            var item = ChartCombo.SelectedItem as ExportableChart;
-            return item != null ? item : null;
+            return ChartCombo.SelectedItem as ExportableChart;
         }
 
         internal string GetRangeAddress()
