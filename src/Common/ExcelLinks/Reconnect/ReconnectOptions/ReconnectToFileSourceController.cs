@@ -41,11 +41,11 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
             };
         }
 
-        internal void RefreshLink(Updateable l, bool fromReconnect)
+        internal void RefreshLink(Updateable link, bool fromReconnect)
         {
-            Updateable = l;
+            Updateable = link;
 
-            if (l.Link == null) return;
+            if (link.Link == null) return;
 
             switch (Updateable.Link.Type)
             {
@@ -53,15 +53,15 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
                     {
                         if (fromReconnect)
                         {
-                            if (l.Link.Source == null) return;
-                            UpdateChartComboSelectionToChart(l.Link.Source.ChartSource);
+                            if (link.Link.Source == null) return;
+                            UpdateChartComboSelectionToChart(link.Link.Source.ChartSource);
                         }
                     }
                     break;
 
                 case LinkType.Range:
                     {
-                        RangeTextBox.Text = l.Link.Address;
+                        RangeTextBox.Text = link.Link.Address;
                     }
                     break;
                 default:
@@ -69,19 +69,19 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
             }
         }
 
-        private void UpdateChartComboSelectionToChart(ExportableChart c)
+        private void UpdateChartComboSelectionToChart(ExportableChart target)
         {
             if (ChartCombo == null) return;
             if (ChartCombo.Items == null) return;
 
             ChartCombo.SelectedIndex = 0;
-            if (c == null) return;
+            if (target == null) return;
 
             int index = 0;
             for (int i = 0; i < ChartCombo.Items.Count; i++)
             {
                 var chart = ChartCombo.Items[i] as ExportableChart;
-                if (chart == null || !chart.IsEqual(c)) continue;
+                if (chart == null || !chart.IsEqual(target)) continue;
                 index = i;
                 break;
             }
@@ -109,7 +109,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
 
                     container.Controls.Add(ChartCombo, 0, 0);
 
-                    HighlightChartButton = ButtonFactory.GetButton("Highlight", ActivateChartButton_Click, DockStyle.Right, 90);
+                    HighlightChartButton = ButtonFactory.GetButton("Highlight", HighlightChartButton_Click, DockStyle.Right, 90);
                     container.Controls.Add(HighlightChartButton, 1, 0);
                     return container;
 
@@ -118,7 +118,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
             }
         }
 
-        private void ActivateChartButton_Click(object sender, EventArgs e)
+        private void HighlightChartButton_Click(object sender, EventArgs e)
         {
             GetChartFromComboBox()?.Activate(false, false);
         }
@@ -134,7 +134,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
             return Updateable?.Link?.Address;
         }
 
-        internal void UpdateChartListToWorksheet(string wbName, string wsName)
+        internal void UpdateChartListToWorksheet(string workbookName, string worksheetName)
         {
             if (Updateable.Link.Type != LinkType.Chart)
             {
@@ -155,8 +155,8 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
                 ChartCombo.Enabled = false;
                 ChartCombo.Items.Clear();
 
-                wb = ExcelUtil.GetWorkbook(wbName);
-                ws = ExcelUtil.GetWorksheet(wsName, wb.Name);
+                wb = ExcelUtil.GetWorkbook(workbookName);
+                ws = ExcelUtil.GetWorksheet(worksheetName, wb.Name);
                 if (ws == null) return;
 
                 if (ws.Shapes == null || ws.Shapes.Count <= 0)
@@ -176,12 +176,12 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
 
                 for (int i = 1; i <= shapes.Count; i++)
                 {
-                    Excel.Shape s = null;
+                    Excel.Shape shape = null;
                     try
                     {
-                        s = shapes.Item(i);
-                        if (s == null) continue;
-                        ExportableChart chart = new ExportableChart(s, ws, wb, true);
+                        shape = shapes.Item(i);
+                        if (shape == null) continue;
+                        ExportableChart chart = new ExportableChart(shape, ws, wb, true);
                         if (chart == null) continue;
                         if (!chart.IsValid) continue;
                         string key = string.Format("{0}_{1}_{2}", chart.Row, chart.Column, i);
@@ -198,7 +198,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions
                     }
                     finally
                     {
-                        if (s != null) Marshal.ReleaseComObject(s);
+                        if (shape != null) Marshal.ReleaseComObject(shape);
                     }
                 }
 
