@@ -46,9 +46,9 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
             Content.ColumnStyles.Add(new ColumnStyle { SizeType = SizeType.AutoSize });
             #endregion
 
-            var l = LabelFactory.GetLabel("Select Source", LabelFactory.LabelFont.Bold);
-            Content.Controls.Add(l);
-            Content.SetColumnSpan(l, 2);
+            var titleLabel = LabelFactory.GetLabel("Select Source", LabelFactory.LabelFont.Bold);
+            Content.Controls.Add(titleLabel);
+            Content.SetColumnSpan(titleLabel, 2);
 
             SourceFileCombo = new ComboBox() { Dock = DockStyle.Fill };
             SourceFileCombo.SelectedValueChanged += (s, e) => { SourceTypeLabel.Focus(); };
@@ -132,8 +132,8 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
 
                         if (string.IsNullOrEmpty(firstSheetName)) firstSheetName = wsName;
 
-                        var cbItem = new ReconnectToSheetComboItem(wbName, wsName);
-                        if (!cbItem.IsValid) continue;
+                        var sheetItem = new ReconnectToSheetComboItem(wbName, wsName);
+                        if (!sheetItem.IsValid) continue;
 
                         if (currentSheetIndex <= 0 && wsName.Equals(Updateable.Link.Sheet))
                         {
@@ -141,7 +141,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
                             firstSheetName = wsName;
                         }
 
-                        ReconnectToSheetComboItems.Add(cbItem);
+                        ReconnectToSheetComboItems.Add(sheetItem);
                     }
                     catch
                     {
@@ -178,10 +178,10 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
         private void SourceSheetCombo_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (SourceSheetCombo.SelectedItem == null) return;
-            var selectedCBItem = SourceSheetCombo.SelectedItem as ReconnectToSheetComboItem;
-            if (selectedCBItem == null) return;
+            var selectedSheet = SourceSheetCombo.SelectedItem as ReconnectToSheetComboItem;
+            if (selectedSheet == null) return;
 
-            SourceComboController.UpdateChartListToWorksheet(selectedCBItem.WorkbookName, selectedCBItem.WorksheetName);
+            SourceComboController.UpdateChartListToWorksheet(selectedSheet.WorkbookName, selectedSheet.WorksheetName);
             SourceTypeLabel.Focus();
         }
 
@@ -223,8 +223,8 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
 
         private void FillFileSelect()
         {
-            var excel = Common.Util.ExcelUtil.GetExcelApp(out bool retrieved);
-            Excel.Workbooks wbs = null;
+            var excel = Common.Util.ExcelUtil.GetExcelApp(out bool release);
+            Excel.Workbooks workbooks = null;
 
             try
             {
@@ -237,9 +237,9 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
                 SourceFileCombo.Enabled = false;
                 SourceSheetCombo.Enabled = false;
                 ConfirmButton.Enabled = false;
-                wbs = excel.Workbooks;
+                workbooks = excel.Workbooks;
 
-                if (wbs == null || wbs.Count <= 0)
+                if (workbooks == null || workbooks.Count <= 0)
                 {
                     SourceFileCombo.Text = Notifications.GetKnownErrorMessage(KnownError.NoWorkbookOpen);
                     return;
@@ -247,26 +247,26 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
 
                 SourceFileCombo.Items.Clear();
                 ReconnectToFileComboItems = new System.Collections.Generic.List<ReconnectToFileComboItem>();
-                for (int i = 1; i <= wbs.Count; i++)
+                for (int i = 1; i <= workbooks.Count; i++)
                 {
-                    Excel.Workbook w = null;
+                    Excel.Workbook workbook = null;
 
                     try
                     {
-                        w = wbs[i];
-                        if (w == null) continue;
+                        workbook = workbooks[i];
+                        if (workbook == null) continue;
 
-                        if (string.IsNullOrEmpty(w.Name)) continue;
-                        var wbName = w.Name;
+                        if (string.IsNullOrEmpty(workbook.Name)) continue;
+                        var wbName = workbook.Name;
 
-                        var cbItem = new ReconnectToFileComboItem(wbName);
-                        if (!cbItem.IsValid) continue;
+                        var fileItem = new ReconnectToFileComboItem(wbName);
+                        if (!fileItem.IsValid) continue;
 
-                        ReconnectToFileComboItems.Add(cbItem);
+                        ReconnectToFileComboItems.Add(fileItem);
                     }
                     finally
                     {
-                        if (w != null) Marshal.ReleaseComObject(w);
+                        if (workbook != null) Marshal.ReleaseComObject(workbook);
                     }
                 }
 
@@ -281,8 +281,8 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
             }
             finally
             {
-                if (wbs != null) Marshal.ReleaseComObject(wbs);
-                if (excel != null && retrieved) Marshal.ReleaseComObject(excel);
+                if (workbooks != null) Marshal.ReleaseComObject(workbooks);
+                if (excel != null && release) Marshal.ReleaseComObject(excel);
             }
         }
     }

@@ -73,23 +73,23 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
             UndoQueue.Add(undoItem);
         }
 
-        internal void Reconnect(string rangeAddress, string workbookName, string worksheet, ExportableChart chart)
+        internal void Reconnect(string rangeAddress, string workbookName, string worksheetName, ExportableChart chart)
         {
             Excel.Workbook wb = null;
-            using (ProgressForm pf = new ProgressForm(true, false, false))
+            using (ProgressForm progress = new ProgressForm(true, false, false))
             {
-                pf.Show();
+                progress.Show();
 
                 try
                 {
-                    pf.SetProgress("Preparing link update...", 25);
+                    progress.SetProgress("Preparing link update...", 25);
                     wb = ExcelUtil.GetWorkbook(workbookName);
                     if (wb == null) return;
                     if (!ExcelUtil.CheckNameCountForUserApproval(wb)) return;
 
-                    pf.SetProgress("Building new link...", 50);
+                    progress.SetProgress("Building new link...", 50);
                     ReconnectLinkData undoItem = new ReconnectLinkData(Updateable);
-                    ReconnectLinkData newLink = new ReconnectLinkData(rangeAddress, workbookName, worksheet, chart);
+                    ReconnectLinkData newLink = new ReconnectLinkData(rangeAddress, workbookName, worksheetName, chart);
                     if (newLink.IsIdentical(undoItem))
                     {
                         Notifications.ShowInformation("Please select a source for your link that is not identical to the current one.");
@@ -101,7 +101,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
                         return;
                     }
 
-                    pf.SetProgress("Updating link...", 75);
+                    progress.SetProgress("Updating link...", 75);
                     if (!Updateable.RelocateLink(newLink))
                     {
                         Notifications.ShowError("Item could not be relinked. Please try again with another file or recreate the link from scratch.");
@@ -111,9 +111,9 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
                     AddToUndoQueue(undoItem);
                     UndoButton.Enabled = CanUndo;
 
-                    pf.SetProgress("Saving new link...", 75);
+                    progress.SetProgress("Saving new link...", 75);
                     Updateable.UpdateAlternativeTextToLinkId();
-                    AfterReconnect(pf);
+                    AfterReconnect(progress);
                 }
                 catch (Exception e)
                 {
@@ -128,9 +128,9 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
 
         }
 
-        internal void RefreshLink(Updateable l, bool fromReconnect)
+        internal void RefreshLink(Updateable link, bool fromReconnect)
         {
-            Updateable = l;
+            Updateable = link;
             RefreshContent(fromReconnect);
         }
 
@@ -138,9 +138,9 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
 
         public void Undo()
         {
-            using (ProgressForm pf = new ProgressForm(true, false, false))
+            using (ProgressForm progress = new ProgressForm(true, false, false))
             {
-                pf.Show();
+                progress.Show();
 
                 if (!CanUndo)
                 {
@@ -150,7 +150,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
 
                 ReconnectLinkData lastItem = UndoQueue.Last();
 
-                pf.SetProgress("Undoing last operation...", 50);
+                progress.SetProgress("Undoing last operation...", 50);
                 bool result;
                 if (!lastItem.IsUnlinkedLink)
                 {
@@ -172,7 +172,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
                 }
 
                 Updateable.UpdateAlternativeTextToLinkId();
-                AfterReconnect(pf);
+                AfterReconnect(progress);
                 UndoQueue.RemoveAt(UndoQueue.Count - 1);
                 UndoButton.Enabled = CanUndo;
 
@@ -185,11 +185,11 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
             }
         }
 
-        private void AfterReconnect(ProgressForm p)
+        private void AfterReconnect(ProgressForm progress)
         {
             ThisAddIn.Instance.PostponeNextPossibleEventTo(TimeSpan.FromSeconds(5));
             Updateable.Refresh();
-            Updateable.Update(true, p);
+            Updateable.Update(true, progress);
             OnLinkReconnected?.Invoke(this, new LinkReconnectedArgs() { Link = Updateable });
         }
     }
