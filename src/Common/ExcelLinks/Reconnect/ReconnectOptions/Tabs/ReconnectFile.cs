@@ -257,9 +257,8 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
                         if (workbook == null) continue;
 
                         if (string.IsNullOrEmpty(workbook.Name)) continue;
-                        var wbName = workbook.Name;
 
-                        var fileItem = new ReconnectToFileComboItem(wbName);
+                        var fileItem = new ReconnectToFileComboItem(workbook.Name);
                         if (!fileItem.IsValid) continue;
 
                         ReconnectToFileComboItems.Add(fileItem);

@@ -200,7 +200,7 @@ namespace IxreLio.Common.ExcelLinks.Reconnect.ReconnectOptions.Tabs
                 try
                 {
                     //When Excel starts, ActiveSheet is null, but if we call app.Worksheets - it will somehow get set on this object
-                    worksheets = app.Worksheets as Sheets;
+                    worksheets = app.Worksheets;
                     sheet = (Worksheet)app.ActiveSheet;
                     if (sheet == null) return;
                     SelectedWorksheet = sheet.Name;
