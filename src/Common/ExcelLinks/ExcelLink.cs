@@ -44,9 +44,9 @@ namespace IxreLio.Common.ExcelLinks
             Address = address;
             UpdateMetadata();
         }
-        public ExcelLink(string s)
+        public ExcelLink(string linkId)
         {
-            ParseString(s);
+            ParseString(linkId);
         }
         public ExcelLink(ExcelLink copy, ExcelLinkSource source)
             : this (copy.Path, copy.Filename, copy.Sheet, copy.Name, copy.Address, copy.Type)
@@ -87,20 +87,20 @@ namespace IxreLio.Common.ExcelLinks
                     break;
             }
         }
-        public void ParseString(string s)
+        public void ParseString(string linkId)
         {
-            if (string.IsNullOrEmpty(s))
+            if (string.IsNullOrEmpty(linkId))
             {
                 return;
             }
 
-            if (!s.Contains(PropertySeparator))
+            if (!linkId.Contains(PropertySeparator))
             {
                 IsLink = false;
                 return;
             }
 
-            string[] parts = ParseProperties(s);
+            string[] parts = ParseProperties(linkId);
             if(parts == null || parts.Length < Properties)
             {
                 return;
@@ -279,9 +279,9 @@ namespace IxreLio.Common.ExcelLinks
             Date = DateTime.Now.ToString(DateFormat, CultureInfo.GetCultureInfo("en-US"));
             User = Environment.UserName;
         }
-        private string[] ParseProperties(string s)
+        private string[] ParseProperties(string linkId)
         {
-            return string.IsNullOrEmpty(s) ? null : s.Split(new[] { PropertySeparator }, StringSplitOptions.None);
+            return string.IsNullOrEmpty(linkId) ? null : linkId.Split(new[] { PropertySeparator }, StringSplitOptions.None);
         }
         private bool Validate()
         {
