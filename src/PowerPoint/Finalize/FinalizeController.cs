@@ -24,9 +24,9 @@ namespace IxreLio.PowerPoint.Finalize
             }
         }
 
-        public static bool GetIsFinalStatus(dynamic f)
+        public static bool GetIsFinalStatus(dynamic presentation)
         {
-            return GetIsFinalStatus(f.FullName);
+            return GetIsFinalStatus(presentation.FullName);
         }
         private static bool GetIsFinalStatus(string key)
         {
@@ -93,17 +93,17 @@ namespace IxreLio.PowerPoint.Finalize
         {
             if (props == null) { return; }
 
-            Core.DocumentProperty _p = null;
+            Core.DocumentProperty isFinalProp = null;
             try
             {
-                _p = props[IsFinalKeyName];
-                if (_p != null) { return; }
+                isFinalProp = props[IsFinalKeyName];
+                if (isFinalProp != null) { return; }
             }
             catch
             { }
             finally
             {
-                if (_p != null && Marshal.IsComObject(_p)) { Marshal.ReleaseComObject(_p); }
+                if (isFinalProp != null && Marshal.IsComObject(isFinalProp)) { Marshal.ReleaseComObject(isFinalProp); }
             }
 
             props.Add(IsFinalKeyName, false, Core.MsoDocProperties.msoPropertyTypeBoolean, false);

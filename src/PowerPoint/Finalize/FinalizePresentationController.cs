@@ -24,32 +24,32 @@ namespace IxreLio.PowerPoint.Finalize
 
         internal static void ToggleFinalize()
         {
-            PPInterop.Presentation workbook = PPUtil.GetPresentation(null);
+            PPInterop.Presentation presentation = PPUtil.GetPresentation(null);
             try
             {
-                if (string.IsNullOrEmpty(workbook.FullName) || (!System.IO.File.Exists(workbook.FullName) && !SharePointUtil.IsSavedOnWeb(workbook.FullName)))
+                if (string.IsNullOrEmpty(presentation.FullName) || (!System.IO.File.Exists(presentation.FullName) && !SharePointUtil.IsSavedOnWeb(presentation.FullName)))
                 {
                     Notifications.ShowError("Please save your presentation first.");
                     return;
                 }
 
-                if (FinalizeController.GetIsFinalStatus(workbook))
+                if (FinalizeController.GetIsFinalStatus(presentation))
                 {
-                    FinalizeController.SetIsFinalStatus(workbook, false);
+                    FinalizeController.SetIsFinalStatus(presentation, false);
                 }
                 else
                 {
-                    FinalizeController.SetIsFinalStatus(workbook, true);
+                    FinalizeController.SetIsFinalStatus(presentation, true);
                 }
 
-                FinalizePresentationController.ApplyFinalizeStatus(workbook);
+                FinalizePresentationController.ApplyFinalizeStatus(presentation);
                 ThisAddIn.Instance.InvalidateDynamicButtons();
 
                 PPLinkedItemsController.ShowReconnectionPane(true, true);
             }
             finally
             {
-                if (workbook != null) { System.Runtime.InteropServices.Marshal.ReleaseComObject(workbook); }
+                if (presentation != null) { System.Runtime.InteropServices.Marshal.ReleaseComObject(presentation); }
             }
         }
 
