@@ -53,7 +53,7 @@ namespace IxreLio.PowerPoint.Finalize
             }
         }
 
-        internal static void ShowStandardLinkedTextsEvent(object sender, EventArgs e)
+        internal static void ToggleFinalizeEvent(object sender, EventArgs e)
         {
             ToggleFinalize();
         }

@@ -22,7 +22,7 @@ namespace IxreLio.PowerPoint.Links.Lists
 
             if (FinalizeController.IsCurrentFileFinal())
             {
-                ReconnectionController.ShowDocumentIsFinalMessage(FinalizePresentationController.ShowStandardLinkedTextsEvent, VVImages.ReleasePPTIcon);
+                ReconnectionController.ShowDocumentIsFinalMessage(FinalizePresentationController.ToggleFinalizeEvent, VVImages.ReleasePPTIcon);
                 return;
             }
 
