@@ -322,20 +322,20 @@ namespace IxreLio.PowerPoint.Selection
             }
         }
 
-        public bool HasTextAtLocation(PPItem i)
+        public bool HasTextAtLocation(PPItem other)
         {
-            return HasTextAtLocation(i.TextStart, i.TextLength, i.RangeText);
+            return HasTextAtLocation(other.TextStart, other.TextLength, other.RangeText);
         }
 
         public bool HasTextAtLocation(int start, int length, string text)
         {
-            string tr = string.IsNullOrEmpty(this.ShapeText) ? this.RangeText : this.ShapeText;
+            string itemText = string.IsNullOrEmpty(this.ShapeText) ? this.RangeText : this.ShapeText;
             int localStart = start - 1;
-            if (string.IsNullOrEmpty(tr))
+            if (string.IsNullOrEmpty(itemText))
             {
                 return false;
             }
-            if (tr.Length < length)
+            if (itemText.Length < length)
             {
                 return false;
             }
@@ -343,16 +343,16 @@ namespace IxreLio.PowerPoint.Selection
             {
                 return false;
             }
-            if (tr.Length < localStart +length)
+            if (itemText.Length < localStart +length)
             {
                 return false;
             }
-            string ts = tr.Substring(localStart, length);
-            if (string.IsNullOrEmpty(ts))
+            string textAtLocation = itemText.Substring(localStart, length);
+            if (string.IsNullOrEmpty(textAtLocation))
             {
                 return false;
             }
-            return ts.Equals(text, StringComparison.OrdinalIgnoreCase);
+            return textAtLocation.Equals(text, StringComparison.OrdinalIgnoreCase);
         }
 
         public bool HasValidHyperlink()

@@ -40,10 +40,10 @@ namespace IxreLio.PowerPoint.Selection
             Current = null;
             if (FinalizeController.IsCurrentFileFinal()) { return; }
 
-            PPSelection p = new PPSelection(true);
-            if (Current != null && Current.IsIdentical(p)) { return; }
+            PPSelection selection = new PPSelection(true);
+            if (Current != null && Current.IsIdentical(selection)) { return; }
 
-            Current = p;
+            Current = selection;
             if (!Exists || Current.IsMultipleTableCells) { return; }
 
             if (ExcelLinkUtil.IsValidLink(Current.Selection?.LinkID))
@@ -52,8 +52,8 @@ namespace IxreLio.PowerPoint.Selection
                 return;
             }
 
-            var u = GetLinksFromSelection(true);
-            IsLinked = u != null && u.Count > 0 && u[0] != null && u[0].HasValidLinks;
+            var updateables = GetLinksFromSelection(true);
+            IsLinked = updateables != null && updateables.Count > 0 && updateables[0] != null && updateables[0].HasValidLinks;
         }
 
         internal static bool GetErrorFromSelection()
@@ -113,30 +113,30 @@ namespace IxreLio.PowerPoint.Selection
             if (Current.IsEmpty) { return null; }
 
             PPInterop.Slide s = PPUtil.GetSlide(Current);
-            PPInterop.Shape h = PPUtil.GetShape(Current);
+            PPInterop.Shape shape = PPUtil.GetShape(Current);
             PPInterop.Presentation p = PPUtil.GetPresentation(Current?.Selection?.PresentationName);
-            var h2 = fastFetch ? null : new FastHyperlinks(s, p, Current.Selection.TextStart, Current.Selection.TextEnd, Current.Selection.Dimensions, true, null);
+            var fastHl = fastFetch ? null : new FastHyperlinks(s, p, Current.Selection.TextStart, Current.Selection.TextEnd, Current.Selection.Dimensions, true, null);
             try
             {
                 switch (Current.Type)
                 {
                     case PPInterop.PpSelectionType.ppSelectionShapes:
                         if (!Current.HasShape) { return null; }
-                        if (h == null) { return null; }
+                        if (shape == null) { return null; }
 
                         PPInterop.TextRange t = null;
                         try
                         {
-                            if (h.HasTable == Microsoft.Office.Core.MsoTriState.msoTrue)
-                            { return fastFetch ? null : TableController.GetUpdateablesFromTable(h, s, p, Current.Selection.ShapeID, h2, null); }
-                            else if (h.HasTextFrame != Microsoft.Office.Core.MsoTriState.msoTrue)
+                            if (shape.HasTable == Microsoft.Office.Core.MsoTriState.msoTrue)
+                            { return fastFetch ? null : TableController.GetUpdateablesFromTable(shape, s, p, Current.Selection.ShapeID, fastHl, null); }
+                            else if (shape.HasTextFrame != Microsoft.Office.Core.MsoTriState.msoTrue)
                             { return new UpdateablesList(UpdateMode.All) { new Updateable(Current.Selection) }; }
                             else
                             {
                                 if (fastFetch) { return null; }
-                                t = PPUtil.GetTextRangeFromShape(h);
+                                t = PPUtil.GetTextRangeFromShape(shape);
                                 if (t == null) { return null; }
-                                return HyperlinkController.GetLinks(Current.Selection, s, h2, false);
+                                return HyperlinkController.GetLinks(Current.Selection, s, fastHl, false);
                             }
                         }
                         finally
@@ -146,13 +146,13 @@ namespace IxreLio.PowerPoint.Selection
 
                     case PPInterop.PpSelectionType.ppSelectionText:
                         if (fastFetch) { return null; }
-                        return HyperlinkController.GetLinks(Current.Selection, s, h2, false);
+                        return HyperlinkController.GetLinks(Current.Selection, s, fastHl, false);
                 }
             }
             finally
             {
                 if (s != null) { Marshal.ReleaseComObject(s); }
-                if (h != null) { Marshal.ReleaseComObject(h); }
+                if (shape != null) { Marshal.ReleaseComObject(shape); }
                 if (p != null) { Marshal.ReleaseComObject(p); }
             }
 
