@@ -27,25 +27,25 @@ namespace IxreLio.PowerPoint.Shapes
             return Microsoft.Office.Core.MsoShapeType.msoTextBox;
         }
 
-        internal static UpdateablesList GetLinkedShapes(PP.Shapes shapes, PP.Slide slide, FastHyperlinks fastHl, ProgressForm p = null)
+        internal static UpdateablesList GetLinkedShapes(PP.Shapes shapes, PP.Slide slide, FastHyperlinks fastHl, ProgressForm progress = null)
         {
             if (shapes == null || shapes.Count <= 0) return null;
 
             UpdateablesList updateables = new UpdateablesList(UpdateMode.All);
 
-            for (int pi = 1; pi <= shapes.Count; pi++)
+            for (int shapeIndex = 1; shapeIndex <= shapes.Count; shapeIndex++)
             {
-                p?.SetProgress($"Checking shape {pi} of {shapes.Count}...", pi, shapes.Count);
+                progress?.SetProgress($"Checking shape {shapeIndex} of {shapes.Count}...", shapeIndex, shapes.Count);
 
                 PP.Shape sh = null;
 
                 try
                 {
-                    sh = shapes[pi];
+                    sh = shapes[shapeIndex];
 
                     if (sh == null) continue;
 
-                    updateables.AddRange(GetSingle(sh, slide, pi, fastHl, p));
+                    updateables.AddRange(GetSingle(sh, slide, shapeIndex, fastHl, progress));
                 }
                 finally
                 {
@@ -54,7 +54,7 @@ namespace IxreLio.PowerPoint.Shapes
                 }
             }
 
-            p?.Close();
+            progress?.Close();
 
             return updateables;
         }
@@ -110,9 +110,9 @@ namespace IxreLio.PowerPoint.Shapes
 
                 if (s.HasTextFrame != Microsoft.Office.Core.MsoTriState.msoTrue)
                 {
-                    Updateable n = new Updateable(new PPItem(s, slide, p));
-                    if (n.HasValidLinks)
-                        updateables.Add(n);
+                    Updateable updateable = new Updateable(new PPItem(s, slide, p));
+                    if (updateable.HasValidLinks)
+                        updateables.Add(updateable);
 
                     return updateables;
                 }
@@ -163,17 +163,17 @@ namespace IxreLio.PowerPoint.Shapes
                 if (rs == null || rs.Count <= 0) return updateables;
                 if (cs == null || cs.Count <= 0) return updateables;
 
-                int uc = 0;
+                int cellCount = 0;
 
                 for (int r = 1; r <= rs.Count; r++)
                 {
                     for (int c = 1; c <= cs.Count; c++)
                     {
-                        uc++; // Special because we don't know the index
-                        f?.SetProgress($"Fetching links from table cell {uc}...", uc, r * c);
+                        cellCount++; // Special because we don't know the index
+                        f?.SetProgress($"Fetching links from table cell {cellCount}...", cellCount, r * c);
 
                         PP.Cell cell = null;
-                        PP.Shape tsh = null;
+                        PP.Shape cellShape = null;
 
                         try
                         {
@@ -181,20 +181,20 @@ namespace IxreLio.PowerPoint.Shapes
 
                             if (cell == null) continue;
 
-                            tsh = cell.Shape;
-                            if (tsh == null) continue;
+                            cellShape = cell.Shape;
+                            if (cellShape == null) continue;
 
-                            if (tsh.HasTextFrame == Microsoft.Office.Core.MsoTriState.msoTrue) continue;
+                            if (cellShape.HasTextFrame == Microsoft.Office.Core.MsoTriState.msoTrue) continue;
 
-                            updateables.AddRange(ShapeController.GetSingle(tsh, slide, shapeId, fastHl, f));
+                            updateables.AddRange(ShapeController.GetSingle(cellShape, slide, shapeId, fastHl, f));
                         }
                         finally
                         {
                             if (cell != null)
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(cell);
 
-                            if (tsh != null)
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(tsh);
+                            if (cellShape != null)
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(cellShape);
                         }
                     }
                 }

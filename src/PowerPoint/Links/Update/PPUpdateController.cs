@@ -62,17 +62,17 @@ namespace IxreLio.PowerPoint.Links.Update
                             {
                                 slides = p?.Slides;
 
-                                int sc = slides?.Count ?? 0;
+                                int slideCount = slides?.Count ?? 0;
 
-                                for (int l = 1; l <= sc; l++)
+                                for (int slideIndex = 1; slideIndex <= slideCount; slideIndex++)
                                 {
                                     PP.Slide currentSlide = null;
 
                                     try
                                     {
-                                        currentSlide = slides[l];
+                                        currentSlide = slides[slideIndex];
 
-                                        f.SetProgress($"Fetching links from slide {l} of {sc}...", l, sc);
+                                        f.SetProgress($"Fetching links from slide {slideIndex} of {slideCount}...", slideIndex, slideCount);
 
                                         updateables.AddRange(GetUpdateablesInSlide(currentSlide));
                                     }
