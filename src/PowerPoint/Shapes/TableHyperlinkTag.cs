@@ -66,11 +66,11 @@ namespace IxreLio.PowerPoint.Shapes
 
             if (data == null || data.Length != 4) return;
 
-            int r;
-            int c;
+            int row;
+            int column;
 
-            if (!int.TryParse(data[2], out r)) return;
-            if (!int.TryParse(data[3], out c)) return;
+            if (!int.TryParse(data[2], out row)) return;
+            if (!int.TryParse(data[3], out column)) return;
 
             LinkTag = new Tag(data[0], data[1]);
 
@@ -82,7 +82,7 @@ namespace IxreLio.PowerPoint.Shapes
 
             try
             {
-                cell = table.Cell(r, c);
+                cell = table.Cell(row, column);
 
                 if (cell == null) return;
 
@@ -95,7 +95,7 @@ namespace IxreLio.PowerPoint.Shapes
                 this.Left = sh.Left;
 
                 LinkTarget = new PPItem(tr, sh, slide, p, true);
-                LinkTarget.SetTableDetails(r, c, shapeIndex);
+                LinkTarget.SetTableDetails(row, column, shapeIndex);
             }
             catch { return; }
             finally

@@ -35,21 +35,21 @@ namespace IxreLio.PowerPoint.Shapes
 
                 if (string.IsNullOrEmpty(val)) return;
 
-                string[] ts = val.Split(new string[] { TableHyperlinkTagSeparator }, System.StringSplitOptions.None);
+                string[] tagValues = val.Split(new string[] { TableHyperlinkTagSeparator }, System.StringSplitOptions.None);
 
-                if (ts == null || ts.Length == 0) return;
+                if (tagValues == null || tagValues.Length == 0) return;
 
-                int u = 0;
-                int us = ts.Length;
+                int tagNumber = 0;
+                int tagCount = tagValues.Length;
 
-                foreach (string t in ts)
+                foreach (string tagValue in tagValues)
                 {
-                    f?.SetProgress($"Processing table hyperlink {++u} of {us}...", u, us);
-                    TableHyperlinkTag thl = new TableHyperlinkTag(t, table, slide, p, shapeIndex);
+                    f?.SetProgress($"Processing table hyperlink {++tagNumber} of {tagCount}...", tagNumber, tagCount);
+                    TableHyperlinkTag tableTag = new TableHyperlinkTag(tagValue, table, slide, p, shapeIndex);
 
-                    if (thl.IsValid)
+                    if (tableTag.IsValid)
                     {
-                        thl.ReApplyTag();
+                        tableTag.ReApplyTag();
                     }
                 }
 
