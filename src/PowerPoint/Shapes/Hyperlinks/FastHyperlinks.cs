@@ -97,14 +97,14 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
                         if (shp == null) { continue; }
                         var dims = new Dimensions(shp, true);
                         if (!this.IsShapeProbablyIncludedInSelection(dims)) { continue; }
-                        var t = hyp.TextToDisplay;
-                        if (!this.ShapeLocations.TryGetValue(dims.Top, out var l)) { continue; }
-                        if (!l.TryGetValue(dims.Left, out var v)) { continue; }
-                        foreach (var el in v)
+                        var linkText = hyp.TextToDisplay;
+                        if (!this.ShapeLocations.TryGetValue(dims.Top, out var shapesAtTop)) { continue; }
+                        if (!shapesAtTop.TryGetValue(dims.Left, out var shapesAtPosition)) { continue; }
+                        foreach (var shapeItem in shapesAtPosition)
                         {
-                            if (el.HasTextAtLocation(txtStart, txtLength, t))
+                            if (shapeItem.HasTextAtLocation(txtStart, txtLength, linkText))
                             {
-                                this.AddHyperlink(el, hyp, hypTxtRange, s, p, i);
+                                this.AddHyperlink(shapeItem, hyp, hypTxtRange, s, p, i);
                                 break;
                             }
                         }
@@ -136,44 +136,44 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
             if (!this.HyperlinksForShapes.TryGetValue(shapeId, out var hyps)) { return null; }
 
             var result = new List<PPItem>();
-            foreach (var h in hyps)
+            foreach (var linkIndex in hyps)
             {
-                result.Add(this.Hyperlinks[h]);
+                result.Add(this.Hyperlinks[linkIndex]);
             }
 
             return result;
         }
 
-        private void AddHyperlink(PPItem parentShape, Hyperlink link, TextRange r, Slide s, Presentation p, int hyperlinkdId)
+        private void AddHyperlink(PPItem parentShape, Hyperlink link, TextRange r, Slide s, Presentation p, int hyperlinkId)
         {
-            var t = new PPItem(parentShape, link, r, s, p, hyperlinkdId, false);
+            var item = new PPItem(parentShape, link, r, s, p, hyperlinkId, false);
 
-            var t1 = parentShape.Dimensions.Top;
-            var t2 = parentShape.Dimensions.Left;
+            var top = parentShape.Dimensions.Top;
+            var left = parentShape.Dimensions.Left;
 
-            if (!this.LinkLocations.ContainsKey(t1))
+            if (!this.LinkLocations.ContainsKey(top))
             {
-                this.LinkLocations.Add(t1, new Dictionary<float, Dictionary<int, HashSet<int>>>());
+                this.LinkLocations.Add(top, new Dictionary<float, Dictionary<int, HashSet<int>>>());
             }
 
-            if (!this.LinkLocations[t1].ContainsKey(t2))
+            if (!this.LinkLocations[top].ContainsKey(left))
             {
-                this.LinkLocations[t1].Add(t2, new Dictionary<int, HashSet<int>>());
+                this.LinkLocations[top].Add(left, new Dictionary<int, HashSet<int>>());
             }
 
-            this.Hyperlinks.Add(t);
+            this.Hyperlinks.Add(item);
             var idx = this.Hyperlinks.Count - 1;
 
-            for (int i = t.TextStart; i <= t.TextEnd; i++)
+            for (int i = item.TextStart; i <= item.TextEnd; i++)
             {
                 try
                 {
-                    if (!this.LinkLocations[t1][t2].ContainsKey(i))
+                    if (!this.LinkLocations[top][left].ContainsKey(i))
                     {
-                        this.LinkLocations[t1][t2].Add(i, new HashSet<int>());
+                        this.LinkLocations[top][left].Add(i, new HashSet<int>());
                     }
 
-                    this.LinkLocations[t1][t2][i].Add(idx);
+                    this.LinkLocations[top][left][i].Add(idx);
                 }
                 catch { }
             }
@@ -185,7 +185,7 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
 
             this.HyperlinksForShapes[parentShape.ShapeID].Add(idx);
 
-            this.HyperlinksById.Add(hyperlinkdId, idx);
+            this.HyperlinksById.Add(hyperlinkId, idx);
         }
 
         private void AddShapeLocation(TextRange r, Shape sh, Slide s, Presentation p, Dimensions shapeDims, int shapeId, bool inTable, int row = -1, int col = -1)
@@ -196,8 +196,8 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
             if (!this.IsShapeProbablyIncludedInSelection(shapeDims)) { return; }
 
 
-            var t = new PPItem(r, sh, s, p, inTable);
-            if (inTable) { t.SetTableDetails(row, col, shapeId); }
+            var item = new PPItem(r, sh, s, p, inTable);
+            if (inTable) { item.SetTableDetails(row, col, shapeId); }
 
             if (!this.ShapeLocations.ContainsKey(shapeDims.Top))
             {
@@ -209,49 +209,49 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
                 this.ShapeLocations[shapeDims.Top].Add(shapeDims.Left, new List<PPItem>());
             }
 
-            this.ShapeLocations[shapeDims.Top][shapeDims.Left].Add(t);
+            this.ShapeLocations[shapeDims.Top][shapeDims.Left].Add(item);
         }
 
         private void ProcessTableCells(Shape sh, Slide s, Presentation p, int shapeId)
         {
-            Table t = null;
+            Table table = null;
             Rows rws = null;
             Columns cls = null;
             try
             {
-                t = sh.Table;
-                if (t == null) { return; }
-                rws = t.Rows;
-                cls = t.Columns;
+                table = sh.Table;
+                if (table == null) { return; }
+                rws = table.Rows;
+                cls = table.Columns;
                 if (rws == null || rws.Count <= 0) { return; }
                 if (cls == null || cls.Count <= 0) { return; }
 
-                for (int j = 1; j <= rws.Count; j++)
+                for (int row = 1; row <= rws.Count; row++)
                 {
-                    for (int k = 1; k <= cls.Count; k++)
+                    for (int col = 1; col <= cls.Count; col++)
                     {
-                        Cell c = null;
+                        Cell cell = null;
                         Shape newShape = null;
                         TextRange txtRange = null;
 
                         try
                         {
-                            c = t.Cell(j, k);
-                            if (c == null) { continue; }
-                            newShape = c.Shape;
+                            cell = table.Cell(row, col);
+                            if (cell == null) { continue; }
+                            newShape = cell.Shape;
                             if (this.CheckSelection)
                             {
-                                if (!c.Selected) { continue; }
+                                if (!cell.Selected) { continue; }
                                 this.SelectedTableCells++;
                             }
                             var shapeDims = new Dimensions(newShape, true);
                             txtRange = PPUtil.GetTextRangeFromShape(newShape);
                             this.AddShapeLocation(txtRange, newShape, s, p, shapeDims,
-                                             shapeId, true, j, k);
+                                             shapeId, true, row, col);
                         }
                         finally
                         {
-                            if (c != null) { Marshal.ReleaseComObject(c); }
+                            if (cell != null) { Marshal.ReleaseComObject(cell); }
                             if (newShape != null) { Marshal.ReleaseComObject(newShape); }
                         }
                   }
@@ -259,7 +259,7 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
             }
             finally
             {
-                if (t != null) { Marshal.ReleaseComObject(t); }
+                if (table != null) { Marshal.ReleaseComObject(table); }
                 if (rws != null) { Marshal.ReleaseComObject(rws); }
                 if (cls != null) { Marshal.ReleaseComObject(cls); }
             }
@@ -316,8 +316,8 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
             if (range.TextEnd <= 0) { return null; }
             if (range.TextEnd < range.TextStart) { return null; }
 
-            if (!this.LinkLocations.TryGetValue(range.Dimensions.Top, out var l)) { return null; }
-            if (!l.TryGetValue(range.Dimensions.Left, out var d)) { return null; }
+            if (!this.LinkLocations.TryGetValue(range.Dimensions.Top, out var linksAtTop)) { return null; }
+            if (!linksAtTop.TryGetValue(range.Dimensions.Left, out var linksByPosition)) { return null; }
             TextRange txtRange = null;
 
             try
@@ -335,11 +335,11 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
 
                 for (int i = rangeStart; i <= rangeEnd; i++)
                 {
-                    if (d.TryGetValue(i, out var e))
+                    if (linksByPosition.TryGetValue(i, out var linkIndexes))
                     {
-                        foreach (var ind in e)
+                        foreach (var linkIndex in linkIndexes)
                         {
-                            var link = this.Hyperlinks[ind];
+                            var link = this.Hyperlinks[linkIndex];
                             if (link != null)
                             {
                                 if ((compareText && range.HasTextAtLocation(link)) || !compareText)
