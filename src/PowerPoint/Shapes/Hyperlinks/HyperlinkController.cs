@@ -271,38 +271,38 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
             }
         }
 
-        internal static UpdateablesList GetLinks(IxreLio.PowerPoint.Selection.PPItem item, Slide slide, FastHyperlinks fl, bool entireCell)
+        internal static UpdateablesList GetLinks(IxreLio.PowerPoint.Selection.PPItem item, Slide slide, FastHyperlinks fastHl, bool entireCell)
         {
-            List<StableHyperlink> links = GetHyperlinksFromText(item, fl, entireCell);
-            return GetUpdateablesFromLinks(links, slide, fl.Hyperlinks);
+            List<StableHyperlink> links = GetHyperlinksFromText(item, fastHl, entireCell);
+            return GetUpdateablesFromLinks(links, slide, fastHl.Hyperlinks);
         }
         internal static UpdateablesList GetUpdateablesFromLinks(List<StableHyperlink> links, Slide slide, HyperlinkList allLinks)
         {
-            UpdateablesList l = new UpdateablesList(UpdateMode.All);
+            UpdateablesList updateables = new UpdateablesList(UpdateMode.All);
 
             if (links == null || links.Count <= 0)
             {
-                return l;
+                return updateables;
             }
             foreach (StableHyperlink link in links)
             {
-                Updateable u = new Updateable(link, slide, allLinks);
-                if (u.HasValidLinks)
+                Updateable updateable = new Updateable(link, slide, allLinks);
+                if (updateable.HasValidLinks)
                 {
-                    l.Add(u);
+                    updateables.Add(updateable);
                 }
             }
-            return l;
+            return updateables;
         }
 
-        internal static UpdateablesList GetLinks(Shape sh, TextRange r, Slide slide, Presentation p, FastHyperlinks fl, bool entireCell)
+        internal static UpdateablesList GetLinks(Shape sh, TextRange r, Slide slide, Presentation p, FastHyperlinks fastHl, bool entireCell)
         {
             PPItem selection = new IxreLio.PowerPoint.Selection.PPItem(r, sh, slide, p);
-            return GetLinks(selection, slide, fl, entireCell);
+            return GetLinks(selection, slide, fastHl, entireCell);
         }
-        internal static List<StableHyperlink> GetHyperlinksFromText(IxreLio.PowerPoint.Selection.PPItem text, FastHyperlinks fl, bool entireCell)
+        internal static List<StableHyperlink> GetHyperlinksFromText(IxreLio.PowerPoint.Selection.PPItem text, FastHyperlinks fastHl, bool entireCell)
         {
-            List<PPItem> links = fl.GetHyperlinksInRange(text, true, entireCell);
+            List<PPItem> links = fastHl.GetHyperlinksInRange(text, true, entireCell);
             return GetStableHyperlinks(links);
         }
         internal static List<StableHyperlink> GetStableHyperlinks(List<PPItem> items)
@@ -316,15 +316,15 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
 
             foreach (PPItem link in items)
             {
-                StableHyperlink l = new StableHyperlink(link);
-                slideLinks.Add(l);
+                StableHyperlink stableLink = new StableHyperlink(link);
+                slideLinks.Add(stableLink);
             }
             return slideLinks;
         }
 
         internal static bool AddHyperlinkFromTag(TextRange r, LinkTag tag)
         {
-            TextRange find = null;
+            TextRange found = null;
             Hyperlink h = null;
             try
             {
@@ -332,12 +332,12 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
                 {
                     return false;
                 }
-                find = r.Find(tag.OriginalValue, tag.Start, MsoTriState.msoFalse, MsoTriState.msoFalse);
-                if (find == null)
+                found = r.Find(tag.OriginalValue, tag.Start, MsoTriState.msoFalse, MsoTriState.msoFalse);
+                if (found == null)
                 {
                     return false;
                 }
-                h = PPU.GetHyperlink(find);
+                h = PPU.GetHyperlink(found);
                 if (h == null)
                 {
                     return false;
@@ -352,8 +352,8 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
             }
             finally
             {
-                if (find != null)
-                    Marshal.ReleaseComObject(find);
+                if (found != null)
+                    Marshal.ReleaseComObject(found);
                 if (h != null)
                     Marshal.ReleaseComObject(h);
             }
