@@ -415,19 +415,19 @@ namespace IxreLio.PowerPoint.TOC
         }
         internal static Dictionary<string, int> GetSlideIdsForTocIds(Presentation p)
         {
-            Slides ss = null;
+            Slides slides = null;
             var result = new Dictionary<string, int>();
             try
             {
-                ss = p.Slides;
-                if (ss == null) return result;
-                if (ss.Count<=0) return result;
-                for (var i = 1; i <= ss.Count; i++)
+                slides = p.Slides;
+                if (slides == null) return result;
+                if (slides.Count<=0) return result;
+                for (var i = 1; i <= slides.Count; i++)
                 {
                     Slide s = null;
                     try
                     {
-                      s = ss[i];
+                      s = slides[i];
                       if (s == null) continue;
                       var id = PPUtil.GetTagValue(s, TocID_SlideID);
                       if (string.IsNullOrEmpty(id) || result.ContainsKey(id)) id = SetTocIdForSlide(s);
@@ -445,7 +445,7 @@ namespace IxreLio.PowerPoint.TOC
             }
             finally
             {
-                if (ss != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(ss);
+                if (slides != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(slides);
             }
         }
 
@@ -482,7 +482,7 @@ namespace IxreLio.PowerPoint.TOC
             toc.Text = "";
             var p = PPUtil.GetPresentation();
             Slides slides = null;
-            var slideId = GetSlideIdsForTocIds(p);
+            var slideIndexes = GetSlideIdsForTocIds(p);
             var tocIds = GetTocSlideRangeFromTocSlide(tocSlide);
             var slideNumbers = new Dictionary<int, string>();
             if (tocIds == null || tocIds.Count <= 0) return;
@@ -490,32 +490,32 @@ namespace IxreLio.PowerPoint.TOC
             {
                 slides = p?.Slides;
                 if (slides == null || slides.Count <= 0) return;
-                foreach (var i in tocIds)
+                foreach (var tocId in tocIds)
                 {
                     Slide s = null;
-                    TextRange st = null;
+                    TextRange titleRange = null;
                     try
                     {
-                        if (!slideId.TryGetValue(i, out var index)) continue;
+                        if (!slideIndexes.TryGetValue(tocId, out var index)) continue;
                         s = slides[index];
                         if (s == null) continue;
-                        st = PPUtil.GetSlideTitle(s);
-                        if (st == null) continue;
-                        var title = st.Text;
+                        titleRange = PPUtil.GetSlideTitle(s);
+                        if (titleRange == null) continue;
+                        var title = titleRange.Text;
                         if (string.IsNullOrEmpty(title)) continue;
                         slideNumbers.Add(s.SlideNumber, $"{title}\t{s.SlideNumber}\n");
                     }
                     finally
                     {
                         if (s != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(s);
-                        if (st != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(st);
+                        if (titleRange != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(titleRange);
                     }
 
 
                 }
-                foreach (var j in from entry in slideNumbers orderby entry.Key select entry)
+                foreach (var tocLine in from entry in slideNumbers orderby entry.Key select entry)
                 {
-                    toc.Text += j.Value;
+                    toc.Text += tocLine.Value;
                 }
             }
             finally
@@ -621,19 +621,19 @@ namespace IxreLio.PowerPoint.TOC
             TextFrame textFrame = null;
             Ruler ruler = null;
             TabStops tabStops = null;
-            CustomLayout l = null;
+            CustomLayout layout = null;
             TabStop tab = null;
             try
             {
                 textFrame = (TextFrame)toc.Parent;
                 ruler = textFrame?.Ruler;
                 tabStops = ruler?.TabStops;
-                l = slide.CustomLayout;
+                layout = slide.CustomLayout;
                 if (tabStops == null) return;
 
-                if (l == null) return;
-                tab = tabStops.Add(PpTabStopType.ppTabStopRight, l.Width - 15);
-                tab.Position = l.Width - 15;
+                if (layout == null) return;
+                tab = tabStops.Add(PpTabStopType.ppTabStopRight, layout.Width - 15);
+                tab.Position = layout.Width - 15;
             }
             finally
             {
@@ -641,23 +641,23 @@ namespace IxreLio.PowerPoint.TOC
                 if (textFrame != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(textFrame);
                 if (ruler != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(ruler);
                 if (tabStops != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(tabStops);
-                if (l != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(l);
+                if (layout != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(layout);
             }
         }
         private static void AdjustFont(TextRange range)
         {
-            Microsoft.Office.Interop.PowerPoint.Font f = null;
+            Microsoft.Office.Interop.PowerPoint.Font font = null;
             try
             {
                 if (range == null) return;
-                f = range.Font;
-                if (f == null) return;
-                f.Size = 12;
-                f.Bold = Microsoft.Office.Core.MsoTriState.msoFalse;
+                font = range.Font;
+                if (font == null) return;
+                font.Size = 12;
+                font.Bold = Microsoft.Office.Core.MsoTriState.msoFalse;
             }
             finally
             {
-                if (f != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(f);
+                if (font != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(font);
             }
         }
         private static void AdjustParagraphFormat(TextRange r)
@@ -678,17 +678,17 @@ namespace IxreLio.PowerPoint.TOC
         }
         private static void AdjustBulletFormat(ParagraphFormat p)
         {
-            BulletFormat bf = null;
+            BulletFormat bullet = null;
             try
             {
                 if (p == null) return;
-                bf = p.Bullet;
-                if (bf == null) return;
-                bf.Visible = Microsoft.Office.Core.MsoTriState.msoFalse;
+                bullet = p.Bullet;
+                if (bullet == null) return;
+                bullet.Visible = Microsoft.Office.Core.MsoTriState.msoFalse;
             }
             finally
             {
-                if (bf != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(bf);
+                if (bullet != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(bullet);
             }
         }
         private static void AdjustTOCParagraphFormat(TextRange toc)
@@ -717,20 +717,20 @@ namespace IxreLio.PowerPoint.TOC
         {
             Shapes shapes = null;
             Shape box = null;
-            CustomLayout w = null;
+            CustomLayout layout = null;
 
             try
             {
                 shapes = slide?.Shapes;
-                w = slide?.CustomLayout;
-                box = shapes?.AddTextbox(Microsoft.Office.Core.MsoTextOrientation.msoTextOrientationHorizontal, (w?.Width ?? 0) * 0.025f, top, (w?.Width ?? 0) * 0.95f, 100);
+                layout = slide?.CustomLayout;
+                box = shapes?.AddTextbox(Microsoft.Office.Core.MsoTextOrientation.msoTextOrientationHorizontal, (layout?.Width ?? 0) * 0.025f, top, (layout?.Width ?? 0) * 0.95f, 100);
                 return PPUtil.GetTextRangeFromShape(box);
             }
             finally
             {
                 if (shapes != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(shapes);
                 if (box != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(box);
-                if (w != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(w);
+                if (layout != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(layout);
             }
         }
     }
