@@ -111,7 +111,7 @@ namespace IxreLio.PowerPoint.TOC
             return IsTocSlide(slide);
         }
 
-        private static void ShowTocSlideSettinsPane(Slide s, Presentation p, bool isCreation = false)
+        private static void ShowTocSlideSettingsPane(Slide s, Presentation p, bool isCreation = false)
         {
             TaskPaneController.WithTaskPane(ThisAddIn.Instance.TocSlidePane, delegate (TocPropertyPane pane)
             {
@@ -144,7 +144,7 @@ namespace IxreLio.PowerPoint.TOC
 
                     return;
                 }
-                ShowTocSlideSettinsPane(slide, presentation);
+                ShowTocSlideSettingsPane(slide, presentation);
             }
             finally
             {
@@ -159,7 +159,7 @@ namespace IxreLio.PowerPoint.TOC
             try
             {
                 if (tocSlide == null) return;
-                ShowTocSlideSettinsPane(tocSlide, presentation, isCreation: true);
+                ShowTocSlideSettingsPane(tocSlide, presentation, isCreation: true);
             }
             finally
             {
