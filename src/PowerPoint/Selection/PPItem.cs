@@ -129,7 +129,7 @@ namespace IxreLio.PowerPoint.Selection
 
         private void FetchLinkDetailsFromShape(Shape s)
         {
-            LinkID = PPU.GetTagValue(s, "$$JALMERIALINK$$");
+            LinkID = PPU.GetTagValue(s, LinkConstants.PPTAG_LINKNAME);
         }
 
         private void FetchLinkDetailsFromText(TextRange r)

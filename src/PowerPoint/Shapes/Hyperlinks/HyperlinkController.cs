@@ -342,7 +342,7 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
                 {
                     return false;
                 }
-                h.SubAddress = "-1,-1,FIRST";
+                h.SubAddress = LinkConstants.PP_SUBADDRESS;
                 h.ScreenTip = tag.LinkID;
                 return true;
             }
