@@ -61,7 +61,7 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
                                 pf.SetText($"Finalizing link {innerCounter} of {total}...");
                                 Hyperlink h = null;
                                 Shape s = null;
-                                IxreLio.PowerPoint.Selection.PPItem item = null;
+                                PPItem item = null;
                                 Tags tags = null;
 
                                 try
@@ -271,7 +271,7 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
             }
         }
 
-        internal static UpdateablesList GetLinks(IxreLio.PowerPoint.Selection.PPItem item, Slide slide, FastHyperlinks fastHl, bool entireCell)
+        internal static UpdateablesList GetLinks(PPItem item, Slide slide, FastHyperlinks fastHl, bool entireCell)
         {
             List<StableHyperlink> links = GetHyperlinksFromText(item, fastHl, entireCell);
             return GetUpdateablesFromLinks(links, slide, fastHl.Hyperlinks);
@@ -297,10 +297,10 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
 
         internal static UpdateablesList GetLinks(Shape sh, TextRange r, Slide slide, Presentation p, FastHyperlinks fastHl, bool entireCell)
         {
-            PPItem selection = new IxreLio.PowerPoint.Selection.PPItem(r, sh, slide, p);
+            PPItem selection = new PPItem(r, sh, slide, p);
             return GetLinks(selection, slide, fastHl, entireCell);
         }
-        internal static List<StableHyperlink> GetHyperlinksFromText(IxreLio.PowerPoint.Selection.PPItem text, FastHyperlinks fastHl, bool entireCell)
+        internal static List<StableHyperlink> GetHyperlinksFromText(PPItem text, FastHyperlinks fastHl, bool entireCell)
         {
             List<PPItem> links = fastHl.GetHyperlinksInRange(text, true, entireCell);
             return GetStableHyperlinks(links);
