@@ -316,8 +316,7 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
 
             foreach (PPItem link in items)
             {
-                StableHyperlink stableLink = new StableHyperlink(link);
-                slideLinks.Add(stableLink);
+                slideLinks.Add(new StableHyperlink(link));
             }
             return slideLinks;
         }

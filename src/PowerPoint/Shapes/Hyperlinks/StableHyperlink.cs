@@ -47,8 +47,7 @@ namespace IxreLio.PowerPoint.Shapes.Hyperlinks
 
                 var diff = this.Source.TextStart - lastRange.InitialEnd;
                 var start = diff > 0 ? lastRange.CurrentEnd + diff : lastRange.CurrentEnd;
-                var start2 = start - 1;
-                foundRng = shapeRng.Find(text, start2, MsoTriState.msoFalse, MsoTriState.msoFalse);
+                foundRng = shapeRng.Find(text, start - 1, MsoTriState.msoFalse, MsoTriState.msoFalse);
                 if (foundRng == null) { return; }
 
                 this.Source.FetchDetailsFromTextRange(foundRng, true);
