@@ -97,15 +97,15 @@ namespace IxreLio.Word.Shapes
                                     {
                                         continue;
                                     }
-                                    var vlField = new ExcelLink(linkId);
-                                    if (!vlField.IsValid)
+                                    var excelLink = new ExcelLink(linkId);
+                                    if (!excelLink.IsValid)
                                     {
                                         continue;
                                     }
-                                    validLinkFields.Add(new FieldWithMetadata(linkId, vlField.Name, f.Index));
+                                    validLinkFields.Add(new FieldWithMetadata(linkId, excelLink.Name, f.Index));
                                     if (onlyOne)
                                     {
-                                        doBreak = varFieldInfos.ContainsKey(vlField.Name);
+                                        doBreak = varFieldInfos.ContainsKey(excelLink.Name);
                                     }
                                     break;
                                 }
@@ -160,19 +160,19 @@ namespace IxreLio.Word.Shapes
             }
 
             int foundCount = 0;
-            foreach (var f in linkFields)
+            foreach (var linkField in linkFields)
             {
                 Field vField = null;
                 Microsoft.Office.Interop.Word.Variable docVar = null;
                 try
                 {
-                    vField = WordUtil.GetFieldVariableAtIndex(f);
-                    docVar = WordUtil.GetDocVariable(f);
+                    vField = WordUtil.GetFieldVariableAtIndex(linkField);
+                    docVar = WordUtil.GetDocVariable(linkField);
 
 
                     if (docVar == null)
                     {
-                        if (!f.AttemptRepair(d))
+                        if (!linkField.AttemptRepair(d))
                         {
                             continue;
                         }
@@ -181,7 +181,7 @@ namespace IxreLio.Word.Shapes
                     foundCount++;
                     p?.SetText($"Processing link {foundCount} of {linkFields.Count}...");
 
-                    result.Add(new Updateable(vField, f));
+                    result.Add(new Updateable(vField, linkField));
                 }
                 catch
                 {
