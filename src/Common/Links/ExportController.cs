@@ -32,9 +32,9 @@ namespace IxreLio.Common.Links
         {
         }
 
-        internal ExportController(Updateable i)
+        internal ExportController(Updateable updateable)
         {
-            Updateable = i;
+            Updateable = updateable;
             Notifications = new Notifications();
         }
 
@@ -52,9 +52,9 @@ namespace IxreLio.Common.Links
 
         internal static Field PasteField(Document d, Range r, WdFieldType type, string text = null)
         {
-            int num = 0;
+            int attempts = 0;
             Fields fields = null;
-            Field property = null;
+            Field field = null;
             Field result;
             try
             {
@@ -71,20 +71,20 @@ namespace IxreLio.Common.Links
                         object fieldType = type;
                         object fieldText = text;
                         object preserveFormatting = Missing.Value;
-                        property = fields.Add(r, ref fieldType, ref fieldText, ref preserveFormatting);
+                        field = fields.Add(r, ref fieldType, ref fieldText, ref preserveFormatting);
                     }
                     catch
                     {
-                        if (property != null)
+                        if (field != null)
                         {
-                            Marshal.ReleaseComObject(property);
+                            Marshal.ReleaseComObject(field);
                         }
-                        property = null;
+                        field = null;
                     }
-                    num++;
+                    attempts++;
                 }
-                while (num < 5 && property == null);
-                result = property;
+                while (attempts < 5 && field == null);
+                result = field;
             }
             finally
             {
@@ -104,8 +104,8 @@ namespace IxreLio.Common.Links
             }
             Microsoft.Office.Interop.Word.Application application = null;
             Variable variable = null;
-            Field field = null;
-            Field field2 = null;
+            Field refField = null;
+            Field variableField = null;
             Range range = null;
             FieldWithMetadata result;
             try
@@ -133,19 +133,19 @@ namespace IxreLio.Common.Links
                     catch
                     {
                     }
-                    field = PasteField(document, wordRange, WdFieldType.wdFieldRef, null);
-                    if (field == null)
+                    refField = PasteField(document, wordRange, WdFieldType.wdFieldRef, null);
+                    if (refField == null)
                     {
                         result = null;
                     }
                     else
                     {
-                        field2 = PasteField(document, wordRange, WdFieldType.wdFieldDocVariable, name);
-                        if (field2 == null)
+                        variableField = PasteField(document, wordRange, WdFieldType.wdFieldDocVariable, name);
+                        if (variableField == null)
                         {
                             try
                             {
-                                field.Delete();
+                                refField.Delete();
                             }
                             catch
                             {
@@ -154,8 +154,8 @@ namespace IxreLio.Common.Links
                         }
                         else
                         {
-                            ExportIDController.AddLinkIdToWordField(field, link);
-                            range = field2.Result;
+                            ExportIDController.AddLinkIdToWordField(refField, link);
+                            range = variableField.Result;
                             if (range != null)
                             {
                                 Range range3 = range;
@@ -163,7 +163,7 @@ namespace IxreLio.Common.Links
                                 object missing = Missing.Value;
                                 range3.MoveEnd(ref direction, ref missing);
                             }
-                            result = new FieldWithMetadata(field.Index, field2.Index, link.Name, document.Name, link.ToString());
+                            result = new FieldWithMetadata(refField.Index, variableField.Index, link.Name, document.Name, link.ToString());
                         }
                     }
                 }
@@ -174,13 +174,13 @@ namespace IxreLio.Common.Links
                 {
                     Marshal.ReleaseComObject(variable);
                 }
-                if (field != null)
+                if (refField != null)
                 {
-                    Marshal.ReleaseComObject(field);
+                    Marshal.ReleaseComObject(refField);
                 }
-                if (field2 != null)
+                if (variableField != null)
                 {
-                    Marshal.ReleaseComObject(field2);
+                    Marshal.ReleaseComObject(variableField);
                 }
                 if (range != null)
                 {
@@ -205,7 +205,7 @@ namespace IxreLio.Common.Links
             return PushRangeFromSelection(ADXOfficeHostApp.ohaPowerPoint, null, null, pp, slide, selection);
         }
 
-        private bool PushRangeFromSelection(ADXOfficeHostApp t, Document document, Range wordRange, Microsoft.Office.Interop.PowerPoint._Application pp, Slide slide, dynamic selection)
+        private bool PushRangeFromSelection(ADXOfficeHostApp host, Document document, Range wordRange, Microsoft.Office.Interop.PowerPoint._Application pp, Slide slide, dynamic selection)
         {
             Microsoft.Office.Interop.Excel.Range range = null;
             Microsoft.Office.Interop.Excel.Worksheet worksheet = null;
@@ -261,7 +261,7 @@ namespace IxreLio.Common.Links
                                 }
                                 else if (!ConfirmDoExportAsText(range))
                                 {
-                                    result = ExportRange(t, range, wordRange, slide, excelLink, false, null, null, null);
+                                    result = ExportRange(host, range, wordRange, slide, excelLink, false, null, null, null);
                                 }
                                 else
                                 {
@@ -270,7 +270,7 @@ namespace IxreLio.Common.Links
                                     {
                                         result = false;
                                     }
-                                    else if (t == ADXOfficeHostApp.ohaWord)
+                                    else if (host == ADXOfficeHostApp.ohaWord)
                                     {
                                         result = (PushTextToWord(rangeText, document, wordRange, excelLink) != null);
                                     }
@@ -343,14 +343,14 @@ namespace IxreLio.Common.Links
         private void AppendHyperlinkToText(TextRange textRange, ExcelLink link, string text)
         {
             textRange.Text += text;
-            TextRange textRange2 = null;
+            TextRange appendedText = null;
             Hyperlink hyperlink = null;
             try
             {
-                textRange2 = textRange.Characters(textRange.Length - text.Length + 1, text.Length);
-                if (textRange2 != null)
+                appendedText = textRange.Characters(textRange.Length - text.Length + 1, text.Length);
+                if (appendedText != null)
                 {
-                    hyperlink = PPUtil.GetHyperlink(textRange2);
+                    hyperlink = PPUtil.GetHyperlink(appendedText);
                     if (hyperlink != null)
                     {
                         hyperlink.SubAddress = "-1,-1,FIRST";
@@ -361,9 +361,9 @@ namespace IxreLio.Common.Links
             }
             finally
             {
-                if (textRange2 != null)
+                if (appendedText != null)
                 {
-                    Marshal.ReleaseComObject(textRange2);
+                    Marshal.ReleaseComObject(appendedText);
                 }
                 if (hyperlink != null)
                 {
@@ -399,18 +399,18 @@ namespace IxreLio.Common.Links
 
         private bool ConfirmDoExportAsText(Microsoft.Office.Interop.Excel.Range r)
         {
-            Microsoft.Office.Interop.Excel.Range range = null;
+            Microsoft.Office.Interop.Excel.Range cells = null;
             bool result;
             try
             {
-                range = r.Cells;
-                result = (range != null && range.Count == 1 && MessageBox.Show("You have selected a single cell. Do you want to export its contents as text instead of an image?", "Single cell selected", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes);
+                cells = r.Cells;
+                result = (cells != null && cells.Count == 1 && MessageBox.Show("You have selected a single cell. Do you want to export its contents as text instead of an image?", "Single cell selected", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes);
             }
             finally
             {
-                if (range != null)
+                if (cells != null)
                 {
-                    Marshal.ReleaseComObject(range);
+                    Marshal.ReleaseComObject(cells);
                 }
             }
             return result;
@@ -436,9 +436,9 @@ namespace IxreLio.Common.Links
             return ExportChart(ADXOfficeHostApp.ohaWord, chart, wordRange, null, link, true, previousInlineShape, previousShape, null);
         }
 
-        internal bool ExportRange(Range word, Microsoft.Office.Interop.Excel.Range range, ExcelLink link, bool update = false, InlineShape previousInlineShape = null, Microsoft.Office.Interop.Word.Shape previousShape = null)
+        internal bool ExportRange(Range wordRange, Microsoft.Office.Interop.Excel.Range range, ExcelLink link, bool update = false, InlineShape previousInlineShape = null, Microsoft.Office.Interop.Word.Shape previousShape = null)
         {
-            return ExportRange(ADXOfficeHostApp.ohaWord, range, word, null, link, update, previousInlineShape, previousShape, null);
+            return ExportRange(ADXOfficeHostApp.ohaWord, range, wordRange, null, link, update, previousInlineShape, previousShape, null);
         }
 
         internal bool ExportRange(Slide slide, Microsoft.Office.Interop.Excel.Range range, ExcelLink link, bool update = false, Microsoft.Office.Interop.PowerPoint.Shape previousShape = null)
@@ -446,10 +446,10 @@ namespace IxreLio.Common.Links
             return ExportRange(ADXOfficeHostApp.ohaPowerPoint, range, null, slide, link, update, null, null, previousShape);
         }
 
-        private bool ExportChart(ADXOfficeHostApp e, Shape chart, Range wordRange, Slide slide, ExcelLink link, bool update = false, InlineShape previousWordInlineShape = null, Microsoft.Office.Interop.Word.Shape previousWordShape = null, Microsoft.Office.Interop.PowerPoint.Shape previousPpShape = null)
+        private bool ExportChart(ADXOfficeHostApp host, Shape chart, Range wordRange, Slide slide, ExcelLink link, bool update = false, InlineShape previousWordInlineShape = null, Microsoft.Office.Interop.Word.Shape previousWordShape = null, Microsoft.Office.Interop.PowerPoint.Shape previousPpShape = null)
         {
             ReportKnownStatusUpdate(KnownStatusUpdates.ImageCopy);
-            bool flag = CopyImage(chart);
+            bool copied = CopyImage(chart);
             Microsoft.Office.Interop.PowerPoint.ShapeRange shapeRange = null;
             InlineShape inlineShape = null;
             Microsoft.Office.Interop.Word.Shape shape = null;
@@ -457,8 +457,8 @@ namespace IxreLio.Common.Links
             try
             {
                 Updateable.SetSuccess(false);
-                Dimensions prevDimensions = GetDimensions(e, previousWordInlineShape, previousWordShape, previousPpShape);
-                if (!flag)
+                Dimensions prevDimensions = GetDimensions(host, previousWordInlineShape, previousWordShape, previousPpShape);
+                if (!copied)
                 {
                     ReportStatusUpdate("There was an error copying the image...", true, true);
                     result = false;
@@ -466,7 +466,7 @@ namespace IxreLio.Common.Links
                 else
                 {
                     ReportKnownStatusUpdate(KnownStatusUpdates.BeforeImagePaste);
-                    if (e == ADXOfficeHostApp.ohaPowerPoint)
+                    if (host == ADXOfficeHostApp.ohaPowerPoint)
                     {
                         shapeRange = PastePowerPointImage(previousPpShape, slide, link, prevDimensions);
                     }
@@ -538,7 +538,7 @@ namespace IxreLio.Common.Links
             return result;
         }
 
-        private bool ExportChartFromSelection(ADXOfficeHostApp t, dynamic selection, Range wordRange = null, Slide ppSlide = null)
+        private bool ExportChartFromSelection(ADXOfficeHostApp host, dynamic selection, Range wordRange = null, Slide ppSlide = null)
         {
             ExportableChart exportableChart = new ExportableChart(selection);
             if (!exportableChart.HasChart)
@@ -585,7 +585,7 @@ namespace IxreLio.Common.Links
                         }
                         else
                         {
-                            result = ExportChart(t, shape, wordRange, ppSlide, excelLink, false, null, null, null);
+                            result = ExportChart(host, shape, wordRange, ppSlide, excelLink, false, null, null, null);
                         }
                     }
                 }
@@ -604,14 +604,14 @@ namespace IxreLio.Common.Links
             return result;
         }
 
-        internal bool ExportRange(ADXOfficeHostApp e, Microsoft.Office.Interop.Excel.Range r, Range wordRange, Slide slide, ExcelLink link, bool update = false, InlineShape previousWordInlineShape = null, Microsoft.Office.Interop.Word.Shape previousWordShape = null, Microsoft.Office.Interop.PowerPoint.Shape previousPpShape = null)
+        internal bool ExportRange(ADXOfficeHostApp host, Microsoft.Office.Interop.Excel.Range range, Range wordRange, Slide slide, ExcelLink link, bool update = false, InlineShape previousWordInlineShape = null, Microsoft.Office.Interop.Word.Shape previousWordShape = null, Microsoft.Office.Interop.PowerPoint.Shape previousPpShape = null)
         {
             Microsoft.Office.Interop.Excel._Application excelApp = ExcelUtil.GetExcelApp(out bool wasCreated);
             if (excelApp == null)
             {
                 return false;
             }
-            if (r == null)
+            if (range == null)
             {
                 return false;
             }
@@ -630,12 +630,12 @@ namespace IxreLio.Common.Links
                 ExcelErrorTriangleController excelErrorTriangleController = new ExcelErrorTriangleController(excelApp);
                 excelErrorTriangleController.Disable(excelApp);
                 ReportKnownStatusUpdate(KnownStatusUpdates.ImageCopy);
-                bool flag = CopyImage(r);
+                bool copied = CopyImage(range);
                 Microsoft.Office.Interop.PowerPoint.ShapeRange shapeRange = null;
                 InlineShape inlineShape = null;
                 Microsoft.Office.Interop.Word.Shape shape = null;
-                Dimensions prevDimensions = GetDimensions(e, previousWordInlineShape, previousWordShape, previousPpShape);
-                if (!flag)
+                Dimensions prevDimensions = GetDimensions(host, previousWordInlineShape, previousWordShape, previousPpShape);
+                if (!copied)
                 {
                     ReportStatusUpdate("There was an error copying the image...", true, true);
                     excelErrorTriangleController.RevertState(excelApp);
@@ -648,7 +648,7 @@ namespace IxreLio.Common.Links
                 else
                 {
                     ReportKnownStatusUpdate(KnownStatusUpdates.BeforeImagePaste);
-                    if (e == ADXOfficeHostApp.ohaPowerPoint)
+                    if (host == ADXOfficeHostApp.ohaPowerPoint)
                     {
                         shapeRange = PastePowerPointImage(previousPpShape, slide, link, prevDimensions);
                     }
@@ -711,11 +711,11 @@ namespace IxreLio.Common.Links
             return result;
         }
 
-        private Dimensions GetDimensions(ADXOfficeHostApp t, InlineShape prevWordInlineShape = null, Microsoft.Office.Interop.Word.Shape prevWordShape = null, Microsoft.Office.Interop.PowerPoint.Shape prevPpShape = null)
+        private Dimensions GetDimensions(ADXOfficeHostApp host, InlineShape prevWordInlineShape = null, Microsoft.Office.Interop.Word.Shape prevWordShape = null, Microsoft.Office.Interop.PowerPoint.Shape prevPpShape = null)
         {
-            if (t != ADXOfficeHostApp.ohaWord)
+            if (host != ADXOfficeHostApp.ohaWord)
             {
-                if (t == ADXOfficeHostApp.ohaPowerPoint && prevPpShape != null)
+                if (host == ADXOfficeHostApp.ohaPowerPoint && prevPpShape != null)
                 {
                     return new Dimensions(prevPpShape, false);
                 }
@@ -734,7 +734,7 @@ namespace IxreLio.Common.Links
             return null;
         }
 
-        private void ResizePreviousPowerPointShape(bool update, Microsoft.Office.Interop.PowerPoint.Shape prevPpShape, Microsoft.Office.Interop.PowerPoint.ShapeRange newPpShapeRange, Dimensions d = null)
+        private void ResizePreviousPowerPointShape(bool update, Microsoft.Office.Interop.PowerPoint.Shape prevPpShape, Microsoft.Office.Interop.PowerPoint.ShapeRange newPpShapeRange, Dimensions prevDimensions = null)
         {
             try
             {
@@ -742,18 +742,18 @@ namespace IxreLio.Common.Links
                 {
                     return;
                 }
-                if (d == null || !d.IsPlaceholderDimensions)
+                if (prevDimensions == null || !prevDimensions.IsPlaceholderDimensions)
                 {
                     if (prevPpShape == null)
                     {
                         return;
                     }
                 }
-                if (newPpShapeRange != null && newPpShapeRange.Count > 0 && d != null)
+                if (newPpShapeRange != null && newPpShapeRange.Count > 0 && prevDimensions != null)
                 {
-                    d.ApplyDimensions(newPpShapeRange[1]);
+                    prevDimensions.ApplyDimensions(newPpShapeRange[1]);
                 }
-                if (!d.IsPlaceholderDimensions)
+                if (!prevDimensions.IsPlaceholderDimensions)
                 {
                     prevPpShape.Delete();
                 }
@@ -764,7 +764,7 @@ namespace IxreLio.Common.Links
             }
         }
 
-        private void ResizePreviousWordInlineShape(bool update, InlineShape newWordShape = null, Dimensions d = null)
+        private void ResizePreviousWordInlineShape(bool update, InlineShape newWordShape = null, Dimensions prevDimensions = null)
         {
             try
             {
@@ -773,9 +773,9 @@ namespace IxreLio.Common.Links
                     return;
                 }
                 new Dimensions(newWordShape);
-                if (newWordShape != null && d != null)
+                if (newWordShape != null && prevDimensions != null)
                 {
-                    newWordShape.Width = d.Width;
+                    newWordShape.Width = prevDimensions.Width;
                 }
             }
             catch (Exception ex)
@@ -784,7 +784,7 @@ namespace IxreLio.Common.Links
             }
         }
 
-        private void ResizePreviousWordShape(bool update, Range wordRange = null, Microsoft.Office.Interop.Word.Shape prevWordShape = null, Microsoft.Office.Interop.Word.Shape newWordShape = null, Dimensions d = null)
+        private void ResizePreviousWordShape(bool update, Range wordRange = null, Microsoft.Office.Interop.Word.Shape prevWordShape = null, Microsoft.Office.Interop.Word.Shape newWordShape = null, Dimensions prevDimensions = null)
         {
             try
             {
@@ -796,17 +796,17 @@ namespace IxreLio.Common.Links
                 {
                     return;
                 }
-                Dimensions dimensions = new Dimensions(newWordShape);
-                if (newWordShape != null && d != null)
+                Dimensions newDimensions = new Dimensions(newWordShape);
+                if (newWordShape != null && prevDimensions != null)
                 {
-                    if (d.IsSimilarSize(dimensions))
+                    if (prevDimensions.IsSimilarSize(newDimensions))
                     {
                         newWordShape.LockAspectRatio = MsoTriState.msoFalse;
-                        newWordShape.Height = d.Height;
+                        newWordShape.Height = prevDimensions.Height;
                     }
-                    newWordShape.Top = d.Top;
-                    newWordShape.Left = d.Left;
-                    newWordShape.Width = d.Width;
+                    newWordShape.Top = prevDimensions.Top;
+                    newWordShape.Left = prevDimensions.Left;
+                    newWordShape.Width = prevDimensions.Width;
                     prevWordShape.Delete();
                 }
             }
@@ -820,8 +820,8 @@ namespace IxreLio.Common.Links
         {
             try
             {
-                int num = 10;
-                int num2 = 0;
+                int maxAttempts = 10;
+                int attempt = 0;
                 do
                 {
                     try
@@ -836,9 +836,9 @@ namespace IxreLio.Common.Links
                     {
                         break;
                     }
-                    num2++;
+                    attempt++;
                 }
-                while (num2 < num);
+                while (attempt < maxAttempts);
             }
             catch (Exception ex)
             {
@@ -852,15 +852,15 @@ namespace IxreLio.Common.Links
 
         internal Microsoft.Office.Interop.PowerPoint.ShapeRange PastePowerPointImage(Microsoft.Office.Interop.PowerPoint.Shape previousShape, Slide slide, ExcelLink link, Dimensions prevDimensions)
         {
-            int num = 5;
-            int num2 = 0;
-            bool flag = false;
-            Microsoft.Office.Interop.PowerPoint.ShapeRange result = null;
+            int retries = 5;
+            int attempt = 0;
+            bool pasted = false;
+            Microsoft.Office.Interop.PowerPoint.ShapeRange pastedRange = null;
             Microsoft.Office.Interop.PowerPoint.Shapes shapes = null;
             Placeholders placeholders = null;
             Microsoft.Office.Interop.PowerPoint.Shape shape = null;
             Tags tags = null;
-            Microsoft.Office.Interop.PowerPoint.ShapeRange result2;
+            Microsoft.Office.Interop.PowerPoint.ShapeRange result;
             try
             {
                 shapes = slide.Shapes;
@@ -870,20 +870,20 @@ namespace IxreLio.Common.Links
                     {
                         if (PPUtil.IsPlaceholderPicture(previousShape))
                         {
-                            int num3 = 0;
+                            int placeholderCount = 0;
                             placeholders = shapes?.Placeholders;
                             for (int i = 1; i <= placeholders.Count; i++)
                             {
-                                Microsoft.Office.Interop.PowerPoint.Shape shape2 = null;
+                                Microsoft.Office.Interop.PowerPoint.Shape placeholder = null;
                                 try
                                 {
-                                    shape2 = placeholders?[i];
-                                    if (shape2 == null)
+                                    placeholder = placeholders?[i];
+                                    if (placeholder == null)
                                     {
                                         continue;
                                     }
-                                    num3++;
-                                    Dimensions other = new Dimensions(shape2, false);
+                                    placeholderCount++;
+                                    Dimensions other = new Dimensions(placeholder, false);
                                     if (!other.IsSameLocation(prevDimensions))
                                     {
                                         continue;
@@ -894,17 +894,17 @@ namespace IxreLio.Common.Links
                                 }
                                 finally
                                 {
-                                    if (shape2 != null)
+                                    if (placeholder != null)
                                     {
-                                        Marshal.ReleaseComObject(shape2);
+                                        Marshal.ReleaseComObject(placeholder);
                                     }
                                 }
                             }
-                            if (num3 > 0)
+                            if (placeholderCount > 0)
                             {
                                 try
                                 {
-                                    shape = shapes[num3];
+                                    shape = shapes[placeholderCount];
                                     if (shape != null)
                                     {
                                         shape.Select(MsoTriState.msoTrue);
@@ -917,28 +917,28 @@ namespace IxreLio.Common.Links
                         }
                         if (slide == null || shapes == null)
                         {
-                            result2 = null;
-                            return result2;
+                            result = null;
+                            return result;
                         }
-                        result = shapes.PasteSpecial(PpPasteDataType.ppPasteEnhancedMetafile, MsoTriState.msoFalse, "", 0, "", MsoTriState.msoFalse);
-                        flag = true;
+                        pastedRange = shapes.PasteSpecial(PpPasteDataType.ppPasteEnhancedMetafile, MsoTriState.msoFalse, "", 0, "", MsoTriState.msoFalse);
+                        pasted = true;
                     }
                     catch (Exception ex)
                     {
                         Errors.ErrorLogger.LogError(ex, Errors.MethodSource.Library);
-                        flag = false;
+                        pasted = false;
                     }
-                    if (flag)
+                    if (pasted)
                     {
                         break;
                     }
-                    num2++;
+                    attempt++;
                 }
-                while (num2 <= num);
-                ExportIDController.AddTagToPpShape(result, link);
-                tags = result?.Tags;
-                Updateable.SetSuccess(result != null && tags != null && tags.Count >= 1 && !string.IsNullOrEmpty(tags["$$JALMERIALINK$$"]));
-                result2 = result;
+                while (attempt <= retries);
+                ExportIDController.AddTagToPpShape(pastedRange, link);
+                tags = pastedRange?.Tags;
+                Updateable.SetSuccess(pastedRange != null && tags != null && tags.Count >= 1 && !string.IsNullOrEmpty(tags["$$JALMERIALINK$$"]));
+                result = pastedRange;
             }
             finally
             {
@@ -959,122 +959,122 @@ namespace IxreLio.Common.Links
                     Marshal.ReleaseComObject(tags);
                 }
             }
-            return result2;
+            return result;
         }
 
-        internal Microsoft.Office.Interop.Word.Shape PasteWordShape(Range r, ExcelLink l)
+        internal Microsoft.Office.Interop.Word.Shape PasteWordShape(Range wordRange, ExcelLink link)
         {
             try
             {
-                int num = 5;
-                int num2 = 0;
-                bool flag = false;
+                int retries = 5;
+                int attempt = 0;
+                bool success = false;
                 Microsoft.Office.Interop.Word.Shape wordShape;
                 object missing;
                 do
                 {
                     try
                     {
-                        Range range = r;
+                        Range range = wordRange;
                         missing = Missing.Value;
-                        object link = false;
-                        object datatype = WdOLEPlacement.wdFloatOverText;
+                        object pasteAsLink = false;
+                        object placement = WdOLEPlacement.wdFloatOverText;
                         object displayAsIcon = Missing.Value;
                         object dataType = WdPasteDataType.wdPasteEnhancedMetafile;
                         object iconLabel = Missing.Value;
                         object missFilename = Missing.Value;
-                        range.PasteSpecial(ref missing, ref link, ref datatype, ref displayAsIcon, ref dataType, ref iconLabel, ref missFilename);
-                        flag = true;
+                        range.PasteSpecial(ref missing, ref pasteAsLink, ref placement, ref displayAsIcon, ref dataType, ref iconLabel, ref missFilename);
+                        success = true;
                     }
                     catch (Exception handledException)
                     {
                         Errors.ErrorLogger.LogError(handledException, Errors.MethodSource.Library);
-                        flag = false;
+                        success = false;
                     }
-                    if (flag)
+                    if (success)
                     {
                         break;
                     }
-                    num2++;
+                    attempt++;
                 }
-                while (num2 <= num);
-                Range range2 = r;
+                while (attempt <= retries);
+                Range range2 = wordRange;
                 missing = Missing.Value;
                 object missing2 = Missing.Value;
                 range2.MoveEnd(ref missing, ref missing2);
-                wordShape = WordUtil.GetPastedShape(r);
-                flag = ExportIDController.AddTagToWordShapeOrInlineShape(l, wordShape, null);
-                Updateable.SetSuccess(flag, false);
+                wordShape = WordUtil.GetPastedShape(wordRange);
+                success = ExportIDController.AddTagToWordShapeOrInlineShape(link, wordShape, null);
+                Updateable.SetSuccess(success, false);
                 return wordShape;
             }
-            catch (Exception handledException2)
+            catch (Exception handledException)
             {
-                Errors.ErrorLogger.LogError(handledException2, Errors.MethodSource.Library);
+                Errors.ErrorLogger.LogError(handledException, Errors.MethodSource.Library);
                 Updateable.SetFailure();
                 Notifications.AddKnownError(KnownError.PasteFailure);
             }
             return null;
         }
 
-        internal InlineShape PasteWordInlineShape(InlineShape previousShape, Range r, ExcelLink link)
+        internal InlineShape PasteWordInlineShape(InlineShape previousShape, Range wordRange, ExcelLink link)
         {
             Paragraphs paragraphs = null;
             Paragraph paragraph = null;
             Characters characters = null;
-            Range range = null;
-            Range range2 = null;
+            Range paragraphRange = null;
+            Range pasteRange = null;
             InlineShape result;
             InlineShape inlineShape;
             try
             {
                 try
                 {
-                    paragraphs = r.Paragraphs;
+                    paragraphs = wordRange.Paragraphs;
                     paragraph = paragraphs?.First;
-                    range = paragraph?.Range;
-                    characters = range?.Characters;
-                    range2 = characters?[r.End - range.Start];
+                    paragraphRange = paragraph?.Range;
+                    characters = paragraphRange?.Characters;
+                    pasteRange = characters?[wordRange.End - paragraphRange.Start];
                 }
                 catch
                 {
-                    range2 = r.Characters[1];
+                    pasteRange = wordRange.Characters[1];
                 }
-                int num = 5;
-                int num2 = 0;
-                bool flag = false;
+                int retries = 5;
+                int attempt = 0;
+                bool success = false;
                 do
                 {
                     try
                     {
-                        Range range3 = range2;
+                        Range range3 = pasteRange;
                         object missing = Missing.Value;
-                        object link2 = false;
-                        object datatype = WdOLEPlacement.wdInLine;
+                        object pasteAsLink = false;
+                        object placement = WdOLEPlacement.wdInLine;
                         object displayAsIcon = Missing.Value;
                         object dataType = WdPasteDataType.wdPasteEnhancedMetafile;
                         object iconLabel = Missing.Value;
                         object missFilename = Missing.Value;
-                        range3.PasteSpecial(ref missing, ref link2, ref datatype, ref displayAsIcon, ref dataType, ref iconLabel, ref missFilename);
-                        flag = true;
+                        range3.PasteSpecial(ref missing, ref pasteAsLink, ref placement, ref displayAsIcon, ref dataType, ref iconLabel, ref missFilename);
+                        success = true;
                     }
                     catch
                     {
-                        flag = false;
+                        success = false;
                     }
-                    if (flag)
+                    if (success)
                     {
                         break;
                     }
-                    num2++;
+                    attempt++;
                 }
-                while (num2 <= num);
-                if (flag && r != null && !ImageIsInTable(r) && previousShape != null)
+                while (attempt <= retries);
+                if (success && wordRange != null && !ImageIsInTable(wordRange) && previousShape != null)
                 {
                     previousShape.Delete();
                 }
-                inlineShape = WordUtil.GetPastedInlineShape(r);
-                flag = ExportIDController.AddTagToWordShapeOrInlineShape(link, null, inlineShape);
-                Updateable.SetSuccess(flag, false);
+                inlineShape = WordUtil.GetPastedInlineShape(wordRange);
+                success = ExportIDController.AddTagToWordShapeOrInlineShape(link, null, inlineShape);
+                Updateable.SetSuccess(success, false);
                 result = inlineShape;
             }
             catch (Exception ex)
@@ -1098,13 +1098,13 @@ namespace IxreLio.Common.Links
                 {
                     Marshal.ReleaseComObject(characters);
                 }
-                if (range != null)
+                if (paragraphRange != null)
                 {
-                    Marshal.ReleaseComObject(range);
+                    Marshal.ReleaseComObject(paragraphRange);
                 }
-                if (range2 != null)
+                if (pasteRange != null)
                 {
-                    Marshal.ReleaseComObject(range2);
+                    Marshal.ReleaseComObject(pasteRange);
                 }
             }
             return result;
@@ -1142,9 +1142,9 @@ namespace IxreLio.Common.Links
             }
         }
 
-        private void ReportKnownStatusUpdate(KnownStatusUpdates s)
+        private void ReportKnownStatusUpdate(KnownStatusUpdates status)
         {
-            Updateable.ReportKnownStatusUpdate(s);
+            Updateable.ReportKnownStatusUpdate(status);
         }
     }
 }
