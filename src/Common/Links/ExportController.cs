@@ -32,9 +32,9 @@ namespace IxreLio.Common.Links
         {
         }
 
-        internal ExportController(Updateable updateable)
+        internal ExportController(Updateable i)
         {
-            Updateable = updateable;
+            Updateable = i;
             Notifications = new Notifications();
         }
 
@@ -399,18 +399,18 @@ namespace IxreLio.Common.Links
 
         private bool ConfirmDoExportAsText(Microsoft.Office.Interop.Excel.Range r)
         {
-            Microsoft.Office.Interop.Excel.Range cells = null;
+            Microsoft.Office.Interop.Excel.Range range = null;
             bool result;
             try
             {
-                cells = r.Cells;
-                result = (cells != null && cells.Count == 1 && MessageBox.Show("You have selected a single cell. Do you want to export its contents as text instead of an image?", "Single cell selected", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes);
+                range = r.Cells;
+                result = (range != null && range.Count == 1 && MessageBox.Show("You have selected a single cell. Do you want to export its contents as text instead of an image?", "Single cell selected", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes);
             }
             finally
             {
-                if (cells != null)
+                if (range != null)
                 {
-                    Marshal.ReleaseComObject(cells);
+                    Marshal.ReleaseComObject(range);
                 }
             }
             return result;
@@ -436,9 +436,9 @@ namespace IxreLio.Common.Links
             return ExportChart(ADXOfficeHostApp.ohaWord, chart, wordRange, null, link, true, previousInlineShape, previousShape, null);
         }
 
-        internal bool ExportRange(Range wordRange, Microsoft.Office.Interop.Excel.Range range, ExcelLink link, bool update = false, InlineShape previousInlineShape = null, Microsoft.Office.Interop.Word.Shape previousShape = null)
+        internal bool ExportRange(Range word, Microsoft.Office.Interop.Excel.Range range, ExcelLink link, bool update = false, InlineShape previousInlineShape = null, Microsoft.Office.Interop.Word.Shape previousShape = null)
         {
-            return ExportRange(ADXOfficeHostApp.ohaWord, range, wordRange, null, link, update, previousInlineShape, previousShape, null);
+            return ExportRange(ADXOfficeHostApp.ohaWord, range, word, null, link, update, previousInlineShape, previousShape, null);
         }
 
         internal bool ExportRange(Slide slide, Microsoft.Office.Interop.Excel.Range range, ExcelLink link, bool update = false, Microsoft.Office.Interop.PowerPoint.Shape previousShape = null)
@@ -604,14 +604,14 @@ namespace IxreLio.Common.Links
             return result;
         }
 
-        internal bool ExportRange(ADXOfficeHostApp host, Microsoft.Office.Interop.Excel.Range range, Range wordRange, Slide slide, ExcelLink link, bool update = false, InlineShape previousWordInlineShape = null, Microsoft.Office.Interop.Word.Shape previousWordShape = null, Microsoft.Office.Interop.PowerPoint.Shape previousPpShape = null)
+        internal bool ExportRange(ADXOfficeHostApp host, Microsoft.Office.Interop.Excel.Range r, Range wordRange, Slide slide, ExcelLink link, bool update = false, InlineShape previousWordInlineShape = null, Microsoft.Office.Interop.Word.Shape previousWordShape = null, Microsoft.Office.Interop.PowerPoint.Shape previousPpShape = null)
         {
             Microsoft.Office.Interop.Excel._Application excelApp = ExcelUtil.GetExcelApp(out bool wasCreated);
             if (excelApp == null)
             {
                 return false;
             }
-            if (range == null)
+            if (r == null)
             {
                 return false;
             }
@@ -630,7 +630,7 @@ namespace IxreLio.Common.Links
                 ExcelErrorTriangleController excelErrorTriangleController = new ExcelErrorTriangleController(excelApp);
                 excelErrorTriangleController.Disable(excelApp);
                 ReportKnownStatusUpdate(KnownStatusUpdates.ImageCopy);
-                bool copied = CopyImage(range);
+                bool copied = CopyImage(r);
                 Microsoft.Office.Interop.PowerPoint.ShapeRange shapeRange = null;
                 InlineShape inlineShape = null;
                 Microsoft.Office.Interop.Word.Shape shape = null;
@@ -734,7 +734,7 @@ namespace IxreLio.Common.Links
             return null;
         }
 
-        private void ResizePreviousPowerPointShape(bool update, Microsoft.Office.Interop.PowerPoint.Shape prevPpShape, Microsoft.Office.Interop.PowerPoint.ShapeRange newPpShapeRange, Dimensions prevDimensions = null)
+        private void ResizePreviousPowerPointShape(bool update, Microsoft.Office.Interop.PowerPoint.Shape prevPpShape, Microsoft.Office.Interop.PowerPoint.ShapeRange newPpShapeRange, Dimensions d = null)
         {
             try
             {
@@ -742,18 +742,18 @@ namespace IxreLio.Common.Links
                 {
                     return;
                 }
-                if (prevDimensions == null || !prevDimensions.IsPlaceholderDimensions)
+                if (d == null || !d.IsPlaceholderDimensions)
                 {
                     if (prevPpShape == null)
                     {
                         return;
                     }
                 }
-                if (newPpShapeRange != null && newPpShapeRange.Count > 0 && prevDimensions != null)
+                if (newPpShapeRange != null && newPpShapeRange.Count > 0 && d != null)
                 {
-                    prevDimensions.ApplyDimensions(newPpShapeRange[1]);
+                    d.ApplyDimensions(newPpShapeRange[1]);
                 }
-                if (!prevDimensions.IsPlaceholderDimensions)
+                if (!d.IsPlaceholderDimensions)
                 {
                     prevPpShape.Delete();
                 }
@@ -764,7 +764,7 @@ namespace IxreLio.Common.Links
             }
         }
 
-        private void ResizePreviousWordInlineShape(bool update, InlineShape newWordShape = null, Dimensions prevDimensions = null)
+        private void ResizePreviousWordInlineShape(bool update, InlineShape newWordShape = null, Dimensions d = null)
         {
             try
             {
@@ -773,9 +773,9 @@ namespace IxreLio.Common.Links
                     return;
                 }
                 new Dimensions(newWordShape);
-                if (newWordShape != null && prevDimensions != null)
+                if (newWordShape != null && d != null)
                 {
-                    newWordShape.Width = prevDimensions.Width;
+                    newWordShape.Width = d.Width;
                 }
             }
             catch (Exception ex)
@@ -784,7 +784,7 @@ namespace IxreLio.Common.Links
             }
         }
 
-        private void ResizePreviousWordShape(bool update, Range wordRange = null, Microsoft.Office.Interop.Word.Shape prevWordShape = null, Microsoft.Office.Interop.Word.Shape newWordShape = null, Dimensions prevDimensions = null)
+        private void ResizePreviousWordShape(bool update, Range wordRange = null, Microsoft.Office.Interop.Word.Shape prevWordShape = null, Microsoft.Office.Interop.Word.Shape newWordShape = null, Dimensions d = null)
         {
             try
             {
@@ -796,17 +796,17 @@ namespace IxreLio.Common.Links
                 {
                     return;
                 }
-                Dimensions newDimensions = new Dimensions(newWordShape);
-                if (newWordShape != null && prevDimensions != null)
+                Dimensions dimensions = new Dimensions(newWordShape);
+                if (newWordShape != null && d != null)
                 {
-                    if (prevDimensions.IsSimilarSize(newDimensions))
+                    if (d.IsSimilarSize(dimensions))
                     {
                         newWordShape.LockAspectRatio = MsoTriState.msoFalse;
-                        newWordShape.Height = prevDimensions.Height;
+                        newWordShape.Height = d.Height;
                     }
-                    newWordShape.Top = prevDimensions.Top;
-                    newWordShape.Left = prevDimensions.Left;
-                    newWordShape.Width = prevDimensions.Width;
+                    newWordShape.Top = d.Top;
+                    newWordShape.Left = d.Left;
+                    newWordShape.Width = d.Width;
                     prevWordShape.Delete();
                 }
             }
@@ -1142,9 +1142,9 @@ namespace IxreLio.Common.Links
             }
         }
 
-        private void ReportKnownStatusUpdate(KnownStatusUpdates status)
+        private void ReportKnownStatusUpdate(KnownStatusUpdates s)
         {
-            Updateable.ReportKnownStatusUpdate(status);
+            Updateable.ReportKnownStatusUpdate(s);
         }
     }
 }
