@@ -124,11 +124,10 @@ namespace IxreLio.Common.Links
                 else
                 {
                     variable.Value = text;
-                    Range range2 = wordRange;
                     object direction = WdCollapseDirection.wdCollapseStart;
                     try
                     {
-                        range2.Collapse(ref direction);
+                        wordRange.Collapse(ref direction);
                     }
                     catch
                     {
@@ -158,10 +157,9 @@ namespace IxreLio.Common.Links
                             range = variableField.Result;
                             if (range != null)
                             {
-                                Range range3 = range;
                                 direction = Missing.Value;
                                 object missing = Missing.Value;
-                                range3.MoveEnd(ref direction, ref missing);
+                                range.MoveEnd(ref direction, ref missing);
                             }
                             result = new FieldWithMetadata(refField.Index, variableField.Index, link.Name, document.Name, link.ToString());
                         }
@@ -975,7 +973,6 @@ namespace IxreLio.Common.Links
                 {
                     try
                     {
-                        Range range = wordRange;
                         missing = Missing.Value;
                         object pasteAsLink = false;
                         object placement = WdOLEPlacement.wdFloatOverText;
@@ -983,7 +980,7 @@ namespace IxreLio.Common.Links
                         object dataType = WdPasteDataType.wdPasteEnhancedMetafile;
                         object iconLabel = Missing.Value;
                         object missFilename = Missing.Value;
-                        range.PasteSpecial(ref missing, ref pasteAsLink, ref placement, ref displayAsIcon, ref dataType, ref iconLabel, ref missFilename);
+                        wordRange.PasteSpecial(ref missing, ref pasteAsLink, ref placement, ref displayAsIcon, ref dataType, ref iconLabel, ref missFilename);
                         success = true;
                     }
                     catch (Exception handledException)
@@ -998,10 +995,9 @@ namespace IxreLio.Common.Links
                     attempt++;
                 }
                 while (attempt <= retries);
-                Range range2 = wordRange;
                 missing = Missing.Value;
                 object missing2 = Missing.Value;
-                range2.MoveEnd(ref missing, ref missing2);
+                wordRange.MoveEnd(ref missing, ref missing2);
                 wordShape = WordUtil.GetPastedShape(wordRange);
                 success = ExportIDController.AddTagToWordShapeOrInlineShape(link, wordShape, null);
                 Updateable.SetSuccess(success, false);
@@ -1046,7 +1042,6 @@ namespace IxreLio.Common.Links
                 {
                     try
                     {
-                        Range range3 = pasteRange;
                         object missing = Missing.Value;
                         object pasteAsLink = false;
                         object placement = WdOLEPlacement.wdInLine;
@@ -1054,7 +1049,7 @@ namespace IxreLio.Common.Links
                         object dataType = WdPasteDataType.wdPasteEnhancedMetafile;
                         object iconLabel = Missing.Value;
                         object missFilename = Missing.Value;
-                        range3.PasteSpecial(ref missing, ref pasteAsLink, ref placement, ref displayAsIcon, ref dataType, ref iconLabel, ref missFilename);
+                        pasteRange.PasteSpecial(ref missing, ref pasteAsLink, ref placement, ref displayAsIcon, ref dataType, ref iconLabel, ref missFilename);
                         success = true;
                     }
                     catch
