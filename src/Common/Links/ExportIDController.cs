@@ -37,7 +37,7 @@ namespace IxreLio.Common.Links
                 // its Chart Name for unique naming
                 s = chart.GetShape();
                 c = chart.GetChart();
-                w = ExcelUtil.GetWorksheet((ExcelItem)chart);
+                w = ExcelUtil.GetWorksheet(chart);
 
                 if (s == null)
                 {
