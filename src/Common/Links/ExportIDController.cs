@@ -92,11 +92,11 @@ namespace IxreLio.Common.Links
         }
 
 
-        public static NamedExport NameExportRange(Range r, Worksheet s, Workbook w, LinkType exportType)
+        public static NamedExport NameExportRange(Range r, Worksheet worksheet, Workbook workbook, LinkType exportType)
         {
             NamedExport rangeInfo = new NamedExport { Name = null, Address = null, IsEmpty = true };
 
-            if (r == null || s == null)
+            if (r == null || worksheet == null)
             {
                 return rangeInfo;
             }
@@ -104,18 +104,18 @@ namespace IxreLio.Common.Links
             //Name the range if it has no name
             
             string sheetAddress = r.get_Address(Type.Missing,Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing);
-            string sheetName = Regex.IsMatch(s.Name, @"^[A-Za-z_][\w\.]*$") ? s.Name : "'" + s.Name.Replace("'", "''") + "'";
+            string sheetName = Regex.IsMatch(worksheet.Name, @"^[A-Za-z_][\w\.]*$") ? worksheet.Name : "'" + worksheet.Name.Replace("'", "''") + "'";
             string refersTo = sheetName + "!" + sheetAddress;
 
             rangeInfo.Address = sheetAddress;
             
-            if (!IsDuplicate(w, refersTo, out string existingName) && !string.IsNullOrEmpty(refersTo))
+            if (!IsDuplicate(workbook, refersTo, out string existingName) && !string.IsNullOrEmpty(refersTo))
             {
                 string newName = CreateNameHash(refersTo, exportType);
 
                 if (!string.IsNullOrEmpty(newName)) 
                 {
-                    w.Names.Add(newName,  r, false);
+                    workbook.Names.Add(newName,  r, false);
                     rangeInfo.Name = newName;
                 }
             }
@@ -191,11 +191,11 @@ namespace IxreLio.Common.Links
             string time = DateTime.Now.ToString("s", CultureInfo.GetCultureInfo("en-US"));
 
             string hashResult = null;
-            using (SHA256Managed hashString = new SHA256Managed())
+            using (SHA256Managed sha256 = new SHA256Managed())
             {
-                string hFrom = name + time;
-                byte[] hashValue = Encoding.ASCII.GetBytes(hFrom);
-                hashResult = BitConverter.ToString(hashString.ComputeHash(hashValue)).Replace("-", "");
+                string hashInput = name + time;
+                byte[] inputBytes = Encoding.ASCII.GetBytes(hashInput);
+                hashResult = BitConverter.ToString(sha256.ComputeHash(inputBytes)).Replace("-", "");
             }
 
             string prefix = exportType == LinkType.Range ? "___VVRNG_" : "___VVCHRT";
@@ -208,7 +208,7 @@ namespace IxreLio.Common.Links
             return null;
         }
 
-        internal static bool AddTagToPpShape(dynamic withTags, ExcelLink l)
+        internal static bool AddTagToPpShape(dynamic withTags, ExcelLink link)
         {
             Microsoft.Office.Interop.PowerPoint.Tags tags = null;
 
@@ -229,7 +229,7 @@ namespace IxreLio.Common.Links
 
 
                 tags.Delete("$$JALMERIALINK$$");
-                tags.Add("$$JALMERIALINK$$", l.ToString());
+                tags.Add("$$JALMERIALINK$$", link.ToString());
 
                 return true;
             }
@@ -249,11 +249,11 @@ namespace IxreLio.Common.Links
 
         }
 
-        internal static bool AddLinkIdToPpHyperlink(Microsoft.Office.Interop.PowerPoint.Hyperlink h, ExcelLink l)
+        internal static bool AddLinkIdToPpHyperlink(Microsoft.Office.Interop.PowerPoint.Hyperlink h, ExcelLink link)
         {
             try
             {
-                h.ScreenTip = l.ToString();
+                h.ScreenTip = link.ToString();
                 return true;
             }
             catch
@@ -265,7 +265,7 @@ namespace IxreLio.Common.Links
             return false;
         }
 
-        internal static bool AddLinkIdToWordField(Microsoft.Office.Interop.Word.Field field, ExcelLink l)
+        internal static bool AddLinkIdToWordField(Microsoft.Office.Interop.Word.Field field, ExcelLink link)
         {
             Microsoft.Office.Interop.Word.Range r = null;
 
@@ -278,7 +278,7 @@ namespace IxreLio.Common.Links
                     return false;
                 }
 
-                r.Text = l.ToString();
+                r.Text = link.ToString();
 
                 return true;
             }
@@ -299,7 +299,7 @@ namespace IxreLio.Common.Links
             return false;
         }
 
-        internal static bool AddTagToWordShapeOrInlineShape(ExcelLink l, Microsoft.Office.Interop.Word.Shape sh = null, Microsoft.Office.Interop.Word.InlineShape inlineSh = null)
+        internal static bool AddTagToWordShapeOrInlineShape(ExcelLink link, Microsoft.Office.Interop.Word.Shape sh = null, Microsoft.Office.Interop.Word.InlineShape inlineSh = null)
         {
             try
             {
@@ -313,7 +313,7 @@ namespace IxreLio.Common.Links
                 int retries = 5;
                 int retryCount = 0;
 
-                string data = l.ToString();
+                string data = link.ToString();
                 do
                 {
 
