@@ -144,8 +144,8 @@ namespace IxreLio.Common.Links.Format
 
         private bool FloatsAreEqual(float a, float b, double marginOfError = 0)
         {
-            double difference = a / b;
-            return a == b || (difference >= 1 - marginOfError && difference <= 1 + marginOfError);
+            double ratio = a / b;
+            return a == b || (ratio >= 1 - marginOfError && ratio <= 1 + marginOfError);
         }
 
         public bool IsSameLocation(Dimensions d)
