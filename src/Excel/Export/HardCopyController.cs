@@ -328,7 +328,7 @@ namespace IxreLio.Excel.Export
                 {
                     return;
                 }
-                refCells = isCols ? export.Columns : (Range)export.Rows;
+                refCells = isCols ? export.Columns : export.Rows;
                 if (refCells == null)
                 {
                     return;
@@ -501,8 +501,8 @@ namespace IxreLio.Excel.Export
             Border t = null;
             try
             {
-                f = (Border)from[i];
-                t = (Border)to[i];
+                f = from[i];
+                t = to[i];
                 if (f == null)
                 {
                     return;
@@ -895,9 +895,9 @@ namespace IxreLio.Excel.Export
                                 ConditionValue targetMin = null;
                                 try
                                 {
-                                    sourceDb = (Databar)(cf as Databar);
+                                    sourceDb = cf as Databar;
                                     targetDb = (Databar)toFcs.AddDatabar();
-                                    target = (Range)sourceDb.AppliesTo;
+                                    target = sourceDb.AppliesTo;
                                     // OTHER VARS BELOW
                                     try
                                     {
@@ -1055,9 +1055,9 @@ namespace IxreLio.Excel.Export
                                 AboveAverage targetAa = null;
                                 try
                                 {
-                                    sourceAa = (AboveAverage)(cf as AboveAverage);
+                                    sourceAa = cf as AboveAverage;
                                     targetAa = (AboveAverage)toFcs.AddAboveAverage();
-                                    target = (Range)sourceAa.AppliesTo;
+                                    target = sourceAa.AppliesTo;
                                     CopyConditionalFormatBorders(sourceAa, targetAa);
                                     CopyConditionalFormatFont(sourceAa, targetAa);
                                     CopyConditionalFormatInterior(sourceAa, targetAa);
@@ -1137,9 +1137,9 @@ namespace IxreLio.Excel.Export
                                 UniqueValues targetUv = null;
                                 try
                                 {
-                                    sourceUv = (UniqueValues)(cf as UniqueValues);
+                                    sourceUv = cf as UniqueValues;
                                     targetUv = (UniqueValues)toFcs.AddUniqueValues();
-                                    target = (Range)sourceUv.AppliesTo;
+                                    target = sourceUv.AppliesTo;
                                     CopyConditionalFormatInterior(sourceUv, targetUv);
                                     CopyConditionalFormatFont(sourceUv, targetUv);
                                     CopyConditionalFormatBorders(sourceUv, targetUv);
@@ -1205,9 +1205,9 @@ namespace IxreLio.Excel.Export
                                 ColorScaleCriteria targetCsc = null;
                                 try
                                 {
-                                    sourceCs = (ColorScale)(cf as ColorScale);
+                                    sourceCs = cf as ColorScale;
                                     targetCs = (ColorScale)toFcs.AddColorScale(sourceCs.Type);
-                                    target = (Range)sourceCs.AppliesTo;
+                                    target = sourceCs.AppliesTo;
                                     // OTHER VARS BELOW
                                     try
                                     {
@@ -1289,9 +1289,9 @@ namespace IxreLio.Excel.Export
                                 Top10 targetT10 = null;
                                 try
                                 {
-                                    sourceT10 = (Top10)(cf as Top10);
+                                    sourceT10 = cf as Top10;
                                     targetT10 = (Top10)toFcs.AddTop10();
-                                    target = (Range)sourceT10.AppliesTo;
+                                    target = sourceT10.AppliesTo;
                                     CopyConditionalFormatInterior(sourceT10, targetT10);
                                     CopyConditionalFormatFont(sourceT10, targetT10);
                                     CopyConditionalFormatBorders(sourceT10, targetT10);
@@ -1381,9 +1381,9 @@ namespace IxreLio.Excel.Export
                                 IconCriteria targetIcnC = null;
                                 try
                                 {
-                                    sourceIsc = (IconSetCondition)(cf as IconSetCondition);
+                                    sourceIsc = cf as IconSetCondition;
                                     targetIsc = (IconSetCondition)toFcs.AddIconSetCondition();
-                                    target = (Range)sourceIsc.AppliesTo;
+                                    target = sourceIsc.AppliesTo;
                                     // ICON CRITERIA
                                     try
                                     {
@@ -1499,8 +1499,8 @@ namespace IxreLio.Excel.Export
                                 FormatCondition targetFc = null;
                                 try
                                 {
-                                    sourceFc = (FormatCondition)(cf as FormatCondition);
-                                    target = (Range)sourceFc.AppliesTo;
+                                    sourceFc = cf as FormatCondition;
+                                    target = sourceFc.AppliesTo;
                                     targetFc = (FormatCondition)toFcs.Add((XlFormatConditionType)sourceFc.Type,
                                                                           sourceFc.Operator,
                                                                           sourceFc.Formula1,
@@ -1849,8 +1849,8 @@ namespace IxreLio.Excel.Export
             Shapes newShapes = null;
             try
             {
-                shapes = (Shapes)from.Shapes;
-                newShapes = (Shapes)to.Shapes;
+                shapes = from.Shapes;
+                newShapes = to.Shapes;
                 if (shapes == null
                     || shapes.Count <= 0)
                 {
@@ -1879,7 +1879,7 @@ namespace IxreLio.Excel.Export
                                               XlCopyPictureFormat.xlBitmap);
                             to.Paste();
                             // ADJUST TOP AND LEFT TO BE SURE IT WILL BE PLACED EXACTLY WHERE THE ORIGINAL IS
-                            to1 = (Shape)newShapes.Item(newShapes.Count);
+                            to1 = newShapes.Item(newShapes.Count);
                             if (to1 == null)
                             {
                                 continue;
@@ -1931,9 +1931,9 @@ namespace IxreLio.Excel.Export
             try
             {
                 rangeCellsSource = source.Cells;
-                rangeCols = (Range)(isCols ? source.Columns : source.Rows);
+                rangeCols = isCols ? source.Columns : source.Rows;
                 rangeCellsTarget = target.Cells;
-                rangeCellsTargetCols = (Range)(isCols ? target.Columns : target.Rows);
+                rangeCellsTargetCols = isCols ? target.Columns : target.Rows;
                 if (rangeCellsSource == null)
                 {
                     return deleted;

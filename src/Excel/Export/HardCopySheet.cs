@@ -56,10 +56,10 @@ namespace IxreLio.Excel.Export
         
         internal HardCopySheet(Excel.Worksheet ws, Excel.Workbook wb)
         {
-            IsVisible = ((_Worksheet) ws).Visible == Excel.XlSheetVisibility.xlSheetVisible;
+            IsVisible = ws.Visible == Excel.XlSheetVisibility.xlSheetVisible;
             if (!IsVisible)
                 return;
-            WorksheetName = ((_Worksheet) ws).Name;
+            WorksheetName = ws.Name;
             if (string.IsNullOrEmpty(WorksheetName))
             {
                 IsVisible = false;
