@@ -415,8 +415,7 @@ namespace IxreLio.Excel.Export
 
         private static void CopyValues(Worksheet from, Worksheet to, int rows, int cols)
         {
-            object[,] vals = GetRangeContent(from, 1, 1, rows, cols, ContentType.Values);
-            SetRangeContent(to, vals, ContentType.Values);
+            SetRangeContent(to, GetRangeContent(from, 1, 1, rows, cols, ContentType.Values), ContentType.Values);
         }
 
         private static void CopyTabColor(Worksheet from, Worksheet to)
@@ -879,8 +878,7 @@ namespace IxreLio.Excel.Export
                     try
                     {
                         cf = fromFcs.Item(i);
-                        ComType type = COMUtil.GetType(cf);
-                        switch (type)
+                        switch (COMUtil.GetType(cf))
                         {
                             case ComType.Databar:
                                 Databar sourceDb = null;
@@ -1579,11 +1577,11 @@ namespace IxreLio.Excel.Export
         {
             try
             {
-                object cbReset = from.Copy();
+                from.Copy();
                 // NOTE: USING XLPASTEALL WILL INHERIT THE FOLLOWING FROM SOURCE:
                 // Method 'CondFmtNoOrder' was called on a missing object
                 // Caused by conditional formats referring to other sheets (this is limitation how it is copied and generally speaking doesn't make sense)
-                cbReset = to.PasteSpecial(type, XlPasteSpecialOperation.xlPasteSpecialOperationNone);
+                to.PasteSpecial(type, XlPasteSpecialOperation.xlPasteSpecialOperationNone);
             }
             catch
             {

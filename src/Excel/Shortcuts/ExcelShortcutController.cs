@@ -23,8 +23,7 @@ namespace IxreLio.Excel.Shortcuts
                 if (sheets == null || sheets.Count <= 0)
                     return;
 
-                var idx = type == GoToSheetType.Last ? sheets.Count : 1;
-                sheet = sheets[idx];
+                sheet = sheets[type == GoToSheetType.Last ? sheets.Count : 1];
 
                 if (sheet == null)
                 {
