@@ -54,7 +54,7 @@ namespace IxreLio.Excel.Export
 
         internal static void CreateHardCopy(List<HardCopySheet> selection, string wbName, bool maintainCellLocation)
         {
-            _Application excel = GetExcelApp(out bool opened);
+            _Application excel = GetExcelApp(out bool release);
             Workbook from = GetWorkbook(wbName);
             if (excel == null)
             {
@@ -65,9 +65,9 @@ namespace IxreLio.Excel.Export
                 Notifications.ShowKnownError(KnownError.HardCopyCannotBeGeneratedFromThisWorkbook);
                 return;
             }
-            using (ProgressForm p = new ProgressForm(true, false, false))
+            using (ProgressForm progress = new ProgressForm(true, false, false))
             {
-                p.Show();
+                progress.Show();
                 Workbooks wbs = null;
                 Workbook to = null;
                 Sheets sheets = null;
@@ -84,7 +84,7 @@ namespace IxreLio.Excel.Export
                     {
                         return;
                     }
-                    p.SetProgress("Creating export file...", 32, 100);
+                    progress.SetProgress("Creating export file...", 32, 100);
                     to = wbs.Add();
                     if (to == null)
                     {
@@ -107,7 +107,7 @@ namespace IxreLio.Excel.Export
                     {
                         // DO NOTHING
                     }
-                    ExportSheets(from, to, sheets, selection, p, maintainCellLocation, out themesExported);
+                    ExportSheets(from, to, sheets, selection, progress, maintainCellLocation, out themesExported);
                     if (!themesExported)
                     {
                         Notifications.ShowInformation(
@@ -154,57 +154,57 @@ namespace IxreLio.Excel.Export
                         {
                             // DO NOTHING
                         }
-                        if (opened)
+                        if (release)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(excel);
                         }
                     }
-                    p.Close();
+                    progress.Close();
                 }
                 Notifications.ShowInformation(
                     "Hard Copy created. Make sure to save the export.");
             }
         }
 
-        private static void ExportSheets(Workbook fromWb, Workbook toWb, Sheets targetSheets, List<HardCopySheet> selection, ProgressForm p, bool maintainCellLocation, out bool themesExported)
+        private static void ExportSheets(Workbook fromWb, Workbook toWb, Sheets targetSheets, List<HardCopySheet> selection, ProgressForm progress, bool maintainCellLocation, out bool themesExported)
         {
             themesExported = false;
-            Dictionary<string, HardCopySheet> d = selection.ToDictionary(s => s.WorksheetName);
-            Sheets formWbWorksheets = null;
+            Dictionary<string, HardCopySheet> selectedByName = selection.ToDictionary(s => s.WorksheetName);
+            Sheets fromWbWorksheets = null;
             try
             {
                 if (targetSheets == null)
                 {
                     return;
                 }
-                formWbWorksheets = fromWb.Worksheets;
-                if (formWbWorksheets == null)
+                fromWbWorksheets = fromWb.Worksheets;
+                if (fromWbWorksheets == null)
                 {
                     return;
                 }
-                int formWbSheetCount = formWbWorksheets.Count;
+                int fromWbSheetCount = fromWbWorksheets.Count;
                 int step = 0;
                 int stepCount = 6 + (maintainCellLocation ? 1 : 0);
-                int steps = d.Count * stepCount;
+                int steps = selectedByName.Count * stepCount;
                 string progressTextStart = "Removing sensitive data of sheet";
-                for (int i = 1; i <= formWbSheetCount; i++)
+                for (int i = 1; i <= fromWbSheetCount; i++)
                 {
                     Worksheet from = null;
-                    Worksheet worksheet = null;
+                    Worksheet lastSheet = null;
                     Worksheet export = null;
                     try
                     {
-                        from = (Worksheet)formWbWorksheets[i];
+                        from = (Worksheet)fromWbWorksheets[i];
                         if (from == null)
                         {
                             continue;
                         }
-                        if (!d.ContainsKey(from.Name))
+                        if (!selectedByName.ContainsKey(from.Name))
                         {
                             continue;
                         }
-                        worksheet = (Worksheet)targetSheets[targetSheets.Count];
-                        export = (Worksheet)targetSheets.Add(After: worksheet);
+                        lastSheet = (Worksheet)targetSheets[targetSheets.Count];
+                        export = (Worksheet)targetSheets.Add(After: lastSheet);
                         if (export == null)
                         {
                             continue;
@@ -221,15 +221,15 @@ namespace IxreLio.Excel.Export
                         // CHECK THEMES ONLY IF MOST LIKELY SUCCEED - BEST EFFORT
                         if (!themesExported)
                         {
-                            p.SetTitle("Exporting themes...");
-                            p.SetProgress(
+                            progress.SetTitle("Exporting themes...");
+                            progress.SetProgress(
                                 "Attempting to export color themes...", ++step, steps);
                             themesExported = ExportThemeColorsFromWorksheet(fromWb, toWb, from);
-                            p.SetTitle("Exporting sheets...");
+                            progress.SetTitle("Exporting sheets...");
                         }
                         else
                         {
-                            p.SetProgress(++step);
+                            progress.SetProgress(++step);
                         }
                         int rows = GetLastCellNumberWithFallback(from,
                                                                  LastCellType.Row,
@@ -245,49 +245,49 @@ namespace IxreLio.Excel.Export
                         // MANDATORY TO COPY FIRST CONTENT VALUES OF SHEET
                         // ALWAYS AS VALUES, OTHERWISE IF CONTENT IS TOO LARGE AND A PIVOT FORMULA
                         // AN EXPORTER WILL (RANDOMLY) ERROR INSTEAD OF JUST COPYING VALUES
-                        p.SetProgress(
+                        progress.SetProgress(
                             "Exporting sheet '" + from.Name + "'...", ++step, steps);
                         CopyValues(from, export, rows, cols);
                         // FILTERS, ETC,... MUST BE CONDITIONAL WHAT TO START WITH
                         bool isFilterMode = from.AutoFilterMode;
                         List<int> deletedRows = new List<int>();
                         List<int> deletedCols = new List<int>();
-                        Action x = () =>
+                        Action copyFormatting = () =>
                         {
-                            p.SetProgress(
+                            progress.SetProgress(
                                 "Exporting formatting of sheet '" + from.Name + "'...", ++step, steps);
                             CopyFormats(from, export, rows, cols, true);
                             CopyTabColor(from, export);
                         };
-                        Action y = () =>
+                        Action removeHiddenAndCopyCharts = () =>
                         {
-                            string pt = progressTextStart + " '" + from.Name + "'";
-                            p.SetProgress(pt + ", Step 1 of 2...", ++step, steps);
-                            deletedCols = ProcessRowsAndColumns(export, from, true, p,
-                                                                pt + ", Step 1 of 2");
-                            p.SetProgress(pt + ", Step 2 of 2...", ++step, steps);
-                            deletedRows = ProcessRowsAndColumns(export, from, false, p,
-                                                                pt + ", Step 2 of 2");
-                            p.SetProgress(
+                            string progressText = progressTextStart + " '" + from.Name + "'";
+                            progress.SetProgress(progressText + ", Step 1 of 2...", ++step, steps);
+                            deletedCols = ProcessRowsAndColumns(export, from, true, progress,
+                                                                progressText + ", Step 1 of 2");
+                            progress.SetProgress(progressText + ", Step 2 of 2...", ++step, steps);
+                            deletedRows = ProcessRowsAndColumns(export, from, false, progress,
+                                                                progressText + ", Step 2 of 2");
+                            progress.SetProgress(
                                 "Exporting charts of sheet '" + from.Name + "'...", ++step, steps);
                             CopyChartsAsImages(from, export);
                         };
                         if (isFilterMode)
                         {
-                            y.Invoke();
-                            x.Invoke();
+                            removeHiddenAndCopyCharts.Invoke();
+                            copyFormatting.Invoke();
                         }
                         else
                         {
-                            x.Invoke();
-                            y.Invoke();
+                            copyFormatting.Invoke();
+                            removeHiddenAndCopyCharts.Invoke();
                         }
                         if (maintainCellLocation)
                         {
-                            p.SetProgress(
+                            progress.SetProgress(
                                 "Exporting formatting of sheet '" + from.Name + "'...", ++step, steps);
-                            InsertHiddenRanges(export, deletedCols, true, p);
-                            InsertHiddenRanges(export, deletedRows, false, p);
+                            InsertHiddenRanges(export, deletedCols, true, progress);
+                            InsertHiddenRanges(export, deletedRows, false, progress);
                         }
                         SelectFirstCell(export);
                     }
@@ -301,26 +301,26 @@ namespace IxreLio.Excel.Export
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(from);
                         }
-                        if (worksheet != null)
+                        if (lastSheet != null)
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(worksheet);
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(lastSheet);
                         }
                     }
                 }
             }
             finally
             {
-                if (formWbWorksheets != null)
+                if (fromWbWorksheets != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(formWbWorksheets);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(fromWbWorksheets);
                 }
             }
         }
 
-        private static void InsertHiddenRanges(Worksheet export, List<int> indices, bool isCols, ProgressForm f)
+        private static void InsertHiddenRanges(Worksheet export, List<int> indices, bool isCols, ProgressForm progress)
         {
             Range cells = null;
-            Range refCells = null;
+            Range rowsOrCols = null;
             try
             {
                 cells = export.Cells;
@@ -328,26 +328,26 @@ namespace IxreLio.Excel.Export
                 {
                     return;
                 }
-                refCells = isCols ? export.Columns : export.Rows;
-                if (refCells == null)
+                rowsOrCols = isCols ? export.Columns : export.Rows;
+                if (rowsOrCols == null)
                 {
                     return;
                 }
                 int i = 0;
                 foreach (int item in indices)
                 {
-                    f.SetText($"Ensuring data integrity for item {++i} of {indices.Count}...");
-                    Range left = null;
+                    progress.SetText($"Ensuring data integrity for item {++i} of {indices.Count}...");
+                    Range existing = null;
                     Range target = null;
                     try
                     {
-                        left = (Range)refCells[item];
-                        if (left == null)
+                        existing = (Range)rowsOrCols[item];
+                        if (existing == null)
                         {
                             continue;
                         }
-                        left.Insert(isCols ? XlInsertShiftDirection.xlShiftToRight : XlInsertShiftDirection.xlShiftDown);
-                        target = (Range)refCells[item];
+                        existing.Insert(isCols ? XlInsertShiftDirection.xlShiftToRight : XlInsertShiftDirection.xlShiftDown);
+                        target = (Range)rowsOrCols[item];
                         target.Clear();
                         target.Hidden = true;
                     }
@@ -357,9 +357,9 @@ namespace IxreLio.Excel.Export
                     }
                     finally
                     {
-                        if (left != null)
+                        if (existing != null)
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(left);
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(existing);
                         }
                         if (target != null)
                         {
@@ -374,9 +374,9 @@ namespace IxreLio.Excel.Export
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(cells);
                 }
-                if (refCells != null)
+                if (rowsOrCols != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(refCells);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rowsOrCols);
                 }
             }
         }
@@ -494,33 +494,33 @@ namespace IxreLio.Excel.Export
             }
         }
 
-        private static void CopyConditionalFormatBorder(XlBordersIndex i, Borders from, Borders to)
+        private static void CopyConditionalFormatBorder(XlBordersIndex index, Borders from, Borders to)
         {
-            Border f = null;
-            Border t = null;
+            Border fromBorder = null;
+            Border toBorder = null;
             try
             {
-                f = from[i];
-                t = to[i];
-                if (f == null)
+                fromBorder = from[index];
+                toBorder = to[index];
+                if (fromBorder == null)
                 {
                     return;
                 }
-                if (t == null)
+                if (toBorder == null)
                 {
                     return;
                 }
-                CopyConditionalFormatBorderStyle(f, t);
+                CopyConditionalFormatBorderStyle(fromBorder, toBorder);
             }
             finally
             {
-                if (f != null)
+                if (fromBorder != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(f);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(fromBorder);
                 }
-                if (t != null)
+                if (toBorder != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(t);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(toBorder);
                 }
             }
         }
@@ -835,7 +835,7 @@ namespace IxreLio.Excel.Export
             }
         }
 
-        private static void CopyConditionalFormats(Range from, Range to, ProgressForm p)
+        private static void CopyConditionalFormats(Range from, Range to, ProgressForm progress)
         {
             FormatConditions fromFcs = null;
             FormatConditions toFcs = null;
@@ -872,7 +872,7 @@ namespace IxreLio.Excel.Export
                 }
                 for (int i = 1; i <= fromFcs.Count; i++)
                 {
-                    p.SetText($"Copying conditional format {i} of {fromFcs.Count}...");
+                    progress.SetText($"Copying conditional format {i} of {fromFcs.Count}...");
                     object cf = null;
                     Range target = null;
                     try
@@ -1594,11 +1594,11 @@ namespace IxreLio.Excel.Export
         {
             Range toCells = null;
             Range fromCells = null;
-            Range toRange0 = null;
-            Range fromRange0 = null;
+            Range toFirstCell = null;
+            Range fromFirstCell = null;
             Range toRange = null;
             Range fromRange = null;
-            bool any = false;
+            bool resizeFailed = false;
             try
             {
                 toCells = to.Cells;
@@ -1615,18 +1615,18 @@ namespace IxreLio.Excel.Export
                 int newColCount = useNewCellCounts ? GetLastColumn(to) : cols;
                 try
                 {
-                    toRange0 = (Range)toCells[1, 1];
-                    fromRange0 = (Range)fromCells[1, 1];
-                    if (toRange0 == null)
+                    toFirstCell = (Range)toCells[1, 1];
+                    fromFirstCell = (Range)fromCells[1, 1];
+                    if (toFirstCell == null)
                     {
                         return;
                     }
-                    if (fromRange0 == null)
+                    if (fromFirstCell == null)
                     {
                         return;
                     }
-                    toRange = toRange0.Resize[newRowCount, newColCount];
-                    fromRange = fromRange0.Resize[rows, cols];
+                    toRange = toFirstCell.Resize[newRowCount, newColCount];
+                    fromRange = fromFirstCell.Resize[rows, cols];
                     if (toRange == null)
                     {
                         return;
@@ -1638,9 +1638,9 @@ namespace IxreLio.Excel.Export
                 }
                 catch
                 {
-                    any = true;
+                    resizeFailed = true;
                 }
-                if (any)
+                if (resizeFailed)
                 {
                     // AT THIS POINT YOU CAN BASICALLY ONLY HOPE FOR BEST THAT THE TARGET WILL ACCEPT THE SIZE, OTHERWISE NO ERROR CAN HAPPEN
                     CopyCells(fromCells, toCells, XlPasteType.xlPasteFormats);
@@ -1659,13 +1659,13 @@ namespace IxreLio.Excel.Export
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(fromCells);
                 }
-                if (toRange0 != null)
+                if (toFirstCell != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(toRange0);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(toFirstCell);
                 }
-                if (fromRange0 != null)
+                if (fromFirstCell != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(fromRange0);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(fromFirstCell);
                 }
                 if (toRange != null)
                 {
@@ -1749,9 +1749,9 @@ namespace IxreLio.Excel.Export
 
         private static bool ExportThemeColorsFromWorksheet(Workbook from, Workbook to, Worksheet ws)
         {
-            ThemeColorScheme tcs = null;
+            ThemeColorScheme themeColors = null;
             Range range = null;
-            Range ref1 = null;
+            Range cells = null;
             Range ref2 = null;
             Range ref3 = null;
             try
@@ -1764,51 +1764,51 @@ namespace IxreLio.Excel.Export
                 {
                     return false;
                 }
-                tcs = GetTheme(to);
-                if (tcs == null)
+                themeColors = GetTheme(to);
+                if (themeColors == null)
                 {
                     return false;
                 }
-                int last = GetLastCellNumberWithFallback(ws,
+                int lastRow = GetLastCellNumberWithFallback(ws,
                                                          LastCellType.Row,
                                                          LookWhere: XlFindLookIn.xlFormulas);
-                if (last < 0)
+                if (lastRow < 0)
                 {
                     return false;
                 }
-                ref1 = ws.Cells;
-                if (ref1 == null)
+                cells = ws.Cells;
+                if (cells == null)
                 {
                     return false;
                 }
                 try
                 {
-                    range = (Range)ref1[last + 1, 1];
+                    range = (Range)cells[lastRow + 1, 1];
                 }
                 catch
                 {
-                    range = (Range)ref1[last, 1];
+                    range = (Range)cells[lastRow, 1];
                 }
                 if (range == null)
                 {
                     return false;
                 }
-                CopyThemeColor(tcs, MsoThemeColorSchemeIndex.msoThemeDark1, range,
+                CopyThemeColor(themeColors, MsoThemeColorSchemeIndex.msoThemeDark1, range,
                                MsoThemeColorSchemeIndex.msoThemeLight1);
-                CopyThemeColor(tcs, MsoThemeColorSchemeIndex.msoThemeLight1, range,
+                CopyThemeColor(themeColors, MsoThemeColorSchemeIndex.msoThemeLight1, range,
                                MsoThemeColorSchemeIndex.msoThemeDark1);
-                CopyThemeColor(tcs, MsoThemeColorSchemeIndex.msoThemeDark2, range,
+                CopyThemeColor(themeColors, MsoThemeColorSchemeIndex.msoThemeDark2, range,
                                MsoThemeColorSchemeIndex.msoThemeLight2);
-                CopyThemeColor(tcs, MsoThemeColorSchemeIndex.msoThemeLight2, range,
+                CopyThemeColor(themeColors, MsoThemeColorSchemeIndex.msoThemeLight2, range,
                                MsoThemeColorSchemeIndex.msoThemeDark2);
-                CopyThemeColor(tcs, MsoThemeColorSchemeIndex.msoThemeAccent1, range);
-                CopyThemeColor(tcs, MsoThemeColorSchemeIndex.msoThemeAccent2, range);
-                CopyThemeColor(tcs, MsoThemeColorSchemeIndex.msoThemeAccent3, range);
-                CopyThemeColor(tcs, MsoThemeColorSchemeIndex.msoThemeAccent4, range);
-                CopyThemeColor(tcs, MsoThemeColorSchemeIndex.msoThemeAccent5, range);
-                CopyThemeColor(tcs, MsoThemeColorSchemeIndex.msoThemeAccent6, range);
-                CopyThemeColor(tcs, MsoThemeColorSchemeIndex.msoThemeHyperlink, range);
-                CopyThemeColor(tcs, MsoThemeColorSchemeIndex.msoThemeFollowedHyperlink, range);
+                CopyThemeColor(themeColors, MsoThemeColorSchemeIndex.msoThemeAccent1, range);
+                CopyThemeColor(themeColors, MsoThemeColorSchemeIndex.msoThemeAccent2, range);
+                CopyThemeColor(themeColors, MsoThemeColorSchemeIndex.msoThemeAccent3, range);
+                CopyThemeColor(themeColors, MsoThemeColorSchemeIndex.msoThemeAccent4, range);
+                CopyThemeColor(themeColors, MsoThemeColorSchemeIndex.msoThemeAccent5, range);
+                CopyThemeColor(themeColors, MsoThemeColorSchemeIndex.msoThemeAccent6, range);
+                CopyThemeColor(themeColors, MsoThemeColorSchemeIndex.msoThemeHyperlink, range);
+                CopyThemeColor(themeColors, MsoThemeColorSchemeIndex.msoThemeFollowedHyperlink, range);
                 return true;
             }
             catch
@@ -1817,17 +1817,17 @@ namespace IxreLio.Excel.Export
             }
             finally
             {
-                if (tcs != null)
+                if (themeColors != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(tcs);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(themeColors);
                 }
                 if (range != null)
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(range);
                 }
-                if (ref1 != null)
+                if (cells != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(ref1);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(cells);
                 }
                 if (ref2 != null)
                 {
@@ -1861,31 +1861,31 @@ namespace IxreLio.Excel.Export
                 int count = shapes.Count;
                 for (int i = 1; i <= count; i++)
                 {
-                    Shape from1 = null;
-                    Shape to1 = null;
+                    Shape fromShape = null;
+                    Shape toShape = null;
                     try
                     {
-                        from1 = shapes.Item(i);
-                        MsoShapeType shapeType = from1.Type;
+                        fromShape = shapes.Item(i);
+                        MsoShapeType shapeType = fromShape.Type;
                         if (shapeType == MsoShapeType.msoChart
                             || shapeType == MsoShapeType.msoShapeTypeMixed
                             || shapeType == MsoShapeType.msoLinkedPicture
                             || shapeType == MsoShapeType.msoPicture
                             || shapeType == MsoShapeType.msoDiagram)
                         {
-                            from1.CopyPicture(XlPictureAppearance.xlScreen,
+                            fromShape.CopyPicture(XlPictureAppearance.xlScreen,
                                               XlCopyPictureFormat.xlBitmap);
                             to.Paste();
                             // ADJUST TOP AND LEFT TO BE SURE IT WILL BE PLACED EXACTLY WHERE THE ORIGINAL IS
-                            to1 = newShapes.Item(newShapes.Count);
-                            if (to1 == null)
+                            toShape = newShapes.Item(newShapes.Count);
+                            if (toShape == null)
                             {
                                 continue;
                             }
-                            to1.Top = from1.Top;
-                            to1.Left = from1.Left;
-                            to1.Width = from1.Width;
-                            to1.Height = from1.Height;
+                            toShape.Top = fromShape.Top;
+                            toShape.Left = fromShape.Left;
+                            toShape.Width = fromShape.Width;
+                            toShape.Height = fromShape.Height;
                         }
                         continue;
                     }
@@ -1895,13 +1895,13 @@ namespace IxreLio.Excel.Export
                     }
                     finally
                     {
-                        if (from1 != null)
+                        if (fromShape != null)
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(from1);
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(fromShape);
                         }
-                        if (to1 != null)
+                        if (toShape != null)
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(to1);
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(toShape);
                         }
                     }
                 }
@@ -1919,53 +1919,53 @@ namespace IxreLio.Excel.Export
             }
         }
 
-        private static List<int> ProcessRowsAndColumns(Worksheet target, Worksheet source, bool isCols, ProgressForm p, string progressTextStart)
+        private static List<int> ProcessRowsAndColumns(Worksheet target, Worksheet source, bool isCols, ProgressForm progress, string progressTextStart)
         {
             List<int> deleted = new List<int>();
-            Range rangeCols = null;
-            Range rangeCellsTargetCols = null;
-            Range rangeCellsSource = null;
-            Range rangeCellsTarget = null;
+            Range sourceRowsOrCols = null;
+            Range targetRowsOrCols = null;
+            Range sourceCells = null;
+            Range targetCells = null;
             try
             {
-                rangeCellsSource = source.Cells;
-                rangeCols = isCols ? source.Columns : source.Rows;
-                rangeCellsTarget = target.Cells;
-                rangeCellsTargetCols = isCols ? target.Columns : target.Rows;
-                if (rangeCellsSource == null)
+                sourceCells = source.Cells;
+                sourceRowsOrCols = isCols ? source.Columns : source.Rows;
+                targetCells = target.Cells;
+                targetRowsOrCols = isCols ? target.Columns : target.Rows;
+                if (sourceCells == null)
                 {
                     return deleted;
                 }
-                if (rangeCellsTarget == null)
+                if (targetCells == null)
                 {
                     return deleted;
                 }
-                if (rangeCols == null)
+                if (sourceRowsOrCols == null)
                 {
                     return deleted;
                 }
-                if (rangeCellsTargetCols == null)
+                if (targetRowsOrCols == null)
                 {
                     return deleted;
                 }
-                int lastcol = GetLastCellNumberWithFallback(source, isCols ? LastCellType.Column : LastCellType.Row,
+                int last = GetLastCellNumberWithFallback(source, isCols ? LastCellType.Column : LastCellType.Row,
                                                             LookWhere: XlFindLookIn.xlFormulas);
-                int correction = 0;
+                int targetIndex = 0;
                 // LOOP OVER ALL COLS AND PROCURE CORRECT IMPLEMENTATION (VISIBLE OR NON-VISIBLE)
-                for (int i = 1; i <= lastcol; i++)
+                for (int i = 1; i <= last; i++)
                 {
                     // VISUAL IDENTIFICATION FOR ANY MID SIZED WB (BIG WBS DON'T BENEFIT FROM SHOWING FORMAT FOR EVERY ITEM)
-                    if (lastcol > 50)
+                    if (last > 50)
                     {
-                        p.SetText($"{progressTextStart} (Item {i} of {lastcol})...");
+                        progress.SetText($"{progressTextStart} (Item {i} of {last})...");
                     }
-                    correction += 1;
+                    targetIndex += 1;
                     Range from = null;
                     Range to = null;
                     try
                     {
-                        from = (Range)rangeCols[i];
-                        to = (Range)rangeCellsTargetCols[correction];
+                        from = (Range)sourceRowsOrCols[i];
+                        to = (Range)targetRowsOrCols[targetIndex];
                         if (from == null)
                         {
                             continue;
@@ -1985,7 +1985,7 @@ namespace IxreLio.Excel.Export
                             {
                                 // DO NOTHING
                             }
-                            correction -= 1;
+                            targetIndex -= 1;
                             continue;
                         }
                         if (isCols)
@@ -2018,48 +2018,48 @@ namespace IxreLio.Excel.Export
             }
             finally
             {
-                if (rangeCols != null)
+                if (sourceRowsOrCols != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rangeCols);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(sourceRowsOrCols);
                 }
-                if (rangeCellsTargetCols != null)
+                if (targetRowsOrCols != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rangeCellsTargetCols);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(targetRowsOrCols);
                 }
-                if (rangeCellsSource != null)
+                if (sourceCells != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rangeCellsSource);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(sourceCells);
                 }
-                if (rangeCellsTarget != null)
+                if (targetCells != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rangeCellsTarget);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(targetCells);
                 }
             }
         }
 
         private static List<HardCopySheet> GetVisibleSheets(Workbook wb)
         {
-            Sheets ss = null;
+            Sheets worksheets = null;
             try
             {
-                ss = wb.Worksheets;
-                if (ss == null
-                    || ss.Count <= 0)
+                worksheets = wb.Worksheets;
+                if (worksheets == null
+                    || worksheets.Count <= 0)
                 {
                     return null;
                 }
                 List<HardCopySheet> sheets = new List<HardCopySheet>();
-                using (ProgressForm p = new ProgressForm(true, false, false))
+                using (ProgressForm progress = new ProgressForm(true, false, false))
                 {
-                    p.Show();
-                    for (int i = 1; i <= ss.Count; i++)
+                    progress.Show();
+                    for (int i = 1; i <= worksheets.Count; i++)
                     {
-                        p.SetProgress(
-                            "Processing sheets and preparing export selection...", i, ss.Count);
+                        progress.SetProgress(
+                            "Processing sheets and preparing export selection...", i, worksheets.Count);
                         Worksheet ws = null;
                         try
                         {
-                            ws = (Worksheet)(ss[i]);
+                            ws = (Worksheet)(worksheets[i]);
                             if (ws == null)
                             {
                                 continue;
@@ -2083,15 +2083,15 @@ namespace IxreLio.Excel.Export
                             }
                         }
                     }
-                    p.Close();
+                    progress.Close();
                 }
                 return sheets;
             }
             finally
             {
-                if (ss != null)
+                if (worksheets != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(ss);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(worksheets);
                 }
             }
         }
