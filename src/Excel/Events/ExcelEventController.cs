@@ -11,22 +11,22 @@ namespace IxreLio.Excel.Events
     /// </summary>
     internal static class ExcelEventController
     {
-        internal static void AddEvents(ADXExcelAppEvents e)
+        internal static void AddEvents(ADXExcelAppEvents events)
         {
-            if (e == null) return;
+            if (events == null) return;
 
-            e.SheetSelectionChange += SheetSelectionChange;
-            e.SheetActivate += SheetActivate;
-            e.WorkbookActivate += WorkbookActivate;
+            events.SheetSelectionChange += SheetSelectionChange;
+            events.SheetActivate += SheetActivate;
+            events.WorkbookActivate += WorkbookActivate;
         }
 
-        internal static void RemoveEvents(ADXExcelAppEvents e)
+        internal static void RemoveEvents(ADXExcelAppEvents events)
         {
-            if (e == null) return;
+            if (events == null) return;
 
-            e.SheetSelectionChange -= SheetSelectionChange;
-            e.SheetActivate -= SheetActivate;
-            e.WorkbookActivate -= WorkbookActivate;
+            events.SheetSelectionChange -= SheetSelectionChange;
+            events.SheetActivate -= SheetActivate;
+            events.WorkbookActivate -= WorkbookActivate;
         }
 
         private static void SheetSelectionChange(object sender, object hostObj)
@@ -60,15 +60,15 @@ namespace IxreLio.Excel.Events
                 LinkHighlightController.ShowLinkHighlightPane();
         }
 
-        private static void Run(Action a)
+        private static void Run(Action action)
         {
             try
             {
-                a();
+                action();
             }
             catch (Exception e)
             {
-                ErrorLogger.LogError(e, MethodSource.Excel, false, a.Method.Name);
+                ErrorLogger.LogError(e, MethodSource.Excel, false, action.Method.Name);
             }
         }
     }

@@ -26,7 +26,7 @@ namespace IxreLio.Excel.Export
         internal static void Export(ADXOfficeHostApp target)
         {
             // CONTROLLO APPLICAZIONE ATTIVA
-            var app = ExcelUtil.GetExcelApp(out bool created);
+            var app = ExcelUtil.GetExcelApp(out bool release);
             var activeWorkbook = ExcelUtil.GetWorkbook(null);
             object selection = null;
             try
@@ -73,7 +73,7 @@ namespace IxreLio.Excel.Export
             {
                 if (activeWorkbook != null)
                     Marshal.ReleaseComObject(activeWorkbook);
-                if (app != null && created)
+                if (app != null && release)
                     Marshal.ReleaseComObject(app);
                 if (selection != null)
                     Marshal.ReleaseComObject(selection);
@@ -87,7 +87,7 @@ namespace IxreLio.Excel.Export
         internal static void ExportToPowerPoint(dynamic selection)
         {
             var controller = new ExportController();
-            var app = PPUtil.GetPowerPointApp(out bool created);
+            var app = PPUtil.GetPowerPointApp(out bool release);
             PowerPoint.Slide slide = null;
             PowerPoint.DocumentWindow window = null;
 
@@ -142,7 +142,7 @@ namespace IxreLio.Excel.Export
                     Marshal.ReleaseComObject(slide);
                 if (window != null)
                     Marshal.ReleaseComObject(window);
-                if (app != null && created)
+                if (app != null && release)
                     Marshal.ReleaseComObject(app);
             }
         }
@@ -195,7 +195,7 @@ namespace IxreLio.Excel.Export
         internal static void ExportToWord(dynamic selection)
         {
             var controller = new ExportController();
-            var app = WordUtil.GetWordApp(out bool created);
+            var app = WordUtil.GetWordApp(out bool release);
             var document = WordUtil.GetDocument(null);
             var range = WordUtil.GetSelectedRange();
             Word.Window window = null;
@@ -249,7 +249,7 @@ namespace IxreLio.Excel.Export
 
                 if (document != null)
                     Marshal.ReleaseComObject(document);
-                if (app != null && created)
+                if (app != null && release)
                     Marshal.ReleaseComObject(app);
                 if (range != null)
                     Marshal.ReleaseComObject(range);

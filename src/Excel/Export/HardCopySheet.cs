@@ -65,8 +65,8 @@ namespace IxreLio.Excel.Export
                 IsVisible = false;
                 return;
             }
-            ExcelExportList rowsAndColumns = LinkHighlightController.GetLinksInSheet(ws, wb, true, true);
-            HasJalmeRiaRange = rowsAndColumns != null && rowsAndColumns.Count > 0;
+            ExcelExportList exports = LinkHighlightController.GetLinksInSheet(ws, wb, true, true);
+            HasJalmeRiaRange = exports != null && exports.Count > 0;
             IsSelected = HasJalmeRiaRange;
         }
 

@@ -66,25 +66,25 @@ namespace IxreLio.Excel.Selection
             FetchWorksheetDetails(ws);
         }
 
-        internal ExcelItem(Microsoft.Office.Interop.Excel.Shape s, Worksheet w, Workbook wb,
+        internal ExcelItem(Microsoft.Office.Interop.Excel.Shape shape, Worksheet ws, Workbook wb,
             bool fetchShapeDetails = true, bool chartOnly = false)
         {
             if (chartOnly)
             {
-                if (s.HasChart != Microsoft.Office.Core.MsoTriState.msoTrue)
+                if (shape.HasChart != Microsoft.Office.Core.MsoTriState.msoTrue)
                 {
                     return;
                 }
             }
             try
             {
-                AlternativeText = s.AlternativeText;
+                AlternativeText = shape.AlternativeText;
                 if (fetchShapeDetails)
                 {
-                    Top = s.Top;
-                    Left = s.Left;
-                    Width = s.Width;
-                    Height = s.Height;
+                    Top = shape.Top;
+                    Left = shape.Left;
+                    Width = shape.Width;
+                    Height = shape.Height;
                 }
             }
             catch
@@ -94,16 +94,16 @@ namespace IxreLio.Excel.Selection
 
             if (fetchShapeDetails)
             {
-                ShapeID = GetShapeId(s);
+                ShapeID = GetShapeId(shape);
             }
 
-            ShapeName = string.IsNullOrEmpty(s.Title) ? s.Name : s.Title;
+            ShapeName = string.IsNullOrEmpty(shape.Title) ? shape.Name : shape.Title;
 
-            FetchWorksheetDetails(w);
+            FetchWorksheetDetails(ws);
 
             WorkbookName = wb?.Name;
 
-            Range chartRange = s.GetChartRange();
+            Range chartRange = shape.GetChartRange();
 
             try
             {
@@ -138,12 +138,12 @@ namespace IxreLio.Excel.Selection
 
             // Get local or global name properly
 
-            dynamic o = null;
+            dynamic parent = null;
             try
             {
-                o = n.Parent;
-                IsGlobalName = o != null && COMUtil.GetType(o) == ComType.Workbook;
-                if (!IsGlobalName && WorksheetName == null) WorksheetName = o?.Name;
+                parent = n.Parent;
+                IsGlobalName = parent != null && COMUtil.GetType(parent) == ComType.Workbook;
+                if (!IsGlobalName && WorksheetName == null) WorksheetName = parent?.Name;
             }
             catch
             {
@@ -151,9 +151,9 @@ namespace IxreLio.Excel.Selection
             }
             finally
             {
-                if (o != null && Marshal.IsComObject(o))
+                if (parent != null && Marshal.IsComObject(parent))
                 {
-                    Marshal.ReleaseComObject(o);
+                    Marshal.ReleaseComObject(parent);
                 }
             }
 
@@ -187,42 +187,42 @@ namespace IxreLio.Excel.Selection
             WorksheetHidden = ws.Visible != XlSheetVisibility.xlSheetVisible;
         }
 
-        private int GetShapeId(Microsoft.Office.Interop.Excel.Shape sh)
+        private int GetShapeId(Microsoft.Office.Interop.Excel.Shape shape)
         {
-            ChartObject co = null;
-            Chart ch = null;
+            ChartObject chartObject = null;
+            Chart chart = null;
 
             try
             {
-                if (sh.HasChart != Microsoft.Office.Core.MsoTriState.msoTrue)
+                if (shape.HasChart != Microsoft.Office.Core.MsoTriState.msoTrue)
                 {
-                    return sh.ID;
+                    return shape.ID;
                 }
 
-                ch = sh.Chart;
-                if (ch == null)
+                chart = shape.Chart;
+                if (chart == null)
                 {
-                    return sh.ID;
+                    return shape.ID;
                 }
 
-                co = (ChartObject)ch.Parent;
-                if (co == null)
+                chartObject = (ChartObject)chart.Parent;
+                if (chartObject == null)
                 {
-                    return sh.ID;
+                    return shape.ID;
                 }
 
-                return co.Index;
+                return chartObject.Index;
             }
             finally
             {
-                if (co != null)
+                if (chartObject != null)
                 {
-                    Marshal.ReleaseComObject(co);
+                    Marshal.ReleaseComObject(chartObject);
                 }
 
-                if (ch != null)
+                if (chart != null)
                 {
-                    Marshal.ReleaseComObject(ch);
+                    Marshal.ReleaseComObject(chart);
                 }
             }
         }
@@ -293,8 +293,8 @@ namespace IxreLio.Excel.Selection
                 }
             }
 
-            bool revealApplication;
-            _Application app = ExcelUtil.GetExcelApp(out revealApplication);
+            bool release;
+            _Application app = ExcelUtil.GetExcelApp(out release);
 
             if (app == null)
             {
@@ -342,7 +342,7 @@ namespace IxreLio.Excel.Selection
                 if (app != null)
                 {
                     app.ScreenUpdating = true;
-                    if (revealApplication)
+                    if (release)
                     {
                         Marshal.ReleaseComObject(app);
                     }

@@ -53,7 +53,7 @@ namespace IxreLio.Excel.Shortcuts
 
         internal static void GoToCell(GoToCellType type)
         {
-            var excel = ExcelUtil.GetExcelApp(out var isCreated);
+            var excel = ExcelUtil.GetExcelApp(out var release);
             var worksheet = ExcelUtil.GetWorksheet();
             Excel.Range targetCell = null;
             Excel.Range range = null;
@@ -79,7 +79,7 @@ namespace IxreLio.Excel.Shortcuts
             }
             finally
             {
-                if (excel != null && isCreated)
+                if (excel != null && release)
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(excel);
 
                 if (targetCell != null)
