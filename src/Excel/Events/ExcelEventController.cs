@@ -11,22 +11,22 @@ namespace IxreLio.Excel.Events
     /// </summary>
     internal static class ExcelEventController
     {
-        internal static void AddEvents(ADXExcelAppEvents events)
+        internal static void AddEvents(ADXExcelAppEvents e)
         {
-            if (events == null) return;
+            if (e == null) return;
 
-            events.SheetSelectionChange += SheetSelectionChange;
-            events.SheetActivate += SheetActivate;
-            events.WorkbookActivate += WorkbookActivate;
+            e.SheetSelectionChange += SheetSelectionChange;
+            e.SheetActivate += SheetActivate;
+            e.WorkbookActivate += WorkbookActivate;
         }
 
-        internal static void RemoveEvents(ADXExcelAppEvents events)
+        internal static void RemoveEvents(ADXExcelAppEvents e)
         {
-            if (events == null) return;
+            if (e == null) return;
 
-            events.SheetSelectionChange -= SheetSelectionChange;
-            events.SheetActivate -= SheetActivate;
-            events.WorkbookActivate -= WorkbookActivate;
+            e.SheetSelectionChange -= SheetSelectionChange;
+            e.SheetActivate -= SheetActivate;
+            e.WorkbookActivate -= WorkbookActivate;
         }
 
         private static void SheetSelectionChange(object sender, object hostObj)
@@ -60,15 +60,15 @@ namespace IxreLio.Excel.Events
                 LinkHighlightController.ShowLinkHighlightPane();
         }
 
-        private static void Run(Action action)
+        private static void Run(Action a)
         {
             try
             {
-                action();
+                a();
             }
             catch (Exception e)
             {
-                ErrorLogger.LogError(e, MethodSource.Excel, false, action.Method.Name);
+                ErrorLogger.LogError(e, MethodSource.Excel, false, a.Method.Name);
             }
         }
     }
