@@ -56,17 +56,17 @@ namespace IxreLio.Excel.Export
         
         internal HardCopySheet(Excel.Worksheet ws, Excel.Workbook wb)
         {
-            IsVisible = ((_Worksheet) ws).Visible == Excel.XlSheetVisibility.xlSheetVisible;
+            IsVisible = ws.Visible == Excel.XlSheetVisibility.xlSheetVisible;
             if (!IsVisible)
                 return;
-            WorksheetName = ((_Worksheet) ws).Name;
+            WorksheetName = ws.Name;
             if (string.IsNullOrEmpty(WorksheetName))
             {
                 IsVisible = false;
                 return;
             }
-            ExcelExportList rowsAndColumns = LinkHighlightController.GetLinksInSheet(ws, wb, true, true);
-            HasJalmeRiaRange = rowsAndColumns != null && rowsAndColumns.Count > 0;
+            ExcelExportList exports = LinkHighlightController.GetLinksInSheet(ws, wb, true, true);
+            HasJalmeRiaRange = exports != null && exports.Count > 0;
             IsSelected = HasJalmeRiaRange;
         }
 
