@@ -13,7 +13,7 @@ namespace IxreLio.Excel.FileCleaner
         /// Get a list of all CleaningNodes to be cleaned.
         /// </summary>
         /// <returns></returns>
-        public abstract List<CleaningNode> GetItems(ProgressBarController p);
+        public abstract List<CleaningNode> GetItems(ProgressBarController progress);
 
         /// <summary>
         /// Returns an OlvColumn list to be appended in addition to the base columns.

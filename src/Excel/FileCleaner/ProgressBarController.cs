@@ -10,12 +10,12 @@ namespace IxreLio.Excel.FileCleaner
         private readonly ToolStripStatusLabel StatusLabel;
         private readonly StatusStrip StatusStrip;
 
-        public ProgressBarController(JalmeRiaProgressBar p, Label l, ToolStripStatusLabel statusLabel,
+        public ProgressBarController(JalmeRiaProgressBar progressBar, Label progressLabel, ToolStripStatusLabel statusLabel,
             StatusStrip statusStrip)
 
         {
-            ProgressBar = p;
-            ProgressLabel = l;
+            ProgressBar = progressBar;
+            ProgressLabel = progressLabel;
             StatusLabel = statusLabel;
             StatusStrip = statusStrip;
         }

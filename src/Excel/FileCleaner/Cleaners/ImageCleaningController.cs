@@ -14,7 +14,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
 {
     public class ImageCleaningController : CleaningNodeView
     {
-        public override List<CleaningNode> GetItems(ProgressBarController p)
+        public override List<CleaningNode> GetItems(ProgressBarController progress)
         {
             var workbook = ExcelUtil.GetWorkbook();
 
@@ -31,7 +31,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             
                 var sheetCount = sheets.Count;
                 
-                p.SetMaximum(sheetCount);
+                progress.SetMaximum(sheetCount);
 
                 var shapes = new List<CleaningNode>();
                 
@@ -43,7 +43,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     
                     try
                     {
-                        p.Increment();
+                        progress.Increment();
 
                         s = sheets[i];
                         if (s == null || COMUtil.GetType(s) != ComType.Worksheet)
@@ -112,7 +112,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     }
                 }
 
-                p.Finish();
+                progress.Finish();
                 return shapes;
             }
             finally

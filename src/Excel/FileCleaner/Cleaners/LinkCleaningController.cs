@@ -21,10 +21,10 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
     {
         ProgressBarController Progress;
 
-        public override List<CleaningNode> GetItems(ProgressBarController p)
+        public override List<CleaningNode> GetItems(ProgressBarController progress)
         {
             List<CleaningNode> result = new List<CleaningNode>();
-            Progress = p;
+            Progress = progress;
             Progress.SetMaximum(7);
             int curStep = 0;
             int maxStep = 7;

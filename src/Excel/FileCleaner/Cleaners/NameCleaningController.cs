@@ -16,7 +16,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
     /// </summary>
     public class NameCleaningController : CleaningNodeView
     {
-        public override List<CleaningNode> GetItems(ProgressBarController p)
+        public override List<CleaningNode> GetItems(ProgressBarController progress)
         {
             List<CleaningNode> nodes = new List<CleaningNode>();
             Microsoft.Office.Interop.Excel.Workbook wb = ExcelUtil.GetWorkbook();
@@ -30,7 +30,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             try
             {
                 int count = names.Count;
-                p.SetMaximum(count);
+                progress.SetMaximum(count);
                 for (int i = 1; i <= count; i++)
                 {
                     Microsoft.Office.Interop.Excel.Name n = null;
@@ -59,7 +59,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                         {
                             nodes.Add(new NameNode(n, wb));
                         }
-                        p.Increment();
+                        progress.Increment();
                     }
                     catch (Exception e)
                     {
@@ -74,7 +74,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                         }
                     }
                 }
-                p.Finish();
+                progress.Finish();
             }
             finally
             {
