@@ -33,36 +33,36 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 
                 progress.SetMaximum(sheetCount);
 
-                var shapes = new List<CleaningNode>();
+                var nodes = new List<CleaningNode>();
                 
                 for (int i = 1; i <= sheets.Count; i++)
                 {
-                    object s = null;
+                    object sheet = null;
                     
-                    Microsoft.Office.Interop.Excel.Shapes shps = null;
+                    Microsoft.Office.Interop.Excel.Shapes shapes = null;
                     
                     try
                     {
                         progress.Increment();
 
-                        s = sheets[i];
-                        if (s == null || COMUtil.GetType(s) != ComType.Worksheet)
+                        sheet = sheets[i];
+                        if (sheet == null || COMUtil.GetType(sheet) != ComType.Worksheet)
                         {
                             continue;
                         }
-                        shps = ((Microsoft.Office.Interop.Excel.Worksheet)s).Shapes;
+                        shapes = ((Microsoft.Office.Interop.Excel.Worksheet)sheet).Shapes;
 
-                        if (shps == null || shps.Count <= 0)
+                        if (shapes == null || shapes.Count <= 0)
                         {
                             continue;
                         }
 
-                        for (var j = 1; j <= shps.Count; j++)
+                        for (var j = 1; j <= shapes.Count; j++)
                         {
                             Shape shape = null;
                             try
                             {
-                                shape = shps.Item(j);
+                                shape = shapes.Item(j);
                                     if (shape == null)
                                     {
                                         continue;
@@ -74,7 +74,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                                         case MsoShapeType.msoLinkedPicture:
                                         case MsoShapeType.msoDiagram:
                                         case MsoShapeType.msoMedia:
-                                            shapes.Add(new ImageNode(shape, (Microsoft.Office.Interop.Excel.Worksheet)s, workbook));
+                                            nodes.Add(new ImageNode(shape, (Microsoft.Office.Interop.Excel.Worksheet)sheet, workbook));
 
                                             break;
                                     }
@@ -100,20 +100,20 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     finally
                     {
                         
-                        if (shps != null)
+                        if (shapes != null)
                         {
-                            Marshal.ReleaseComObject(shps);
+                            Marshal.ReleaseComObject(shapes);
                         }
                         
-                        if (s != null && Marshal.IsComObject(s))
+                        if (sheet != null && Marshal.IsComObject(sheet))
                         {
-                            Marshal.ReleaseComObject(s);
+                            Marshal.ReleaseComObject(sheet);
                         }
                     }
                 }
 
                 progress.Finish();
-                return shapes;
+                return nodes;
             }
             finally
             {
@@ -134,7 +134,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             var columns = new List<OLVColumn>();
             columns.AddRange(GetBaseViewColumns());
 
-            var colNameCol = new OLVColumn()
+            var topLeftColumn = new OLVColumn()
             {
                 Text = @"Top left cell",
                 AspectName = "TopLeftAddress",
@@ -142,7 +142,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 Width = 150
             };
 
-            var width = new OLVColumn()
+            var widthColumn = new OLVColumn()
             {
                 Text = @"W (px)",
                 AspectName = "Width",
@@ -150,7 +150,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 Width = 70
             };
 
-            var height = new OLVColumn()
+            var heightColumn = new OLVColumn()
             {
                 Text = @"H (px)",
                 AspectName = "Height",
@@ -158,9 +158,9 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 Width = 70
             };
 
-            columns.Add(colNameCol);
-            columns.Add(width);
-            columns.Add(height);
+            columns.Add(topLeftColumn);
+            columns.Add(widthColumn);
+            columns.Add(heightColumn);
             return columns;
         }
 
@@ -178,13 +178,13 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
 
         public string TopLeftAddress { get; set; }
 
-        public ImageNode(Shape s, Microsoft.Office.Interop.Excel.Worksheet w, Workbook wb)
+        public ImageNode(Shape shape, Microsoft.Office.Interop.Excel.Worksheet worksheet, Workbook workbook)
         {
-            ExcelSource = new Selection.ExcelItem(s, w, wb);
-            Name = s.Name;
-            Height = s.Height;
-            Width = s.Width;
-            Source = w.Name;
+            ExcelSource = new Selection.ExcelItem(shape, worksheet, workbook);
+            Name = shape.Name;
+            Height = shape.Height;
+            Width = shape.Width;
+            Source = worksheet.Name;
             TopLeftAddress = ExcelSource.RangeAddress;
         }
 
