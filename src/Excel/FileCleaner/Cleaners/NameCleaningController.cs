@@ -33,15 +33,15 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 progress.SetMaximum(count);
                 for (int i = 1; i <= count; i++)
                 {
-                    Microsoft.Office.Interop.Excel.Name n = null;
+                    Microsoft.Office.Interop.Excel.Name excelName = null;
                     try
                     {
-                        n = names.Item(Index: i);
-                        if (n == null)
+                        excelName = names.Item(Index: i);
+                        if (excelName == null)
                         {
                             continue;
                         }
-                        string name = n.Name;
+                        string name = excelName.Name;
                         if (string.IsNullOrEmpty(name))
                         {
                             continue;
@@ -57,7 +57,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                             && !name.EndsWith("Print_Titles")
                             && !name.EndsWith("_FilterDatabase"))
                         {
-                            nodes.Add(new NameNode(n, wb));
+                            nodes.Add(new NameNode(excelName, wb));
                         }
                         progress.Increment();
                     }
@@ -68,9 +68,9 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     }
                     finally
                     {
-                        if (n != null)
+                        if (excelName != null)
                         {
-                            Marshal.ReleaseComObject(n);
+                            Marshal.ReleaseComObject(excelName);
                         }
                     }
                 }
@@ -99,45 +99,45 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
         {
             List<OLVColumn> cols = new List<OLVColumn>();
             cols.AddRange(GetBaseViewColumns());
-            var erm = new OLVColumn { Text = "ERR", AspectName = "IsBroken", CheckBoxes = true, IsEditable = false, Width = 40 };
-            var glob = new OLVColumn { Text = "WBL", AspectName = "IsGlobal", CheckBoxes = true, IsEditable = false, Width = 40 };
-            var vis = new OLVColumn { Text = "VIS", AspectName = "IsVisible", CheckBoxes = true, IsEditable = false, Width = 40 };
-            var ext = new OLVColumn { Text = "EXT", AspectName = "IsExternalLink", CheckBoxes = true, IsEditable = false, Width = 40 };
-            cols.Add(erm);
-            cols.Add(glob);
-            cols.Add(vis);
-            cols.Add(ext);
+            var errorColumn = new OLVColumn { Text = "ERR", AspectName = "IsBroken", CheckBoxes = true, IsEditable = false, Width = 40 };
+            var globalColumn = new OLVColumn { Text = "WBL", AspectName = "IsGlobal", CheckBoxes = true, IsEditable = false, Width = 40 };
+            var visibleColumn = new OLVColumn { Text = "VIS", AspectName = "IsVisible", CheckBoxes = true, IsEditable = false, Width = 40 };
+            var externalColumn = new OLVColumn { Text = "EXT", AspectName = "IsExternalLink", CheckBoxes = true, IsEditable = false, Width = 40 };
+            cols.Add(errorColumn);
+            cols.Add(globalColumn);
+            cols.Add(visibleColumn);
+            cols.Add(externalColumn);
             return cols;
         }
 
         public override ToolStripMenuItem[] GetFilterItems(FilterController filterController)
         {
-            var erm = FileCleaningController.GetFilterItem(filterController, "Smart Filter", nameof(NameNode.IsSmartBroken), new Dictionary<string, object>
+            var smartFilter = FileCleaningController.GetFilterItem(filterController, "Smart Filter", nameof(NameNode.IsSmartBroken), new Dictionary<string, object>
             {
                 { "Smart WRONG", true },
                 { "Smart OK", false }
             });
-            var erm2 = FileCleaningController.GetFilterItem(filterController, "Value/Reference", nameof(NameNode.IsBroken), new Dictionary<string, object>
+            var errorFilter = FileCleaningController.GetFilterItem(filterController, "Value/Reference", nameof(NameNode.IsBroken), new Dictionary<string, object>
             {
                 { "Has Error(s)", true },
                 { "No Error(s)", false }
             });
-            var vis = FileCleaningController.GetFilterItem(filterController, "Visible/Hidden", nameof(NameNode.IsVisible), new Dictionary<string, object>
+            var visibleFilter = FileCleaningController.GetFilterItem(filterController, "Visible/Hidden", nameof(NameNode.IsVisible), new Dictionary<string, object>
             {
                 { "Is Visible", true },
                 { "Is Hidden", false }
             });
-            var glob = FileCleaningController.GetFilterItem(filterController, "Worksheet/Workbook Level", nameof(NameNode.IsGlobal), new Dictionary<string, object>
+            var levelFilter = FileCleaningController.GetFilterItem(filterController, "Worksheet/Workbook Level", nameof(NameNode.IsGlobal), new Dictionary<string, object>
             {
                 { "Workbook Level", true },
                 { "Worksheet Level", false }
             });
-            var ext = FileCleaningController.GetFilterItem(filterController, "External Links", nameof(NameNode.IsExternalLink), new Dictionary<string, object>
+            var externalFilter = FileCleaningController.GetFilterItem(filterController, "External Links", nameof(NameNode.IsExternalLink), new Dictionary<string, object>
             {
                 { "External Links", true },
                 { "No External Links", false }
             });
-            return new List<ToolStripMenuItem> { erm, erm2, vis, glob, ext }.ToArray();
+            return new List<ToolStripMenuItem> { smartFilter, errorFilter, visibleFilter, levelFilter, externalFilter }.ToArray();
         }
     }
 
@@ -242,10 +242,10 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
 
         public override void Delete()
         {
-            Microsoft.Office.Interop.Excel.Name n = ExcelUtil.GetName(this.ExcelSource);
+            Microsoft.Office.Interop.Excel.Name excelName = ExcelUtil.GetName(this.ExcelSource);
             try
             {
-                n?.Delete();
+                excelName?.Delete();
             }
             catch (Exception e)
             {
@@ -253,9 +253,9 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             }
             finally
             {
-                if (n != null)
+                if (excelName != null)
                 {
-                    Marshal.ReleaseComObject(n);
+                    Marshal.ReleaseComObject(excelName);
                 }
             }
         }
