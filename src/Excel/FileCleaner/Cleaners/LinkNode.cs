@@ -49,9 +49,9 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
         // This stores the format condition identifier (is -1 if no conditional formatting is involved)
         internal int FormatConditionId { get; private set; } = -1;
 
-        public LinkNode(string name, Microsoft.Office.Interop.Excel.Range source, Microsoft.Office.Interop.Excel.Worksheet ws, Microsoft.Office.Interop.Excel.Workbook wb, bool isDataValidation = false)
+        public LinkNode(string name, Microsoft.Office.Interop.Excel.Range source, Microsoft.Office.Interop.Excel.Worksheet worksheet, Microsoft.Office.Interop.Excel.Workbook workbook, bool isDataValidation = false)
         {
-            ExcelSource = new ExcelItem(source, ws, wb);
+            ExcelSource = new ExcelItem(source, worksheet, workbook);
             Name = name;
             this.Source = ExcelSource.RangeAddress;
             this.Type = isDataValidation ? LinkType.DataValidation : LinkType.Range;
@@ -59,20 +59,20 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
         }
 
         // Shape
-        public LinkNode(string name, Microsoft.Office.Interop.Excel.Shape source, Microsoft.Office.Interop.Excel.Worksheet ws, Microsoft.Office.Interop.Excel.Workbook wb)
+        public LinkNode(string name, Microsoft.Office.Interop.Excel.Shape source, Microsoft.Office.Interop.Excel.Worksheet worksheet, Microsoft.Office.Interop.Excel.Workbook workbook)
         {
             this.Name = name;
-            this.ExcelSource = new ExcelItem(source, ws, wb, true, false);
+            this.ExcelSource = new ExcelItem(source, worksheet, workbook, true, false);
             this.Type = LinkType.Shape;
             this.Source = source.Name;
             this.Tooltip = "Select the shape. The shape's formula appears in the Excel formula bar. Delete the external reference.";
         }
 
         // Chart
-        public LinkNode(string name, Microsoft.Office.Interop.Excel.Worksheet ws, Microsoft.Office.Interop.Excel.Series source, int chartObjectIndex, int chartSeriesIndex)
+        public LinkNode(string name, Microsoft.Office.Interop.Excel.Worksheet worksheet, Microsoft.Office.Interop.Excel.Series source, int chartObjectIndex, int chartSeriesIndex)
         {
             this.Name = name;
-            this.ExcelSource = new ExcelItem(ws);
+            this.ExcelSource = new ExcelItem(worksheet);
             this.ChartObjectId = chartObjectIndex;
             this.ChartSeriesId = chartSeriesIndex;
             this.Type = LinkType.Chart;
@@ -82,10 +82,10 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
         }
 
         // Conditional formatting
-        public LinkNode(string name, Microsoft.Office.Interop.Excel.Worksheet ws, FormatCondition source, int formatId)
+        public LinkNode(string name, Microsoft.Office.Interop.Excel.Worksheet worksheet, FormatCondition source, int formatId)
         {
             this.Name = name;
-            this.ExcelSource = new ExcelItem(ws);
+            this.ExcelSource = new ExcelItem(worksheet);
             this.FormatConditionId = formatId;
             this.Type = LinkType.ConditionalFormatting;
             this.Source = source.AppliesTo.get_Address(ReferenceStyle: XlReferenceStyle.xlA1, External: true);
@@ -95,10 +95,10 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
         }
         
         // Pivot table
-        public LinkNode(string name, Microsoft.Office.Interop.Excel.PivotTable source, Microsoft.Office.Interop.Excel.Worksheet ws, int pivotTableId)
+        public LinkNode(string name, Microsoft.Office.Interop.Excel.PivotTable source, Microsoft.Office.Interop.Excel.Worksheet worksheet, int pivotTableId)
         {
             this.Name = name;
-            this.ExcelSource = new ExcelItem(ws);
+            this.ExcelSource = new ExcelItem(worksheet);
             this.PivotTableId = pivotTableId;
             this.Type = LinkType.PivotTable;
             this.Source = source.TableRange1.get_Address(ReferenceStyle: XlReferenceStyle.xlA1, External: true);
@@ -115,11 +115,11 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
         }
 
         // named range
-        public LinkNode(string name, Microsoft.Office.Interop.Excel.Name source, Microsoft.Office.Interop.Excel.Workbook wb)
+        public LinkNode(string name, Microsoft.Office.Interop.Excel.Name source, Microsoft.Office.Interop.Excel.Workbook workbook)
         {
             this.Name = name;
             this.Type = LinkType.NamedRange;
-            this.ExcelSource = new ExcelItem(source, null, wb);
+            this.ExcelSource = new ExcelItem(source, null, workbook);
             this.Source = Convert.ToString(source.RefersTo);
             this.Tooltip = "Open the name manager (Formulas > Name Manager). This named range has been unhidden and you can now delete it manually.";
         }
@@ -148,27 +148,27 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                         }
                         break;
                     case LinkType.Range:
-                        Microsoft.Office.Interop.Excel.Range r = ExcelUtil.GetRange(this.ExcelSource);
-                        if (r != null)
+                        Microsoft.Office.Interop.Excel.Range range = ExcelUtil.GetRange(this.ExcelSource);
+                        if (range != null)
                         {
                             try
                             {
-                                r.Formula = "";
+                                range.Formula = "";
                             }
                             finally
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(r);
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(range);
                             }
                         }
                         break;
                     case LinkType.Shape:
-                        Microsoft.Office.Interop.Excel.Shape s = ExcelUtil.GetShape(this.ExcelSource);
+                        Microsoft.Office.Interop.Excel.Shape shape = ExcelUtil.GetShape(this.ExcelSource);
                         object drawingObject = null;
-                        if (s != null)
+                        if (shape != null)
                         {
                             try
                             {
-                                drawingObject = s.DrawingObject;
+                                drawingObject = shape.DrawingObject;
                                 if (drawingObject == null)
                                 {
                                     break;
@@ -177,7 +177,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                             }
                             finally
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(s);
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(shape);
                                 if (drawingObject != null && System.Runtime.InteropServices.Marshal.IsComObject(drawingObject))
                                 {
                                     System.Runtime.InteropServices.Marshal.ReleaseComObject(drawingObject);
@@ -214,42 +214,42 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                         }
                         break;
                     case LinkType.PivotTable:
-                        Microsoft.Office.Interop.Excel.PivotTable p = ExcelUtil.GetPivotTable(this.PivotTableId, this.ExcelSource?.WorksheetName);
-                        if (p != null)
+                        Microsoft.Office.Interop.Excel.PivotTable pivotTable = ExcelUtil.GetPivotTable(this.PivotTableId, this.ExcelSource?.WorksheetName);
+                        if (pivotTable != null)
                         {
-                            Range r2 = null;
+                            Range tableRange = null;
                             try
                             {
-                                r2 = p.TableRange2;
-                                if (r2 != null)
+                                tableRange = pivotTable.TableRange2;
+                                if (tableRange != null)
                                 {
-                                    r2.Delete();
+                                    tableRange.Delete();
                                 }
                             }
                             finally
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(p);
-                                if (r2 != null)
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(pivotTable);
+                                if (tableRange != null)
                                 {
-                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(r2);
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(tableRange);
                                 }
                             }
                         }
                         break;
                     case LinkType.NamedRange:
-                        Microsoft.Office.Interop.Excel.Name n = ExcelUtil.GetName(this.ExcelSource);
-                        if (n != null)
+                        Microsoft.Office.Interop.Excel.Name excelName = ExcelUtil.GetName(this.ExcelSource);
+                        if (excelName != null)
                         {
                             try
                             {
                                 // This link breaker works by unhiding the name and deleting it manually, as this forces Excel to verify the name
                                 // Simply deleting it fails, because if the name still contains a link it will be marked as hiden and stays in the file
-                                n.Visible = true;
-                                n.Delete();
+                                excelName.Visible = true;
+                                excelName.Delete();
                             }
                             finally
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(n);
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(excelName);
                             }
                         }
                         break;
