@@ -28,36 +28,36 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             Progress.SetMaximum(7);
             int curStep = 0;
             int maxStep = 7;
-            Excel.Sheets wss = null;
+            Excel.Sheets sheets = null;
             Excel.Workbook wb = ExcelUtil.GetWorkbook();
             try
             {
                 if (wb == null) { return result; }
-                wss = wb.Worksheets;
+                sheets = wb.Worksheets;
 
                 // Scan cells
                 Progress.SetStatus($"{++curStep}/{maxStep} sources processing...");
-                result.AddRange(GetLinksFromWorksheetCells(wss, wb));
+                result.AddRange(GetLinksFromWorksheetCells(sheets, wb));
                 Progress.Increment();
 
                 // Scan worksheet plot areas
                 Progress.SetStatus($"{++curStep}/{maxStep} sources processing...");
-                result.AddRange(GetLinksFromWorksheetCharts(wss, wb));
+                result.AddRange(GetLinksFromWorksheetCharts(sheets, wb));
                 Progress.Increment();
 
                 // Scan worksheet shapes
                 Progress.SetStatus($"{++curStep}/{maxStep} sources processing...");
-                result.AddRange(GetLinksFromWorksheetShapes(wss, wb));
+                result.AddRange(GetLinksFromWorksheetShapes(sheets, wb));
                 Progress.Increment();
 
                 // Scan worksheet conditional formatting
                 Progress.SetStatus($"{++curStep}/{maxStep} sources processing...");
-                result.AddRange(GetLinksFromWorksheetConditionalFormatting(wss, wb));
+                result.AddRange(GetLinksFromWorksheetConditionalFormatting(sheets, wb));
                 Progress.Increment();
 
                 // Scan worksheet data validation
                 Progress.SetStatus($"{++curStep}/{maxStep} sources processing...");
-                result.AddRange(GetLinksFromWorksheetDataValidation(wss, wb));
+                result.AddRange(GetLinksFromWorksheetDataValidation(sheets, wb));
                 Progress.Increment();
 
                 // Scan container named ranges
@@ -83,13 +83,13 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
         {
             List<OLVColumn> cols = new List<OLVColumn>();
             cols.AddRange(GetBaseViewColumns());
-            OLVColumn typeCol = new OLVColumn()
+            OLVColumn typeColumn = new OLVColumn()
             {
                 Text = "Link Type",
                 AspectName = "TypeName",
                 Width = 100
             };
-            cols.Add(typeCol);
+            cols.Add(typeColumn);
             return cols;
         }
 
@@ -133,24 +133,24 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     int lastRow = ExcelUtil.GetLastRow(ws);
                     int lastCol = ExcelUtil.GetLastColumn(ws);
                     if (lastRow < 0 || lastCol < 0) { continue; }
-                    object[,] test = ExcelUtil.GetRangeContent(ws, 1, 1, lastRow, lastCol, ContentType.Formulas);
+                    object[,] formulas = ExcelUtil.GetRangeContent(ws, 1, 1, lastRow, lastCol, ContentType.Formulas);
 
                     // Search range for links
-                    long r = 0;
+                    long row = 0;
                     cells = ws.Cells;
                     if (cells == null || cells.CountLarge <= 0) { continue; }
-                    while (++r <= lastRow)
+                    while (++row <= lastRow)
                     {
-                        long c = 0;
-                        while (++c <= lastCol)
+                        long col = 0;
+                        while (++col <= lastCol)
                         {
-                            string formula = Convert.ToString(test[r, c]);
+                            string formula = Convert.ToString(formulas[row, col]);
                             if (IsLinked(LinkTarget.Cells, formula))
                             {
                                 Excel.Range cell = null;
                                 try
                                 {
-                                    cell = (Excel.Range)cells[(int)r, (int)c];
+                                    cell = (Excel.Range)cells[(int)row, (int)col];
                                     if (cell == null) { continue; }
                                     result.Add(new LinkNode(formula, cell, ws, wb));
                                 }
@@ -193,7 +193,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     for (int y = 1; y <= shapes.Count; y++)
                     {
                         Excel.Shape shape = null;
-                        GroupShapes gs = null;
+                        GroupShapes groupItems = null;
                         try
                         {
                             shape = shapes.Item(y);
@@ -205,14 +205,14 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                             // Test grouped shapes
                             if (shape.Type == Microsoft.Office.Core.MsoShapeType.msoGroup)
                             {
-                                gs = shape.GroupItems;
-                                if (gs == null || gs.Count <= 0) { continue; }
-                                for (int z = 1; z <= gs.Count; z++)
+                                groupItems = shape.GroupItems;
+                                if (groupItems == null || groupItems.Count <= 0) { continue; }
+                                for (int z = 1; z <= groupItems.Count; z++)
                                 {
                                     Excel.Shape childShape = null;
                                     try
                                     {
-                                        childShape = gs.Item(z);
+                                        childShape = groupItems.Item(z);
                                         if (childShape == null) { continue; }
 
                                         // Test child shapes
@@ -229,7 +229,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                         finally
                         {
                             if (shape != null) { Marshal.ReleaseComObject(shape); }
-                            if (gs != null) { Marshal.ReleaseComObject(gs); }
+                            if (groupItems != null) { Marshal.ReleaseComObject(groupItems); }
                         }
                     }
                 }
@@ -251,11 +251,11 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 if (shape == null) { return; }
                 drawingObject = shape.DrawingObject;
                 if (drawingObject == null) { return; }
-                string result_shape;
-                try { result_shape = Convert.ToString(((dynamic)drawingObject).Formula); } // late bound: reflection sees no members on a COM object
+                string shapeFormula;
+                try { shapeFormula = Convert.ToString(((dynamic)drawingObject).Formula); } // late bound: reflection sees no members on a COM object
                 catch (Exception e) when (e is Microsoft.CSharp.RuntimeBinder.RuntimeBinderException || e is COMException) { return; } // no Formula (e.g. a chart's)
-                if (!IsLinked(LinkTarget.Shapes, result_shape)) { return; }
-                result.Add(new LinkNode(result_shape, shape, ws, wb));
+                if (!IsLinked(LinkTarget.Shapes, shapeFormula)) { return; }
+                result.Add(new LinkNode(shapeFormula, shape, ws, wb));
             }
             catch (Exception ex)
             {
@@ -284,31 +284,31 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     if (charts == null || charts.Count <= 0) { continue; }
                     for (int y = 1; y <= charts.Count; y++)
                     {
-                        ChartObject cObj = null;
-                        Chart cObjChart = null;
-                        SeriesCollection sc = null;
+                        ChartObject chartObject = null;
+                        Chart chart = null;
+                        SeriesCollection seriesCollection = null;
                         try
                         {
-                            cObj = (ChartObject)charts.Item(y);
-                            if (cObj == null) { continue; }
-                            cObjChart = cObj.Chart;
-                            if (cObjChart == null) { continue; }
-                            sc = (SeriesCollection)cObjChart.SeriesCollection(Missing.Value);
-                            if (sc == null || sc.Count <= 0) { continue; }
-                            for (int z = 1; z <= sc.Count; z++)
+                            chartObject = (ChartObject)charts.Item(y);
+                            if (chartObject == null) { continue; }
+                            chart = chartObject.Chart;
+                            if (chart == null) { continue; }
+                            seriesCollection = (SeriesCollection)chart.SeriesCollection(Missing.Value);
+                            if (seriesCollection == null || seriesCollection.Count <= 0) { continue; }
+                            for (int z = 1; z <= seriesCollection.Count; z++)
                             {
-                                Series ser = null;
+                                Series series = null;
                                 try
                                 {
-                                    ser = sc.Item(z);
-                                    if (ser == null) { continue; }
-                                    string chartLink = ser.Formula;
+                                    series = seriesCollection.Item(z);
+                                    if (series == null) { continue; }
+                                    string chartLink = series.Formula;
                                     if (!IsLinked(LinkTarget.Charts, chartLink)) { continue; }
-                                    result.Add(new LinkNode(chartLink, ws, ser, y, z));
+                                    result.Add(new LinkNode(chartLink, ws, series, y, z));
                                 }
                                 finally
                                 {
-                                    if (ser != null) { Marshal.ReleaseComObject(ser); }
+                                    if (series != null) { Marshal.ReleaseComObject(series); }
                                 }
                             }
                         }
@@ -318,9 +318,9 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                         }
                         finally
                         {
-                            if (sc != null) { Marshal.ReleaseComObject(sc); }
-                            if (cObjChart != null) { Marshal.ReleaseComObject(cObjChart); }
-                            if (cObj != null) { Marshal.ReleaseComObject(cObj); }
+                            if (seriesCollection != null) { Marshal.ReleaseComObject(seriesCollection); }
+                            if (chart != null) { Marshal.ReleaseComObject(chart); }
+                            if (chartObject != null) { Marshal.ReleaseComObject(chartObject); }
                         }
                     }
                 }
@@ -342,25 +342,25 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             {
                 Worksheet ws = null;
                 Excel.Range cells = null;
-                FormatConditions conds = null;
+                FormatConditions conditions = null;
                 try
                 {
                     ws = (Worksheet)sheets[x];
                     if (ws == null) { continue; }
                     cells = ws.Cells;
                     if (cells == null || cells.CountLarge <= 0) { continue; }
-                    conds = cells.FormatConditions;
-                    if (conds == null || conds.Count <= 0) { continue; }
-                    for (int y = 1; y <= conds.Count; y++)
+                    conditions = cells.FormatConditions;
+                    if (conditions == null || conditions.Count <= 0) { continue; }
+                    for (int y = 1; y <= conditions.Count; y++)
                     {
-                        FormatCondition cond = null;
+                        FormatCondition condition = null;
                         try
                         {
-                            cond = conds.Item(y) as FormatCondition; // null for a colour scale, data bar, icon set, top or average rule
-                            if (cond == null) { continue; }
-                            string formular1 = cond.Formula1;
-                            if (!IsLinked(LinkTarget.ConditionalFormatting, formular1)) { continue; }
-                            result.Add(new LinkNode(formular1, ws, cond, y));
+                            condition = conditions.Item(y) as FormatCondition; // null for a colour scale, data bar, icon set, top or average rule
+                            if (condition == null) { continue; }
+                            string formula = condition.Formula1;
+                            if (!IsLinked(LinkTarget.ConditionalFormatting, formula)) { continue; }
+                            result.Add(new LinkNode(formula, ws, condition, y));
                         }
                         catch (Exception ex)
                         {
@@ -368,7 +368,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                         }
                         finally
                         {
-                            if (cond != null) { Marshal.ReleaseComObject(cond); }
+                            if (condition != null) { Marshal.ReleaseComObject(condition); }
                         }
                     }
                 }
@@ -377,7 +377,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 {
                     if (cells != null) { Marshal.ReleaseComObject(cells); }
                     if (ws != null) { Marshal.ReleaseComObject(ws); }
-                    if (conds != null) { Marshal.ReleaseComObject(conds); }
+                    if (conditions != null) { Marshal.ReleaseComObject(conditions); }
                 }
             }
             return result;
@@ -390,27 +390,27 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             for (int x = 1; x <= sheets.Count; x++)
             {
                 Worksheet ws = null;
-                PivotTables pts = null;
+                PivotTables pivotTables = null;
                 try
                 {
                     ws = (Worksheet)sheets[x];
                     if (ws == null) { continue; }
-                    pts = (PivotTables)ws.PivotTables(Missing.Value);
-                    if (pts == null || pts.Count <= 0) { continue; }
-                    for (int y = 1; y <= pts.Count; y++)
+                    pivotTables = (PivotTables)ws.PivotTables(Missing.Value);
+                    if (pivotTables == null || pivotTables.Count <= 0) { continue; }
+                    for (int y = 1; y <= pivotTables.Count; y++)
                     {
-                        PivotTable pt = null;
+                        PivotTable pivotTable = null;
                         try
                         {
-                            pt = pts.Item(y);
-                            if (pt == null) { continue; }
-                            string dataSource = Convert.ToString(pt.SourceData);
+                            pivotTable = pivotTables.Item(y);
+                            if (pivotTable == null) { continue; }
+                            string dataSource = Convert.ToString(pivotTable.SourceData);
                             if (!IsLinked(LinkTarget.PivotTables, dataSource)) { continue; }
-                            result.Add(new LinkNode(dataSource, pt, ws, y));
+                            result.Add(new LinkNode(dataSource, pivotTable, ws, y));
                         }
                         finally
                         {
-                            if (pt != null) { Marshal.ReleaseComObject(pt); }
+                            if (pivotTable != null) { Marshal.ReleaseComObject(pivotTable); }
                         }
                     }
                 }
@@ -418,7 +418,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 finally
                 {
                     if (ws != null) { Marshal.ReleaseComObject(ws); }
-                    if (pts != null) { Marshal.ReleaseComObject(pts); }
+                    if (pivotTables != null) { Marshal.ReleaseComObject(pivotTables); }
                 }
             }
             return result;
@@ -549,12 +549,12 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 if (names == null || names.Count <= 0) { return result; }
                 for (int x = 1; x <= names.Count; x++)
                 {
-                    Microsoft.Office.Interop.Excel.Name n = null;
+                    Microsoft.Office.Interop.Excel.Name excelName = null;
                     try
                     {
-                        n = names.Item(x);
-                        if (n == null) { continue; }
-                        string refersToFormula = Convert.ToString(n.RefersTo);
+                        excelName = names.Item(x);
+                        if (excelName == null) { continue; }
+                        string refersToFormula = Convert.ToString(excelName.RefersTo);
                         if (!IsLinked(LinkTarget.Names, refersToFormula)) { continue; }
 
                         int start = refersToFormula.IndexOf("='") + 2;
@@ -562,11 +562,11 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                         int filenameEnd = refersToFormula.IndexOf("\\");
                         if (start < 0 || end < 0 || filenameEnd < 0) { continue; }
                         string fileName = refersToFormula.Substring(start, end - start + 1).Replace("[", "").Replace("]", "");
-                        result.Add(new LinkNode(fileName, n, wb));
+                        result.Add(new LinkNode(fileName, excelName, wb));
                     }
                     finally
                     {
-                        if (n != null) { Marshal.ReleaseComObject(n); }
+                        if (excelName != null) { Marshal.ReleaseComObject(excelName); }
                     }
                 }
             }
@@ -582,9 +582,9 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             return result;
         }
 
-        bool IsLinked(LinkTarget t, string link)
+        bool IsLinked(LinkTarget target, string link)
         {
-            switch (t)
+            switch (target)
             {
                 case LinkTarget.Cells:
                     if (link.IndexOf("[") > -1) { return link.IndexOf(".xl") > -1; }
