@@ -65,9 +65,9 @@ namespace IxreLio.Excel.FileCleaner
             Filters.Controls.Clear();
             Clear();
 
-            foreach (CleaningNode obj in List.Objects)
+            foreach (CleaningNode node in List.Objects)
             {
-                obj.IsDisplayed = true;
+                node.IsDisplayed = true;
             }
         }
 
@@ -93,31 +93,31 @@ namespace IxreLio.Excel.FileCleaner
             try
             {
                 List.UseFiltering = true;
-                List.ModelFilter = new ModelFilter(x =>
+                List.ModelFilter = new ModelFilter(model =>
                 {
                     StatusLabel.Text = "Filtering...";
 
-                    if (x == null)
+                    if (model == null)
                     {
                         return false;
                     }
 
                     var valid = false;
 
-                    foreach (FilterItem filterValue in this.Values)
+                    foreach (FilterItem filter in this.Values)
                     {
-                        var value = x.GetType().GetProperty(filterValue.PropertyName).GetValue(x, null);
+                        var value = model.GetType().GetProperty(filter.PropertyName).GetValue(model, null);
 
-                        if (filterValue.IsFuzzy)
+                        if (filter.IsFuzzy)
                         {
-                            valid = Convert.ToString(value).ToUpper().Contains(Convert.ToString(filterValue.Value).ToUpper());
+                            valid = Convert.ToString(value).ToUpper().Contains(Convert.ToString(filter.Value).ToUpper());
                         }
                         else
                         {
-                            valid = Equals(value, filterValue.Value);
+                            valid = Equals(value, filter.Value);
                         }
                         
-                        x.GetType().GetProperty("IsDisplayed").SetValue(x, valid);
+                        model.GetType().GetProperty("IsDisplayed").SetValue(model, valid);
 
                         if (!valid)
                         {
@@ -125,7 +125,7 @@ namespace IxreLio.Excel.FileCleaner
                         }
                     }
 
-                    x.GetType().GetProperty("IsDisplayed").SetValue(x, true);
+                    model.GetType().GetProperty("IsDisplayed").SetValue(model, true);
                     return true;
                 });
 
