@@ -48,16 +48,16 @@ namespace IxreLio.Excel.LinkHighlighting
         public string HighlightTopLeftCellAddress { get; set; }
         internal ExcelItem Location { get; private set; }
 
-        public ExcelExport(Microsoft.Office.Interop.Excel.Range r, Worksheet ws)
+        public ExcelExport(Microsoft.Office.Interop.Excel.Range range, Worksheet ws)
         {
             this.IsValid = false;
             try
             {
-                this.Name = r.get_Address(System.Type.Missing, System.Type.Missing, Microsoft.Office.Interop.Excel.XlReferenceStyle.xlA1, System.Type.Missing, System.Type.Missing);
+                this.Name = range.get_Address(System.Type.Missing, System.Type.Missing, Microsoft.Office.Interop.Excel.XlReferenceStyle.xlA1, System.Type.Missing, System.Type.Missing);
                 this.Type = ExcelExportType.Range;
                 this.WorksheetName = ws.Name;
-                this.SetRange(r);
-                this.Location = new ExcelItem(r, ws, null);
+                this.SetRange(range);
+                this.Location = new ExcelItem(range, ws, null);
                 this.IsValid = !string.IsNullOrEmpty(this.Name) && !string.IsNullOrEmpty(this.WorksheetName) && !string.IsNullOrEmpty(this.Address);
 
             }
@@ -65,7 +65,7 @@ namespace IxreLio.Excel.LinkHighlighting
             Microsoft.Office.Interop.Excel.Range cells = null;
             try
             {
-                cells = r.Cells;
+                cells = range.Cells;
                 if (cells.Count <= 1) this.Type = ExcelExportType.Cell;
             }
             catch
@@ -76,22 +76,22 @@ namespace IxreLio.Excel.LinkHighlighting
             {
                 if (cells != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(cells);
             }
-            object[,] val = ExcelUtil.GetRangeContent(r, 1, 1, 0, 0, ContentType.Values);
-            if (val == null) return;
-            this.InternalValue = Convert.ToString(val[1, 1]).Trim();
+            object[,] values = ExcelUtil.GetRangeContent(range, 1, 1, 0, 0, ContentType.Values);
+            if (values == null) return;
+            this.InternalValue = Convert.ToString(values[1, 1]).Trim();
         }
 
-        public ExcelExport(Shape sh, Worksheet ws, Workbook wb)
+        public ExcelExport(Shape shape, Worksheet ws, Workbook wb)
         {
             this.IsValid = false;
-            if (sh == null) return;
-            if (!sh.HasChart.Equals(Microsoft.Office.Core.MsoTriState.msoTrue)) return;
+            if (shape == null) return;
+            if (!shape.HasChart.Equals(Microsoft.Office.Core.MsoTriState.msoTrue)) return;
 
-            this.Chart = new ExportableChart(sh, ws, wb, true);
+            this.Chart = new ExportableChart(shape, ws, wb, true);
             if (!this.Chart.IsValid) return;
             this.Name = this.Chart.Name;
             this.Type = ExcelExportType.Chart;
-            this.SetRange(sh.TopLeftCell);
+            this.SetRange(shape.TopLeftCell);
             this.IsValid = ws != null;
             this.InternalValue = "-";
         }
@@ -101,22 +101,22 @@ namespace IxreLio.Excel.LinkHighlighting
             return ExcelUtil.GetRange(this.WorksheetName, this.Address, this.WorkbookName);
         }
 
-        private void SetRange(Microsoft.Office.Interop.Excel.Range r)
+        private void SetRange(Microsoft.Office.Interop.Excel.Range range)
         {
             try
             {
-                this.Address = r.get_Address(true, true, Microsoft.Office.Interop.Excel.XlReferenceStyle.xlA1, System.Type.Missing, System.Type.Missing);
+                this.Address = range.get_Address(true, true, Microsoft.Office.Interop.Excel.XlReferenceStyle.xlA1, System.Type.Missing, System.Type.Missing);
             }
             catch { }
             try
             {
-                this.Height = Convert.ToDouble(r.Height);
-                this.Width = Convert.ToDouble(r.Width);
-                this.Left = Convert.ToDouble(r.Left);
-                this.Top = Convert.ToDouble(r.Top);
+                this.Height = Convert.ToDouble(range.Height);
+                this.Width = Convert.ToDouble(range.Width);
+                this.Left = Convert.ToDouble(range.Left);
+                this.Top = Convert.ToDouble(range.Top);
             }
             catch { }
-            this.HighlightTopLeftCellAddress = ExcelUtil.GetHighlightRangeAddress(r, XlReferenceStyle.xlA1);
+            this.HighlightTopLeftCellAddress = ExcelUtil.GetHighlightRangeAddress(range, XlReferenceStyle.xlA1);
         }
     }
 
@@ -144,16 +144,16 @@ namespace IxreLio.Excel.LinkHighlighting
                 this.AddExport(export);
         }
 
-        public void AddExport(ExcelExport e)
+        public void AddExport(ExcelExport export)
         {
-            if (e == null) return;
-            if (!e.IsValid) return;
-            if (this.Content.ContainsKey(e.ID))
+            if (export == null) return;
+            if (!export.IsValid) return;
+            if (this.Content.ContainsKey(export.ID))
             {
                 this.HasDuplicates = true;
                 return;
             }
-            this.Content.Add(e.ID, e);
+            this.Content.Add(export.ID, export);
         }
 
         public List<ExcelExport> GetContent()

@@ -150,31 +150,31 @@ namespace IxreLio.Excel.LinkHighlighting
         }
         #endregion
 
-        private static ExcelExport GetExportFromName(Excel.Name nm, Excel.Worksheet ws, bool checkWs = true)
+        private static ExcelExport GetExportFromName(Excel.Name name, Excel.Worksheet ws, bool checkWs = true)
         {
-            Excel.Range rng = null;
+            Excel.Range range = null;
             Excel.Worksheet belongsToWs = null;
             try
             {
-                if (!nm.Name.Contains("___VVRNG_"))
+                if (!name.Name.Contains("___VVRNG_"))
                     return null;
-                rng = nm.RefersToRange;
-                if (rng is null)
+                range = name.RefersToRange;
+                if (range is null)
                     return null;
                 if (!checkWs)
-                    return new ExcelExport(rng, ws);
-                belongsToWs = rng.Worksheet;
+                    return new ExcelExport(range, ws);
+                belongsToWs = range.Worksheet;
                 if (belongsToWs is null)
                     return null;
                 if (!belongsToWs.Name.Equals(ws.Name))
                     return null;
-                return new ExcelExport(rng, belongsToWs);
+                return new ExcelExport(range, belongsToWs);
             }
             catch { }
             finally
             {
                 if (belongsToWs != null) Marshal.ReleaseComObject(belongsToWs);
-                if (rng != null) Marshal.ReleaseComObject(rng);
+                if (range != null) Marshal.ReleaseComObject(range);
             }
             return null;
         }
@@ -244,13 +244,13 @@ namespace IxreLio.Excel.LinkHighlighting
                     return exportList;
                 for (int i = 1; i <= names.Count; i++)
                 {
-                    Excel.Name nm = null;
+                    Excel.Name name = null;
                     try
                     {
-                        nm = names.Item(i, Type.Missing, Type.Missing);
-                        if (nm is null)
+                        name = names.Item(i, Type.Missing, Type.Missing);
+                        if (name is null)
                             continue;
-                        var export = GetExportFromName(nm, activeSheet, compareNameSheetWithActivateName);
+                        var export = GetExportFromName(name, activeSheet, compareNameSheetWithActivateName);
                         if (export is null || !export.IsValid)
                             continue;
                         exportList.Add(export);
@@ -259,7 +259,7 @@ namespace IxreLio.Excel.LinkHighlighting
                     }
                     finally
                     {
-                        if (nm != null) Marshal.ReleaseComObject(nm);
+                        if (name != null) Marshal.ReleaseComObject(name);
                     }
                 }
             }

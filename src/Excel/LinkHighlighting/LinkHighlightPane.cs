@@ -243,11 +243,11 @@ namespace IxreLio.Excel.LinkHighlighting
             this.LinkedElementsList.Items.Clear();
 
             if (exports == null) return;
-            List<ExcelExport> l = exports.GetContent();
-            if (l == null || l.Count == 0) return;
+            List<ExcelExport> content = exports.GetContent();
+            if (content == null || content.Count == 0) return;
             DuplicateLinkWarningLabel.Text = exports.HasDuplicates
                 ? "Some of your exports are referenced multiple times. We will only show these once in the list." : "";
-            LinkedElementsList.SetObjects(l);
+            LinkedElementsList.SetObjects(content);
         }
 
         private Label DuplicateLinkWarningLabel;
