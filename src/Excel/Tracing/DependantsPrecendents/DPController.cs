@@ -52,7 +52,7 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
                                         " found. If the requested cells are on a hidden sheet or locked, they can not be picked up by JalmeRia.");
                 return;
             }
-            var app = ExcelUtil.GetExcelApp(out var retrieved);
+            var app = ExcelUtil.GetExcelApp(out var releaseApp);
             if (app == null) return;
 
             try
@@ -74,14 +74,14 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
             finally
             {
                 app.EnableEvents = true;
-                if (retrieved) Marshal.ReleaseComObject(app);
+                if (releaseApp) Marshal.ReleaseComObject(app);
             }
         }
 
         private static void ResetIndex()
         {
             _index = 0;
-            var app = ExcelUtil.GetExcelApp(out var retrieved);
+            var app = ExcelUtil.GetExcelApp(out var releaseApp);
             if (app == null) return;
 
             try
@@ -90,7 +90,7 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
             }
             finally
             {
-                if (retrieved) Marshal.ReleaseComObject(app);
+                if (releaseApp) Marshal.ReleaseComObject(app);
             }
         }
 
@@ -100,11 +100,11 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
             CellConnections = new List<ExcelItem>();
             _index = 0;
             _mode = type;
-            var app = ExcelUtil.GetExcelApp(out var retrieved);
+            var app = ExcelUtil.GetExcelApp(out var releaseApp);
             if (app == null) return;
 
             var initialRange = ExcelUtil.GetSelectedRange();
-            Range notif = null;
+            Range selectedCells = null;
             Worksheet ws = null;
 
             try
@@ -112,8 +112,8 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
                 app.EnableEvents = false;
 
                 if (initialRange == null) return;
-                notif = initialRange.Cells;
-                if (notif == null || notif.Count != 1)
+                selectedCells = initialRange.Cells;
+                if (selectedCells == null || selectedCells.Count != 1)
                 {
                     Notifications.ShowKnownError(KnownError.MultipleCellsSelected, KnownTitle.None);
                     return;
@@ -153,61 +153,61 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
             finally
             {
                 if (initialRange != null) Marshal.ReleaseComObject(initialRange);
-                if (notif != null) Marshal.ReleaseComObject(notif);
+                if (selectedCells != null) Marshal.ReleaseComObject(selectedCells);
                 if (ws != null) Marshal.ReleaseComObject(ws);
 
                 if (app != null)
                 {
                     app.EnableEvents = true;
                     app.ScreenUpdating = true;
-                    if (retrieved) Marshal.ReleaseComObject(app);
+                    if (releaseApp) Marshal.ReleaseComObject(app);
                 }
             }
         }
 
-        private static void FillDependants(Worksheet ws, Range r)
+        private static void FillDependants(Worksheet ws, Range range)
         {
-            FillCellConnections(ws, r, false);
+            FillCellConnections(ws, range, false);
         }
 
-        private static void FillPrecedents(Worksheet ws, Range r)
+        private static void FillPrecedents(Worksheet ws, Range range)
         {
             CellConnections.Clear();
-            var cE = new ExcelItem(r, ws);
-            CellConnections.Add(cE);
-            var tree = FormulaTraceController.ParseFormulaTree(r, false, false, false);
+            var sourceItem = new ExcelItem(range, ws);
+            CellConnections.Add(sourceItem);
+            var tree = FormulaTraceController.ParseFormulaTree(range, false, false, false);
             if (tree == null) return;
             var nodes = tree.GetFlatMap();
 
-            var tempDic = new Dictionary<string, ExcelItem>();
+            var uniqueItems = new Dictionary<string, ExcelItem>();
 
             foreach (var item in nodes)
             {
-                Worksheet tempSheet = null;
+                Worksheet sheet = null;
                 try
                 {
                     if (item == null) continue;
-                    tempSheet = ExcelUtil.GetWorksheet(item);
-                    if (tempSheet == null) continue;
-                    if (tempSheet.Visible != XlSheetVisibility.xlSheetVisible) continue;
+                    sheet = ExcelUtil.GetWorksheet(item);
+                    if (sheet == null) continue;
+                    if (sheet.Visible != XlSheetVisibility.xlSheetVisible) continue;
                 }
                 finally
                 {
-                    if (tempSheet != null) Marshal.ReleaseComObject(tempSheet);
+                    if (sheet != null) Marshal.ReleaseComObject(sheet);
                 }
 
-                if (!tempDic.ContainsKey(item.GetId()))
+                if (!uniqueItems.ContainsKey(item.GetId()))
                 {
-                    tempDic.Add(item.GetId(), item);
+                    uniqueItems.Add(item.GetId(), item);
                 }
             }
 
-            CellConnections = tempDic.Values.ToList();
+            CellConnections = uniqueItems.Values.ToList();
         }
 
-        private static void FillCellConnections(Worksheet ws, Range r, bool precedents)
+        private static void FillCellConnections(Worksheet ws, Range range, bool precedents)
         {
-            var app = ExcelUtil.GetExcelApp(out var retrieved);
+            var app = ExcelUtil.GetExcelApp(out var releaseApp);
             if (app == null) return;
 
             try
@@ -218,11 +218,11 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
                 {
                     if (precedents)
                     {
-                        r.ShowPrecedents();
+                        range.ShowPrecedents();
                     }
                     else
                     {
-                        r.ShowDependents();
+                        range.ShowDependents();
                     }
                 }
                 catch
@@ -231,29 +231,29 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
                 }
 
 
-                var prevCells = new ExcelItem(r, ws);
-                CellConnections.Add(prevCells);
-                var initInfo = prevCells.GetId();
+                var sourceItem = new ExcelItem(range, ws);
+                CellConnections.Add(sourceItem);
+                var sourceId = sourceItem.GetId();
 
                 long arrowIndex = 0;
                 int precedentsIndex;
                 var failures = 0;
                 var isInitial = true;
                 var hasCircular = true;
-                var counter = 50; // do not snapshot more than 50 cell connections at once, user should refine his search
+                var maxConnections = 50; // do not snapshot more than 50 cell connections at once, user should refine his search
 
                 do
                 {
-                    if (CellConnectionSetUp.Count > counter) break;
+                    if (CellConnectionSetUp.Count > maxConnections) break;
 
-                    var secondCounter = 0;
+                    var attempts = 0;
                     arrowIndex++;
                     precedentsIndex = 0;
 
                     while (true)
                     {
                         // do not snapshot more than 50 cell connections at once, user should refine his search
-                        if (CellConnectionSetUp.Count > counter) break;
+                        if (CellConnectionSetUp.Count > maxConnections) break;
 
                         Worksheet arrowWs = null;
                         Range arrowRng = null;
@@ -261,11 +261,11 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
                         try
                         {
                             precedentsIndex++;
-                            secondCounter++;
+                            attempts++;
 
                             try
                             {
-                                arrowRng = (Range)r.NavigateArrow(precedents, arrowIndex, precedentsIndex);
+                                arrowRng = (Range)range.NavigateArrow(precedents, arrowIndex, precedentsIndex);
                             }
                             catch
                             {
@@ -279,15 +279,15 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
 
                             if (arrowRng == null)
                             {
-                                if (secondCounter > 5) break;
+                                if (attempts > 5) break;
                                 continue;
                             }
 
                             arrowWs = arrowRng.Worksheet;
                             if (arrowWs == null) continue;
 
-                            var tempConnection = new ExcelItem(arrowRng, arrowWs);
-                            hasCircular = tempConnection.GetId().Equals(initInfo);
+                            var connection = new ExcelItem(arrowRng, arrowWs);
+                            hasCircular = connection.GetId().Equals(sourceId);
 
                             if (hasCircular && isInitial)
                             {
@@ -297,7 +297,7 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
                             isInitial = hasCircular;
                             hasCircular = false;
 
-                            if (isInitial || CellConnectionSetUp.ContainsKey(tempConnection.GetId()))
+                            if (isInitial || CellConnectionSetUp.ContainsKey(connection.GetId()))
                             {
                                 arrowIndex++;
                                 precedentsIndex = 0;
@@ -310,7 +310,7 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
                                 failures--; // less strictness for small changes in the formula
                             }
 
-                            CellConnectionSetUp.Add(tempConnection.GetId(), tempConnection);
+                            CellConnectionSetUp.Add(connection.GetId(), connection);
                         }
                         catch (Exception ex)
                         {
@@ -334,11 +334,11 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
                 {
                     if (precedents)
                     {
-                        r.ShowPrecedents(true);
+                        range.ShowPrecedents(true);
                     }
                     else
                     {
-                        r.ShowDependents(true);
+                        range.ShowDependents(true);
                     }
                 }
                 catch
@@ -370,11 +370,11 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
                 {
                     if (precedents)
                     {
-                        r.ShowPrecedents(true);
+                        range.ShowPrecedents(true);
                     }
                     else
                     {
-                        r.ShowDependents(true);
+                        range.ShowDependents(true);
                     }
                 }
                 catch (Exception e)
@@ -384,7 +384,7 @@ namespace IxreLio.Excel.Tracing.DependantsPrecendents
 
                 app.ScreenUpdating = true;
 
-                if (retrieved) Marshal.ReleaseComObject(app);
+                if (releaseApp) Marshal.ReleaseComObject(app);
             }
         }
     }
