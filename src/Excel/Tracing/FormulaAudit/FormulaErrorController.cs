@@ -24,8 +24,8 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
 
         internal static string GetValue(object value)
         {
-            if (long.TryParse(Convert.ToString(value), out long tmpLongValue))
-                switch (tmpLongValue)
+            if (long.TryParse(Convert.ToString(value), out long longValue))
+                switch (longValue)
                 {
                     case ERR_NULL: return ERR_MSG_NULL;
                     case ERR_REF: return ERR_MSG_REF;
@@ -35,10 +35,10 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
                     case ERR_NUM: return ERR_MSG_NUM;
                     case ERR_NA: return ERR_MSG_NA;
                     case ERR_GETTINGDATA: return ERR_MSG_GETTINGDATA;
-                    default: return string.Format("{0}", tmpLongValue);
+                    default: return string.Format("{0}", longValue);
                 }
-            if (double.TryParse(Convert.ToString(value), out double tmpDoubleValue))
-                return string.Format("{0:N}", tmpDoubleValue);
+            if (double.TryParse(Convert.ToString(value), out double doubleValue))
+                return string.Format("{0:N}", doubleValue);
             if (value.GetType().IsArray)
                 return "[Array]";
             return value.ToString();

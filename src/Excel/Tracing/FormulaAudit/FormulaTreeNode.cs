@@ -178,19 +178,19 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
          }
       }
 
-      public void AddAndUpdateInfo(FormulaTreeNode n) {
-         if (n == null) {
+      public void AddAndUpdateInfo(FormulaTreeNode child) {
+         if (child == null) {
             return;
          }
 
-         Add(n);
-         n.Information = Data?.GetNextArgument();
+         Add(child);
+         child.Information = Data?.GetNextArgument();
       }
 
-      internal void MakeRoot(ExcelItem r) {
-         Location = new ExcelItem(r);
+      internal void MakeRoot(ExcelItem source) {
+         Location = new ExcelItem(source);
          Address = Location.RangeAddress;
-         DisplayText = r.CellAddress;
+         DisplayText = source.CellAddress;
 
          IsRoot = true;
          Type = FormulaTreeNodeType.Reference;
@@ -210,11 +210,11 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
          }
       }
 
-      private void FixMergeDownHighlighting(FormulaTreeNode n, FormulaTreeNode root) {
-         n.TextStart = root.TextStart;
-         n.Text = root.Text;
+      private void FixMergeDownHighlighting(FormulaTreeNode node, FormulaTreeNode root) {
+         node.TextStart = root.TextStart;
+         node.Text = root.Text;
 
-         foreach (var child in n) {
+         foreach (var child in node) {
             FixMergeDownHighlighting(child, root);
          }
       }
@@ -222,24 +222,24 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
       /// <summary>
       /// Changes the way the node looks so that you can tell it is a child of the root it was drill dropped from.
       /// </summary>
-      /// <param name="n"></param>
+      /// <param name="node"></param>
       /// <param name="root"></param>
-      private void SetMergeDownColor(FormulaTreeNode n, FormulaTreeNode root) {
-         n.HasCustomColor = true;
+      private void SetMergeDownColor(FormulaTreeNode node, FormulaTreeNode root) {
+         node.HasCustomColor = true;
 
          var red = root.RowColor.R;
-         var num = red;
+         var shade = red;
 
-         var textColor = num <= 150 ? Color.White : Color.Black;
+         var textColor = shade <= 150 ? Color.White : Color.Black;
 
          if (red > 0) {
-            num -= 10;
+            shade -= 10;
          }
 
-         n.RowColor = Color.FromArgb(num, num, num);
-         n.FontColor = textColor;
+         node.RowColor = Color.FromArgb(shade, shade, shade);
+         node.FontColor = textColor;
 
-         foreach (var child in n) {
+         foreach (var child in node) {
             SetMergeDownColor(child, root);
          }
       }
@@ -256,20 +256,20 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
       internal void FillFormulaText() {
          switch (Type) {
             case FormulaTreeNodeType.Formula: {
-                  string s = this.Text + "(";
-                  int i = 0;
+                  string formulaText = this.Text + "(";
+                  int argumentCount = 0;
                   foreach (var child in this) {
                      child.FillFormulaText();
 
-                     s += child.Text + ",";
-                     i++;
+                     formulaText += child.Text + ",";
+                     argumentCount++;
                   }
 
-                  if (s.Length > 0) {
-                     if (i > 0) {
-                        this.Text = s.Remove(s.Length - 1) + ")";
+                  if (formulaText.Length > 0) {
+                     if (argumentCount > 0) {
+                        this.Text = formulaText.Remove(formulaText.Length - 1) + ")";
                      } else {
-                        this.Text = s + ")";
+                        this.Text = formulaText + ")";
                      }
                   }
                   break;
@@ -281,12 +281,12 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
                      child.FillFormulaText();
                   }
 
-                  var x = this[0];
-                  var y = this[1];
+                  var left = this[0];
+                  var right = this[1];
 
                   // The operator is _text: Text begins with the prefix of a unary operation (e.g. "-" of "-(A1+B1)")
-                  DisplayText = "(" + x.DisplayText + _text.Trim() + y.DisplayText + ")";
-                  Text = x.Text + _text.Trim() + y.Text;
+                  DisplayText = "(" + left.DisplayText + _text.Trim() + right.DisplayText + ")";
+                  Text = left.Text + _text.Trim() + right.Text;
 
                   // We will want parenthesis here if we are actually showing the children.
                   // There is a root node that the children shouldn't be in parenthesis for.
@@ -309,8 +309,8 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
          }
 
          // Get the results of running each value
-         bool opened = false;
-         var excel = ExcelUtil.GetExcelApp(out opened);
+         bool releaseExcel = false;
+         var excel = ExcelUtil.GetExcelApp(out releaseExcel);
 
          try {
             var locationPointer = excel?.Evaluate(_text);
@@ -328,7 +328,7 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
          } catch (Exception ex) {
             ErrorLogger.LogError(ex, MethodSource.Excel, false, "FillValue");
          } finally {
-            if (excel != null && opened) {
+            if (excel != null && releaseExcel) {
                Marshal.ReleaseComObject(excel);
             }
          }
@@ -347,35 +347,35 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
          }
       }
 
-      private void FillRange(Range r) {
+      private void FillRange(Range range) {
          Worksheet ws = null;
-         Worksheet wsa = ExcelUtil.GetWorksheet();
+         Worksheet activeSheet = ExcelUtil.GetWorksheet();
          try {
-            ws = r?.Worksheet;
+            ws = range?.Worksheet;
             if (ws == null) {
                return;
             }
 
-            ExcelItem loc = new ExcelItem(r, ws, null);
+            ExcelItem location = new ExcelItem(range, ws, null);
 
-            Value = loc.CellCount == 1 ? Convert.ToString(r.Text) : "[Range]";
-            Address = loc.CellAddress;
+            Value = location.CellCount == 1 ? Convert.ToString(range.Text) : "[Range]";
+            Address = location.CellAddress;
             try {
-               if (!ws.Name.Equals(wsa?.Name)) {
+               if (!ws.Name.Equals(activeSheet?.Name)) {
                   Address = "'" + ws.Name + "'!" + Address;
                }
             } catch (Exception ex) {
                ErrorLogger.LogError(ex, MethodSource.Excel, false, "FillRange");
             }
-            Location = loc;
+            Location = location;
 
 
             // Make sure this node and not its parent gets the drill down text instead.
-            if (loc.CellCount == 1) {
-               if (COMUtil.GetBoolFromDynamic(r.HasFormula) && !ExcelUtil.FormulaHidden(r)) {
+            if (location.CellCount == 1) {
+               if (COMUtil.GetBoolFromDynamic(range.HasFormula) && !ExcelUtil.FormulaHidden(range)) {
                   CanDrillDown = true;
                   try {
-                     DrillDownFormula = Convert.ToString(r.Formula);
+                     DrillDownFormula = Convert.ToString(range.Formula);
                   } catch (Exception ex) {
                      ErrorLogger.LogError(ex, MethodSource.Excel, false, "FillRange");
                   }
@@ -384,14 +384,14 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
          } catch (Exception ex) {
             ErrorLogger.LogError(ex, MethodSource.Excel, false, "FillRange");
          } finally {
-            if (r != null) {
-               Marshal.ReleaseComObject(r);
+            if (range != null) {
+               Marshal.ReleaseComObject(range);
             }
             if (ws != null) {
                Marshal.ReleaseComObject(ws);
             }
-            if (wsa != null) {
-               Marshal.ReleaseComObject(wsa);
+            if (activeSheet != null) {
+               Marshal.ReleaseComObject(activeSheet);
             }
          }
       }
@@ -432,48 +432,48 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
          }
       }
 
-      internal FormulaTreeNode GetFirstOperand(FormulaTreeNode n = null) {
-         if (n == null) {
-            n = this;
+      internal FormulaTreeNode GetFirstOperand(FormulaTreeNode node = null) {
+         if (node == null) {
+            node = this;
          }
 
-         if (n.Type == FormulaTreeNodeType.Operation) {
-            if (n.Count > 0) {
-               return GetFirstOperand(n[0]);
+         if (node.Type == FormulaTreeNodeType.Operation) {
+            if (node.Count > 0) {
+               return GetFirstOperand(node[0]);
             }
 
             return null;
          }
 
-         return n;
+         return node;
       }
 
-      internal FormulaTreeNode GetLastOperand(FormulaTreeNode n = null) {
-         if (n == null) {
-            n = this;
+      internal FormulaTreeNode GetLastOperand(FormulaTreeNode node = null) {
+         if (node == null) {
+            node = this;
          }
 
-         if (n.Type == FormulaTreeNodeType.Operation) {
-            if (n.Count > 1) {
-               return GetLastOperand(n[1]);
+         if (node.Type == FormulaTreeNodeType.Operation) {
+            if (node.Count > 1) {
+               return GetLastOperand(node[1]);
             }
 
             return null;
          }
 
-         return n;
+         return node;
       }
 
-      private FormulaTreeNode GetNonOperationParent(FormulaTreeNode n) {
-         if (n == null) {
+      private FormulaTreeNode GetNonOperationParent(FormulaTreeNode node) {
+         if (node == null) {
             return null;
          }
 
-         if (n.Type == FormulaTreeNodeType.Operation) {
-            return GetNonOperationParent(n.Parent);
+         if (node.Type == FormulaTreeNodeType.Operation) {
+            return GetNonOperationParent(node.Parent);
          }
 
-         return n;
+         return node;
       }
 
       public override string ToString() {
@@ -507,8 +507,8 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
       /// Returns the number of columns scrolled, or -1 when nothing was scrolled.
       /// </summary>
       internal int ActivateRoot() {
-         bool opened;
-         var excel = ExcelUtil.GetExcelApp(out opened);
+         bool releaseExcel;
+         var excel = ExcelUtil.GetExcelApp(out releaseExcel);
          Window window = null;
          Range visible = null;
          Range columns = null;
@@ -531,7 +531,7 @@ namespace IxreLio.Excel.Tracing.FormulaAudit {
             window.SmallScroll(ToRight: scroll);
             return scroll;
          } finally {
-            if (excel != null && opened) {
+            if (excel != null && releaseExcel) {
                Marshal.ReleaseComObject(excel);
             }
             if (window != null) {
