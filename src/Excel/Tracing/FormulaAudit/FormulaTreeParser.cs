@@ -26,10 +26,10 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
                 }
                 var root = new FormulaTreeNode(cell, ws, formula, value, true);
                 FillTree(ref root, tree, isDrillDown, ws.Name);
-                foreach (var n in root) n.FillFormulaText();
+                foreach (var child in root) child.FillFormulaText();
                 root.FillRootText();
                 root.FillHighlightIndex(0);
-                foreach (var n in root) n.FillValue();
+                foreach (var child in root) child.FillValue();
                 return root;
             }
             finally
@@ -104,12 +104,12 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
 
                 root.AddAndUpdateInfo(element);
                 if (!continueToNextLoop) return;
-                foreach (ParseTreeNode tn in arguments)
+                foreach (ParseTreeNode argument in arguments)
                 {
                     if (element != null)
-                        FillTree(ref element, tn, isDrillDown, rootSheet);
+                        FillTree(ref element, argument, isDrillDown, rootSheet);
                     else
-                        FillTree(ref root, tn, isDrillDown, rootSheet);
+                        FillTree(ref root, argument, isDrillDown, rootSheet);
                 }
             }
             else
@@ -164,57 +164,57 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
             }
         }
 
-        private static FormulaTreeNode GetBinaryOperation(FormulaTreeNode root, IEnumerable<ParseTreeNode> args, string op, bool isDrillDown, string rootSheet)
+        private static FormulaTreeNode GetBinaryOperation(FormulaTreeNode root, IEnumerable<ParseTreeNode> arguments, string operatorText, bool isDrillDown, string rootSheet)
         {
-            var pArgs = args as ParseTreeNode[] ?? args.ToArray();
-            if (pArgs.Length < 2) return null;
+            var argumentNodes = arguments as ParseTreeNode[] ?? arguments.ToArray();
+            if (argumentNodes.Length < 2) return null;
 
-            var logicalA = pArgs[0].ChildNodes[0];
-            var logicalB = pArgs[1].ChildNodes[0];
+            var logicalA = argumentNodes[0].ChildNodes[0];
+            var logicalB = argumentNodes[1].ChildNodes[0];
 
-            if (op.Equals(":"))
+            if (operatorText.Equals(":"))
             {
                 // the whole of each end, with its sheet; an unqualified range of a drilled cell is on that cell's sheet, as a cell is
-                var a = pArgs[0].Print();
-                var b = pArgs[1].Print();
+                var rangeStart = argumentNodes[0].Print();
+                var rangeEnd = argumentNodes[1].Print();
                 var prefix = isDrillDown && !string.IsNullOrEmpty(rootSheet) && ExcelFormulaParser.Type(logicalA) != "Prefix" ? "'" + rootSheet.Replace("'", "''") + "'!" : null;
-                var value = prefix + a + ":" + b;
+                var value = prefix + rangeStart + ":" + rangeEnd;
                 return new FormulaTreeNode(root, value, value, FormulaTreeNodeType.Reference);
             }
 
-            var element = new FormulaTreeNode(root, op);
+            var element = new FormulaTreeNode(root, operatorText);
             FillTree(ref element, logicalA, isDrillDown, rootSheet);
             FillTree(ref element, logicalB, isDrillDown, rootSheet);
             return element;
         }
 
-        internal static FormulaTreeNode GetCleanTree(Range r, FormulaTreeNode n)
+        internal static FormulaTreeNode GetCleanTree(Range range, FormulaTreeNode tree)
         {
             Worksheet ws = null;
             try
             {
-                ws = r.Worksheet;
+                ws = range.Worksheet;
                 if (ws == null)
                 {
                     return null;
                 }
-                var res = new FormulaTreeNode(n, false);
-                if (n[0].Type == FormulaTreeNodeType.Operation)
+                var cleanTree = new FormulaTreeNode(tree, false);
+                if (tree[0].Type == FormulaTreeNodeType.Operation)
                 {
-                    var fn = new FormulaTreeNode(n[0], false);
-                    var source = new ExcelItem(r, ws);
-                    fn.MakeRoot(source);
-                    res.Add(fn);
-                    AddCleanNode(ref fn, n[0]);
+                    var rootNode = new FormulaTreeNode(tree[0], false);
+                    var source = new ExcelItem(range, ws);
+                    rootNode.MakeRoot(source);
+                    cleanTree.Add(rootNode);
+                    AddCleanNode(ref rootNode, tree[0]);
                 }
                 else
                 {
-                    var unknownNode = new FormulaTreeNode(n, false);
-                    res.Add(unknownNode);
-                    AddCleanNode(ref unknownNode, n);
+                    var unknownNode = new FormulaTreeNode(tree, false);
+                    cleanTree.Add(unknownNode);
+                    AddCleanNode(ref unknownNode, tree);
                 }
 
-                return res;
+                return cleanTree;
             }
             finally
             {
@@ -222,9 +222,9 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
             }
         }
 
-        internal static void AddCleanNode(ref FormulaTreeNode root, FormulaTreeNode n)
+        internal static void AddCleanNode(ref FormulaTreeNode root, FormulaTreeNode source)
         {
-            foreach (var node in n)
+            foreach (var node in source)
             {
                 var newNode = new FormulaTreeNode(node, false);
                 root.Add(newNode);
