@@ -16,30 +16,30 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
         private Button ExpandAllBtn;
         private TableLayoutPanel tableLayoutPanel1;
         private TreeListView FormulaTree;
-        private OLVColumn olvColumn1;
-        private OLVColumn olvColumn2;
-        private OLVColumn olvColumn4;
-        private OLVColumn olvColumn3;
+        private OLVColumn ElementColumn;
+        private OLVColumn InfoColumn;
+        private OLVColumn RangeColumn;
+        private OLVColumn ValueColumn;
         private Panel panel1;
         private RichTextBox FormulaText;
         private Button ContractAllBtn;
-        private OLVColumn olvColumn5;
-        private readonly TreeListView.CanExpandGetterDelegate CanExpandGetter = delegate (object x)
+        private OLVColumn DrillColumn;
+        private readonly TreeListView.CanExpandGetterDelegate CanExpandGetter = delegate (object model)
         {
-            FormulaTreeNode node = x as FormulaTreeNode;
+            FormulaTreeNode node = model as FormulaTreeNode;
             return node != null && node.HasChildren;
         };
 
-        private readonly TreeListView.ChildrenGetterDelegate ChildrenGetter = delegate (object x)
+        private readonly TreeListView.ChildrenGetterDelegate ChildrenGetter = delegate (object model)
         {
-            FormulaTreeNode node = x as FormulaTreeNode;
+            FormulaTreeNode node = model as FormulaTreeNode;
             if (node == null || !node.HasChildren) return null;
             return node;
         };
 
-        private readonly CellToolTipGetterDelegate ToolTipGetter = delegate (OLVColumn col, object x)
+        private readonly CellToolTipGetterDelegate ToolTipGetter = delegate (OLVColumn column, object model)
         {
-            FormulaTreeNode node = x as FormulaTreeNode;
+            FormulaTreeNode node = model as FormulaTreeNode;
             if (node == null || !node.CanDrillDown) return null;
             return node.DrillDownFormula;
         };
@@ -99,9 +99,9 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
 
                 try
                 {
-                    FormulaTreeNode nodeTreeNode = FormulaTraceController.ParseFormulaTree(sheetRange, true, false, false);
+                    FormulaTreeNode drillDownTree = FormulaTraceController.ParseFormulaTree(sheetRange, true, false, false);
 
-                    node.MergeDrillDown(nodeTreeNode);
+                    node.MergeDrillDown(drillDownTree);
 
                     this.FormulaTree.RebuildAll(true);
                     this.FormulaTree.Expand(node);
@@ -121,17 +121,17 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
             {
                 this.FormulaTree.Expand(node);
                 this.FormulaTree.RebuildAll(true);
-                foreach (FormulaTreeNode node2 in node)
+                foreach (FormulaTreeNode grandchild in node)
                 {
-                    this.FormulaTree.Expand(node2);
+                    this.FormulaTree.Expand(grandchild);
                     this.FormulaTree.RebuildAll(true);
                 }
             }
         }
 
-        private void HighlightReferencesInText(FormulaTreeNode n)
+        private void HighlightReferencesInText(FormulaTreeNode parent)
         {
-            foreach (FormulaTreeNode node in n)
+            foreach (FormulaTreeNode node in parent)
             {
                 if (node.Type == FormulaTreeNodeType.Reference)
                 {
@@ -205,14 +205,14 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
             }
         }
 
-        private void SelectFormula(FormulaTreeNode n)
+        private void SelectFormula(FormulaTreeNode node)
         {
-            if (n != null)
+            if (node != null)
             {
-                if (n.Type == FormulaTreeNodeType.Operation)
+                if (node.Type == FormulaTreeNodeType.Operation)
                 {
-                    FormulaTreeNode first = n.GetFirstOperand(null);
-                    FormulaTreeNode last = n.GetLastOperand(null);
+                    FormulaTreeNode first = node.GetFirstOperand(null);
+                    FormulaTreeNode last = node.GetLastOperand(null);
                     if (first != null && last != null)
                     {
                         int start = first.TextStart;
@@ -220,10 +220,10 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
                         this.SelectText(start, length);
                     }
                 }
-                else if (n.HasText)
+                else if (node.HasText)
                 {
-                    int start = n.TextStart;
-                    int length = n.TextLength;
+                    int start = node.TextStart;
+                    int length = node.TextLength;
                     this.SelectText(start, length);
                 }
             }
@@ -240,18 +240,18 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
             }
         }
 
-        private int GetFormulaStartIndex(FormulaTreeNode n)
+        private int GetFormulaStartIndex(FormulaTreeNode node)
         {
-            if (n != null)
+            if (node != null)
             {
-                if (n.Type == FormulaTreeNodeType.Formula &&
-                    n.HasText)
+                if (node.Type == FormulaTreeNodeType.Formula &&
+                    node.HasText)
                 {
-                    return this._formula.IndexOf(n.Text);
+                    return this._formula.IndexOf(node.Text);
                 }
                 else
                 {
-                    return this.GetFormulaStartIndex(n.Parent);
+                    return this.GetFormulaStartIndex(node.Parent);
                 }
             }
 
@@ -274,11 +274,11 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
             this.ExpandAllBtn = new Button();
             this.tableLayoutPanel1 = new TableLayoutPanel();
             this.FormulaTree = new TreeListView();
-            this.olvColumn1 = new OLVColumn();
-            this.olvColumn2 = new OLVColumn();
-            this.olvColumn4 = new OLVColumn();
-            this.olvColumn5 = new OLVColumn();
-            this.olvColumn3 = new OLVColumn();
+            this.ElementColumn = new OLVColumn();
+            this.InfoColumn = new OLVColumn();
+            this.RangeColumn = new OLVColumn();
+            this.DrillColumn = new OLVColumn();
+            this.ValueColumn = new OLVColumn();
             this.panel1 = new Panel();
             this.FormulaText = new RichTextBox();
             this.ContractAllBtn = new Button();
@@ -327,20 +327,20 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
             // 
             // FormulaTree
             // 
-            this.FormulaTree.AllColumns.Add(this.olvColumn1);
-            this.FormulaTree.AllColumns.Add(this.olvColumn2);
-            this.FormulaTree.AllColumns.Add(this.olvColumn4);
-            this.FormulaTree.AllColumns.Add(this.olvColumn5);
-            this.FormulaTree.AllColumns.Add(this.olvColumn3);
+            this.FormulaTree.AllColumns.Add(this.ElementColumn);
+            this.FormulaTree.AllColumns.Add(this.InfoColumn);
+            this.FormulaTree.AllColumns.Add(this.RangeColumn);
+            this.FormulaTree.AllColumns.Add(this.DrillColumn);
+            this.FormulaTree.AllColumns.Add(this.ValueColumn);
             this.FormulaTree.AlternateRowBackColor = System.Drawing.Color.FromArgb(252, 252, 252);
             this.FormulaTree.BorderStyle = BorderStyle.FixedSingle;
             this.FormulaTree.CellEditUseWholeCell = false;
             this.FormulaTree.Columns.AddRange(new ColumnHeader[] {
-            this.olvColumn1,
-            this.olvColumn2,
-            this.olvColumn4,
-            this.olvColumn5,
-            this.olvColumn3});
+            this.ElementColumn,
+            this.InfoColumn,
+            this.RangeColumn,
+            this.DrillColumn,
+            this.ValueColumn});
             this.tableLayoutPanel1.SetColumnSpan(this.FormulaTree, 3);
             this.FormulaTree.Cursor = Cursors.Default;
             this.FormulaTree.Dock = DockStyle.Fill;
@@ -359,41 +359,41 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
             this.FormulaTree.View = View.Details;
             this.FormulaTree.VirtualMode = true;
             // 
-            // olvColumn1
+            // ElementColumn
             // 
-            this.olvColumn1.AspectName = "DisplayText";
-            this.olvColumn1.Sortable = false;
-            this.olvColumn1.Text = "Element";
-            this.olvColumn1.Width = 100;
+            this.ElementColumn.AspectName = "DisplayText";
+            this.ElementColumn.Sortable = false;
+            this.ElementColumn.Text = "Element";
+            this.ElementColumn.Width = 100;
             // 
-            // olvColumn2
+            // InfoColumn
             // 
-            this.olvColumn2.AspectName = "Information";
-            this.olvColumn2.Sortable = false;
-            this.olvColumn2.Text = "Info";
-            this.olvColumn2.Width = 100;
+            this.InfoColumn.AspectName = "Information";
+            this.InfoColumn.Sortable = false;
+            this.InfoColumn.Text = "Info";
+            this.InfoColumn.Width = 100;
             // 
-            // olvColumn4
+            // RangeColumn
             // 
-            this.olvColumn4.AspectName = "Address";
-            this.olvColumn4.Sortable = false;
-            this.olvColumn4.Text = "Range";
-            this.olvColumn4.Width = 100;
+            this.RangeColumn.AspectName = "Address";
+            this.RangeColumn.Sortable = false;
+            this.RangeColumn.Text = "Range";
+            this.RangeColumn.Width = 100;
             // 
-            // olvColumn5
+            // DrillColumn
             // 
-            this.olvColumn5.AspectName = "DrillDownText";
-            this.olvColumn5.ButtonSizing = OLVColumn.ButtonSizingMode.CellBounds;
-            this.olvColumn5.IsButton = true;
-            this.olvColumn5.Text = "Drill";
+            this.DrillColumn.AspectName = "DrillDownText";
+            this.DrillColumn.ButtonSizing = OLVColumn.ButtonSizingMode.CellBounds;
+            this.DrillColumn.IsButton = true;
+            this.DrillColumn.Text = "Drill";
             // 
-            // olvColumn3
+            // ValueColumn
             // 
-            this.olvColumn3.AspectName = "Value";
-            this.olvColumn3.FillsFreeSpace = true;
-            this.olvColumn3.Sortable = false;
-            this.olvColumn3.Text = "Value";
-            this.olvColumn3.TextAlign = HorizontalAlignment.Right;
+            this.ValueColumn.AspectName = "Value";
+            this.ValueColumn.FillsFreeSpace = true;
+            this.ValueColumn.Sortable = false;
+            this.ValueColumn.Text = "Value";
+            this.ValueColumn.TextAlign = HorizontalAlignment.Right;
             // 
             // panel1
             // 
