@@ -56,10 +56,10 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
                     _repeatCounter++;
                 }
                 
-                string n;
+                string argumentName;
                 if (_currentArg <= this.Count && _currentArg >= 1)
                 {
-                    n = this[_currentArg - 1];
+                    argumentName = this[_currentArg - 1];
                 }
                 else
                 {
@@ -68,10 +68,10 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
 
                 if (this._repeatAfter > -1 && _currentArg >= this._repeatAfter)
                 {
-                    n += string.Format("{0}", _repeatCounter);
+                    argumentName += string.Format("{0}", _repeatCounter);
                 }
 
-                return n;
+                return argumentName;
             }
         }
     }

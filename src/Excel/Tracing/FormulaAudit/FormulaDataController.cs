@@ -11,8 +11,8 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
             if (Formulas == null) {
                 AddFormulas();
             }
-            if (Formulas.TryGetValue(formula, out FormulaData fd)) {
-                return fd.Copy();
+            if (Formulas.TryGetValue(formula, out FormulaData data)) {
+                return data.Copy();
             }
             return new FormulaData();
         }
