@@ -203,8 +203,7 @@ namespace IxreLio.Excel.LinkHighlighting
                 if (wb is null)
                     return null;
                 var exportList = new ExcelExportList(wb);
-                var exportsFromNames = FetchExportedNames(wb, ws, specifiedSheetOnly, exitOnFirst);
-                exportList.AddExports(exportsFromNames);
+                exportList.AddExports(FetchExportedNames(wb, ws, specifiedSheetOnly, exitOnFirst));
 
                 shapes = ws.Shapes;
                 if (shapes is null || shapes.Count <= 0)

@@ -29,9 +29,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     return null;
                 }
             
-                var sheetCount = sheets.Count;
-                
-                progress.SetMaximum(sheetCount);
+                progress.SetMaximum(sheets.Count);
 
                 var nodes = new List<CleaningNode>();
                 

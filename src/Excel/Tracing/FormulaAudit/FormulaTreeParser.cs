@@ -202,8 +202,7 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
                 if (tree[0].Type == FormulaTreeNodeType.Operation)
                 {
                     var rootNode = new FormulaTreeNode(tree[0], false);
-                    var source = new ExcelItem(range, ws);
-                    rootNode.MakeRoot(source);
+                    rootNode.MakeRoot(new ExcelItem(range, ws));
                     cleanTree.Add(rootNode);
                     AddCleanNode(ref rootNode, tree[0]);
                 }
