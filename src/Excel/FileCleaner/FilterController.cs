@@ -93,11 +93,11 @@ namespace IxreLio.Excel.FileCleaner
             try
             {
                 List.UseFiltering = true;
-                List.ModelFilter = new ModelFilter(model =>
+                List.ModelFilter = new ModelFilter(x =>
                 {
                     StatusLabel.Text = "Filtering...";
 
-                    if (model == null)
+                    if (x == null)
                     {
                         return false;
                     }
@@ -106,7 +106,7 @@ namespace IxreLio.Excel.FileCleaner
 
                     foreach (FilterItem filter in this.Values)
                     {
-                        var value = model.GetType().GetProperty(filter.PropertyName).GetValue(model, null);
+                        var value = x.GetType().GetProperty(filter.PropertyName).GetValue(x, null);
 
                         if (filter.IsFuzzy)
                         {
@@ -117,7 +117,7 @@ namespace IxreLio.Excel.FileCleaner
                             valid = Equals(value, filter.Value);
                         }
                         
-                        model.GetType().GetProperty("IsDisplayed").SetValue(model, valid);
+                        x.GetType().GetProperty("IsDisplayed").SetValue(x, valid);
 
                         if (!valid)
                         {
@@ -125,7 +125,7 @@ namespace IxreLio.Excel.FileCleaner
                         }
                     }
 
-                    model.GetType().GetProperty("IsDisplayed").SetValue(model, true);
+                    x.GetType().GetProperty("IsDisplayed").SetValue(x, true);
                     return true;
                 });
 

@@ -136,21 +136,21 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     object[,] formulas = ExcelUtil.GetRangeContent(ws, 1, 1, lastRow, lastCol, ContentType.Formulas);
 
                     // Search range for links
-                    long row = 0;
+                    long r = 0;
                     cells = ws.Cells;
                     if (cells == null || cells.CountLarge <= 0) { continue; }
-                    while (++row <= lastRow)
+                    while (++r <= lastRow)
                     {
-                        long col = 0;
-                        while (++col <= lastCol)
+                        long c = 0;
+                        while (++c <= lastCol)
                         {
-                            string formula = Convert.ToString(formulas[row, col]);
+                            string formula = Convert.ToString(formulas[r, c]);
                             if (IsLinked(LinkTarget.Cells, formula))
                             {
                                 Excel.Range cell = null;
                                 try
                                 {
-                                    cell = (Excel.Range)cells[(int)row, (int)col];
+                                    cell = (Excel.Range)cells[(int)r, (int)c];
                                     if (cell == null) { continue; }
                                     result.Add(new LinkNode(formula, cell, ws, wb));
                                 }

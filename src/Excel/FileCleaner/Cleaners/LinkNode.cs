@@ -49,9 +49,9 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
         // This stores the format condition identifier (is -1 if no conditional formatting is involved)
         internal int FormatConditionId { get; private set; } = -1;
 
-        public LinkNode(string name, Microsoft.Office.Interop.Excel.Range source, Microsoft.Office.Interop.Excel.Worksheet worksheet, Microsoft.Office.Interop.Excel.Workbook workbook, bool isDataValidation = false)
+        public LinkNode(string name, Microsoft.Office.Interop.Excel.Range source, Microsoft.Office.Interop.Excel.Worksheet ws, Microsoft.Office.Interop.Excel.Workbook wb, bool isDataValidation = false)
         {
-            ExcelSource = new ExcelItem(source, worksheet, workbook);
+            ExcelSource = new ExcelItem(source, ws, wb);
             Name = name;
             this.Source = ExcelSource.RangeAddress;
             this.Type = isDataValidation ? LinkType.DataValidation : LinkType.Range;
@@ -59,20 +59,20 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
         }
 
         // Shape
-        public LinkNode(string name, Microsoft.Office.Interop.Excel.Shape source, Microsoft.Office.Interop.Excel.Worksheet worksheet, Microsoft.Office.Interop.Excel.Workbook workbook)
+        public LinkNode(string name, Microsoft.Office.Interop.Excel.Shape source, Microsoft.Office.Interop.Excel.Worksheet ws, Microsoft.Office.Interop.Excel.Workbook wb)
         {
             this.Name = name;
-            this.ExcelSource = new ExcelItem(source, worksheet, workbook, true, false);
+            this.ExcelSource = new ExcelItem(source, ws, wb, true, false);
             this.Type = LinkType.Shape;
             this.Source = source.Name;
             this.Tooltip = "Select the shape. The shape's formula appears in the Excel formula bar. Delete the external reference.";
         }
 
         // Chart
-        public LinkNode(string name, Microsoft.Office.Interop.Excel.Worksheet worksheet, Microsoft.Office.Interop.Excel.Series source, int chartObjectIndex, int chartSeriesIndex)
+        public LinkNode(string name, Microsoft.Office.Interop.Excel.Worksheet ws, Microsoft.Office.Interop.Excel.Series source, int chartObjectIndex, int chartSeriesIndex)
         {
             this.Name = name;
-            this.ExcelSource = new ExcelItem(worksheet);
+            this.ExcelSource = new ExcelItem(ws);
             this.ChartObjectId = chartObjectIndex;
             this.ChartSeriesId = chartSeriesIndex;
             this.Type = LinkType.Chart;
@@ -82,10 +82,10 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
         }
 
         // Conditional formatting
-        public LinkNode(string name, Microsoft.Office.Interop.Excel.Worksheet worksheet, FormatCondition source, int formatId)
+        public LinkNode(string name, Microsoft.Office.Interop.Excel.Worksheet ws, FormatCondition source, int formatId)
         {
             this.Name = name;
-            this.ExcelSource = new ExcelItem(worksheet);
+            this.ExcelSource = new ExcelItem(ws);
             this.FormatConditionId = formatId;
             this.Type = LinkType.ConditionalFormatting;
             this.Source = source.AppliesTo.get_Address(ReferenceStyle: XlReferenceStyle.xlA1, External: true);
@@ -95,10 +95,10 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
         }
         
         // Pivot table
-        public LinkNode(string name, Microsoft.Office.Interop.Excel.PivotTable source, Microsoft.Office.Interop.Excel.Worksheet worksheet, int pivotTableId)
+        public LinkNode(string name, Microsoft.Office.Interop.Excel.PivotTable source, Microsoft.Office.Interop.Excel.Worksheet ws, int pivotTableId)
         {
             this.Name = name;
-            this.ExcelSource = new ExcelItem(worksheet);
+            this.ExcelSource = new ExcelItem(ws);
             this.PivotTableId = pivotTableId;
             this.Type = LinkType.PivotTable;
             this.Source = source.TableRange1.get_Address(ReferenceStyle: XlReferenceStyle.xlA1, External: true);
@@ -115,11 +115,11 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
         }
 
         // named range
-        public LinkNode(string name, Microsoft.Office.Interop.Excel.Name source, Microsoft.Office.Interop.Excel.Workbook workbook)
+        public LinkNode(string name, Microsoft.Office.Interop.Excel.Name source, Microsoft.Office.Interop.Excel.Workbook wb)
         {
             this.Name = name;
             this.Type = LinkType.NamedRange;
-            this.ExcelSource = new ExcelItem(source, null, workbook);
+            this.ExcelSource = new ExcelItem(source, null, wb);
             this.Source = Convert.ToString(source.RefersTo);
             this.Tooltip = "Open the name manager (Formulas > Name Manager). This named range has been unhidden and you can now delete it manually.";
         }

@@ -24,22 +24,22 @@ namespace IxreLio.Excel.Tracing.FormulaAudit
         private RichTextBox FormulaText;
         private Button ContractAllBtn;
         private OLVColumn DrillColumn;
-        private readonly TreeListView.CanExpandGetterDelegate CanExpandGetter = delegate (object model)
+        private readonly TreeListView.CanExpandGetterDelegate CanExpandGetter = delegate (object x)
         {
-            FormulaTreeNode node = model as FormulaTreeNode;
+            FormulaTreeNode node = x as FormulaTreeNode;
             return node != null && node.HasChildren;
         };
 
-        private readonly TreeListView.ChildrenGetterDelegate ChildrenGetter = delegate (object model)
+        private readonly TreeListView.ChildrenGetterDelegate ChildrenGetter = delegate (object x)
         {
-            FormulaTreeNode node = model as FormulaTreeNode;
+            FormulaTreeNode node = x as FormulaTreeNode;
             if (node == null || !node.HasChildren) return null;
             return node;
         };
 
-        private readonly CellToolTipGetterDelegate ToolTipGetter = delegate (OLVColumn column, object model)
+        private readonly CellToolTipGetterDelegate ToolTipGetter = delegate (OLVColumn col, object x)
         {
-            FormulaTreeNode node = model as FormulaTreeNode;
+            FormulaTreeNode node = x as FormulaTreeNode;
             if (node == null || !node.CanDrillDown) return null;
             return node.DrillDownFormula;
         };
