@@ -65,9 +65,9 @@ namespace IxreLio.Excel.FileCleaner
             Filters.Controls.Clear();
             Clear();
 
-            foreach (CleaningNode obj in List.Objects)
+            foreach (CleaningNode node in List.Objects)
             {
-                obj.IsDisplayed = true;
+                node.IsDisplayed = true;
             }
         }
 
@@ -104,17 +104,17 @@ namespace IxreLio.Excel.FileCleaner
 
                     var valid = false;
 
-                    foreach (FilterItem filterValue in this.Values)
+                    foreach (FilterItem filter in this.Values)
                     {
-                        var value = x.GetType().GetProperty(filterValue.PropertyName).GetValue(x, null);
+                        var value = x.GetType().GetProperty(filter.PropertyName).GetValue(x, null);
 
-                        if (filterValue.IsFuzzy)
+                        if (filter.IsFuzzy)
                         {
-                            valid = Convert.ToString(value).ToUpper().Contains(Convert.ToString(filterValue.Value).ToUpper());
+                            valid = Convert.ToString(value).ToUpper().Contains(Convert.ToString(filter.Value).ToUpper());
                         }
                         else
                         {
-                            valid = Equals(value, filterValue.Value);
+                            valid = Equals(value, filter.Value);
                         }
                         
                         x.GetType().GetProperty("IsDisplayed").SetValue(x, valid);

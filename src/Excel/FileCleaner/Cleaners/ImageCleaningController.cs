@@ -14,7 +14,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
 {
     public class ImageCleaningController : CleaningNodeView
     {
-        public override List<CleaningNode> GetItems(ProgressBarController p)
+        public override List<CleaningNode> GetItems(ProgressBarController progress)
         {
             var workbook = ExcelUtil.GetWorkbook();
 
@@ -29,40 +29,38 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     return null;
                 }
             
-                var sheetCount = sheets.Count;
-                
-                p.SetMaximum(sheetCount);
+                progress.SetMaximum(sheets.Count);
 
-                var shapes = new List<CleaningNode>();
+                var nodes = new List<CleaningNode>();
                 
                 for (int i = 1; i <= sheets.Count; i++)
                 {
-                    object s = null;
+                    object sheet = null;
                     
-                    Microsoft.Office.Interop.Excel.Shapes shps = null;
+                    Microsoft.Office.Interop.Excel.Shapes shapes = null;
                     
                     try
                     {
-                        p.Increment();
+                        progress.Increment();
 
-                        s = sheets[i];
-                        if (s == null || COMUtil.GetType(s) != ComType.Worksheet)
+                        sheet = sheets[i];
+                        if (sheet == null || COMUtil.GetType(sheet) != ComType.Worksheet)
                         {
                             continue;
                         }
-                        shps = ((Microsoft.Office.Interop.Excel.Worksheet)s).Shapes;
+                        shapes = ((Microsoft.Office.Interop.Excel.Worksheet)sheet).Shapes;
 
-                        if (shps == null || shps.Count <= 0)
+                        if (shapes == null || shapes.Count <= 0)
                         {
                             continue;
                         }
 
-                        for (var j = 1; j <= shps.Count; j++)
+                        for (var j = 1; j <= shapes.Count; j++)
                         {
                             Shape shape = null;
                             try
                             {
-                                shape = shps.Item(j);
+                                shape = shapes.Item(j);
                                     if (shape == null)
                                     {
                                         continue;
@@ -74,7 +72,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                                         case MsoShapeType.msoLinkedPicture:
                                         case MsoShapeType.msoDiagram:
                                         case MsoShapeType.msoMedia:
-                                            shapes.Add(new ImageNode(shape, (Microsoft.Office.Interop.Excel.Worksheet)s, workbook));
+                                            nodes.Add(new ImageNode(shape, (Microsoft.Office.Interop.Excel.Worksheet)sheet, workbook));
 
                                             break;
                                     }
@@ -100,20 +98,20 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                     finally
                     {
                         
-                        if (shps != null)
+                        if (shapes != null)
                         {
-                            Marshal.ReleaseComObject(shps);
+                            Marshal.ReleaseComObject(shapes);
                         }
                         
-                        if (s != null && Marshal.IsComObject(s))
+                        if (sheet != null && Marshal.IsComObject(sheet))
                         {
-                            Marshal.ReleaseComObject(s);
+                            Marshal.ReleaseComObject(sheet);
                         }
                     }
                 }
 
-                p.Finish();
-                return shapes;
+                progress.Finish();
+                return nodes;
             }
             finally
             {
@@ -134,7 +132,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
             var columns = new List<OLVColumn>();
             columns.AddRange(GetBaseViewColumns());
 
-            var colNameCol = new OLVColumn()
+            var topLeftColumn = new OLVColumn()
             {
                 Text = @"Top left cell",
                 AspectName = "TopLeftAddress",
@@ -142,7 +140,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 Width = 150
             };
 
-            var width = new OLVColumn()
+            var widthColumn = new OLVColumn()
             {
                 Text = @"W (px)",
                 AspectName = "Width",
@@ -150,7 +148,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 Width = 70
             };
 
-            var height = new OLVColumn()
+            var heightColumn = new OLVColumn()
             {
                 Text = @"H (px)",
                 AspectName = "Height",
@@ -158,9 +156,9 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                 Width = 70
             };
 
-            columns.Add(colNameCol);
-            columns.Add(width);
-            columns.Add(height);
+            columns.Add(topLeftColumn);
+            columns.Add(widthColumn);
+            columns.Add(heightColumn);
             return columns;
         }
 
@@ -178,13 +176,13 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
 
         public string TopLeftAddress { get; set; }
 
-        public ImageNode(Shape s, Microsoft.Office.Interop.Excel.Worksheet w, Workbook wb)
+        public ImageNode(Shape shape, Microsoft.Office.Interop.Excel.Worksheet worksheet, Workbook workbook)
         {
-            ExcelSource = new Selection.ExcelItem(s, w, wb);
-            Name = s.Name;
-            Height = s.Height;
-            Width = s.Width;
-            Source = w.Name;
+            ExcelSource = new Selection.ExcelItem(shape, worksheet, workbook);
+            Name = shape.Name;
+            Height = shape.Height;
+            Width = shape.Width;
+            Source = worksheet.Name;
             TopLeftAddress = ExcelSource.RangeAddress;
         }
 

@@ -148,27 +148,27 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                         }
                         break;
                     case LinkType.Range:
-                        Microsoft.Office.Interop.Excel.Range r = ExcelUtil.GetRange(this.ExcelSource);
-                        if (r != null)
+                        Microsoft.Office.Interop.Excel.Range range = ExcelUtil.GetRange(this.ExcelSource);
+                        if (range != null)
                         {
                             try
                             {
-                                r.Formula = "";
+                                range.Formula = "";
                             }
                             finally
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(r);
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(range);
                             }
                         }
                         break;
                     case LinkType.Shape:
-                        Microsoft.Office.Interop.Excel.Shape s = ExcelUtil.GetShape(this.ExcelSource);
+                        Microsoft.Office.Interop.Excel.Shape shape = ExcelUtil.GetShape(this.ExcelSource);
                         object drawingObject = null;
-                        if (s != null)
+                        if (shape != null)
                         {
                             try
                             {
-                                drawingObject = s.DrawingObject;
+                                drawingObject = shape.DrawingObject;
                                 if (drawingObject == null)
                                 {
                                     break;
@@ -177,7 +177,7 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                             }
                             finally
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(s);
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(shape);
                                 if (drawingObject != null && System.Runtime.InteropServices.Marshal.IsComObject(drawingObject))
                                 {
                                     System.Runtime.InteropServices.Marshal.ReleaseComObject(drawingObject);
@@ -214,42 +214,42 @@ namespace IxreLio.Excel.FileCleaner.Cleaners
                         }
                         break;
                     case LinkType.PivotTable:
-                        Microsoft.Office.Interop.Excel.PivotTable p = ExcelUtil.GetPivotTable(this.PivotTableId, this.ExcelSource?.WorksheetName);
-                        if (p != null)
+                        Microsoft.Office.Interop.Excel.PivotTable pivotTable = ExcelUtil.GetPivotTable(this.PivotTableId, this.ExcelSource?.WorksheetName);
+                        if (pivotTable != null)
                         {
-                            Range r2 = null;
+                            Range tableRange = null;
                             try
                             {
-                                r2 = p.TableRange2;
-                                if (r2 != null)
+                                tableRange = pivotTable.TableRange2;
+                                if (tableRange != null)
                                 {
-                                    r2.Delete();
+                                    tableRange.Delete();
                                 }
                             }
                             finally
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(p);
-                                if (r2 != null)
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(pivotTable);
+                                if (tableRange != null)
                                 {
-                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(r2);
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(tableRange);
                                 }
                             }
                         }
                         break;
                     case LinkType.NamedRange:
-                        Microsoft.Office.Interop.Excel.Name n = ExcelUtil.GetName(this.ExcelSource);
-                        if (n != null)
+                        Microsoft.Office.Interop.Excel.Name excelName = ExcelUtil.GetName(this.ExcelSource);
+                        if (excelName != null)
                         {
                             try
                             {
                                 // This link breaker works by unhiding the name and deleting it manually, as this forces Excel to verify the name
                                 // Simply deleting it fails, because if the name still contains a link it will be marked as hiden and stays in the file
-                                n.Visible = true;
-                                n.Delete();
+                                excelName.Visible = true;
+                                excelName.Delete();
                             }
                             finally
                             {
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(n);
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(excelName);
                             }
                         }
                         break;
